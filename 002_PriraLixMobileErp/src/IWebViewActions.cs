@@ -1,0 +1,11 @@
+namespace PriraLix.MobileErp
+{
+    /// <summary>
+    /// Back navigation for a web view.
+    /// </summary>
+    public interface IWebViewActions
+    {
+        bool CanGoBack();
+        void GoBack();
+    }
+}
