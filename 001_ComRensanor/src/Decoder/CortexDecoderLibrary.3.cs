@@ -2,7 +2,6 @@ using System;
 using Android.Runtime;
 
 namespace Com.Rensanor.Decoder {
-	[global::Android.Runtime.RegisterAttribute ("com/rensanor/decoder/CortexDecoderLibrary", DoNotGenerateAcw=true)]
 	public partial class CortexDecoderLibrary : global::Java.Lang.Object {
 #pragma warning disable 0169
 		/// <summary>

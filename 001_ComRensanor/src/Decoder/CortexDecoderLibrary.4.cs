@@ -5,7 +5,6 @@ namespace Com.Rensanor.Decoder
 {
 
 	// Metadata.xml XPath class reference: path="/api/package[@name='com.rensanor.decoder']/class[@name='CortexDecoderLibrary']"
-	[global::Android.Runtime.Register ("com/rensanor/decoder/CortexDecoderLibrary", DoNotGenerateAcw=true)]
 	public partial class CortexDecoderLibrary : global::Java.Lang.Object {
 		/// <summary>
 		/// Cache for the JNI method ID of regionOfInterestHeight. IntPtr.Zero means it has not been

@@ -137,7 +137,7 @@ namespace Com.Rensanor.Symbology {
 			static IntPtr id_ctor;
 			// Metadata.xml XPath constructor reference: path="/api/package[@name='com.rensanor.symbology']/class[@name='Symbologies.PlesseyProperties']/constructor[@name='Symbologies.PlesseyProperties' and count(parameter)=0]"
 			[Register (".ctor", "()V", "")]
-			public PlesseyProperties () : base (IntPtr.Zero, JniHandleOwnership.None)
+			public PlesseyProperties () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 			{
 				// If a handle is already set, the Java object already exists, for example when
 				// Java constructed it and the managed peer is being activated. Creating a second
@@ -484,7 +484,7 @@ namespace Com.Rensanor.Symbology {
 			static IntPtr id_ctor;
 			// Metadata.xml XPath constructor reference: path="/api/package[@name='com.rensanor.symbology']/class[@name='Symbologies.QRProperties']/constructor[@name='Symbologies.QRProperties' and count(parameter)=0]"
 			[Register (".ctor", "()V", "")]
-			public QRProperties () : base (IntPtr.Zero, JniHandleOwnership.None)
+			public QRProperties () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 			{
 				// When Java already created the object, the handle is already set, so no second
 				// Java instance is made.
