@@ -3,7 +3,6 @@ using System.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-using PriraLix.MobileErp.Controls;
 
 namespace PriraLix.MobileErp
 {

@@ -1594,7 +1594,7 @@ namespace PriraLix.MobileErp
             return ret;
         }
 
-        public Action(string title) : base(EntityType.Action)
+        public Action(string title) : base(EntityType.Action, title, title)
         {
             Title = title;
             NextCmd = string.Empty;

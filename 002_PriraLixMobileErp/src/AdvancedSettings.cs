@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using PriraLix.MobileErp.Models;
 
 namespace PriraLix.MobileErp {
     [BasicCommand]
@@ -52,13 +53,13 @@ namespace PriraLix.MobileErp {
             List<CommandLink> commandLinkList = new List<CommandLink>();
             // iOS gets no image cache entry.
             if (Device.RuntimePlatform != "iOS")
-                commandLinkList.Add(Menu.createCommand("ImageCache", "image_cache_title", "downloadIcon", (Action)(async () => await App.INSTANCE.NavigateTo<ImageCacheViewModel>(null))));
+                commandLinkList.Add(Menu.createCommand("ImageCache", "image_cache_title", "downloadIcon", (System.Action)(async () => await App.INSTANCE.NavigateTo<ImageCacheViewModel>(null))));
             // The max photo size entry is offered only for active connections whose server version
             // is below 3.2.2.
             if (Connection.IsActiveAndValid && !Connection.ServerVersionIsOrGreaterThan("3.2.2"))
-                commandLinkList.Add(Menu.createCommand("ImageMaxFileSize", "max_image_size_title", "cameraIcon", (Action)(async () => await this.setImageMaxFileSize())));
+                commandLinkList.Add(Menu.createCommand("ImageMaxFileSize", "max_image_size_title", "cameraIcon", (System.Action)(async () => await this.setImageMaxFileSize())));
             if (Device.RuntimePlatform == "Android")
-                commandLinkList.Add(Menu.createCommand(nameof(BarcodeDeviceChar), "barcode_setting_title", "barcode", (Action)(async () => {
+                commandLinkList.Add(Menu.createCommand(nameof(BarcodeDeviceChar), "barcode_setting_title", "barcode", (System.Action)(async () => {
                     await setBarcodeChar();
                 })));
             // Reset and sign-out entries appear only when no app instance id is set.
@@ -67,19 +68,19 @@ namespace PriraLix.MobileErp {
                 commandLinkList.Add(this.createSignOutCommand(false));
             }
             if (Device.RuntimePlatform == "Android")
-                commandLinkList.Add(Menu.createCommand(AdvancedSettings.defaultNavigationAppKey, "default_navigation_menu_label", "navigationIcon", (Action)(async () => await this.setNavigationDefaultApp())));
+                commandLinkList.Add(Menu.createCommand(AdvancedSettings.defaultNavigationAppKey, "default_navigation_menu_label", "navigationIcon", (System.Action)(async () => await this.setNavigationDefaultApp())));
             if (App.IsServerDebugMode)
-                commandLinkList.Add(Menu.createCommand("OpenAttachmentInBrowser", "open_attachments_in_browser", AdvancedSettings.getOkCancelIcon("OpenAttachmentInBrowser", false, null), (Action)(() => this.updateCommand("OpenAttachmentInBrowser"))));
+                commandLinkList.Add(Menu.createCommand("OpenAttachmentInBrowser", "open_attachments_in_browser", AdvancedSettings.getOkCancelIcon("OpenAttachmentInBrowser", false, null), (System.Action)(() => this.updateCommand("OpenAttachmentInBrowser"))));
             if (Device.RuntimePlatform == "Android")
-                commandLinkList.Add(Menu.createCommand(AdvancedSettings.UsbSelectedDeviceSettingsStateKey, "choose_usb_devices", "listMode", (Action)(async () => await AdvancedSettings.chooseUsbDevice())));
+                commandLinkList.Add(Menu.createCommand(AdvancedSettings.UsbSelectedDeviceSettingsStateKey, "choose_usb_devices", "listMode", (System.Action)(async () => await AdvancedSettings.chooseUsbDevice())));
             if (Device.RuntimePlatform == "UWP") {
-                CommandLink cmd = Menu.createCommand(AdvancedSettings.DefaultMailAppStateKey, string.Empty, "vemail", (Action)(async () => await this.setDefaultMailApp()));
+                CommandLink cmd = Menu.createCommand(AdvancedSettings.DefaultMailAppStateKey, string.Empty, "vemail", (System.Action)(async () => await this.setDefaultMailApp()));
                 // The title is filled in here because it was created empty, and it includes the
                 // current mail app.
                 this.updateMailCommandTitle(cmd);
                 commandLinkList.Add(cmd);
             }
-            commandLinkList.Add(Menu.createCommand("AutomaticAttachmentsAdd", "automatic_attachments_add", AdvancedSettings.getOkCancelIcon("AutomaticAttachmentsAdd", false, null), (Action)(() => this.updateCommand("AutomaticAttachmentsAdd"))));
+            commandLinkList.Add(Menu.createCommand("AutomaticAttachmentsAdd", "automatic_attachments_add", AdvancedSettings.getOkCancelIcon("AutomaticAttachmentsAdd", false, null), (System.Action)(() => this.updateCommand("AutomaticAttachmentsAdd"))));
             return commandLinkList;
         }
 
@@ -88,7 +89,7 @@ namespace PriraLix.MobileErp {
                 Name = "ReloadConnections",
                 Icon = "reload",
                 MenuItemTitle = Translate.getTranslation("reload_connections"),
-                MenuItemCommand = new Command((Action)(async () => await ConnectionsViewModel.ReloadConnections())),
+                MenuItemCommand = new Xamarin.Forms.Command((System.Action)(async () => await ConnectionsViewModel.ReloadConnections())),
                 CmdType = Models.CommandType.Function,
                 IsPrimary = true
             };            
@@ -99,7 +100,7 @@ namespace PriraLix.MobileErp {
                 Name = "LoadConnections",
                 Icon = "reset",
                 MenuItemTitle = Translate.getTranslation("reset_icon_title"),
-                MenuItemCommand = new Command((Action)(async () => await executeSignOutCommand(fromCommands))),
+                MenuItemCommand = new Xamarin.Forms.Command((System.Action)(async () => await executeSignOutCommand(fromCommands))),
                 CmdType = Models.CommandType.Function,
                 IsPrimary = true
             };
@@ -143,7 +144,7 @@ namespace PriraLix.MobileErp {
 
         public static CommandLink CreatePageImageSizeCommand() {
             string iconName = getPageImageSizeIcon();
-            return Menu.createCommand("PageImageSize", pageImageSizeLabel, iconName, (Action)(async () => await setPageImageSize()));
+            return Menu.createCommand("PageImageSize", pageImageSizeLabel, iconName, (System.Action)(async () => await setPageImageSize()));
         }
 
         /// <summary>
@@ -264,7 +265,7 @@ namespace PriraLix.MobileErp {
                 Name = title,
                 MenuItemTitle = title,
                 Icon = icon,
-                MenuItemCommand = new Command(() => setImageState(mode)),
+                MenuItemCommand = new Xamarin.Forms.Command(() => setImageState(mode)),
                 LinkOrder = 3,
                 IsBold = icon?.Equals(currentIcon) ?? false
             };
@@ -355,7 +356,7 @@ namespace PriraLix.MobileErp {
                 // Caches the result for the life of the process. setBarcodeChar clears the cache
                 // so that a new prefix character takes effect.
                 if (!_isBarcodeScannerOrDevice.HasValue || _isBarcodeScannerOrDevice == null)
-                    _isBarcodeScannerOrDevice = IsBarcodeScanner || Connection.CalcDeviceType() == ConnectionParameters.DevType.ahand;
+                    _isBarcodeScannerOrDevice = IsBarcodeScanner || Connection.CalcDeviceType() == ConnectionParameters.DevType.BarcodeScanner;
                 return _isBarcodeScannerOrDevice.Value;
             }
         }
@@ -369,12 +370,12 @@ namespace PriraLix.MobileErp {
             string defName = DefaultNavigationAppPackageName;
             List<CommandLink> options = names.Select(n => new CommandLink { 
                 MenuItemTitle = n.Item1,
-                MenuItemCommand = new Command(() => setDefaultNavigationApp(n.Item2)),
+                MenuItemCommand = new Xamarin.Forms.Command(() => setDefaultNavigationApp(n.Item2)),
                 IsBold = n.Item2?.Equals(defName) ?? false
             })?.ToList();
             CommandLink commandLink = new CommandLink {
                 MenuItemTitle = "ask_always".translateDictKey(),
-                MenuItemCommand = new Command(() => setDefaultNavigationApp(string.Empty)),
+                MenuItemCommand = new Xamarin.Forms.Command(() => setDefaultNavigationApp(string.Empty)),
                 IsBold = string.IsNullOrEmpty(defName)
             };
             options.Add(commandLink);
@@ -393,7 +394,7 @@ namespace PriraLix.MobileErp {
             string current = Preference.GetValue(UsbSelectedDeviceSettingsStateKey);
             IEnumerable<ICommandMenuItem> menu = devicesList.Select(d => new CommandLink { 
                 MenuItemTitle = d,
-                MenuItemCommand = new Command(() => devicesPopup.ReturnValue = d),
+                MenuItemCommand = new Xamarin.Forms.Command(() => devicesPopup.ReturnValue = d),
                 IsBold = d?.Equals(current) ?? false
             });
             devicesPopup = new PopupMenuModel(menu, chooseUsbTitle());
@@ -424,7 +425,7 @@ namespace PriraLix.MobileErp {
             // Outlook, but no item is bold.
             IEnumerable<ICommandMenuItem> menu = mailAppsList.Select(d => new CommandLink {
                 MenuItemTitle = d,
-                MenuItemCommand = new Command(() => appsPopup.ReturnValue = d),
+                MenuItemCommand = new Xamarin.Forms.Command(() => appsPopup.ReturnValue = d),
                 IsBold = d?.Equals(current) ?? false
             });
             appsPopup = new PopupMenuModel(menu, Translate.getTranslation("select_default_mail_app", false));

@@ -10,7 +10,7 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// Passes p to the base as the root page of the stack.
         /// </summary>
-        public AnimationNavigationPage(Page p) : base(p)
+        public AnimationNavigationPage(Xamarin.Forms.Page p) : base(p)
         {
 
         }

@@ -13,12 +13,8 @@ using System.Threading;
 using System.Windows.Input;
 using Exception = System.Exception;
 using System.Globalization;
-using PriraLix.MobileErp.Services;
-using PriraLix.MobileErp.ViewModels;
 using PriraLix.MobileErp.Models.DataModel;
-using PriraLix.MobileErp.Models.Webservice;
 using PriraLix.MobileErp.Models;
-using PriraLix.MobileErp.Interfaces;
 
 namespace PriraLix.MobileErp
 {
@@ -491,7 +487,7 @@ namespace PriraLix.MobileErp
                     thePage = CreatePageAndViewModel(typeof(ConnectionsViewModel));
                     (CurrentViewModel as ConnectionsViewModel).TryToConnectOnStart = true;
                 }
-                else if (Connection.ActiveConnection.IsValid || Connection.ActiveConnection.UpdateValidation(startUp: true))
+                else if (Connection.ActiveConnection.IsValid || Connection.ActiveConnection.UpdateValidation(opened_just_now: true))
                 {
                     Connection.ActiveConnection.RefreshCache();
                     var cmd = Command.GetStartCommand(false);
@@ -614,7 +610,7 @@ namespace PriraLix.MobileErp
         /// the saved path, or null after an invalid uri, an empty download result or an error.
         /// Errors are shown before null is returned. The loading popup is always hidden.
         /// </summary>
-        public async Task<string> downloadFile(string title, string uri, string attachmentName)
+        public async Task<string> downloadFile(string title, string uri, string attachmentName = null)
         {
             return await Task<string>.Run(async () =>
             {
@@ -2433,14 +2429,14 @@ namespace PriraLix.MobileErp
             }
 
             PopupMenu.HideLoading();
-            return (bool)(await model.Present(false));
+            return (bool)(await model.Present());
         }
 
         public async Task<bool> ShowCrashReportAndWait(string title, string message)
         {
             PopupCrashDialogModel model = new PopupCrashDialogModel(title, message);
             PopupMenu.HideLoading();
-            return (bool)(await model.Present(false));
+            return (bool)(await model.Present());
         }
 
         /// <summary>
@@ -2480,7 +2476,7 @@ namespace PriraLix.MobileErp
                 await showErrorPopup(error, title, removeUrl, false, null, fromException);
             }
         }
-        public async Task ShowFileTypeError(string type)
+        public async Task ShowFileTypeError(string type = null)
         {
             if (string.IsNullOrEmpty(type))
             {
@@ -2650,7 +2646,7 @@ namespace PriraLix.MobileErp
                 NotificationsViewModel.MakeNotification();
             }
 
-            return (bool)(await model.Present(false));
+            return (bool)(await model.Present());
         }
 
         public async Task ShowErrorAndWaitWithType(string error, bool add_to_log = true, string title = "message_title", ErrorType type = ErrorType.Error, bool isHtml = false)
@@ -3420,12 +3416,5 @@ namespace PriraLix.MobileErp
 
             return null;
         }
-    }
-
-    public class CustomPortalConnections
-    {
-        public string ServerDisplayName { get; set; }
-        public string UserEmail { get; set; }
-        public string ServerURL { get; set; }
     }
 }

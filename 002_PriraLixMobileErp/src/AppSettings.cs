@@ -177,7 +177,7 @@ namespace PriraLix.MobileErp
                 var value = settings[themeNum];
                 if (value.Restricted || !KeyWasSet(value.Key))
                 {
-                    if(Theme.changeTheme(value.Value, initializing: false, browseTheme: false))
+                    if(Theme.changeTheme(value.Value, firstTime: false, forceUpdate: false))
                     {
                         Theme.resetFonts();
                         updated = true;

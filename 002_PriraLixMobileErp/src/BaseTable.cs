@@ -1,4 +1,3 @@
-using PriraLix.MobileErp.Extensions;
 using PriraLix.MobileErp.Models;
 using System;
 using System.Collections.Generic;
@@ -439,7 +438,7 @@ namespace PriraLix.MobileErp
 
             foreach (var row in Connection.ActiveConnection.ExecuteQuery(query2, typeof(string), typeof(string)))
             {
-                BaseTable.DeviceCmdCol row1;
+                DeviceCmdCol row1;
                 string k = (string)row[0];
                 string navcol = (string)row[1];
 
@@ -541,14 +540,14 @@ namespace PriraLix.MobileErp
                                 var k = val[0]?.ToString();
                                 if (string.IsNullOrEmpty(k))
                                 {
-                                    PriraLix.MobileErp.Models.Logger.AddMessageToLog("IsZoomable: zoomable column " + k + " has is empty");
+                                    Logger.AddMessageToLog("IsZoomable: zoomable column " + k + " has is empty");
                                     continue;
                                 }
                                 // For a duplicate command the later row replaces the earlier one.
                                 // The duplicate is only logged.
                                 if (zoomableColumns.ContainsKey(k))
                                 {
-                                    PriraLix.MobileErp.Models.Logger.AddMessageToLog("IsZoomable: zoomable column " + k + " already exist in dictionary");
+                                    Logger.AddMessageToLog("IsZoomable: zoomable column " + k + " already exist in dictionary");
                                 }
                                 zoomableColumns[k] = new zoomColInfo(val[1]?.ToString(), val[2]?.ToString(), val[3]?.ToString(), val[4]?.ToString(), val[5]?.ToString(), val[6]?.ToString());
                             }
@@ -644,7 +643,7 @@ namespace PriraLix.MobileErp
                     }
                 }
                 else
-                    PriraLix.MobileErp.Models.Logger.AddMessageToLog("No \"Table\" table was found", false, true, false);
+                    Logger.AddMessageToLog("No \"Table\" table was found", false, true, false);
             }
         }
 
@@ -709,7 +708,7 @@ namespace PriraLix.MobileErp
                     foreach (var res in result)
                         if (res == null)
                         {
-                            PriraLix.MobileErp.Models.Logger.AddMessageToLog("GetPageName:");
+                            Logger.AddMessageToLog("GetPageName:");
                         }
                         else
                         {

@@ -1173,7 +1173,7 @@ namespace PriraLix.MobileErp
             // Hidden commands are listed only while this static flag is set. It is cleared once
             // the list entity is created.
             Command.RetrieveNotVisibleCommandsDesignMode = true;
-            RecordList retVal1 = cmd.CreateNewEntity(null, CommandType.New) as RecordList;
+            RecordList retVal1 = cmd.CreateNewEntity(null) as RecordList;
             if (retVal1 != null)
             {
                 Command.RetrieveNotVisibleCommandsDesignMode = false;

@@ -43,13 +43,13 @@ namespace PriraLix.MobileErp
             this.TextLength = pageField != null && !("calculator".Equals(pageField.DeviceCmd)) ? pageField.MaxWidth : -1;
         }
 
-        public override ICommand OkButtonCommand => new Command(async () => {
+        public override ICommand OkButtonCommand => new Xamarin.Forms.Command(async () => {
             // The editor subclass returns a PopupEditorAnswer. Plain entries return the text, or
             // null on cancel.
             if (this is PopupEditorDialogViewModel) await MyModel.ReturnResult(createAnswer(true));
             else  await MyModel.ReturnResult(Message);
         });
-        public override ICommand CancelButtonCommand => new Command(async () => {
+        public override ICommand CancelButtonCommand => new Xamarin.Forms.Command(async () => {
             await cancelCommand();
         });
         

@@ -431,11 +431,11 @@ namespace PriraLix.MobileErp
                 // ParseExact throws if the text does not match the date-and-time format. Here that
                 // error reaches the caller of the setter.
                 dateTime = System.DateTime.ParseExact(dateStr,
-                    ColType.DateAndTime.DateFormat(), CultureInfo.InvariantCulture);
+                    ColType.DateAndTime.DateFormat(false), CultureInfo.InvariantCulture);
             }
             private void setByDate(System.DateTime dateTime, out string date, out string time)
             {
-                string str = ColType.DateAndTime.ToString(dateTime);
+                string str = ColType.DateAndTime.ToString(dateTime, 0);
                 if (string.IsNullOrEmpty(str))
                 {
                     date = time = string.Empty;

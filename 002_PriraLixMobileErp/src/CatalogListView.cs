@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using PriraLix.MobileErp.Models;
 
 namespace PriraLix.MobileErp
 {

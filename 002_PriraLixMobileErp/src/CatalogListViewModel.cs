@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
-using PriraLix.MobileErp.Triggers;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using PriraLix.MobileErp.Models;
@@ -596,7 +595,7 @@ namespace PriraLix.MobileErp {
                 return;
 
             int fieldLineNum = destination.ShowOrder;
-            int fieldPos = destination.SameCatalogLine;
+            bool fieldPos = destination.SameCatalogLine;
         }
 
         // Called AFTER an item has been moved in a page; we have to insert it into the corresponding PageRecord
@@ -622,7 +621,7 @@ namespace PriraLix.MobileErp {
             if (Items == null) {
                 return;
             }
-            List<PageField> currentFields = Items.FirstOrDefault()?.ListFields;
+            List<PageField> currentFields = Items.FirstOrDefault()?.CatalogEditFields;
         }
         #endregion
         #region auto save

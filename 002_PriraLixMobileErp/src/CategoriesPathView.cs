@@ -121,7 +121,7 @@ namespace PriraLix.MobileErp
 														 FontSize		= Theme.ListCellViewFontSize,
 														 Padding		= Device.RuntimePlatform == "Android" ? -2 : 0 };
 			paThumb.SetDefaultBindings(false);
-			paThumb.Command		= new Command(async r => await pathButtonCommand(r));
+			paThumb.Command		= new Xamarin.Forms.Command(async r => await pathButtonCommand(r));
 			// The tapped crumb passes its MenuItemTitle, which is matched against the path names
 			// to work out how far to go back.
 			paThumb.SetBinding(Button.CommandParameterProperty, "MenuItemTitle");

@@ -189,7 +189,7 @@ namespace PriraLix.MobileErp
             {
                 updateItemsStatus(r.Items, Models.Status.Sent);
                 if (r.Rec != null) 
-                    for (var rec = r.Rec; rec != null; rec = rec.ParentRecord)
+                    for (Record rec = r.Rec; rec != null; rec = rec.ParentRecord)
                         rec.ResetAllRelatedChanges();
             });
             Connection.ActiveConnection.ResetErrors();

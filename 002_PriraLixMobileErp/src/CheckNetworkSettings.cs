@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net.Sockets;
 using System.Net;
+using PriraLix.MobileErp.Models;
 
 namespace PriraLix.MobileErp
 {
@@ -139,7 +140,7 @@ namespace PriraLix.MobileErp
 					+ "\n" + mbitPerSec.ToString("0.##")
 					+ " Mb/sec";
 				Logger.AddMessageToLog(networkSpeed, false, false, false); //2019.2
-				await App.INSTANCE.ShowErrorAndWait(networkSpeed, showAsNotification: false, defaultResourceIfEmpty: "message_title", backGrColor: backgroundColor);
+				await App.INSTANCE.ShowErrorAndWait(networkSpeed, title: "message_title", color: backgroundColor);
 			}
 			catch (Exception ex)
 			{
@@ -336,7 +337,7 @@ namespace PriraLix.MobileErp
 				int rowid = Connection.RecordActionStart(sd.ActionRequest.ActionName
 					, $"syncTimeAsync, byemail: {byemail}, connection: {c.Name}");
 				PopupMenu.ShowLoading(Translate.getTranslation("sync_time") + "...", false, true);
-				retVal = await WebServiceClient.INSTANCE?.Post<SyncData>("sync", sd, true, connection: con);
+				retVal = await WebServiceClient.INSTANCE?.Post<SyncData>("sync", sd, true, con: con);
 				Connection.RecordActionEnd(rowid, retVal?.ServerMessage?.Message, true);
 
 				PopupMenu.HideLoading();
@@ -451,10 +452,10 @@ namespace PriraLix.MobileErp
 			// The Verify button, which reopens this menu for the connection, is offered only when
 			// a connection is known. Otherwise only OK is shown.
 			OkCancelBarCustomInfo okCancel = c != null ? StandartNetworkErrorButtons(c) : null;
-			await App.INSTANCE.ShowWarningAndWait(errorMsg, "warning_title", true, c != null ? OkCancelMode.Custom : OkCancelMode.OnlyOk, okCancel, false, true, errorToShare);
+			await App.INSTANCE.ShowWarningAndWait(errorMsg, "warning_title", true, c != null ? OkCancelMode.CustomMode : OkCancelMode.Ok, okCancel, false, true, errorToShare);
 		}
 		
-		public static OkCancelBarCustomInfo StandartNetworkErrorButtons(Connection c)
+		public static OkCancelBarCustomInfo StandartNetworkErrorButtons(Connection c = null)
 		{
 			OkCancelBarCustomInfo okCancel = new OkCancelBarCustomInfo();
 			string verify = Translate.getTranslation("verify");

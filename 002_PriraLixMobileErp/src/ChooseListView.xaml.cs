@@ -34,8 +34,8 @@ namespace PriraLix.MobileErp
         {
             // Both properties are bound to the binding context, so a new view model changes them
             // and triggers a rebuild.
-            SetBinding(IsSearchVisibleProperty, "IsSearchVisible");
-            SetBinding(ItemsProperty, "MenuItems");
+            this.SetBinding(IsSearchVisibleProperty, "IsSearchVisible");
+            this.SetBinding(ItemsProperty, "MenuItems");
         }
         protected override View createPopupContent()
         {

@@ -47,11 +47,11 @@ namespace PriraLix.MobileErp
 		{
 			return new CustomLayout
 			{ Children =
-				{ textLabel = createTitle(),
-					plus=createPlusMinusButton(true),
-					minus =createPlusMinusButton(false),
-					delete =createDeleteButton(),
-					separator=createSeparator()
+				{ (textLabel = createTitle()),
+					(plus=createPlusMinusButton(true)),
+					(minus =createPlusMinusButton(false)),
+					(delete =createDeleteButton()),
+					(separator=createSeparator())
 				}};
 		}
 
@@ -69,7 +69,7 @@ namespace PriraLix.MobileErp
 				WidthRequest = contentHeight,
 				HeightRequest = contentHeight / 2d,
 				IconSize = contentHeight / 3,
-				Command = new Command(( )=>
+				Command = new Xamarin.Forms.Command(( )=>
 				{
 					changeOrder(up);
 				}),
@@ -91,7 +91,7 @@ namespace PriraLix.MobileErp
 				WidthRequest = contentHeight,
 				HeightRequest = contentHeight,
 				IconSize = iconSize,
-				Command = new Command(async( )=>
+				Command = new Xamarin.Forms.Command(async( )=>
 				{
 					await deleteCommand();
 				}),
@@ -116,7 +116,7 @@ namespace PriraLix.MobileErp
 		{
 			return new TapGestureRecognizer
 			{
-				Command = new Command(async () =>
+				Command = new Xamarin.Forms.Command(async () =>
 				{
 					var view=cmdLinkView;
 					// A null CommandLink is ignored by TapCommand, which returns early.

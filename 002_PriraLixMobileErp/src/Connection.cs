@@ -230,7 +230,7 @@ namespace PriraLix.MobileErp
                     ClientAppVersion = sys.Version,
                     DeviceModel = sys.Model + "(" + sys.Manufacturer + ")",
                     DeviceId = sys.DeviceId,
-                    PushNotificationId = HelperClasses.Preference.GetValue(SNS.PreferenceKey),
+                    PushNotificationId = Preference.GetValue(SNS.PreferenceKey),
                     AppName = AppName,
                     DeviceType = CalcDeviceType(sys),
                     Language = Translate.LocaleShort,
@@ -268,9 +268,9 @@ namespace PriraLix.MobileErp
             var isBarcodeDevice = barcodeDevices.Any(name => manuf.Contains(name));
             // On UWP the device is always Desktop unless it is a barcode device.
             var isDesktopDevice = Device.RuntimePlatform == Device.UWP || desktopDevices.Any(name => manuf.Contains(name));
-            deviceType = isBarcodeDevice ? ConnectionParameters.DevType.Barcode :
+            deviceType = isBarcodeDevice ? ConnectionParameters.DevType.BarcodeScanner :
                         isDesktopDevice ? ConnectionParameters.DevType.Desktop :
-            Device.Idiom == TargetIdiom.Tablet ? ConnectionParameters.DevType.Tablet : ConnectionParameters.DevType.Mobile;
+            Device.Idiom == TargetIdiom.Tablet ? ConnectionParameters.DevType.Tablet : ConnectionParameters.DevType.Phone;
             return deviceType.Value;
         }
 
@@ -555,7 +555,7 @@ namespace PriraLix.MobileErp
                 return true;
             if (OauthInfo.LoginManager == null)
                 OauthInfo.LoginManager = new OauthLogin(this);
-            return await OauthInfo.LoginManager.ValidateUser(refresh: true);
+            return await OauthInfo.LoginManager.ValidateUser(forceToRefresh: true);
         }
 
         public async Task<bool> Validate(bool toSync = true, bool hideLoading = true)
@@ -654,7 +654,7 @@ namespace PriraLix.MobileErp
 
                     if (toSync)
                     {
-                        var syncFinished = await Sync.Synchronize(refresh: false, manual: false);
+                        var syncFinished = await Sync.Synchronize(false, false);
 
                         var mainCommand = Command.GetMainMenuCommandName(this);
                         // When sync did not finish, the start command is treated as present, so
@@ -1371,7 +1371,7 @@ namespace PriraLix.MobileErp
         {
             DB.ExecuteNonQuery("pragma user_version = " + SchemaVersion);
         }
-        public void RunInTransaction(Action a)
+        public void RunInTransaction(System.Action a)
         {
             DB.RunInTransaction(a);
         }
@@ -1579,7 +1579,7 @@ namespace PriraLix.MobileErp
                 // Validate syncs on its own.
                 if (newIsValidState && retVal && SyncSettings.SyncOnConnection)
                 {
-                    await Sync.Synchronize(refresh: false, manual: false);
+                    await Sync.Synchronize(false, false);
                 }
 
                 if (IsValid && SyncSettings.SyncContactState)

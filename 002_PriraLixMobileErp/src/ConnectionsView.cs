@@ -124,7 +124,7 @@ namespace PriraLix.MobileErp
                     // The async confirmation runs through a Command so this override can return at
                     // once. Returning true keeps the platform from closing the app before the user
                     // answers.
-                    new Command(
+                    new Xamarin.Forms.Command(
                         async () =>
                         {
                             await App.INSTANCE.ConfirmExitAndCloseApp(false);

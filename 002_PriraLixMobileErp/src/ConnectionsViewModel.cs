@@ -114,7 +114,7 @@ namespace PriraLix.MobileErp
 				Name = "ReloadConnections",
 				Icon = "reload",
 				MenuItemTitle = Translate.getTranslation("reload_icon_title"),
-				MenuItemCommand = new Command(async () => 
+				MenuItemCommand = new Xamarin.Forms.Command(async () => 
 				{
 					await reloadConnections(Items);
 				}),
@@ -128,9 +128,9 @@ namespace PriraLix.MobileErp
 			addSearchIconToToolbar();
 		}
 
-		internal ICommand SearchDisplayCmd => new Command((r) => displaySearchView(true));
+		internal ICommand SearchDisplayCmd => new Xamarin.Forms.Command((r) => displaySearchView(true));
 
-		internal ICommand SearchHideCmd => new Command((r) => displaySearchView(false));
+		internal ICommand SearchHideCmd => new Xamarin.Forms.Command((r) => displaySearchView(false));
 
 		protected override void displaySearchView(bool isVisible)
 		{
@@ -200,7 +200,7 @@ namespace PriraLix.MobileErp
 				App.INSTANCE.ShowError("0 connections received", true);
 				Logger.AddMessageToLog("Delete all DBs and reset app", false);
 				await DeleteAllDB(Database.Connections, false);
-				Sync.syncRelease();
+				Sync.syncRelease(null);
 				DependencyService.Get<IFileManagement>().RemoveStoredFiles(true);
 				await App.INSTANCE.NavigateTo<LoginViewModel>();
 			}
@@ -288,7 +288,7 @@ namespace PriraLix.MobileErp
 
 		static async Task<bool> connectionRemoveMessage()
 		{
-			return await App.INSTANCE.ShowWarningAndWait(Translate.getTranslation("data_delete_confirm_label"), showCancel: true);
+			return await App.INSTANCE.ShowWarningAndWait(Translate.getTranslation("data_delete_confirm_label"), buttonsMode: OkCancelMode.OkCancel);
 		}
 
 		public static async Task<bool> RemoveConnectionsCmd(IList<Connection> items, bool showLoading = false)
@@ -349,7 +349,7 @@ namespace PriraLix.MobileErp
 			// the user confirms.
 			bool ok = !showWarning || !c.ChangesPending();
 			if (!ok)
-				ok = await App.INSTANCE.ShowWarningAndWait(TranslateExtensions.translateDictKey("pending_changes_warning"), showCancel: true);
+				ok = await App.INSTANCE.ShowWarningAndWait(TranslateExtensions.translateDictKey("pending_changes_warning"), buttonsMode: OkCancelMode.OkCancel);
 			if (ok)
 			{
 				c.CloseConnection();

@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.StyleSheets;
 using Xamarin.Forms.Xaml;
+using PriraLix.MobileErp.Models;
 
 namespace PriraLix.MobileErp {
     [ContentProperty("ChildView")]
@@ -21,7 +22,7 @@ namespace PriraLix.MobileErp {
         /// Shared by all pages. Runs the app's exit confirmation, so back on the root page never
         /// quits without asking.
         /// </summary>
-        private static readonly Command closeAppCommand = new Command(async () => { await App.INSTANCE.ConfirmExitAndCloseApp(); });
+        private static readonly Xamarin.Forms.Command closeAppCommand = new Xamarin.Forms.Command(async () => { await App.INSTANCE.ConfirmExitAndCloseApp(); });
         public static BindableProperty HasToolbarProperty =
            BindableProperty.Create(nameof(HasToolbar), typeof(bool), typeof(ContentPage), true, BindingMode.OneWay, null, HasToolbarChanged);
         private static BoolNotConverter boolNotConverter = new BoolNotConverter();
@@ -286,7 +287,7 @@ namespace PriraLix.MobileErp {
             };
             if (useDefaultBindings)
                 floatingButton.SetDefaultBindings(true);
-            floatingButton.Command = new Command(() => {
+            floatingButton.Command = new Xamarin.Forms.Command(() => {
                 floatingButtonAction();
             });
             // In the design app a double tap adds a command while a single tap opens the class
@@ -316,7 +317,7 @@ namespace PriraLix.MobileErp {
             }
             // Single runs the first command at once, with the toolbar record as parameter.
             // SingleToMulti toggles a fan of one button per command.
-            if (bvm.FloatCommandState == FloatCommandState.Single) {
+            if (bvm.FloatCommandState == FloatCommandState.SingleCommand) {
                 var cmd = cmds.FirstOrDefault();
                 if (cmd != null) {
                     // A debug-only command with a reason is not run. The reason is shown as a
@@ -411,7 +412,7 @@ namespace PriraLix.MobileErp {
             // above the bottom edge, and a bottom ok/cancel bar or page toolbar raises it further.
             var startY = height - floatButton.HeightRequest * floatButtonMult;
             if ((this is CatalogListView || (BindingContext as PageViewModel)?.IsEditMode == true ||
-                    (BindingContext as BaseViewModel)?.DesignModeEnabled == true) && OkCancelBar.OkCancelButtonsPosition == OkCancelButtonsPosition.Botttom) {
+                    (BindingContext as BaseViewModel)?.DesignModeEnabled == true) && OkCancelBar.OkCancelButtonsPosition == ViewPosition.Bottom) {
                 startY -= ToolbarView.BarHeight;
             }
             // Half the enlarged size, for example 50 × 1.5 / 2 = 37.5. Fan buttons use this as
@@ -420,7 +421,7 @@ namespace PriraLix.MobileErp {
             var iconBtnExtention = floatButton.WidthRequest - actBtnExtention;
             var actBtnX = Translate.RTL ? floatButton.WidthRequest * floatButtonMult / 2 - (iconBtnExtention / 2) :
                 width - floatButton.WidthRequest * floatButtonMult + (iconBtnExtention / 2);
-            if (pageToolbar != null && DisplaySettings.PageToolbarPosition == PageToolbarPosition.Bottom)
+            if (pageToolbar != null && DisplaySettings.PageToolbarPosition == ViewPosition.Bottom)
                 startY -= pageToolbarHeight();
             CustomLayout.SetLayoutBounds(floatButton, new Rectangle(actBtnX, startY, floatButton.WidthRequest,
                 floatButton.HeightRequest));
@@ -582,13 +583,13 @@ namespace PriraLix.MobileErp {
             prevHasToolbar = HasToolbar;
             updateChildrenLayouts(width, height);
             if (toolbarView != null) {
-                LayoutChildIntoBoundingRegion(toolbarView, CustomLayout.GetLayoutBounds(toolbarView));
+                Xamarin.Forms.Layout.LayoutChildIntoBoundingRegion(toolbarView, CustomLayout.GetLayoutBounds(toolbarView));
             }
             if (ChildView != null) {
-                LayoutChildIntoBoundingRegion(ChildView, CustomLayout.GetLayoutBounds(ChildView));
+                Xamarin.Forms.Layout.LayoutChildIntoBoundingRegion(ChildView, CustomLayout.GetLayoutBounds(ChildView));
             }
             if (PopupViewContainer?.Content != null) {
-                LayoutChildIntoBoundingRegion(PopupViewContainer.Content, CustomLayout.GetLayoutBounds(PopupViewContainer.Content));
+                Xamarin.Forms.Layout.LayoutChildIntoBoundingRegion(PopupViewContainer.Content, CustomLayout.GetLayoutBounds(PopupViewContainer.Content));
             }
             base.LayoutChildren(x, y, width, height);
 
@@ -661,7 +662,7 @@ namespace PriraLix.MobileErp {
             var cmds = (BindingContext as BaseViewModel)?.FloatingButtonCommands;
             floatButton.IsVisible = (cmds != null && cmds.Count() > 0) || (bvm.DesignModeEnabled && !(bvm is MenuViewModel));
             // A single debug-only command greys the button.
-            if (bvm.FloatCommandState == FloatCommandState.Single && cmds!=null && cmds.Count() > 0 && cmds.ElementAt(0).ValidForDebugModeOnly)
+            if (bvm.FloatCommandState == FloatCommandState.SingleCommand && cmds!=null && cmds.Count() > 0 && cmds.ElementAt(0).ValidForDebugModeOnly)
                 floatButton.BackgroundColor = Color.FromHex("bcbcbc");
         }
 
@@ -786,7 +787,7 @@ namespace PriraLix.MobileErp {
                 if (_designPlusButton == null) {
                     _designPlusButton = createDesignFloatingButton();
                     _designPlusButton.IconName = designButtonIconPlus;
-                    _designPlusButton.Command = new Command(() => {
+                    _designPlusButton.Command = new Xamarin.Forms.Command(() => {
                         designAddNewCommand(CommandLinkType.AssignClass);
                     });
                 }
@@ -870,7 +871,7 @@ namespace PriraLix.MobileErp {
             }
         }
 
-        internal void DisplayDesignFloatButton(bool addAction, bool visible) {
+        internal void DisplayDesignFloatButton(bool addAction = false, bool visible = false) {
             CustomLayout cl = Content as CustomLayout;
             if (cl != null) {
                 BaseViewModel bvm = BindingContext as BaseViewModel;

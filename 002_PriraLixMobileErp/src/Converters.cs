@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using PriraLix.MobileErp.CommonTypes;
 using PriraLix.MobileErp.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CarouselView.FormsPlugin.Abstractions;
 using Xamarin.Forms;
-using static PriraLix.MobileErp.ItemstackPanel;
 
 namespace PriraLix.MobileErp
 {
@@ -123,7 +122,7 @@ namespace PriraLix.MobileErp
 
             foreach (var cell in UsedCells)
             {
-                cell.ResizeCell();
+                cell.ResizeCell(0, 0);
             }
         }
         #endregion

@@ -1,6 +1,4 @@
 namespace PriraLix.MobileErp {
-    using MathParser.org.mXparser;
-    using PriraLix.MobileErp.Utils;
     using Newtonsoft.Json;
     using System;
     using System.Collections;
@@ -596,7 +594,7 @@ namespace PriraLix.MobileErp {
             dbConnection.ExecuteNonQuery("create unique index if not exists \"ConnectionCompanies_Idx\" on \"ConnectionCompanies\" (\"ConnectionId\", \"Company\")");
         }
 
-        internal static void RunInTransaction(Action a) {
+        internal static void RunInTransaction(System.Action a) {
             dbConnection.RunInTransaction(a);
         }
 

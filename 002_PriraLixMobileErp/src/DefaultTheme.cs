@@ -5,7 +5,6 @@ using System.Linq;
 
 using Xamarin.Forms;
 
-using static PriraLix.MobileErp.Session;
 
 namespace PriraLix.MobileErp
 {
@@ -270,10 +269,10 @@ namespace PriraLix.MobileErp
             ListRowScale;
 
         public FontStyle DefaultTextFontStyle =>
-                    Session.FontStyle.DefaultTextFontStyle;
+                    FontStyle.DefaultTextFontStyle;
 
         public FontStyle DefaultTitleFontStyle =>
-                    Session.FontStyle.DefaultTitleFontStyle;
+                    FontStyle.DefaultTitleFontStyle;
 
         public double ListTextScale =>
             0.65;

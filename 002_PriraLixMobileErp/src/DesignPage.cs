@@ -1,4 +1,3 @@
-using PriraLix.MobileErp.DroidViews;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

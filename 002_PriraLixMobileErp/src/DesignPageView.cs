@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using System.Collections.Concurrent;
 using PriraLix.MobileErp.Models;
 using PriraLix.MobileErp.Models.DataModel;
-using PriraLix.MobileErp.Models.PageViewModels;
-using PriraLix.MobileErp.ViewModels;
 
 namespace PriraLix.MobileErp
 {

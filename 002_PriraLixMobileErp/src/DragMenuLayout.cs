@@ -70,7 +70,7 @@ namespace PriraLix.MobileErp
                 var btndel = this.createDragMenuButton(width, height);
                 // Show/hide toggle; its text and icon are filled in later by
                 // UpdateDragMenuCommands, because they depend on the bound item.
-                btndel.Command = new Command(p => this.executeDragMenuCommand(p));
+                btndel.Command = new Xamarin.Forms.Command(p => this.executeDragMenuCommand(p));
                 SetLayoutBounds(btndel, new Rectangle(0, top, btndel.WidthRequest, btndel.HeightRequest));
                 Children.Add(btndel);
                 top += btndel.HeightRequest;
@@ -80,7 +80,7 @@ namespace PriraLix.MobileErp
             btnedit.Text = TranslateExtensions.translateDictKey("edit_text_button");
             btnedit.IconName = "edit";
             // True means edit the item itself; the command-edit button below passes false.
-            btnedit.Command = new Command(async (p) => await this.editDragMenu(p, true));
+            btnedit.Command = new Xamarin.Forms.Command(async (p) => await this.editDragMenu(p, true));
             SetLayoutBounds(btnedit, new Rectangle(0, top, btnedit.WidthRequest, btnedit.HeightRequest));
             Children.Add(btnedit);
             top += btnedit.HeightRequest;
@@ -90,7 +90,7 @@ namespace PriraLix.MobileErp
                 var btneditcmd = this.createDragMenuButton(width, height);
                 btneditcmd.Text = TranslateExtensions.translateDictKey("edit_text_button_command");
                 btneditcmd.IconName = "edit";
-                btneditcmd.Command = new Command(async (p) => await this.editDragMenu(p, false));
+                btneditcmd.Command = new Xamarin.Forms.Command(async (p) => await this.editDragMenu(p, false));
                 SetLayoutBounds(btneditcmd, new Rectangle(0, top, btneditcmd.WidthRequest, btneditcmd.HeightRequest));
                 Children.Add(btneditcmd);
                 top += btneditcmd.HeightRequest;
@@ -99,7 +99,7 @@ namespace PriraLix.MobileErp
             var btn = this.createDragMenuButton(width, height);
             btn.Text = Translate.getTranslation("cancel_btn");
             btn.IconName = "cancel_mark";
-            btn.Command = new Command(() => { ContentPage.DesignRemoveDragMenu(); });
+            btn.Command = new Xamarin.Forms.Command(() => { ContentPage.DesignRemoveDragMenu(); });
             SetLayoutBounds(btn, new Rectangle(0, top, btn.WidthRequest, btn.HeightRequest));
             Children.Add(btn);
         }

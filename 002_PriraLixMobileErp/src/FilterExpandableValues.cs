@@ -110,7 +110,7 @@ namespace PriraLix.MobileErp
             {
                 if (_valueButtonCommand == null)
                 {
-                    _valueButtonCommand = new Command(r =>
+                    _valueButtonCommand = new Xamarin.Forms.Command(r =>
                     {
                         // Runs off the UI thread, and the lookup matches on Name, which is the
                         // command parameter set in createCommand.
@@ -182,7 +182,7 @@ namespace PriraLix.MobileErp
             {
                 if (_expandAttributeCommand == null)
                 {
-                    _expandAttributeCommand = new Command(() =>
+                    _expandAttributeCommand = new Xamarin.Forms.Command(() =>
                     {
                         // A group is rebuilt from allItems on every toggle, so rows are cleared
                         // first to avoid duplicates; collapsing leaves the group empty.

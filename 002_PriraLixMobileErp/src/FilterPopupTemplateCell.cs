@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using PriraLix.MobileErp.CrossPlatform;
 
 namespace PriraLix.MobileErp
 {

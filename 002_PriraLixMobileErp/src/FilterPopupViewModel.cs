@@ -24,7 +24,7 @@ namespace PriraLix.MobileErp
 			ToolbarItems = new List<ICommandMenuItem>();
 			IsModal = true;
 			// Right-to-left languages open the popup from the right edge.
-			Position = Translate.RTL ? PopupPosition.FromRight : PopupPosition.FromLeft;
+			Position = Translate.RTL ? PopupPosition.TopRight : PopupPosition.TopLeft;
 		}
 
 		public override void Init(object args = null)
@@ -41,7 +41,7 @@ namespace PriraLix.MobileErp
 
 		public override OkCancelMode ButtonsMode => OkCancelMode.Ok;
 
-		public override ICommand OkButtonCommand => _okButtonCommand ?? (_okButtonCommand = new Command(async () =>
+		public override ICommand OkButtonCommand => _okButtonCommand ?? (_okButtonCommand = new Xamarin.Forms.Command(async () =>
 		{
 			await this.MyModel.ReturnResult(null);
 		}));
@@ -56,7 +56,7 @@ namespace PriraLix.MobileErp
 		/// <summary>
 		/// The title button resets every filter in the model.
 		/// </summary>
-		public override ICommand TitleButtonCommand => _titleButtonCommand ?? (_titleButtonCommand = new Command(() =>
+		public override ICommand TitleButtonCommand => _titleButtonCommand ?? (_titleButtonCommand = new Xamarin.Forms.Command(() =>
 		{
 			(this.MyModel as FilterPopupModel)?.ResetAll();
 		}));

@@ -1,5 +1,4 @@
 using HtmlAgilityPack;
-using PriraLix.MobileErp.Models.Common;
 using Xamarin.Forms;
 
 namespace PriraLix.MobileErp {

@@ -60,7 +60,7 @@ namespace PriraLix.MobileErp
         /// produced at all.
         /// </summary>
         string CreateBugReportZip(bool for_export, string lastCrashesFileName, bool ignoreConnectionDB = false, bool createZip = true, bool ignoreDatabase = false);
-        Task SendReport(string filePath, string toEmail, string title, string newFileName);
+        Task SendReport(string filePath, string toEmail, string title, string newFileName = null);
 
         Task DialPhoneNumber(string phoneNum);
 

@@ -31,7 +31,7 @@ namespace PriraLix.MobileErp
         /// The work is passed in as one delegate here, whereas BeginTransaction and EndTransaction
         /// are separate calls the caller has to pair.
         /// </summary>
-        void RunInTransaction(Action a);
+        void RunInTransaction(System.Action a);
         void BeginTransaction();
         void EndTransaction();
         IEnumerable<List<object>> ExecuteQuery(string query, IEnumerable<TableField> inArgs, IEnumerable<ColType> outTypes);

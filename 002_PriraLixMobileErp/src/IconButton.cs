@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AngleSharp;
-using PriraLix.MobileErp.CrossPlatform;
 using PriraLix.MobileErp.Models;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PriraLix.MobileErp.CommonTypes;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 

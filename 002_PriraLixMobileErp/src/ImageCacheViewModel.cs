@@ -6,6 +6,7 @@ namespace PriraLix.MobileErp
 	using System.Threading.Tasks;
 	using System.Windows.Input;
 	using Xamarin.Forms;
+	using PriraLix.MobileErp.Models;
 
 	/// <summary>
 	/// Preloads the image URLs shown in lists of the active connection into an offline cache with a
@@ -132,11 +133,11 @@ namespace PriraLix.MobileErp
 			OnPropertyChanged(nameof(CurrentFileCountText));
 		}
 
-		public ICommand SetMaxSizeCmd => _setMaxSizeCmd ?? (_setMaxSizeCmd = new Command(async () => await SetMaxCacheSize()));
+		public ICommand SetMaxSizeCmd => _setMaxSizeCmd ?? (_setMaxSizeCmd = new Xamarin.Forms.Command(async () => await SetMaxCacheSize()));
 
-		public ICommand ClearCacheCmd => _clearCacheCmd ?? (_clearCacheCmd = new Command(() => ClearCache()));
+		public ICommand ClearCacheCmd => _clearCacheCmd ?? (_clearCacheCmd = new Xamarin.Forms.Command(() => ClearCache()));
 
-		public ICommand LoadImagesCmd => _loadImagesCmd ?? (_loadImagesCmd = new Command(async () => await LoadImages()));
+		public ICommand LoadImagesCmd => _loadImagesCmd ?? (_loadImagesCmd = new Xamarin.Forms.Command(async () => await LoadImages()));
 
 		public async Task SetMaxCacheSize()
 		{

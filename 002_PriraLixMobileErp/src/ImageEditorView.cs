@@ -34,7 +34,7 @@ namespace PriraLix.MobileErp
 		{
 			// Source binds to the view model so the Android orientation check below can read the
 			// same file the editor loads.
-			SetBinding(SourceProperty, nameof(ImageEditorViewModel.Source));
+			this.SetBinding(SourceProperty, nameof(ImageEditorViewModel.Source));
 
 			// Each part is created only when null, so calling init again never replaces the layout
 			// or adds a second set of handlers.

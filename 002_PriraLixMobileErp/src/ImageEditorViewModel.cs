@@ -71,7 +71,7 @@ namespace PriraLix.MobileErp
 		ICommand _editOkCommand;
 		public ICommand EditOkCommand
 		{ 
-			get => _editOkCommand ?? (_editOkCommand =  new Command(
+			get => _editOkCommand ?? (_editOkCommand =  new Xamarin.Forms.Command(
 				() => {
 					stopEdit(true);
 				})); 
@@ -80,7 +80,7 @@ namespace PriraLix.MobileErp
 		ICommand _editCancelCommand;
 		public ICommand EditCancelCommand
 		{ 
-			get => _editCancelCommand ?? (_editCancelCommand =  new Command(
+			get => _editCancelCommand ?? (_editCancelCommand =  new Xamarin.Forms.Command(
 				() => {
 					stopEdit(false);
 				})); 

@@ -14,7 +14,7 @@ namespace PriraLix.MobileErp
 		public InstancesListView() : base()
 		{
 			// Binds to the view model's IsEditMode, so edit mode follows the model.
-			SetBinding(IsEditModeProperty, "IsEditMode");
+			this.SetBinding(IsEditModeProperty, "IsEditMode");
 
 			var stackLayout = new StackLayout() { Orientation = StackOrientation.Vertical };
 			// The base constructor sets ChildView to the list; it is wrapped so the save/cancel

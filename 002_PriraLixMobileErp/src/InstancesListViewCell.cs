@@ -19,13 +19,13 @@ namespace PriraLix.MobileErp
 		{
 			return new CustomLayout
 			{ Children =
-				{ textLabel = createTitle(),
-					plus=createPlusMinusButton(true),
-					minus =createPlusMinusButton(false),
-					delete =createDeleteButton(),
-					separator=createSeparator(),
-					startupSwitch=createSwitch(),
-					switchLabel=createSwitchLabel()
+				{ (textLabel = createTitle()),
+					(plus=createPlusMinusButton(true)),
+					(minus =createPlusMinusButton(false)),
+					(delete =createDeleteButton()),
+					(separator=createSeparator()),
+					(startupSwitch=createSwitch()),
+					(switchLabel=createSwitchLabel())
 				}};
 		}
 

@@ -40,7 +40,7 @@ namespace PriraLix.MobileErp
                 Name = "new",
                 Icon = "field_plus",
                 MenuItemTitle = Translate.getTranslation("new_text"),
-                MenuItemCommand = new Command(async () => await addInstance()),
+                MenuItemCommand = new Xamarin.Forms.Command(async () => await addInstance()),
                 CmdType = CommandType.contextmenu,
                 IsPrimary = true,
 			};
@@ -50,7 +50,7 @@ namespace PriraLix.MobileErp
             {
                 Name = "Edit",
                 MenuItemTitle = "edit_text_button".translateDictKey(),
-                MenuItemCommand = new Command(() =>
+                MenuItemCommand = new Xamarin.Forms.Command(() =>
                 {
                     IsEditMode = true;
                 }),
@@ -68,7 +68,7 @@ namespace PriraLix.MobileErp
 		ICommand _cancelCommand;
 		public ICommand CancelCommand
 		{ 
-			get => _cancelCommand ?? (_cancelCommand =  new Command(
+			get => _cancelCommand ?? (_cancelCommand =  new Xamarin.Forms.Command(
 				() => {
 					stopEdit(false);
 				})); 
@@ -77,7 +77,7 @@ namespace PriraLix.MobileErp
 		ICommand _okCommand;
 		public ICommand OkCommand
 		{ 
-			get => _okCommand ?? (_okCommand =  new Command(
+			get => _okCommand ?? (_okCommand =  new Xamarin.Forms.Command(
 				() => {
 					stopEdit(true);
 				})); 

@@ -41,7 +41,7 @@ namespace PriraLix.MobileErp
                 {
                     _linkGesture = new TapGestureRecognizer
                     {
-                        Command = new Command(() =>
+                        Command = new Xamarin.Forms.Command(() =>
                         {
                             if (string.IsNullOrEmpty(Uri))
                                 return;
@@ -189,7 +189,7 @@ namespace PriraLix.MobileErp
 
         private const String lessCharString = "<meta";
         private const String lessCharStringWithChar = "&lt;meta";
-        private static Ganss.XSS.HtmlSanitizer sanitizer;
+        private static Ganss.Xss.HtmlSanitizer sanitizer;
         private static System.Text.RegularExpressions.Regex emailRegex;
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace PriraLix.MobileErp
         {
             if (sanitizer == null)
             {
-                sanitizer = new Ganss.XSS.HtmlSanitizer();
+                sanitizer = new Ganss.Xss.HtmlSanitizer();
                 // Besides the library defaults, this allows class and content attributes, style
                 // and meta tags, and mailto links.
                 sanitizer.AllowedAttributes.Add("class");
@@ -219,7 +219,7 @@ namespace PriraLix.MobileErp
             }
         }
 
-        private static void SanitizerRemovingTag(Object sender, Ganss.XSS.RemovingTagEventArgs e)
+        private static void SanitizerRemovingTag(Object sender, Ganss.Xss.RemovingTagEventArgs e)
         {
             if (emailRegex != null)
             {

@@ -205,8 +205,8 @@ namespace PriraLix.MobileErp
                     // Labels that lost their gestures during recycling get them attached again.
                     if (la is ListCellLabel && la.GestureRecognizers.Count == 0)
                     {
-                        ((ListCellLabel)la).AddRemoveGestures(remove: false);
-                        ((ListCellLabel)la).AddRemoveGestures(remove: true);
+                        ((ListCellLabel)la).AddRemoveGestures(add: false);
+                        ((ListCellLabel)la).AddRemoveGestures(add: true);
                     }
                 }
             }
@@ -226,7 +226,7 @@ namespace PriraLix.MobileErp
 
                 if (addTapRecognizer)
                 {
-                    el.AddRemoveGestures(remove: true);
+                    el.AddRemoveGestures(add: true);
                 }
 
 
@@ -241,7 +241,7 @@ namespace PriraLix.MobileErp
 
                 if (addTapRecognizer)
                 {
-                    el.AddRemoveGestures(remove: true);
+                    el.AddRemoveGestures(add: true);
                 }
 
                 layout.Children.Add(el);
@@ -300,7 +300,7 @@ namespace PriraLix.MobileErp
 
             imgTapGesture = new TapGestureRecognizer()
             {
-                Command = new Command(async (r) => await ExecuteImageTap(r as ListRecord))
+                Command = new Xamarin.Forms.Command(async (r) => await ExecuteImageTap(r as ListRecord))
             };
 
             img.GestureRecognizers.Add(imgTapGesture);
@@ -467,7 +467,7 @@ namespace PriraLix.MobileErp
             int lastLine = layoutLabels(size);
             // In design mode, with no swipe active, the labels are laid out a second time inside
             // the design scroll.
-            if (DesignModeEnabled && SwipeState == SwipeState.NoSwipe && !SwipeInProgress)
+            if (DesignModeEnabled && SwipeState == SwipeState.None && !SwipeInProgress)
             {
                 updateDesignScroll();
                 updateDesignLayouts();
@@ -481,7 +481,7 @@ namespace PriraLix.MobileErp
         {
             // The swipe background shows only while the row is moved and a swipe is running or has
             // settled.
-            var hasSwipe = (swipeDeltaX != 0) && (SwipeInProgress || SwipeState != SwipeState.NoSwipe);
+            var hasSwipe = (swipeDeltaX != 0) && (SwipeInProgress || SwipeState != SwipeState.None);
 
             if (swipeBackground == null)
             {

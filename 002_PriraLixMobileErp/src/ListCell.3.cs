@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Linq;
 using PriraLix.MobileErp.Models;
-using WebServiceShared;
 
 namespace PriraLix.MobileErp
 {
@@ -638,7 +637,7 @@ namespace PriraLix.MobileErp
                             }
                             catch (Exception ex)
                             {
-                                Debug.Logger.AddErrorToLog(ex);
+                                Logger.AddErrorToLog(ex);
                             }
                         }); // Device.BeginInvokeOnMainThread(new Action(()
                     }

@@ -434,7 +434,7 @@ namespace PriraLix.MobileErp
             int catalogIndex = 0;
             // While the row is swiped or being swiped, every between-line box and inline box is
             // removed and disposed, so no helper box shows over the swiped content.
-            if (this.SwipeState != SwipeState.Hidden)
+            if (this.SwipeState != SwipeState.None)
             {
                 if (ourChildren != null && ourChildren.Count > 0)
                 {
@@ -601,7 +601,7 @@ namespace PriraLix.MobileErp
         private void updateDesignScroll()
         {
             // Sizes are left unchanged while the row is swiping or swiped.
-            if (designLabelsScroll == null || this.SwipeInProgress == true || this.SwipeState != SwipeState.Hidden)
+            if (designLabelsScroll == null || this.SwipeInProgress == true || this.SwipeState != SwipeState.None)
             {
                 return;
             }

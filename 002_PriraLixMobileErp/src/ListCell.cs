@@ -361,7 +361,7 @@ namespace PriraLix.MobileErp {
 			ListCell thisCell = obj as ListCell;
 
 			if (!(newValue is bool)) {
-				Logger.AddMessageToLog("ListCell swipeInProgressChanged received not bool value", isAggregated: false, cloud: false);
+				Logger.AddMessageToLog("ListCell swipeInProgressChanged received not bool value");
 			}
 
 			// The static ParentList is the most recently added list, not necessarily this cell's
@@ -654,10 +654,10 @@ namespace PriraLix.MobileErp {
 			cell.Children.Add(cellIcons = createCellIcons());
 			cell.Children.Add(cellMenu = createCellMenu());
 
-			leftBorder = createBorder(left: true);
-			rightBorder = createBorder(left: true);
-			upperBorder = createBorder(left: false);
-			bottomBorder = createBorder(left: false);
+			leftBorder = createBorder(vertical: true);
+			rightBorder = createBorder(vertical: true);
+			upperBorder = createBorder(vertical: false);
+			bottomBorder = createBorder(vertical: false);
 
 			// Binds to the record, so the bindings take effect when BindingContext is set.
 			this.SetBinding(UpdateCellUIProperty, ListRecord.UpdateRecordUIProperty.PropertyName);
@@ -672,7 +672,7 @@ namespace PriraLix.MobileErp {
 
 		private IGestureRecognizer tapGesture
 			=> _tapGesture ?? (_tapGesture = new TapGestureRecognizer() {
-				Command = new Command(() => {
+				Command = new Xamarin.Forms.Command(() => {
 					tappedFunc();
 				})
 			});
@@ -748,7 +748,7 @@ namespace PriraLix.MobileErp {
 				}
 
 				// we use the data of a template EVEN before calculating requists.
-				List<ListField> items = getRecordFields(BindingContext as ListRecord, updateVisibity: false, buildLayouts: true);
+				List<ListField> items = getRecordFields(BindingContext as ListRecord);
 				if (items != null && items.Count > 0) {
 					// The height is set before measuring, so the line-break and width calculations
 					// use the row height.

@@ -1,7 +1,4 @@
-using PriraLix.MobileErp.CommonTypes;
 using PriraLix.MobileErp.Models;
-using PriraLix.MobileErp.Models.Common;
-using PriraLix.MobileErp.Models.Parser;
 using System;
 using System.IO;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using PriraLix.MobileErp.Models;
-using PriraLix.MobileErp.ViewModels;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -198,10 +197,10 @@ namespace PriraLix.MobileErp
         {
             retryButton.SetBinding(Button.TextProperty, nameof(LoginViewModel.RetryBtnText));
             backButton.SetBinding(Button.TextProperty, nameof(LoginViewModel.BackBtnText));
-            retryButton.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModels.LoginViewModel.SmsSent));
-            backButton.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModels.LoginViewModel.MayBack));
-            retryButton.SetBinding(Button.CommandProperty, nameof(ViewModels.LoginViewModel.RetryCommand));
-            backButton.SetBinding(Button.CommandProperty, nameof(ViewModels.LoginViewModel.BackCommand));
+            retryButton.SetBinding(VisualElement.IsVisibleProperty, nameof(LoginViewModel.SmsSent));
+            backButton.SetBinding(VisualElement.IsVisibleProperty, nameof(LoginViewModel.MayBack));
+            retryButton.SetBinding(Button.CommandProperty, nameof(LoginViewModel.RetryCommand));
+            backButton.SetBinding(Button.CommandProperty, nameof(LoginViewModel.BackCommand));
         }
 
         private Button createButton()

@@ -210,7 +210,7 @@ namespace PriraLix.MobileErp
         {
             get
             {
-                return androidEnterpriseCommand ?? (androidEnterpriseCommand = new Command(async () =>
+                return androidEnterpriseCommand ?? (androidEnterpriseCommand = new Xamarin.Forms.Command(async () =>
                 {
                     await tryGetConnectionsByConfiguration();
                 }));
@@ -221,7 +221,7 @@ namespace PriraLix.MobileErp
         {
             get
             {
-                return _btnCommand ?? (_btnCommand = new Command(async () =>
+                return _btnCommand ?? (_btnCommand = new Xamarin.Forms.Command(async () =>
                  {
                      await loginAction();
                  }));
@@ -233,7 +233,7 @@ namespace PriraLix.MobileErp
         {
             get
             {
-                return _backCommand ?? (_backCommand = new Command(() =>
+                return _backCommand ?? (_backCommand = new Xamarin.Forms.Command(() =>
                  {
                      init();
                  }));
@@ -245,7 +245,7 @@ namespace PriraLix.MobileErp
         {
             get
             {
-                return _retryCommand ?? (_retryCommand = new Command(async () =>
+                return _retryCommand ?? (_retryCommand = new Xamarin.Forms.Command(async () =>
                  {
                      await retryNumber();
                  }));
@@ -256,7 +256,7 @@ namespace PriraLix.MobileErp
         {
             get
             {
-                return _smsCommand ?? (_smsCommand = new Command(smsKeyboard));
+                return _smsCommand ?? (_smsCommand = new Xamarin.Forms.Command(smsKeyboard));
             }
         }
 
@@ -265,7 +265,7 @@ namespace PriraLix.MobileErp
         {
             get
             {
-                return _emailCommand ?? (_emailCommand = new Command(emailKeyboard));
+                return _emailCommand ?? (_emailCommand = new Xamarin.Forms.Command(emailKeyboard));
             }
         }
 
@@ -286,7 +286,7 @@ namespace PriraLix.MobileErp
         {
             get
             {
-                return _googleCommand ?? (_googleCommand = new Command(GoogleAccounts));
+                return _googleCommand ?? (_googleCommand = new Xamarin.Forms.Command(GoogleAccounts));
             }
         }
 

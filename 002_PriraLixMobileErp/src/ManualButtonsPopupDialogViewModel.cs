@@ -8,7 +8,7 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// Dismissing returns null, which differs from Cancel's false.
         /// </summary>
-        public override ICommand RemovePopupCommand => new Command(async () => {
+        public override ICommand RemovePopupCommand => new Xamarin.Forms.Command(async () => {
             await MyModel.ReturnResult(null); });
     }
 }

@@ -100,7 +100,7 @@ namespace PriraLix.MobileErp
             if (menuView is ConnectionsView)
                 btn.SetBinding(FormattedIconButton.FormattedTextProperty, "FormattedName");
             else
-                btn.SetBinding(FormattedIconButton.TextToDrawProperty, nameof(NamedEntity.ButtonTextWithIcon));
+                btn.SetBinding(FormattedIconButton.TextToDrawProperty, nameof(CommandLink.ButtonTextWithIcon));
             // Pressed state comes from the button only on iOS while the current view model is a
             // ConnectionsViewModel.
             bool useButtonForPressed = Device.RuntimePlatform == Device.iOS && App.INSTANCE.CurrentViewModel is ConnectionsViewModel;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
-using PriraLix.MobileErp.Extensions;
 using PriraLix.MobileErp.Models;
 using CarouselView.FormsPlugin.Abstractions;
 
@@ -832,7 +831,7 @@ namespace PriraLix.MobileErp
 			if (vm != null)
 			{
 				resetButtonsColor();
-				DisplayDesignFloatButton(existingInMenu: false);
+				DisplayDesignFloatButton(addAction: false);
 			}
 		}
 
@@ -942,7 +941,7 @@ namespace PriraLix.MobileErp
 		{
 			e.Handled = true;
 			resetButtonsColor();
-			DisplayDesignFloatButton(existingInMenu: false);
+			DisplayDesignFloatButton(addAction: false);
 			MenuViewModel vm = BindingContext as MenuViewModel;
 			if (vm != null && e.Data.Properties.ContainsKey("dragSourceProperty"))
 			{

@@ -181,7 +181,7 @@ namespace PriraLix.MobileErp
             {
                 if (_startDesignModeCommand == null)
                 {
-                    _startDesignModeCommand = new Command(
+                    _startDesignModeCommand = new Xamarin.Forms.Command(
                          () =>
                          {
                              // Guards against running again: a second start would rebuild the

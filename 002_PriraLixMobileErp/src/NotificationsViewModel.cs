@@ -224,21 +224,21 @@ namespace PriraLix.MobileErp
             base.InitToolbarItems();
         }
 
-        private void addSystemCommand(string name, string title_key, string icon, Action a, bool addSeparator = false)
+        private void addSystemCommand(string name, string title_key, string icon, System.Action a, bool addSeparator = false)
         {
             // Menu orders are 1-based: the new item's order is its position after it is appended.
             var lo = Items.Count + 1;
             Items.Add(Menu.createMenuCommand(name, title_key, icon, a, addSeparator, lo));
         }
 
-        private CommandLink createCommand(string name, string title_key, string icon, Action a, bool addSeparator, int order)
+        private CommandLink createCommand(string name, string title_key, string icon, System.Action a, bool addSeparator, int order)
         {
             return new CommandLink()
             {
                 Name = name,
                 Title = Translate.getTranslation(title_key, false),
                 CmdType = CommandType.SystemNotification,
-                MenuItemCommand = new Command(a),
+                MenuItemCommand = new Xamarin.Forms.Command(a),
                 Icon = icon,
                 LinkOrder = order,
                 AddSeparatorAfter = addSeparator

@@ -363,7 +363,7 @@ namespace PriraLix.MobileErp
         /// both set, an id token whose claim and audience match. Tokens are refreshed or fetched
         /// again when forced, missing, expired, or when the id token is needed but absent.
         /// </summary>
-        internal async Task<bool> ValidateUser(bool ignoreConnectionError, bool forceToRefresh = false)
+        internal async Task<bool> ValidateUser(bool ignoreConnectionError = false, bool forceToRefresh = false)
         {
             bool isAuthenticated;
             try
@@ -550,7 +550,7 @@ namespace PriraLix.MobileErp
         private void ShowAuthenticationLoading()
         {
             showingAuthLoading = true;
-            PopupMenu.ShowLoading(translateDictKey(authLoadingMsg), false, false);
+            PopupMenu.ShowLoading(authLoadingMsg.translateDictKey(), false, false);
         }
 
         private void HideAuthenticationLoading()

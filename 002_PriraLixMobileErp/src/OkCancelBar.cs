@@ -1,5 +1,3 @@
-using ErpKart;
-using PriraLix.MobileErp.Code.MultiLanguage;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -53,7 +53,7 @@ namespace PriraLix.MobileErp
 
 		public Dictionary<string,string[]> DynamicConditions { get; private set; } = new Dictionary<string, string[]>();
 		public Page(string name, bool validForReadonlyRecord = false, ConcurrentDictionary<string, Models.DataModel.TableField> localvars=null)
-			: base (EntityType.Page, name, localvars: localvars)
+			: base (EntityType.Page, name, null, localvars)
         {
 
 			var hasIdInUrl = BaseTable.TableHasColumnName("Pages", "IdInUrl");
@@ -198,7 +198,7 @@ namespace PriraLix.MobileErp
 		internal IEnumerable<CommandItem> myConstraints { get; set; }
 		internal Record myReference { get; set; }
 
-		public Page(string name, CommandType cmdType, IEnumerable<CommandItem> constraints, Record reference, PageType pageType = PageType.Regular, bool isValidForReadonlyRecord = false, ConcurrentDictionary<string, Models.DataModel.TableField> localvars = null)
+		public Page(string name, CommandType cmdType, IEnumerable<CommandItem> constraints = null, Record reference = null, PageType pageType = PageType.Regular, bool isValidForReadonlyRecord = false, ConcurrentDictionary<string, Models.DataModel.TableField> localvars = null)
 			:this(name, isValidForReadonlyRecord, localvars)
 		{
 			MakePage(cmdType, constraints, reference, pageType);
@@ -343,7 +343,7 @@ namespace PriraLix.MobileErp
 							pv.UpdateCellVisibility(field);
 
 						pv.ResetPageSize();
-						pv.updateChildrensLayouts();
+						pv.updateChildrensLayouts((int)pv.Width, (pv.BindingContext as PageViewModel)?.UseFastLayouts ?? false);
 						pv.ForceLayout();
 					}
 				});

@@ -9,7 +9,7 @@ namespace PriraLix.MobileErp
     {
         public PageCell() : base()
         {
-            View = new PageCellView();
+            View = new PageCellView(null, null);
         }
 
         public static BindableProperty IsEditModeProperty = BindableProperty.Create(nameof(IsEditMode), typeof(bool), typeof(PageCell), false,

@@ -424,7 +424,7 @@ namespace PriraLix.MobileErp
             return recList;
         }
 
-        internal async Task<bool> executeLookupCmd(Record r)
+        internal async Task<bool> executeLookupCmd(Record r = null)
         {
             object val = null;
             //check if command leads to another command and build accordingly
@@ -580,7 +580,7 @@ namespace PriraLix.MobileErp
         ICommand setValueCmd(string value)
         {
             // Each menu item captures its own font name.
-            return new Command(async () => { await SetValue(value); OnTextUpdated(); });
+            return new Xamarin.Forms.Command(async () => { await SetValue(value); OnTextUpdated(); });
         }
 
 

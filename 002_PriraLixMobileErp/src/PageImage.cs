@@ -35,8 +35,8 @@ namespace PriraLix.MobileErp
 						if (!string.IsNullOrEmpty(myPageName))
 						{
 							await new PopupCatalogImageModel(new Page(pageViewModel.myPage.Rec.PageName, CommandType.BrowseImage, null, pageViewModel.myPage.Rec, default(PageType), false, null)?.Rec,
-								DesiredQuestion: pageViewModel.Title,
-								imageUrl: binding.DisplayText
+								title: pageViewModel.Title,
+								img: binding.DisplayText
 							).Present();
                             return;
 						}

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using System.Windows.Input;
 using Xamarin.Essentials;
-using PriraLix.MobileErp.Models.Design;
 
 namespace PriraLix.MobileErp
 {
@@ -302,7 +301,7 @@ namespace PriraLix.MobileErp
                     WidthRequest = expandButtonSize,
                     HeightRequest = expandButtonSize,
                     IconSize = expandButtonSize,
-                    Command = new Command(() =>
+                    Command = new Xamarin.Forms.Command(() =>
                     {
                         expandButtonAction();
                     }),

@@ -183,9 +183,9 @@ namespace PriraLix.MobileErp
 
 		public PageView()
 		{
-			SetBinding(IsEditModeProperty, "IsEditMode");
-			SetBinding(RefreshLabelsProperty, "RefreshLabels");
-            SetBinding(GalleryImageStateProperty, "GalleryImageState");
+			this.SetBinding(IsEditModeProperty, "IsEditMode");
+			this.SetBinding(RefreshLabelsProperty, "RefreshLabels");
+            this.SetBinding(GalleryImageStateProperty, "GalleryImageState");
             var mainLayout = new CustomLayout
 			{
 				BackgroundColor = Theme.DefaultBgColor
@@ -196,8 +196,8 @@ namespace PriraLix.MobileErp
 			mainLayout.Children.Add(titleSeparator);
 			createPageToolbar();
 			addErrorLabel();
-            SetBinding(ErrorTappedCommandProperty, "ErrorTappedCmd");
-            SetBinding(TitlebarTitleProperty, "Title");
+            this.SetBinding(ErrorTappedCommandProperty, "ErrorTappedCmd");
+            this.SetBinding(TitlebarTitleProperty, "Title");
             itemsListSeparator = new BoxView { HeightRequest = 1, Color = Theme.ListSeparatorColor };
 			mainLayout.Children.Add(itemsListSeparator);
 			addItemsView(mainLayout);
@@ -243,7 +243,7 @@ namespace PriraLix.MobileErp
 			errorLabel = new ErrorLabel { BackgroundColor = Theme.CardColorError };
 			errorLabel.SetBinding(Label.TextProperty, "ErrorMessage");
 			var tapped = new TapGestureRecognizer();
-            tapped.Command = new Command(() => {
+            tapped.Command = new Xamarin.Forms.Command(() => {
                 ErrorTappedCommand?.Execute(null);
             });
             errorLabel.GestureRecognizers.Add(tapped);
@@ -1363,7 +1363,7 @@ namespace PriraLix.MobileErp
                             var pageCell = child as PageCellView;
                             if (pageCell != null && !pageCell.DesignModeEnabled)
                             {
-                                pageCell.EnableDragNDrop();
+                                pageCell.EnableDragNDrop(true);
                                 changed = true;
                                 // A cell that has just been switched to drag and drop skips the
                                 // background update in this pass.

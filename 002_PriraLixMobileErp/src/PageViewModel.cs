@@ -967,7 +967,7 @@ namespace PriraLix.MobileErp
                     }
                     else if (SendEventOnExit)
                     {
-                        App.OnRecordChanged(new RecordChangedEventArgs(myRec));
+                        App.OnRecordChanged(new RecordChangedEventArgs(myRec, CrudOp.Update));
                     }
 
                     bool DoAutoSyncOnSave = false;
@@ -1656,8 +1656,8 @@ namespace PriraLix.MobileErp
                     HideOkCancelBar = true;
             }
             else
-                OkCancelMode = myPage.MyCmdType.IsLines() && (myRec.ParentRecord != null) ? OkCancelMode.OkCancelPrevNextNew
-                    : (myPage.PageType == PageType.Text ? OkCancelMode.PrevNextNew : OkCancelMode.OkDelete);
+                OkCancelMode = myPage.MyCmdType.IsLines() && (myRec.ParentRecord != null) ? OkCancelMode.OkCancelNewNext
+                    : (myPage.PageType == PageType.Text ? OkCancelMode.OkCancelNewNext : OkCancelMode.OkCancel);
 
             InitToolbarItems();
             initPageToolbar();
@@ -1998,7 +1998,7 @@ namespace PriraLix.MobileErp
 
             if (attachRec != null)
             {
-                await attachRec.listActivateQuery();
+                await attachRec.listActivateQuery(false);
                 attachRec.AutoAddShareFile = true;
                 await attachRec.Present();
             }

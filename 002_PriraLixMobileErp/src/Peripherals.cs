@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.Concurrent;
 using Xamarin.Essentials;
+using PriraLix.MobileErp.Models;
 
 namespace PriraLix.MobileErp
 {
@@ -1054,10 +1055,10 @@ namespace PriraLix.MobileErp
 				{
 					try
 					{
-						var fileName = BaseTable.GetPageName(recList.TableName);
-						if (!string.IsNullOrEmpty(fileName))
+						var pageName = BaseTable.GetPageName(recList.TableName);
+						if (!string.IsNullOrEmpty(pageName))
 						{
-							page = new Page(fileName);
+							page = new Page(pageName);
 						}
 						else
 						{

@@ -336,7 +336,7 @@ namespace PriraLix.MobileErp
 
           if (sm.CanCall)
           {
-            if (Device.RuntimePlatform == Device.iOS || !sm.CheckOSVersion(10))
+            if (Device.RuntimePlatform == Device.iOS || !sm.CheckOSVersion(10, 0))
               _requiredPermissions.Add(Permission.Phone);
           }
         }

@@ -41,7 +41,7 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// Each read returns a new command that does nothing.
         /// </summary>
-        public virtual ICommand SearchButtonCommand => new Command(() => { });
+        public virtual ICommand SearchButtonCommand => new Xamarin.Forms.Command(() => { });
         public virtual bool SearchButtonIsVisible => false;
         public virtual string SearchButtonIcon => "search";
 

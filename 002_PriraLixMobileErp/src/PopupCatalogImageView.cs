@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using XamSvg;
 using Xamarin.Forms;
+using PriraLix.MobileErp.Models;
 
 namespace PriraLix.MobileErp
 {
@@ -333,7 +334,7 @@ namespace PriraLix.MobileErp
                 i.GestureRecognizers.Add(new TapGestureRecognizer
                 {
                     CommandParameter = img,
-                    Command = new Command(async (object str) =>
+                    Command = new Xamarin.Forms.Command(async (object str) =>
                     {
                         // Empty or non-string parameters are ignored.
                         var url = str as string;

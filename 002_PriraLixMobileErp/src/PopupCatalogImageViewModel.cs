@@ -23,7 +23,7 @@ namespace PriraLix.MobileErp
             // MyModel is null.
             initScrollImages(MyModel as PopupCatalogImageModel);
             CellItems = (args as PopupCatalogImageModel)?.CellItems;
-            ItemTappedCmd = new Command(pf => {
+            ItemTappedCmd = new Xamarin.Forms.Command(pf => {
                 celltapped(pf);
             });
         }

@@ -64,8 +64,8 @@ BindableProperty.Create("AttachmentButtonColor",
 
             // The view model property is "AttachButtonColor", not "AttachmentButtonColor"; both
             // bindings feed ButtonColorChanged, which re-lays out the popup.
-            SetBinding(GalleryButtonColorProperty, "GalleryButtonColor");
-            SetBinding(AttachmentButtonColorProperty, "AttachButtonColor");
+            this.SetBinding(GalleryButtonColorProperty, "GalleryButtonColor");
+            this.SetBinding(AttachmentButtonColorProperty, "AttachButtonColor");
             return basicLayout;
         }
 

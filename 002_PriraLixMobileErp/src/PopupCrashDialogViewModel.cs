@@ -23,7 +23,7 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// Cancelling removes any attachments already added to the logs before it returns false.
         /// </summary>
-        public override ICommand CancelButtonCommand => new Command(async () => {
+        public override ICommand CancelButtonCommand => new Xamarin.Forms.Command(async () => {
             DependencyService.Get<IFileManagement>().RemoveAttachmentsFromLogs();
             await MyModel.ReturnResult(false);
         });
@@ -31,7 +31,7 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// An empty description shows a toast and keeps the popup open without returning a result.
         /// </summary>
-        public override ICommand OkButtonCommand => new Command(async () => {
+        public override ICommand OkButtonCommand => new Xamarin.Forms.Command(async () => {
             if (string.IsNullOrEmpty(EditorText))
             {
                 DependencyService.Get<IToastManager>().ShowToast("text_is_empty_error_message".translateDictKey());
@@ -49,7 +49,7 @@ namespace PriraLix.MobileErp
                 // rebuilt on every read.
                 if (_titleButtonCommand == null)
                 {
-                    _titleButtonCommand = new Command(async () => {
+                    _titleButtonCommand = new Xamarin.Forms.Command(async () => {
                         // Passing false here and true in the search-button command selects which
                         // kind of file is added. Once the add completes, the button colour marks
                         // the attachment as pending.
@@ -66,7 +66,7 @@ namespace PriraLix.MobileErp
             {
                 if (_secondaryButtonCommand == null)
                 {
-                    _secondaryButtonCommand = new Command(async () => {
+                    _secondaryButtonCommand = new Xamarin.Forms.Command(async () => {
                         await Peripherals.AddFileToLogs(true);
                         GalleryButtonColor = Theme.CardColorUpdatePending;
                     });

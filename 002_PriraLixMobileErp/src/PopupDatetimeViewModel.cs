@@ -35,17 +35,17 @@ namespace PriraLix.MobileErp
         public DateTime CurrentValue { get; set; }
         public override OkCancelMode ButtonsMode => OkCancelMode.OkCancel;
         public override PopupPosition Position => PopupPosition.Center;
-        public override ICommand OkButtonCommand => new Command(async () =>
+        public override ICommand OkButtonCommand => new Xamarin.Forms.Command(async () =>
         {
             await MyModel.ReturnResult(CurrentValue);
         });
 
-        public override ICommand CancelButtonCommand => new Command(async () =>
+        public override ICommand CancelButtonCommand => new Xamarin.Forms.Command(async () =>
        {
            await MyModel.ReturnResult(null);
        });
 
-        public override ICommand TitleButtonCommand => new Command(async () =>
+        public override ICommand TitleButtonCommand => new Xamarin.Forms.Command(async () =>
         {
             // Clearing returns an empty string rather than null, so callers can tell it apart from
             // Cancel.
@@ -54,7 +54,7 @@ namespace PriraLix.MobileErp
 
         public override bool TitleButtonVisible => true;
 
-        public override ICommand SearchButtonCommand => new Command(async () =>
+        public override ICommand SearchButtonCommand => new Xamarin.Forms.Command(async () =>
         {
             // This returns DateTime.Now, not the device time used as the default in Init.
             await MyModel.ReturnResult(DateTime.Now);

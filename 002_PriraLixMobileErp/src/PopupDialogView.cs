@@ -45,12 +45,12 @@ BindableProperty.Create("Message",
             messageLbl = new PopupLabel(Theme.PopupTextColor) { BackgroundColor = Theme.PopupContentBackgroundColor };
             messageLbl.SetBinding(PopupLabel.TextProperty, "Message");
             messageLbl.SetBinding(PopupLabel.HorizontalTextAlignmentProperty, "Message", converter: new MessageAlignmentConverter());
-            SetBinding(MessageProperty, "Message");
+            this.SetBinding(MessageProperty, "Message");
             var basicLayout = getBasicLayout();
             basicLayout.Children.Add(messageLbl);
             // The uri label is created once here but added to the layout only when the view model
             // reports a web address.
-            uriLabel = createUriLabel(Models.Connection.ActiveConnection?.URL);
+            uriLabel = createUriLabel(Connection.ActiveConnection?.URL);
             return basicLayout;
         }
 

@@ -70,7 +70,7 @@ namespace PriraLix.MobileErp
             {
                 if (titleCommand == null)
                 {
-                    titleCommand = new Command(() => {
+                    titleCommand = new Xamarin.Forms.Command(() => {
                         DependencyService.Get<IFileManagement>().ShareText(Title, TextToShare);
                     });
                 }
@@ -89,9 +89,9 @@ namespace PriraLix.MobileErp
 
         public override string TitleButtonIcon { get => "share"; }
 
-        public override ICommand OkButtonCommand => new Command(async () => {
+        public override ICommand OkButtonCommand => new Xamarin.Forms.Command(async () => {
             await MyModel.ReturnResult(true); });
-        public override ICommand CancelButtonCommand => new Command(async () => {
+        public override ICommand CancelButtonCommand => new Xamarin.Forms.Command(async () => {
             await MyModel.ReturnResult(false); });
         public override OkCancelMode ButtonsMode => MyModel is PopupDialogModel ? (MyModel as PopupDialogModel).ButtonsMode : OkCancelMode.Ok;
 

@@ -42,7 +42,7 @@ namespace PriraLix.MobileErp
                 HeightRequest = messageEntry.HeightRequest,
                 IconSize = (int)(messageEntry.HeightRequest * 0.5),
                 TintColor = Theme.PageIconColorStr,
-                Command = new Command(() => showPasswordCommand())
+                Command = new Xamarin.Forms.Command(() => showPasswordCommand())
             };
 			// The icon's visibility follows the view model's IsPassword, not the toggled entry
 			// state.

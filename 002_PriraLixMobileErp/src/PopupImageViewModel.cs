@@ -13,7 +13,7 @@ namespace PriraLix.MobileErp
         
         public override OkCancelMode ButtonsMode => OkCancelMode.Cancel;
         public override PopupPosition Position => PopupPosition.Center;
-        public override ICommand OkButtonCommand => new Command(async () => {
+        public override ICommand OkButtonCommand => new Xamarin.Forms.Command(async () => {
             await MyModel.ReturnResult(null);
         });
         /// <summary>
@@ -26,7 +26,7 @@ namespace PriraLix.MobileErp
             {
                 if (_shareCommand == null)
                 {
-                    _shareCommand = new Command(async () => {
+                    _shareCommand = new Xamarin.Forms.Command(async () => {
                         // Share and save do nothing while there is no image.
                         if (ImageSource!=null)
                         {
@@ -51,7 +51,7 @@ namespace PriraLix.MobileErp
             {
                 if (_searchCommand == null)
                 {
-                    _searchCommand = new Command(async () => { 
+                    _searchCommand = new Xamarin.Forms.Command(async () => { 
                         if (ImageSource != null)
                         {
                             await DependencyService.Get<IFileManagement>().SaveFileToLocalStorage(ImageSource, Title);

@@ -37,7 +37,7 @@ namespace PriraLix.MobileErp
 
             if (!App.IsMainThread)
             {
-                Device.BeginInvokeOnMainThread(new Action(() =>
+                Device.BeginInvokeOnMainThread(new System.Action(() =>
                 {
                     if (fromDelayed && LoadingCanceled)
                     {
@@ -60,7 +60,7 @@ namespace PriraLix.MobileErp
         {
             if (!App.IsMainThread)
             {
-                Device.BeginInvokeOnMainThread(new Action(() =>  { DependencyService.Get<IPopupMenu>().HideLoading(); }));
+                Device.BeginInvokeOnMainThread(new System.Action(() =>  { DependencyService.Get<IPopupMenu>().HideLoading(); }));
             }
             else
             {
@@ -74,7 +74,7 @@ namespace PriraLix.MobileErp
         {
             if (!App.IsMainThread)
             {
-                Device.BeginInvokeOnMainThread(new Action(() =>
+                Device.BeginInvokeOnMainThread(new System.Action(() =>
                 {
                     setLoadingTitle(title);
                 }));
@@ -170,7 +170,7 @@ namespace PriraLix.MobileErp
             }
             else
             {
-                Device.BeginInvokeOnMainThread(new Action(() => { DependencyService.Get<IPopupMenu>().Relayout(); }));
+                Device.BeginInvokeOnMainThread(new System.Action(() => { DependencyService.Get<IPopupMenu>().Relayout(); }));
             }
         }
     }

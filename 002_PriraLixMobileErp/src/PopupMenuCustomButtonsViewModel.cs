@@ -49,7 +49,7 @@ namespace PriraLix.MobileErp
         {
             foreach (var item in ItemsMenuItemCommand)
             {
-                item.MenuItemCommand = new Command(() => { iconPressed(item); });
+                item.MenuItemCommand = new Xamarin.Forms.Command(() => { iconPressed(item); });
             }
         }
 
@@ -108,7 +108,7 @@ namespace PriraLix.MobileErp
 
             var okCmd = OkButtonCommand;
 
-            var defCmd = new Command(async () => { await defaultCommand(); });
+            var defCmd = new Xamarin.Forms.Command(async () => { await defaultCommand(); });
 
             info.SetButtonsCommands(CancelButtonCommand, null, defCmd, null, okCmd);
 
@@ -123,12 +123,12 @@ namespace PriraLix.MobileErp
             App.INSTANCE.RemovePopup();
         }
 
-        public override ICommand CancelButtonCommand => new Command(async () => {
+        public override ICommand CancelButtonCommand => new Xamarin.Forms.Command(async () => {
             await MyModel.ReturnResult(null);
             App.INSTANCE.RemovePopup();
         });
 
-        public override ICommand OkButtonCommand => new Command(async () => {
+        public override ICommand OkButtonCommand => new Xamarin.Forms.Command(async () => {
             await okCmd();
         });
 

@@ -10,7 +10,7 @@ namespace PriraLix.MobileErp
     /// </summary>
     public class PopupMenuModel : PopupBaseModel
     {
-        public PopupMenuModel(IEnumerable<ICommandMenuItem> items, string title, Record rec, PopupPosition pos = PopupPosition.Center, bool executeAfterClose = false)
+        public PopupMenuModel(IEnumerable<ICommandMenuItem> items, string title, Record rec = null, PopupPosition pos = PopupPosition.Center, bool executeAfterClose = false)
         {
             Title = title;
             HasReturnTask = true;

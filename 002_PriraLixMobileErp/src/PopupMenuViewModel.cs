@@ -32,7 +32,7 @@ namespace PriraLix.MobileErp
             }
         }
 
-        public override ICommand CancelButtonCommand => new Command(async () => { await MyModel.ReturnResult(null); });
+        public override ICommand CancelButtonCommand => new Xamarin.Forms.Command(async () => { await MyModel.ReturnResult(null); });
 
         /// <summary>
         /// Only iOS shows a Cancel button. On other platforms the menu has no buttons.

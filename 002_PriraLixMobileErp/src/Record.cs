@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SQLite;
 using System.Threading.Tasks;
-using PriraLix.MobileErp.Views;
-using PriraLix.MobileErp.Managers;
 using Xamarin.Forms;
 using System.Collections;
 using Xamarin.Essentials;
@@ -15,7 +12,6 @@ using PriraLix.MobileErp.Models;
 using System.Net;
 using System.Globalization;
 using System.Security.Cryptography;
-using Syncfusion.Compression;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
 using PriraLix.MobileErp.Models.DataModel;

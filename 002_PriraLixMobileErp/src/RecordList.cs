@@ -221,7 +221,7 @@ namespace PriraLix.MobileErp
 		{
 		}
 
-		public RecordList(string name, IEnumerable<CommandItem> constraints, Record reference, bool is_lookup = false, CommandType cmdType = CommandType.Undefined, bool newRecordsCountUse = false, string newRecordsCmdName = null, ConcurrentDictionary<string, TableField> localvars = null) : base(EntityType.List, name, null, localvars)
+		public RecordList(string name, IEnumerable<CommandItem> constraints = null, Record reference = null, bool is_lookup = false, CommandType cmdType = CommandType.Undefined, bool newRecordsCountUse = false, string newRecordsCmdName = null, ConcurrentDictionary<string, TableField> localvars = null) : base(EntityType.List, name, null, localvars)
 		{
 			myCmdType = cmdType;
 			IsAutoCatalogSearch = cmdType == CommandType.AutoCetalog;
@@ -1933,7 +1933,7 @@ typeof(int), typeof(bool), typeof(string), typeof(bool), typeof(bool))?.Select(r
 				}
 				bool noDetails = myConstraints?.Any(t => t.ToCol.Equals("NoDetails")) == true;
 				bool noNavigate = myConstraints?.Any(t => t.ToCol.Equals("NoNavigate")) == true;
-				return await RecordListViewModel.ShowRouteByTime(title: SubstitutedTitle, items: Items, noDetails: noDetails, noNavigate: noNavigate);
+				return await RecordListViewModel.ShowRouteByTime(title: SubstitutedTitle, itemsList: Items, ignoreDetails: noDetails, ignoreNavigation: noNavigate);
 			}
 
 			return await base.Present();

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Resources;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using PriraLix.MobileErp.Models;
 
 namespace PriraLix.MobileErp
 {
@@ -118,7 +119,7 @@ namespace PriraLix.MobileErp
                     if ((visibleCells != null) && (visibleCells.Count > 0))
                     {
                         var index = visibleCells.Count / 2;
-                        rec.markLastItem(visibleCells[index].BindingContext as ListRecord);
+                        rec.markLastItem(visibleCells[index].BindingContext as ListRecord, false);
                     }
                 }
                 list.updateUpperBox();
@@ -705,7 +706,7 @@ namespace PriraLix.MobileErp
             base.OnPropertyChanged(propertyName);
             if (BindingContext != null)
             {
-                if (propertyName.Equals(Page.TitleProperty.PropertyName) ||
+                if (propertyName.Equals(Xamarin.Forms.Page.TitleProperty.PropertyName) ||
                     ((propertyName.Equals(LinesCountTitleProperty.PropertyName)) && (prevHeight > 0) && (prevWidth > 0)))
                 {
                     relayoutListView(false);
@@ -1037,15 +1038,15 @@ namespace PriraLix.MobileErp
         public RecordListView()
         {
             listview = null;
-            SetBinding(HasToolbarProperty, "ShowToolbar");
-            SetBinding(IsGalleryModeProperty, "IsGalleryMode");
-            SetBinding(CellsInRowProperty, "CellsInRow");
-            SetBinding(GalleryImageStateProperty, "GalleryImageState");
-            SetBinding(LinesCountTitleProperty, "LinesCountTitle");
-            SetBinding(ResetTitlebarProperty, "ResetTitleBar");
-            SetBinding(MultipleSelectionProperty, "MultipleSelection");
-            SetBinding(IsTableModeProperty, "IsTableMode");
-            SetBinding(HeaderExpandableProperty, "HeaderExpandable");
+            this.SetBinding(HasToolbarProperty, "ShowToolbar");
+            this.SetBinding(IsGalleryModeProperty, "IsGalleryMode");
+            this.SetBinding(CellsInRowProperty, "CellsInRow");
+            this.SetBinding(GalleryImageStateProperty, "GalleryImageState");
+            this.SetBinding(LinesCountTitleProperty, "LinesCountTitle");
+            this.SetBinding(ResetTitlebarProperty, "ResetTitleBar");
+            this.SetBinding(MultipleSelectionProperty, "MultipleSelection");
+            this.SetBinding(IsTableModeProperty, "IsTableMode");
+            this.SetBinding(HeaderExpandableProperty, "HeaderExpandable");
             addRemoveEvents(true);
             initView();
         }
@@ -1078,8 +1079,8 @@ namespace PriraLix.MobileErp
             scrollToTopButton = createScrollToTopButton(true);
             scrollToBottomButton = createScrollToTopButton(false);
             ChildView = mainLayout;
-            SetBinding(ListItemsProperty, "Items");
-            SetBinding(Page.TitleProperty, "Title");
+            this.SetBinding(ListItemsProperty, "Items");
+            this.SetBinding(Xamarin.Forms.Page.TitleProperty, "Title");
         }
 
         private FloatingButton createFilterButton()
@@ -1095,7 +1096,7 @@ namespace PriraLix.MobileErp
             var f = createFloatingButton();
             f.Opacity = 0.5;
             f.SetBinding(FloatingButton.IconNameProperty, up ? "ScrollToTopIcon" : "ScrollToBottomIcon");
-            f.Command = new Command(() => { scrollToEdge(up); });
+            f.Command = new Xamarin.Forms.Command(() => { scrollToEdge(up); });
             f.SetBinding(IsVisibleProperty, up ? "IsScrollToTopVisible" : "IsScrollToBottomVisible");
             return f;
         }
@@ -2144,9 +2145,9 @@ namespace PriraLix.MobileErp
 
         private void removeAllPageToolbars()
         {
-            AddRemovePageToolbar(mainLayout);
-            secondaryPageToolbar?.AddRemovePageToolbar(mainLayout);
-            thirdPageToolbar?.AddRemovePageToolbar(mainLayout);
+            AddRemovePageToolbar(mainLayout, false);
+            secondaryPageToolbar?.AddRemovePageToolbar(mainLayout, false);
+            thirdPageToolbar?.AddRemovePageToolbar(mainLayout, false);
         }
 
         /// <summary>

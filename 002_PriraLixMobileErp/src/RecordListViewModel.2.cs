@@ -258,7 +258,7 @@ namespace PriraLix.MobileErp
                 case 2:
                     // Two terms match in either order, joined by likeSignForSearch, so "a" and "b"
                     // give "(a<sign>b|b<sign>a)".
-                    regex = "(" + terms[0] + this.likeSignForSearch + terms[1] + "|" + terms[1] + this.likeSignForSearch + terms[0] + ")";
+                    regex = "(" + terms[0] + likeSignForSearch + terms[1] + "|" + terms[1] + likeSignForSearch + terms[0] + ")";
                     break;
                 default:
                     // Three or more terms become one lookahead per term, so a line matches when it

@@ -7,8 +7,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using PriraLix.MobileErp.Models;
-using PriraLix.MobileErp.Models.Index;
-using PriraLix.MobileErp.Models.Workflow;
 using Plugin.Media.Abstractions;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;

@@ -52,10 +52,10 @@ namespace PriraLix.MobileErp
         {
             if (r == null)
             {
-                Logger.AddError("Can't sort, record null", true);
+                Logger.AddMessageToLog("Can't sort, record null", true);
                 return;
             }
-            await r.sort();
+            await SortHandler(r);
         }
 
         Command toolbarSortCommand
@@ -102,7 +102,7 @@ namespace PriraLix.MobileErp
                 if (changedRecord == null || changedRecord.Fields == null)
                     return false;
                 var orgRecord = RecList?.Items?.FirstOrDefault(r =>
-                    (r as ListRecord).PrimaryKey?.Value?.Equals(changedRecord.PK?.Value) == true);
+                    (r as ListRecord).PK?.Value?.Equals(changedRecord.PK?.Value) == true);
                 if (orgRecord == null)
                     return false;
                 foreach (var field in changedRecord.Fields)
@@ -197,7 +197,7 @@ namespace PriraLix.MobileErp
                 }
                 // The changed row is looked up again after the rebuild or refresh, because the
                 // list may now hold new item instances.
-                ListRecord m = RecList?.Items?.FirstOrDefault(r => (r as ListRecord)?.PrimaryKey?.Value?.Equals(e.Record.PK.Value) == true) as ListRecord;
+                ListRecord m = RecList?.Items?.FirstOrDefault(r => (r as ListRecord)?.PK?.Value?.Equals(e.Record.PK.Value) == true) as ListRecord;
                 updateItemsNotRebuilding(m);
                 RecalculateLineBreak();
                 OnPropertyChanged("RecordStatus");

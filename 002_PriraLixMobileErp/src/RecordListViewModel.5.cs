@@ -1,12 +1,8 @@
 using CarouselView.FormsPlugin.Abstractions;
 using HtmlAgilityPack;
 using PriraLix.MobileErp;
-using PriraLix.MobileErp.CustomControls;
 using PriraLix.MobileErp.Models;
 using PriraLix.MobileErp.Models.DataModel;
-using PriraLix.MobileErp.Plugins.Permissions.Abstractions;
-using PriraLix.MobileErp.Services;
-using PriraLix.MobileErp.View;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -93,7 +89,7 @@ namespace PriraLix.MobileErp
 
         internal int CountAppearances(string column, string value)
         {
-            var referencedColumn = RecList.Columns.FirstOrDefault(c => (c.SystemReferenceColumnName != null ? c.SystemReferenceColumnName.Equals(column) : false) || column.Equals(c.Name));
+            var referencedColumn = RecList.Columns.FirstOrDefault(c => (c.Title != null ? c.Title.Equals(column) : false) || column.Equals(c.Name));
             if (referencedColumn is null)
                 return 0;
             // Right-to-left and left-to-right marks are removed from both sides before comparing,
@@ -102,7 +98,7 @@ namespace PriraLix.MobileErp
             // A numeric column whose value does not end in a digit is assumed to be in reversed
             // display form and is converted back before matching.
             if (referencedColumn.Type.IsNumeric() && !string.IsNullOrEmpty(value) && !Char.IsDigit(value.LastOrDefault()))
-                value = Field.ReverseConvertHebewText(value);
+                value = Field.ReverseConvertHebewText(value, true, true, false);
 
             int indexOf = RecList.Columns.IndexOf(referencedColumn);
             // Counts within the active menu-filter result if one exists, otherwise within all list
@@ -172,7 +168,7 @@ namespace PriraLix.MobileErp
             }
             initSearchTextOnFilterFirstTime();
             List<FilterExpandableValues> values = new List<FilterExpandableValues>();
-            FilterPopupModel setFilter = new FilterPopupModel(this, Translate.getTranslation("filter_by"), showToggleButton: false);
+            FilterPopupModel setFilter = new FilterPopupModel(this, Translate.getTranslation("filter_by"), isAttributes: false, isListFilter: true);
             var names = RecList.UserFilterNames;
             var columns = RecList.Columns.Where(c => names.Contains(c.Title) && RecordList.FilterColumn(c)).ToList();
             int controlIndex = 0;

@@ -289,7 +289,7 @@ namespace PriraLix.MobileErp
             {
                 return LookupCmd;
             }
-            var cmd = RecList.OriginalCommands?.Where(c => c.LinkType == CommandLinkType.ListItemDblClick)
+            IEnumerable<CommandLink> cmd = RecList.OriginalCommands?.Where(c => c.LinkType == CommandLinkType.ListItemDblClick)
                 ?.OrderBy(c => c.LinkOrder);
             if (rec != null)
                 cmd = cmd?.Where(c => c.IsValidForRecord(rec));
@@ -298,7 +298,7 @@ namespace PriraLix.MobileErp
             // Category lists always use the category tap command. When no link matches, a no-op
             // command is returned rather than null.
             return catList != null ? catList.CategoryTapCommand : 
-                (cmdLink == null ? new Command(() => { }) : cmdLink.ExecCmd(rec));
+                (cmdLink == null ? new Xamarin.Forms.Command(() => { }) : cmdLink.ExecCmd(rec));
         }
 
         public bool UserTapAvailable => RecList == null || RecList.MyCmdType != CommandType.SoftKeyboard;

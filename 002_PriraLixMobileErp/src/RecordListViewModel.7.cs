@@ -8,10 +8,7 @@ using PriraLix.MobileErp.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PriraLix.MobileErp.Models.DataModel;
-using PriraLix.MobileErp.Models.Reports;
 using PriraLix.MobileErp;
-using Syncfusion.Compression;
-using Syncfusion.Compression.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CarouselView.FormsPlugin.Abstractions;
@@ -178,7 +175,7 @@ namespace PriraLix.MobileErp
 						// Design mode always uses the plain row layout, without gallery images or
 						// multi-cell rows.
 						if (GalleryImageState != GalleryViewMode.NoImage || CellsInRow > 1)
-							updateImageOptionState(GalleryViewMode.NoImage, null);
+							updateImageOptionState(GalleryViewMode.NoImage, null, 1);
 
 						if (DesignModeEnabled)
 							return;
@@ -344,7 +341,7 @@ namespace PriraLix.MobileErp
 
 			if (saveChanges)
 			{
-				await Sync.Synchronize(uploadDB: false);
+				await Sync.Synchronize(false);
 
 				if (!IsDisposed)
 				{
@@ -457,14 +454,14 @@ namespace PriraLix.MobileErp
 				// Commands can be added only while a swipe area is open on the current
 				// RecordListView, because that area decides the left or right link type.
 				if (!(App.INSTANCE.CurrentPage is RecordListView recordListView &&
-					recordListView.SwipeState != SwipeState.NoSwipe))
+					recordListView.SwipeState != SwipeState.None))
 					return;
 
 				//check limitation
 				var rec = Items.FirstOrDefault();
 				var swipeState = recordListView.SwipeState;
 				List<object> itemsInSwipe = swipeState == SwipeState.LeftSwipe ? rec.LeftSwipeItems : rec.RightSwipeItems;
-				int itemsPerArea = ListCell.getswipeColumns(rec, leftSwipe: swipeState == SwipeState.LeftSwipe);
+				int itemsPerArea = ListCell.getswipeColumns(rec, left: swipeState == SwipeState.LeftSwipe);
 
 				// Three commands already fill a swipe area, so a fourth is refused.
 				if (itemsPerArea == 3)

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using HtmlAgilityPack;
 
-using PriraLix.MobileErp.Behaviors;
 using PriraLix.MobileErp.Models;
 
 using Newtonsoft.Json;

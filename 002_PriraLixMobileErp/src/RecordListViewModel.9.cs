@@ -254,7 +254,7 @@ namespace PriraLix.MobileErp
                 Name = "Expand",
                 Icon = "horizontalExpand",
                 MenuItemTitle = Translate.getTranslation("expand_table_columns"),
-                MenuItemCommand = new Command(() =>
+                MenuItemCommand = new Xamarin.Forms.Command(() =>
                 {
                     // Toggles whether table headers show their expand splitters.
                     HeaderExpandable = !HeaderExpandable;
@@ -385,23 +385,23 @@ namespace PriraLix.MobileErp
             // from the list's shown columns in display order.
             if (App.INSTANCE.CurrentCommand.Items?.Count > 0)
             {
-                cols = App.INSTANCE.CurrentCommand.Items.OrderBy(c => c.ItemOrigOrder).Where(c => c.ItemType.ColumnShownInList()).Select(c => c.ItemName).ToList();
+                cols = App.INSTANCE.CurrentCommand.Items.OrderBy(c => c.Order).Where(c => c.ItemType.ColumnShownInList()).Select(c => c.ToCol).ToList();
             }
             else
             {
-                cols = vm.RecList.Columns.Where(c => c.ToShow).OrderBy(c => c.ColumnOrder).ThenBy(c => c.OrigOrder).ThenBy(c => c.RowInViewList).Select(c => c.ColumnHeader()).ToList();
+                cols = vm.RecList.Columns.Where(c => c.ToShow).OrderBy(c => c.Col).ThenBy(c => c.OrderInLine).ThenBy(c => c.Line).Select(c => c.Name).ToList();
             }
 
             // Headers come from the first item with the same filter and order as the rows, so
             // titles and values line up.
-            foreach (var title in vm.Items.FirstOrDefault().ListFields.Where(f => cols.Contains(f.Name)).OrderBy(f => f.RealOrder).Select(f => f.DisplayTitle))
+            foreach (var title in vm.Items.FirstOrDefault().ListFields.Where(f => cols.Contains(f.ColumnName)).OrderBy(f => cols.IndexOf(f.ColumnName)).Select(f => f.Title))
             {
                 txt += (string.IsNullOrEmpty(txt) ? string.Empty : "\t") + title;
             }
             txt += "\n";
             foreach (var item in vm.Items)
             {
-                txt += string.Join("\t", item.ListFields.Where(f => cols.Contains(f.Name)).OrderBy(f => f.RealOrder).Select(f => f.DisplayText));
+                txt += string.Join("\t", item.ListFields.Where(f => cols.Contains(f.ColumnName)).OrderBy(f => cols.IndexOf(f.ColumnName)).Select(f => f.DisplayText));
                 txt += "\n";
             }
             txt.Substring(0, txt.Length - 1);

@@ -13,10 +13,6 @@ using System.Windows.Input;
 
 namespace PriraLix.MobileErp
 {
-    using static InputValidation;
-    using Validation;
-    using MathParser;
-    using static SystemCommands;
 
     [BasicCommand]
     public partial class RecordListViewModel : BaseViewModel, IScanHandle
@@ -467,7 +463,7 @@ namespace PriraLix.MobileErp
                                           // Autocomplete input skips the no-result handling and
                                           // the search-text update, but still runs the database
                                           // search.
-                                          if (App.INSTANCE.LastInputType != InputType.Autocomplete)
+                                          if (App.INSTANCE.LastInputType != InputType.Auto)
                                           {
                                               if (hasNoResults(res))
                                               {

@@ -34,7 +34,7 @@ namespace PriraLix.MobileErp
             get
             {
                 // Cancel hands back null, which tells the caller no code was scanned.
-                return new Command(async () =>
+                return new Xamarin.Forms.Command(async () =>
                 {
                     await Entity.ReturnResult(null);
                 });

@@ -99,7 +99,7 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// Custom submenu with caller-supplied commands; no system commands are added.
         /// </summary>
-        public Settings(string title, List<CommandLink> commands)
+        public Settings(string title, List<CommandLink> commands = null)
         {
             IgnoreDesignMode = true;
             HasFavoriteMenu = false;
@@ -107,7 +107,7 @@ namespace PriraLix.MobileErp
             Commands = commands;
         }
 
-        public static async Task AppSizeSettignsAsync(bool onlyToolbar)
+        public static async Task AppSizeSettignsAsync(bool onlyToolbar = false)
         {
             var pCmds = new List<CommandLink> {createAppSizeCommand(onlyToolbar, false), createAppSizeCommand(onlyToolbar, true)};
             await StartCustomSettings(Translate.getTranslation(onlyToolbar ? "toolbar_size_label" : "app_size_label"), pCmds);
@@ -160,7 +160,7 @@ namespace PriraLix.MobileErp
             Commands.Add(new CommandLink(name));
         }
 
-        private void addSystemCommand(string name, string title_key, string icon, Action a)
+        private void addSystemCommand(string name, string title_key, string icon, System.Action a)
         {
             Commands.Add(createCommand(name, title_key, icon, a));
         }
@@ -202,7 +202,7 @@ namespace PriraLix.MobileErp
 
             
             if(byUser)
-               PopupMenu.ShowLoading(TranslateExtensions.translateDictKey("check_version_label"), info:true);
+               PopupMenu.ShowLoading(TranslateExtensions.translateDictKey("check_version_label"));
             VersionInfo v = null;
             try
             {

@@ -72,7 +72,7 @@ namespace PriraLix.MobileErp
 
         public SignatureView()
         {
-            SetBinding(HasSignedProperty, "HasSigned", mode: BindingMode.TwoWay);
+            this.SetBinding(HasSignedProperty, "HasSigned", mode: BindingMode.TwoWay);
 
 			CustomLayout childView = new CustomLayout();
 

@@ -227,7 +227,7 @@ namespace PriraLix.MobileErp
 					if (Device.RuntimePlatform != Device.UWP) fm.CleanTempFiles();
 					if (myPage == null || !(myPage is SignaturePage) || string.IsNullOrEmpty((myPage as SignaturePage).PdfUrl))
 					{
-						Logger.AddMessageToLog("SignatureVM: downloadPdfFile failed. " + (myPage == null ? "myPage is null" : (myPage as SignaturePage)?.PdfUrl), debugInConsole: false);
+						Logger.AddMessageToLog("SignatureVM: downloadPdfFile failed. " + (myPage == null ? "myPage is null" : (myPage as SignaturePage)?.PdfUrl));
                         await App.INSTANCE.ShowErrorAndWait(PdfDownloadErrorMsg);
                         return false;
 					}
@@ -371,8 +371,8 @@ namespace PriraLix.MobileErp
 			SignaturePage sp = myPage as SignaturePage;
 
 			bool border = sp?.HasBorder ?? true;
-			float signatureSize = sp?.SignaturePercentageSize ?? -1;
-			float customX = sp?.SignatureCustomX ?? -1, customY = sp?.SignatureCustomY ?? -1;
+			float signatureSize = (float)(sp?.SignaturePercentageSize ?? -1);
+			float customX = (float)(sp?.SignatureCustomX ?? -1), customY = (float)(sp?.SignatureCustomY ?? -1);
 			Models.SignaturePlacement signPosition = (settings != null) ? (Models.SignaturePlacement)settings.Item1 : Models.SignaturePlacement.HorCenter;
 			// The colour setting is used as an index into Theme.FontColors.
 			string fontColor = (settings != null) ? Theme.FontColors[(int)settings.Item2] : Theme.FontColors[0];

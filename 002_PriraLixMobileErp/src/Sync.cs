@@ -81,7 +81,7 @@ namespace PriraLix.MobileErp
 				}
 				if (connection.AllErrors?.Count > 0)
 				{
-					if (await App.INSTANCE.ShowWarningAndWait(TranslateExtensions.translateDictKey("sync_retry_errors_label"), "warning_title", mode: OkCancelMode.None))
+					if (await App.INSTANCE.ShowWarningAndWait(TranslateExtensions.translateDictKey("sync_retry_errors_label"), "warning_title", buttonsMode: OkCancelMode.None))
 					{
 						Record failedRec = null;
 						connection.RunInTransaction(() =>
@@ -160,7 +160,7 @@ namespace PriraLix.MobileErp
 					PopupMenu.HideLoading();
 					string msg = TranslateExtensions.translateDictKey("server_too_old");
 					Connection.RecordActionEnd(rowid, msg, true);
-					await App.INSTANCE.ShowErrorAndWait(msg, headerTranslationKey: "message_title");
+					await App.INSTANCE.ShowErrorAndWait(msg, title: "message_title");
 					syncRelease(sd);
 					return false;
 				}
@@ -209,7 +209,7 @@ namespace PriraLix.MobileErp
 						Connection.RecordActionEnd(rowid, errToLog, true);
 						if (!tryAndUpdate)
 						{
-							await App.INSTANCE.ShowErrorAndWait(errMessage, headerTranslationKey: "message_title");
+							await App.INSTANCE.ShowErrorAndWait(errMessage, title: "message_title");
 							await App.Restart();
 						}
 						syncRelease(sd);
@@ -253,12 +253,12 @@ namespace PriraLix.MobileErp
 			if (!string.IsNullOrEmpty(sm.StackTrace))
 			{
 				longMessag = "Server message:\r\n" + sm.Message + "\r\nServer stack trace:\r\n" + sm.StackTrace;
-				Logger.AddMessageToLog(longMessag, fromSync: true);
+				Logger.AddMessageToLog(longMessag);
 				longMessag = Logger.AddTimeToMessage(Logger.BasicSystemInfo() + "\r\n" + longMessag);
 			}
 			string header = string.IsNullOrEmpty(title) ? "message_title" : title;
 			string msg = formatUserMessage ? formatServerMessage(sm.Message) : showDefaultMessage ? App.INSTANCE.GetServerErrorMessage() : sm.Message;
-			await App.INSTANCE.ShowErrorAndWait(msg, addToLog, header, sideExtra: longMessag);
+			await App.INSTANCE.ShowErrorAndWait(msg, addToLog, header, shareText: longMessag);
 		}
 
 		/// <summary>
@@ -407,7 +407,7 @@ namespace PriraLix.MobileErp
 				}
 				if (!string.IsNullOrEmpty(sd.ConnParams?.OptionalData) && "_password_".Equals(sd.ConnParams.OptionalData))
 				{
-					await App.INSTANCE.NavigateToType(new ConnectionsViewModel().GetType());
+					await App.INSTANCE.NavigateToType(new ConnectionsViewModel().GetType(), null);
 				}
 				if (designerModeChanged && Connection.ActiveConnection.IsValid == true)
 				{
@@ -478,7 +478,7 @@ namespace PriraLix.MobileErp
 
 		public static async Task NavigateToChanges(string msg)
 		{
-			if (await App.INSTANCE.ShowWarningAndWait(msg, mode: OkCancelMode.HandleDismiss))
+			if (await App.INSTANCE.ShowWarningAndWait(msg, buttonsMode: OkCancelMode.HandleDismiss))
 			{
 				navigateToLogs();
 			}

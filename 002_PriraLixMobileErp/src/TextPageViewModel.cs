@@ -490,7 +490,7 @@ namespace PriraLix.MobileErp
 				virtualRec.PK.PendingValue = id;
 				virtualRec.refreshRecord();
 
-				TextPage textPage = new TextPage(pageName, null, virtualRec);
+				TextPage textPage = new TextPage(pageName, null, virtualRec, false, false);
 				string text = File.ReadAllText(filename);
 
 				TextPageViewModel vm = new TextPageViewModel();

@@ -87,7 +87,7 @@ namespace PriraLix.MobileErp
                 Name = "ShowNewForTable",
                 MenuItemTitle = isInterested ? Translate.getTranslation("cancel_bold_new_records") : Translate.getTranslation("bold_new_records"),
                 MenuItemIcon = "",
-                MenuItemCommand = new Command(() => InterestedInNewRecords.UpdateState(name))
+                MenuItemCommand = new Xamarin.Forms.Command(() => InterestedInNewRecords.UpdateState(name))
             };
             return cmdItem;
         }
@@ -99,7 +99,7 @@ namespace PriraLix.MobileErp
                 Name = "AddToFavorites",
                 MenuItemTitle = Translate.getTranslation("app_favorite"),
                 MenuItemIcon = "favorites",
-                MenuItemCommand = new Command(async () => await addToFavorites(Name,CommandName))
+                MenuItemCommand = new Xamarin.Forms.Command(async () => await addToFavorites(Name,CommandName))
             };
             return cmdItem;
         }
@@ -199,7 +199,7 @@ namespace PriraLix.MobileErp
             {
                 if (_startDesignModeCommand == null)
                 {
-                    _startDesignModeCommand = new Command(() =>
+                    _startDesignModeCommand = new Xamarin.Forms.Command(() =>
                     {
                         if (DesignModeEnabled)
                             return;
@@ -582,7 +582,7 @@ namespace PriraLix.MobileErp
         protected override bool DesignChangesExist()
         {
             if (designTilesCurrentItems?.Values?.Any(
-                rec => fieldsChanged(rec.PageFields)) == true)
+                rec => PageViewModel.fieldsChanged(rec.PageFields)) == true)
                 return true;
             return base.DesignChangesExist();
         }

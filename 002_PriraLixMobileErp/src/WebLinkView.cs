@@ -73,7 +73,7 @@ namespace PriraLix.MobileErp
         {
             var SystemMethods = DependencyService.Get<ISystemMethods>();
             // WidthRequest starts at the screen width; layoutViews resizes it to the page width.
-            var Button = new OkCancelBar(false, ButtonsPanelMargin: -1)
+            var Button = new OkCancelBar(false)
             {
                 Mode = OkCancelMode.Cancel,
                 IsVisible = true,

@@ -226,7 +226,7 @@ namespace PriraLix.MobileErp
 							{
 								// Without a PDF the raw URL is downloaded and opened, so printing
 								// depends on the file viewer.
-								string localFileLink = await DependencyService.Get<IHttpClient>().DownloadFile(url_for_downloading);
+								string localFileLink = await DependencyService.Get<IHttpClient>().DownloadFile(url_for_downloading, DependencyService.Get<IFileManagement>().TempFileName(url_for_downloading));
 								await DependencyService.Get<IFileManagement>().OpenFile(localFileLink);
 							}
 						})
@@ -258,7 +258,7 @@ namespace PriraLix.MobileErp
         {
         }
 
-		public WebModelArguments(string url, string title, string pdfFile, string shareUrl = null)
+		public WebModelArguments(string url, string title, string pdfFile = null, string shareUrl = null)
 		{
 			Title = title; Url = url; PdfFile = pdfFile; ShareUrl = shareUrl;
 		}

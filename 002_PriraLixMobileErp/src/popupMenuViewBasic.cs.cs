@@ -30,7 +30,7 @@ namespace PriraLix.MobileErp {
 				// smaller visible area.
 				itemsList.HeightRequest = actualHeight;
 				// Dialog buttons add two units to the visible height.
-				height += (BindingContext is IPopupViewModel && (BindingContext as IPopupViewModel).ButtonsMode == ButtonsMode.DialogButtons) ? 2 : 0;
+				height += (BindingContext is IPopupViewModel && (BindingContext as IPopupViewModel).ButtonsMode != OkCancelMode.None) ? 2 : 0;
 				// Scrolling is switched on when the visible height is less than the full list
 				// height.
 				if (height < itemsList.HeightRequest) {

@@ -8,6 +8,9 @@ namespace PriraLix.MobileErp.Models
 {
     public static class Extensions
     {
+        public const string RLM = "\u200F";
+        public const string LRM = "\u200E";
+
         /// <summary>
         /// Return a deep copy of the object
         /// </summary>

@@ -1,0 +1,14 @@
+using System;
+
+namespace PriraLix.MobileErp
+{
+    public static class WsUrlConstants
+    {
+        /// <summary>
+        /// The portal address set in the PRIRALIX_PORTAL_URL environment variable; the published
+        /// portal address only when nothing is set.
+        /// </summary>
+        public static string PortalUrl => Environment.GetEnvironmentVariable("PRIRALIX_PORTAL_URL") is string url && url.Length > 0
+            ? url.TrimEnd('/') : Models.PortalConnectionData.PortalUrl;
+    }
+}

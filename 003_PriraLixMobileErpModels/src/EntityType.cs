@@ -1,0 +1,15 @@
+namespace PriraLix.MobileErp.Models
+{
+    /// <summary>
+    /// Kind of an entity (a page, list, command, …) that the app opens.
+    /// </summary>
+    public enum EntityType
+    {
+        Page,
+        List,
+        Command,
+        Action,
+        Record,
+        Grid
+    }
+}

@@ -1,0 +1,97 @@
+// Stands in for the vendor portal and the ERP application server the app talks to (neither can be
+// had here): one local HTTP service that answers the portal calls and the ERP calls of
+// notes/protocol.md from its own data files. Start it with --port N (or --urls URL); --data DIR
+// names the folder it keeps its data in (default run-data beside the program) and --dataset FILE
+// the data set it is seeded from (default data/dataset.json beside the program).
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.StaticFiles;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using PriraLix.MobileErp.Models;
+
+namespace PriraLix.MobileErp.ErpServer
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var builder = WebApplication.CreateBuilder(args);
+            var port = builder.Configuration["port"];
+            if (!string.IsNullOrEmpty(port) || string.IsNullOrEmpty(builder.Configuration["urls"]))
+                builder.WebHost.UseUrls("http://127.0.0.1:" + (port ?? "5080"));
+            builder.WebHost.ConfigureKestrel(k => k.Limits.MaxRequestBodySize = null);
+            builder.Services.Configure<FormOptions>(o => o.ValueLengthLimit = int.MaxValue);
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            var store = new Store(builder.Configuration["dataset"] ?? Path.Combine(AppContext.BaseDirectory, "data", "dataset.json"),
+                Path.GetFullPath(builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "run-data")));
+            var docs = new Documents(store);
+            var erp = new Erp(store, docs);
+            var portal = new Portal(store);
+            var app = builder.Build();
+
+            app.MapPost("/getconnections", async (HttpRequest r) => json(portal.Connections(await body(r), baseUrl(r), false)));
+            app.MapPost("/reloadconnections", async (HttpRequest r) => json(portal.Connections(await body(r), baseUrl(r), true)));
+            app.MapPost("/checkversion", () => json(store.Set.Version?.GetRawText() ?? "null"));
+            app.MapPost("/bugreport", async (HttpRequest r) =>
+            {
+                var form = await r.ReadFormAsync();
+                var dir = Directory.CreateDirectory(Path.Combine(store.DataDir, "bugreports")).FullName;
+                foreach (var f in form.Files)
+                    using (var s = File.Create(Path.Combine(dir, Path.GetFileName(f.Name) + "-" + Path.GetFileName(f.FileName) + ".gz")))
+                        await f.CopyToAsync(s);
+                if (form.ContainsKey("DeviceId"))
+                    File.AppendAllText(Path.Combine(dir, "devices.txt"), DateTime.Now.ToString("s") + "\t" + form["DeviceId"] + "\n");
+                return Results.Text("OK");
+            });
+
+            app.MapPost("/validate", async (HttpRequest r) => json(JsonConvert.SerializeObject(erp.Validate(SyncData.fromJson(await body(r))))));
+            app.MapPost("/sync", async (HttpRequest r) =>
+            {
+                string text;
+                if (r.HasFormContentType)
+                {
+                    var form = await r.ReadFormAsync();
+                    // A request with file parts only is an upload ahead of the sync: an empty
+                    // answer means it was taken.
+                    if (!form.ContainsKey("json"))
+                    {
+                        foreach (var f in form.Files)
+                            using (var s = f.OpenReadStream())
+                                docs.StoreUpload(f.Name, f.FileName, s);
+                        return json("");
+                    }
+                    text = form["json"];
+                }
+                else
+                    text = await body(r);
+                var sd = SyncData.fromJson(text);
+                return json((sd == null ? SyncData.AddError("The request holds no sync data") : erp.Sync(sd)).toJson());
+            });
+            app.MapGet("/attachment", (HttpRequest r) =>
+            {
+                var path = docs.Resolve(r.Query["filename"]);
+                if (path == null)
+                    return Results.Text("File does not exist: " + r.Query["filename"], "text/plain", statusCode: 404);
+                return Results.File(path, new FileExtensionContentTypeProvider().TryGetContentType(path, out var type) ? type : "application/octet-stream");
+            });
+            app.Run();
+        }
+
+        static async Task<string> body(HttpRequest r)
+        {
+            using (var reader = new StreamReader(r.Body))
+                return await reader.ReadToEndAsync();
+        }
+
+        static string baseUrl(HttpRequest r) => r.Scheme + "://" + r.Host + r.PathBase;
+
+        static IResult json(string text) => Results.Content(text, "application/json; charset=utf-8");
+    }
+}
