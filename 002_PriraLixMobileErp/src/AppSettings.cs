@@ -53,7 +53,7 @@ namespace PriraLix.MobileErp
 
         internal static bool checkBoolValue(string s)
         {
-            if(ColType.Int.Parse(s) is int i)
+            if(long.TryParse(s, out long i))
             {
                 return i == 1;
             }

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using System.Threading;
+using Devices;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Headless;
+
+namespace PriraLix.MobileErp.Start
+{
+    /// <summary>
+    /// The app's platform head on this machine: sets up the stand-in platform, registers the
+    /// platform services, creates the App on the main loop and prints each page and popup shown.
+    /// The program ends at the end of standard input.
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// PRIRALIX_DATA, else priralix in the user's local data folder.
+        /// </summary>
+        public static string DataFolder { get; private set; }
+
+        public static string PicturesFolder => Directory.CreateDirectory(Path.Combine(DataFolder, "pictures")).FullName;
+
+        public static Camera Camera { get; private set; }
+
+        /// <summary>
+        /// Values the phone keeps for the app (database keys, device id, push values).
+        /// </summary>
+        public static KeyStore Secrets { get; private set; }
+
+        public static DeviceBook<string> Dialer { get; private set; }
+
+        public static void Main()
+        {
+            var loop = Setup();
+            new Thread(() =>
+            {
+                while (Console.In.ReadLine() != null) { }
+                loop.Quit();
+            }) { IsBackground = true }.Start();
+            loop.Run();
+        }
+
+        /// <summary>
+        /// Everything but running the loop: the App is created by the first work on the loop,
+        /// so it starts when the caller runs the loop (Run, or Start for a thread of its own).
+        /// </summary>
+        public static MainLoop Setup()
+        {
+            DataFolder = Directory.CreateDirectory(Environment.GetEnvironmentVariable("PRIRALIX_DATA")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "priralix")).FullName;
+            Camera = new Camera(PicturesFolder, Path.Combine(DataFolder, "barcode.txt"));
+            Secrets = new KeyStore(Path.Combine(DataFolder, "keystore.json"));
+            Dialer = new DeviceBook<string>(DataFolder, "calls");
+            SQLitePCL.Batteries_V2.Init();
+
+            var loop = Forms.Init(Path.Combine(DataFolder, "store"));
+            DependencyService.Register<ISystemMethods, SystemMethods>();
+            DependencyService.Register<IFileManagement, FileManagement>();
+            DependencyService.Register<ISQLite, Sqlite>();
+            DependencyService.Register<IHttpClient, HttpClientService>();
+            DependencyService.Register<IPopupMenu, PopupMenuService>();
+            DependencyService.Register<INavigationManager, NavigationManager>();
+            DependencyService.Register<IToastManager, ToastManager>();
+            DependencyService.Register<IImageCache, ImageCacheService>();
+            DependencyService.Register<IWorkingHoursFileManager, WorkingHoursFileManager>();
+            DependencyService.Register<IContacts, Contacts>();
+            DependencyService.Register<ICalendar, Calendars>();
+            DependencyService.Register<ISoundManager, SoundManager>();
+            DependencyService.Register<IPhotoPicker, PhotoPicker>();
+            DependencyService.Register<IWebViewActions, WebViewActions>();
+            DependencyService.Register<IUsbDeviceManager, UsbDeviceManager>();
+            DependencyService.Register<INotificationManager, NotificationManager>();
+            DependencyService.Register<IGoogleAccounts, GoogleAccounts>();
+            DependencyService.Register<ILabelRendererFonts, LabelRendererFonts>();
+            DependencyService.Register<IDesignManager, DesignManager>();
+            DependencyService.Register<IListCellResourceCleaner, ListCellResourceCleaner>();
+
+            loop.Post(_ => Forms.LoadApplication(new App()), null);
+            loop.AfterWork += printShown;
+            return loop;
+        }
+
+        static Xamarin.Forms.Page shownPage;
+        static Xamarin.Forms.Page shownPopup;
+
+        static string nameOf(Xamarin.Forms.Page page)
+        {
+            var vm = page.BindingContext as BaseViewModel;
+            var title = string.IsNullOrEmpty(page.Title) ? vm?.Title : page.Title;
+            var type = vm?.GetType().Name ?? page.GetType().Name;
+            return string.IsNullOrEmpty(title) ? type : $"{title} ({type})";
+        }
+
+        /// <summary>
+        /// After each piece of work on the loop: prints the page or popup that has come up.
+        /// </summary>
+        static void printShown()
+        {
+            var app = App.INSTANCE;
+            if (app == null)
+                return;
+            if (app.CurrentPage != null && app.CurrentPage != shownPage)
+                Console.WriteLine("page: " + nameOf(app.CurrentPage));
+            shownPage = app.CurrentPage;
+            if (app.popupPage != null && app.popupPage != shownPopup)
+            {
+                var vm = app.popupPage.BindingContext;
+                Console.WriteLine("popup: " + nameOf(app.popupPage) + (vm?.GetType().GetProperty("Message")?.GetValue(vm) is string message ? ": " + message : ""));
+            }
+            shownPopup = app.popupPage;
+        }
+    }
+
+    /// <summary>
+    /// The phone's key store: named values in a JSON file of the data folder.
+    /// </summary>
+    public class KeyStore
+    {
+        readonly string file;
+        readonly object sync = new object();
+
+        public KeyStore(string file) => this.file = file;
+
+        Dictionary<string, string> all() => File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file)) : new Dictionary<string, string>();
+
+        public string Get(string key)
+        {
+            lock (sync)
+                return all().TryGetValue(key, out var value) ? value : null;
+        }
+
+        public void Set(string key, string value)
+        {
+            lock (sync)
+            {
+                var values = all();
+                values[key] = value;
+                File.WriteAllText(file, JsonSerializer.Serialize(values));
+            }
+        }
+    }
+}
