@@ -43,6 +43,9 @@ namespace PriraLix.MobileErp.Start
                 this.password = password;
                 connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = pathOf(filename), Password = password ?? "", Pooling = false }.ToString());
                 connection.Open();
+                // The app's SQL writes some string literals in double quotes, as the phone's SQLite takes them.
+                SQLitePCL.raw.sqlite3_db_config(connection.Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DML, 1, out _);
+                SQLitePCL.raw.sqlite3_db_config(connection.Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DDL, 1, out _);
             }
         }
 
@@ -136,10 +139,15 @@ namespace PriraLix.MobileErp.Start
             return dbValue(field.FieldValue);
         }
 
+        /// <summary>
+        /// NULL read as a value type gives its default, as a cursor's getInt gives 0; a column's
+        /// type (Nullable) keeps it null.
+        /// </summary>
         static object outValue(object value, Type type)
         {
             if (value is DBNull)
-                return null;
+                return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
+            type = Nullable.GetUnderlyingType(type) ?? type;
             if (type == typeof(bool))
                 return value is string s ? s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToInt64(value, CultureInfo.InvariantCulture) != 0;
             if (type == typeof(DateTime))
@@ -149,7 +157,11 @@ namespace PriraLix.MobileErp.Start
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
-        static Type typeOf(ColType type) => type.IsDate() ? typeof(DateTime) : type.CSharpType();
+        static Type typeOf(ColType type)
+        {
+            var t = type.IsDate() ? typeof(DateTime) : type.CSharpType();
+            return t.IsValueType ? typeof(Nullable<>).MakeGenericType(t) : t;
+        }
 
         List<List<object>> query(string query, IEnumerable<object> args, IList<Type> outTypes)
         {

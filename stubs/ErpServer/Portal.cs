@@ -41,14 +41,15 @@ namespace PriraLix.MobileErp.ErpServer
             var phone = StringCrypto.DecryptString(login.PhoneNum) ?? "";
             var device = StringCrypto.DecryptString(login.DeviceId) ?? "";
             var code = StringCrypto.DecryptString(login.ConfirmationCode);
-            var res = new PortalConnections();
+            // Every answer carries a connection list, empty unless the user is let in: an
+            // enterprise login reads the list of each portal's first answer.
+            var res = new PortalConnections { Connections = new System.Collections.Generic.List<PortalConnectionData>() };
             lock (store)
             {
                 var user = reload ? find(store.St.Devices.TryGetValue(device, out var who) ? who : null) : find(phone);
                 if (user == null)
                 {
                     res.Message = reload ? "OK" : $"{phone.TrimStart('-')} is not registered";
-                    res.Connections = new System.Collections.Generic.List<PortalConnectionData>();
                     return JsonConvert.SerializeObject(res);
                 }
                 if (!reload)
@@ -75,7 +76,8 @@ namespace PriraLix.MobileErp.ErpServer
                         res.Message = "WRONG";
                         return JsonConvert.SerializeObject(res);
                     }
-                    File.Delete(file);
+                    if (File.Exists(file))
+                        File.Delete(file);
                     store.St.Devices[device] = phone;
                     store.Save();
                 }

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using PriraLix.MobileErp.Start;
+using Xamarin.Forms.Platform.Headless;
+using Xunit;
+
+namespace PriraLix.MobileErp.Tests
+{
+    /// <summary>
+    /// The app is one per process (Xamarin.Forms and the app keep it in statics), so every test
+    /// that starts it shares this fixture through the "App" collection.
+    /// </summary>
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+
+    /// <summary>
+    /// The replacement ERP server on a free loopback port, and the app started through the start
+    /// project's own setup on a fresh data folder, pointed at that server.
+    /// </summary>
+    public class AppFixture : IAsyncLifetime
+    {
+        public const string Phone = "0501234567";
+
+        readonly string root = Directory.CreateTempSubdirectory("priralix-e2e").FullName;
+        readonly StringWriter output = new StringWriter();
+        TextWriter console;
+        Process server;
+        bool loggedIn;
+
+        public MainLoop Loop { get; private set; }
+
+        /// <summary>
+        /// The server's data folder: codes/, its state.json (rows and applied changes), attachments.
+        /// </summary>
+        public string ServerData => Path.Combine(root, "server");
+
+        /// <summary>
+        /// The app's data folder (PRIRALIX_DATA).
+        /// </summary>
+        public string AppData => Path.Combine(root, "app");
+
+        public string ServerUrl { get; private set; }
+
+        /// <summary>
+        /// The data set the server was seeded from.
+        /// </summary>
+        public string DataSetFile { get; private set; }
+
+        /// <summary>
+        /// The first view model the app showed.
+        /// </summary>
+        public BaseViewModel FirstViewModel { get; private set; }
+
+        /// <summary>
+        /// What the app printed: each page and popup shown, errors on the main loop.
+        /// </summary>
+        public string AppOutput
+        {
+            get
+            {
+                lock (console)
+                    return output.ToString();
+            }
+        }
+
+        public async Task InitializeAsync()
+        {
+            Console.SetOut(console = TextWriter.Synchronized(output));
+            Console.SetError(console);
+            var dll = typeof(AppFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ErpServer").Value;
+            DataSetFile = Path.Combine(Path.GetDirectoryName(dll), "data", "dataset.json");
+            server = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { ArgumentList = { dll, "--port", "0", "--data", ServerData }, RedirectStandardOutput = true });
+            var listening = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            server.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data?.Contains("Now listening on:") == true)
+                    listening.TrySetResult(e.Data.Substring(e.Data.IndexOf("http")).Trim());
+            };
+            server.BeginOutputReadLine();
+            ServerUrl = await listening.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+            Environment.SetEnvironmentVariable("PRIRALIX_PORTAL_URL", ServerUrl);
+            Environment.SetEnvironmentVariable("PRIRALIX_DATA", AppData);
+            Loop = Program.Setup();
+            Loop.AfterWork += () => FirstViewModel ??= App.INSTANCE?.CurrentViewModel;
+            Loop.Start();
+            await WaitFor(() => FirstViewModel);
+        }
+
+        public Task DisposeAsync()
+        {
+            Loop?.Quit();
+            server?.Kill(true);
+            server?.WaitForExit();
+            try { Directory.Delete(root, true); }
+            catch (IOException) { }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Runs the work on the app's main loop, as the platform's UI thread would.
+        /// </summary>
+        public Task Run(System.Action work) => Loop.InvokeAsync(() => { work(); return 0; });
+
+        public Task Run(Func<Task> work) => Loop.InvokeAsync(work).Unwrap();
+
+        public Task<T> Run<T>(Func<T> work) => Loop.InvokeAsync(work);
+
+        public Task<T> Run<T>(Func<Task<T>> work) => Loop.InvokeAsync(work).Unwrap();
+
+        public Task<BaseViewModel> ViewModel() => Run(() => App.INSTANCE?.CurrentViewModel);
+
+        /// <summary>
+        /// Evaluates the condition on the main loop until it gives a value other than null or false,
+        /// and returns that value; fails after the timeout naming the view model then current.
+        /// </summary>
+        public async Task<T> WaitFor<T>(Func<T> condition, double seconds = 30)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                var value = await Run(condition);
+                if (!EqualityComparer<T>.Default.Equals(value, default))
+                    return value;
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException($"Waited {seconds}s; the current view model is {(await ViewModel())?.GetType().Name ?? "none"}; the app printed:\n{AppOutput}\nits log:\n{await Run(() => Database.LastMinutesLog())}");
+                await Task.Delay(50);
+            }
+        }
+
+        /// <summary>
+        /// Logs in as a new user does: phone number, the code the portal sent, then the connection,
+        /// and waits until the first sync is done and the start page is current. Once per process.
+        /// </summary>
+        public async Task LogIn()
+        {
+            if (loggedIn)
+                return;
+            var login = await WaitFor(() => App.INSTANCE?.CurrentViewModel as LoginViewModel);
+            await Run(() =>
+            {
+                login.PhoneNumber = Phone;
+                login.BtnCommand.Execute(null);
+            });
+            await WaitFor(() => login.SmsSent);
+            var code = File.ReadAllText(Path.Combine(ServerData, "codes", Phone + ".txt"));
+            await Run(() =>
+            {
+                login.PhoneNumber = code;
+                login.BtnCommand.Execute(null);
+            });
+            var shown = await WaitFor(() => App.INSTANCE?.CurrentViewModel is LoginViewModel ? null : App.INSTANCE?.CurrentViewModel);
+            if (shown is ConnectionsViewModel list)
+                await Run(() => list.ItemTappedCmd.Execute(list.Items.Single()));
+            await WaitFor(() => !Sync.SyncInProgress && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)
+                && App.INSTANCE?.CurrentViewModel is BaseViewModel vm && !(vm is LoginViewModel || vm is ConnectionsViewModel), 60);
+            loggedIn = true;
+        }
+    }
+}
