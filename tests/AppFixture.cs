@@ -30,7 +30,6 @@ namespace PriraLix.MobileErp.Tests
         readonly StringWriter output = new StringWriter();
         TextWriter console;
         Process server;
-        bool loggedIn;
 
         public MainLoop Loop { get; private set; }
 
@@ -139,8 +138,11 @@ namespace PriraLix.MobileErp.Tests
         /// </summary>
         public async Task LogIn()
         {
-            if (loggedIn)
+            if (await Run(() => Connection.IsActiveAndValid && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)))
+            {
+                await Home();
                 return;
+            }
             var login = await WaitFor(() => App.INSTANCE?.CurrentViewModel as LoginViewModel);
             await Run(() =>
             {
@@ -159,7 +161,15 @@ namespace PriraLix.MobileErp.Tests
                 await Run(() => list.ItemTappedCmd.Execute(list.Items.Single()));
             await WaitFor(() => !Sync.SyncInProgress && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)
                 && App.INSTANCE?.CurrentViewModel is BaseViewModel vm && !(vm is LoginViewModel || vm is ConnectionsViewModel), 60);
-            loggedIn = true;
+        }
+
+        /// <summary>
+        /// Back to the connection's start page, as the hamburger menu's Home does.
+        /// </summary>
+        public async Task Home()
+        {
+            await Run(() => ToolbarView.GoHome());
+            await WaitFor(() => !Sync.SyncInProgress && App.INSTANCE.CurrentViewModel is TilesMenuViewModel);
         }
     }
 }
