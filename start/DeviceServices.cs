@@ -36,9 +36,18 @@ namespace PriraLix.MobileErp.Start
             return DeleteContacts(name);
         }
 
+        /// <summary>
+        /// A contact the account already holds (same Id) is updated; the written contacts then
+        /// leave the app's backup table, as the platform's contacts writer reports them done.
+        /// </summary>
         public bool AddContacts(string accountName, List<Contact> contact)
         {
-            Book.Update(b => b.AddRange(contact.Select(c => new Entry { Account = accountName, Contact = c })));
+            Book.Update(b =>
+            {
+                b.RemoveAll(e => e.Account == accountName && contact.Any(c => c.Id == e.Contact.Id));
+                b.AddRange(contact.Select(c => new Entry { Account = accountName, Contact = c }));
+            });
+            Contact.DeleteContactsFromBackup(contact);
             return true;
         }
 
@@ -127,22 +136,27 @@ namespace PriraLix.MobileErp.Start
     }
 
     /// <summary>
-    /// Sounds go to the speaker stand-in (and the console); the sound chooser keeps the current
-    /// sound.
+    /// Sounds and vibrations go to the speaker stand-in (and the console), as the notification
+    /// settings ask; the sound chooser keeps the current sound.
     /// </summary>
     public class SoundManager : ISoundManager
     {
         public static readonly DeviceBook<string> Speaker = new DeviceBook<string>(Program.DataFolder, "sounds");
 
-        static void play(string what, int miliseconds)
+        static void play(string what, bool beep, bool vibrate, string sound, int miliseconds)
         {
-            Speaker.Add($"{what} {miliseconds} ms");
-            Console.WriteLine($"sound: {what} ({miliseconds} ms)");
+            if (beep)
+                Speaker.Add($"{what} beep {(string.IsNullOrEmpty(sound) ? "default" : sound)}");
+            if (vibrate)
+                Speaker.Add($"{what} vibrate {miliseconds} ms");
+            Console.WriteLine($"sound: {what} (beep {beep}, vibrate {vibrate}, {miliseconds} ms)");
         }
 
-        public void MakeNotification(int miliseconds) => play("notification", miliseconds);
+        public void MakeNotification(int miliseconds) =>
+            play("notification", NotificationsViewModel.BeepEnabled, NotificationsViewModel.VibrateEnabled, NotificationsViewModel.CurrentSoundForCommand(false), miliseconds);
 
-        public void MakeBarcodeNotification(int miliseconds) => play("barcode", miliseconds);
+        public void MakeBarcodeNotification(int miliseconds) =>
+            play("barcode", NotificationsViewModel.BarcodeBeepEnabled, NotificationsViewModel.BarcodeVibrateEnabled, NotificationsViewModel.CurrentSoundForCommand(true), miliseconds);
 
         public string ShowSoundsDialogue(bool isBarcode, string currentName) => currentName;
     }

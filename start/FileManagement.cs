@@ -157,16 +157,19 @@ namespace PriraLix.MobileErp.Start
             File.AppendAllText(Path.Combine(LogsPath, Logger.CurrentLogFileName), error + (addStactTrace ? "\n" + Environment.StackTrace : "") + "\n");
 
         /// <summary>
-        /// Gathers the logs, the named crash file and the databases into a folder of temp/, and
-        /// zips it when asked; returns the folder or the zip.
+        /// Gathers the log files, this month's log of the database, the last messages (the
+        /// user's description among them) under the given name and the databases into a folder
+        /// of temp/, and zips it into reports/ when asked (callers empty temp/ before they copy
+        /// the zip); returns the folder or the zip.
         /// </summary>
         public string CreateBugReportZip(bool for_export, string lastCrashesFileName, bool ignoreConnectionDB = false, bool createZip = true, bool ignoreDatabase = false)
         {
             var dir = Directory.CreateDirectory(Path.Combine(folder("temp"), "report_" + Guid.NewGuid().ToString("N"))).FullName;
             foreach (var f in Directory.GetFiles(LogsPath))
                 File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-            if (lastCrashesFileName != null && CrashFileExist(lastCrashesFileName))
-                File.WriteAllText(Path.Combine(dir, lastCrashesFileName), ReadCrashFile(lastCrashesFileName));
+            File.AppendAllText(Path.Combine(dir, Logger.CurrentLogFileName), Database.Log2File(true, null));
+            if (lastCrashesFileName != null)
+                File.WriteAllText(Path.Combine(dir, lastCrashesFileName), Logger.GetLastMessagesText());
             var databases = new List<string>();
             if (!ignoreDatabase)
                 databases.Add("priralix.db3");
@@ -176,7 +179,7 @@ namespace PriraLix.MobileErp.Start
                 File.Copy(db, Path.Combine(dir, Path.GetFileName(db)));
             if (!createZip)
                 return dir;
-            var zip = uniqueIn(folder("temp"), null, Logger.ZipFileName);
+            var zip = uniqueIn(folder("reports"), null, Logger.ZipFileName);
             ZipFile.CreateFromDirectory(dir, zip);
             Directory.Delete(dir, true);
             return zip;
@@ -256,9 +259,21 @@ namespace PriraLix.MobileErp.Start
             return path;
         }
 
-        public Stream CreateFileStream(string path) => File.OpenRead(local(path));
+        /// <summary>
+        /// Read from (a picked file) or written to (a document made on the device, created
+        /// when missing).
+        /// </summary>
+        public Stream CreateFileStream(string path) => File.Open(local(path), FileMode.OpenOrCreate, FileAccess.ReadWrite);
 
-        public string GetLocalFilePath(string url) => Path.Combine(FilesPath, Path.GetFileName(local(url)));
+        /// <summary>
+        /// The copy in files/ when the device has one (an attachment not synced yet); else the
+        /// path as given, which for a server file is then downloaded.
+        /// </summary>
+        public string GetLocalFilePath(string url)
+        {
+            var path = Path.Combine(FilesPath, Path.GetFileName(local(url)));
+            return File.Exists(path) || !WebServiceClient.IsServerFile(url) ? path : url;
+        }
 
         public void RemoveAttachmentsFromLogs()
         {

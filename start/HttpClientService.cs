@@ -68,10 +68,13 @@ namespace PriraLix.MobileErp.Start
         }
 
         /// <summary>
-        /// Saves the answer to tempFile and returns it; null when the server answers an error.
+        /// Saves the answer to tempFile and returns it; null when the server answers an error. A
+        /// server file path (as actions and synced rows give it) is fetched through the active
+        /// connection's attachment link.
         /// </summary>
         public async Task<string> DownloadFile(string uri, string tempFile, bool ignoreErrorsMessage = false)
         {
+            uri = await WebServiceClient.buildServerUriAsync(uri);
             using (var response = await send(new HttpRequestMessage(HttpMethod.Get, uri)))
             {
                 if (!response.IsSuccessStatusCode || await WebServiceClient.ContentHasError(response.Content, uri))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using Devices;
@@ -52,6 +53,9 @@ namespace PriraLix.MobileErp.Start
             DataFolder = Directory.CreateDirectory(Environment.GetEnvironmentVariable("PRIRALIX_DATA")
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "priralix")).FullName;
             Camera = new Camera(PicturesFolder, Path.Combine(DataFolder, "barcode.txt"));
+            // The camera shoots into temp/; the file picker offers every file of pictures/.
+            Xamarin.Essentials.DeviceRequests.Camera = () => Camera.TakePicture(Path.Combine(DataFolder, "temp"));
+            Xamarin.Essentials.DeviceRequests.Files = () => Directory.GetFiles(PicturesFolder).OrderBy(f => f, StringComparer.Ordinal);
             Secrets = new KeyStore(Path.Combine(DataFolder, "keystore.json"));
             Dialer = new DeviceBook<string>(DataFolder, "calls");
             SQLitePCL.Batteries_V2.Init();
@@ -78,6 +82,8 @@ namespace PriraLix.MobileErp.Start
             DependencyService.Register<IDesignManager, DesignManager>();
             DependencyService.Register<IListCellResourceCleaner, ListCellResourceCleaner>();
 
+            // A crash leaves the crash file that the app offers to report at its next start.
+            AppDomain.CurrentDomain.UnhandledException += (s, e) => Logger.AddErrorToLog(e.ExceptionObject as Exception, true);
             loop.Post(_ => Forms.LoadApplication(new App()), null);
             loop.AfterWork += printShown;
             return loop;

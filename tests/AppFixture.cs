@@ -30,6 +30,7 @@ namespace PriraLix.MobileErp.Tests
         readonly StringWriter output = new StringWriter();
         TextWriter console;
         Process server;
+        string signedIn;
 
         public MainLoop Loop { get; private set; }
 
@@ -85,10 +86,21 @@ namespace PriraLix.MobileErp.Tests
 
             Environment.SetEnvironmentVariable("PRIRALIX_PORTAL_URL", ServerUrl);
             Environment.SetEnvironmentVariable("PRIRALIX_DATA", AppData);
+            await Start();
+        }
+
+        /// <summary>
+        /// Starts the app through the start project's setup, as the user opens it (again, once it
+        /// closed), and waits for its start page, and for the password prompt when it asks one.
+        /// </summary>
+        public async Task Start()
+        {
+            var closed = App.INSTANCE;
             Loop = Program.Setup();
             Loop.AfterWork += () => FirstViewModel ??= App.INSTANCE?.CurrentViewModel;
             Loop.Start();
-            await WaitFor(() => FirstViewModel);
+            if (await WaitFor(() => App.INSTANCE != closed ? App.INSTANCE?.CurrentViewModel : null) is ConnectionsViewModel { TryToConnectOnStart: true })
+                await Popup<PopupEntryDialogViewModel>();
         }
 
         public Task DisposeAsync()
@@ -133,43 +145,99 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// Logs in as a new user does: phone number, the code the portal sent, then the connection,
-        /// and waits until the first sync is done and the start page is current. Once per process.
+        /// Logs in as a new user does: phone number, the code the portal sent, then the connection
+        /// (its password, when it has one), and waits until the first sync is done and the start
+        /// page is current. When that user is already in, goes Home instead; when the app was
+        /// closed, starts it again first; when another user is in, signs out first.
         /// </summary>
-        public async Task LogIn()
+        public async Task LogIn(string phone = Phone, string password = null)
         {
-            if (await Run(() => Connection.IsActiveAndValid && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)))
+            if (!Loop.Thread.IsAlive)
+                await Start();
+            if (await Run(() => signedIn == phone && Connection.IsActiveAndValid && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)))
             {
                 await Home();
                 return;
             }
-            var login = await WaitFor(() => App.INSTANCE?.CurrentViewModel as LoginViewModel);
+            await LogOut();
+            var login = (LoginViewModel)await ViewModel();
             await Run(() =>
             {
-                login.PhoneNumber = Phone;
+                login.PhoneNumber = phone;
                 login.BtnCommand.Execute(null);
             });
             await WaitFor(() => login.SmsSent);
-            var code = File.ReadAllText(Path.Combine(ServerData, "codes", Phone + ".txt"));
+            var code = File.ReadAllText(Path.Combine(ServerData, "codes", phone + ".txt"));
             await Run(() =>
             {
                 login.PhoneNumber = code;
                 login.BtnCommand.Execute(null);
             });
+            if (password != null)
+            {
+                var prompt = await Popup<PopupEntryDialogViewModel>();
+                await Run(() =>
+                {
+                    prompt.Message = password;
+                    prompt.OkButtonCommand.Execute(null);
+                });
+            }
             var shown = await WaitFor(() => App.INSTANCE?.CurrentViewModel is LoginViewModel ? null : App.INSTANCE?.CurrentViewModel);
             if (shown is ConnectionsViewModel list)
                 await Run(() => list.ItemTappedCmd.Execute(list.Items.Single()));
-            await WaitFor(() => !Sync.SyncInProgress && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)
-                && App.INSTANCE?.CurrentViewModel is BaseViewModel vm && !(vm is LoginViewModel || vm is ConnectionsViewModel), 60);
+            await WaitFor(() => !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)
+                && App.INSTANCE?.CurrentViewModel is BaseViewModel vm && !(vm is LoginViewModel || vm is ConnectionsViewModel) && settled(), 60);
+            signedIn = phone;
         }
+
+        /// <summary>
+        /// Signs out as Settings, Advanced, "reset" does, unless the login page is up already;
+        /// leaves the login page asking for the phone number.
+        /// </summary>
+        public async Task LogOut()
+        {
+            signedIn = null;
+            await Settle();
+            if (!(await ViewModel() is LoginViewModel))
+            {
+                await Run(() => new AdvancedSettings().Commands.First(c => c.Name == "LoadConnections").MenuItemCommand.Execute(null));
+                var confirm = await Popup<PopupDialogViewModel>();
+                await Run(() => confirm.OkButtonCommand.Execute(null));
+            }
+            var login = await WaitFor(() => App.INSTANCE.CurrentViewModel as LoginViewModel);
+            await Run(() => login.BackCommand.Execute(null));
+        }
+
+        /// <summary>
+        /// The view model of the popup shown on the current page, once it is of the given type.
+        /// </summary>
+        public Task<T> Popup<T>() where T : class => WaitFor(() => App.INSTANCE?.popupPage?.BindingContext as T);
 
         /// <summary>
         /// Back to the connection's start page, as the hamburger menu's Home does.
         /// </summary>
         public async Task Home()
         {
+            await Settle();
             await Run(() => ToolbarView.GoHome());
-            await WaitFor(() => !Sync.SyncInProgress && App.INSTANCE.CurrentViewModel is TilesMenuViewModel);
+            await WaitFor(() => App.INSTANCE.CurrentViewModel is TilesMenuViewModel && settled());
         }
+
+        /// <summary>
+        /// Declines what a popup still asks, as the user closes it, until none is left and the app
+        /// has settled.
+        /// </summary>
+        Task Settle() => WaitFor(() =>
+        {
+            (App.INSTANCE.popupPage?.BindingContext as PopupBaseViewModel)?.CancelButtonCommand?.Execute(null);
+            return App.INSTANCE.popupPage == null && settled();
+        });
+
+        /// <summary>
+        /// No sync or navigation runs and the tiles' charts have come (a sync refuses to start
+        /// while a chart is being fetched).
+        /// </summary>
+        static bool settled() => !Sync.SyncInProgress && !App.INSTANCE.NavigationInProgress
+            && (App.INSTANCE.CurrentViewModel as TilesMenuViewModel)?.Items?.All(c => c?.NeedsWebView != true || !string.IsNullOrEmpty(c.Url)) != false;
     }
 }

@@ -278,7 +278,10 @@ namespace PriraLix.MobileErp
                     }
                     else if (p != null)
                     {
-                        p.PageType = PageType.NewRecord;
+                        // The page view model hands a text page's record back to the awaiting
+                        // caller and leaves navigation to it, as this input page needs.
+                        p.PageType = PageType.Text;
+                        p.HasReturnTask = true;
                         if (p.Rec?.PK != null)
                         {
                             p.Rec.PK.Value = Name;

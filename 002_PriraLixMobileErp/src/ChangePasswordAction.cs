@@ -11,7 +11,7 @@ namespace PriraLix.MobileErp
     /// </summary>
     internal class ChangePasswordAction : PriraLix.MobileErp.Action
     {
-        public ChangePasswordAction() : base("ChangePassword")
+        public ChangePasswordAction() : base("ChangePassword", null)
         {
         }
 

@@ -110,7 +110,7 @@ namespace PriraLix.MobileErp
 				}
 				var watch = System.Diagnostics.Stopwatch.StartNew();
 				var fileName = await App.INSTANCE.downloadFile(Translate.getTranslation("download_time")
-					, "https://downloads.example/docs/download.txt", null);
+					, WsUrlConstants.DownloadTimeUrl, null);
 				watch.Stop();
 				var fileManager = Xamarin.Forms.DependencyService.Get<IFileManagement>();
 				if (fileManager == null)

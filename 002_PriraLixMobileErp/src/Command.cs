@@ -331,6 +331,9 @@ namespace PriraLix.MobileErp
                     break;
             }
             var entity = createEntity(rec);
+            // An online list ("activate" list trigger) asks the server for its rows first.
+            if (entity is RecordList list)
+                await list.listActivateQuery(false);
             if (entity != null)
                 return await entity.Present();
             if (string.IsNullOrEmpty(NextCmd))

@@ -113,7 +113,7 @@ namespace PriraLix.MobileErp
             // Only Android offers a choice of beep sound.
             if (Device.RuntimePlatform != Device.Android || string.IsNullOrEmpty(name))
                 return;
-            var isBarcodeSound = barcodeBeep.Equals(name);
+            var isBarcodeSound = barcodeBeepKey.Equals(name);
             if (isBarcodeSound ? BarcodeBeepEnabled : BeepEnabled)
             {
                 var indx = Items.IndexOf(Items.FirstOrDefault(i => name.Equals(i.Name)));
@@ -264,14 +264,14 @@ namespace PriraLix.MobileErp
         /// <param name="name"></param>
         private void addRemoveSoundCommand(string name)
         {
-            if (beepName.Equals(name) || barcodeBeep.Equals(name))
+            if (beepKey.Equals(name) || barcodeBeepKey.Equals(name))
             {
-                var isBarcodeSound = barcodeBeep.Equals(name);
+                var isBarcodeSound = barcodeBeepKey.Equals(name);
                 var cmdName = isBarcodeSound ? barcodeBeepSound : beepSoundName;
                 var soundCommand = Items.FirstOrDefault(i => cmdName.Equals(i.Name));
                 // The sound option is added when beep is on and missing, and removed when beep is
                 // off and present. Otherwise the list is left as is.
-                bool isEnabled = Preference.GetState(name + StateKey, false);
+                bool isEnabled = Preference.GetState(name, false);
                 if (isEnabled && soundCommand == null)
                     addSoundIfEnabled(name);
                 else if (!isEnabled && soundCommand != null)

@@ -487,7 +487,8 @@ namespace PriraLix.MobileErp
                 }
                 else
                 {
-
+                    // The field waits for the row the user chooses.
+                    recList.HasReturnTask = true;
                     val = await recList.Present();
                 }
             }

@@ -45,6 +45,7 @@ namespace PriraLix.MobileErp
 			Command.BasicCommands["Camera"] = new BaseCommandParameters(r => Camera(r), true, false);
 			Command.BasicCommands[GalleryCommandName] = new BaseCommandParameters(r => Gallery(r), true, false);
 			Command.BasicCommands[explorerCommandName] = new BaseCommandParameters(r => FileExplorer(r), true, false);
+			Command.BasicCommands["EditAttachment"] = new BaseCommandParameters(r => EditAttachment(r), false, false);
 		}
 
 		internal static bool IsGalleryCommandName(Command cmd)

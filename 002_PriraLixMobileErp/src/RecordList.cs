@@ -520,7 +520,7 @@ namespace PriraLix.MobileErp
                                 order by ListItems.ToShow desc, ListItems.Line, ListItems.Col, ListItems.OrderInLine, TableColumn.Name", Name, Translate.LocaleShort, TableName, typeof(string), typeof(bool), typeof(int),
 typeof(int), typeof(bool), typeof(string), typeof(bool), typeof(int), typeof(string), typeof(string),
 typeof(string), typeof(int), typeof(bool), typeof(bool), typeof(int), typeof(bool), typeof(bool),
-typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool),
+typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool),
 typeof(int), typeof(bool), typeof(string), typeof(bool), typeof(bool))?.Select(r =>
 			{
 				return new ListColumn(this)

@@ -7,12 +7,16 @@ namespace PriraLix.MobileErp
 	{
 		/// <summary>
 		/// A tap on a lookup list's row runs the list's next command for that row; its result is
-		/// the value chosen there. Without a next command the row's return value is the result.
+		/// the value chosen there. Without a next command the row's return value is the result. A
+		/// list shown for a field's lookup hands the result back to the field and closes.
 		/// </summary>
 		private async Task<object> runLookupCommand(ListRecord r)
 		{
 			var cmd = RecList?.NextCmd;
-			return cmd == null ? returnValueText(r) : await cmd.Execute(r);
+			var res = cmd == null ? returnValueText(r) : await cmd.Execute(r);
+			if (RecList?.HasReturnTask == true && !RecList.IsTaskCompleted)
+				await RecList.ReturnResult(res);
+			return res;
 		}
 
 		private bool hasNoResults(object res) => string.IsNullOrEmpty(res?.ToString());

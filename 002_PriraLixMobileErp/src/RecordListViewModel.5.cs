@@ -129,7 +129,7 @@ namespace PriraLix.MobileErp
                 foreach (var name in filter.Select(t => t.Item1).Distinct())
                 {
                     // Saved columns that no longer exist in the list are skipped.
-                    if (RecList.Columns.Any(c => name.Equals(c.Name)))
+                    if (RecList.Columns.Any(c => name.Equals(c.Title)))
                     {
                         selectedAttributes[name] = filter.Where(t => name.Equals(t.Item1)).Select(t => t.Item2).ToList();
                     }
@@ -265,7 +265,7 @@ namespace PriraLix.MobileErp
             List<string> pks = null;
             foreach (var item in allSelected)
             {
-                // Selections are keyed by column Title, while saved filters and menu filters are
+                // Selections and saved filters are keyed by column Title, while menu filters are
                 // keyed by column Name.
                 ListColumn col = RecList.Columns.FirstOrDefault(c => c.Title?.Equals(item.Key) ?? false);
                 if (col is null)

@@ -473,7 +473,9 @@ namespace PriraLix.MobileErp
                                               setSearchText(res, r);
                                           }
 
-                                          await DBSearch();
+                                          // A lookup that handed its choice back is closed.
+                                          if (RecList != null)
+                                              await DBSearch();
                                       }));
         private void search(bool notAsyncSearch = false)
         {

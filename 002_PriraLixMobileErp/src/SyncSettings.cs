@@ -57,7 +57,7 @@ namespace PriraLix.MobileErp
             }
 
             cmlList.Add(createCommand(AutoSyncStateKey, "auto_sync_label"
-        , getOkCancelIcon(AutoSyncStateKey), () =>
+        , getOkCancelIcon(AutoSyncStateKey, false), () =>
         {
             updateCommand(AutoSyncStateKey);
         }));
@@ -84,7 +84,7 @@ namespace PriraLix.MobileErp
             }
 
             cmlList.Add(createCommand(SyncOnConnectionKey, "sync_on_connection"
-                , getOkCancelIcon(SyncOnConnectionKey), 
+                , getOkCancelIcon(SyncOnConnectionKey, false), 
                  () =>
                 {
                     SyncOnConnectionCmd();

@@ -612,11 +612,11 @@ namespace PriraLix.MobileErp {
             if (name == null) {
                 name = App.INSTANCE.CurrentPage.Title != null ? App.INSTANCE.CurrentPage.Title : App.INSTANCE.CurrentViewModel.Title;
             }
-            string res = (await new PopupEntryDialogModel(Translate.getTranslation("app_favorite"), name).Present()) as string;
+            string res = (await new PopupEntryDialogModel(Translate.getTranslation("app_favorite"), name).Present())?.ToString();
             // Repeats the dialog while the name is empty; null means the user cancelled.
             while (res != null && res.Length == 0) {
                 await App.INSTANCE.ShowErrorAndWait(Translate.getTranslation("empty_favorite_name"));
-                res = (await new PopupEntryDialogModel(Translate.getTranslation("app_favorite"), name).Present()) as string;
+                res = (await new PopupEntryDialogModel(Translate.getTranslation("app_favorite"), name).Present())?.ToString();
             }
             return res;
         }

@@ -10,5 +10,12 @@ namespace PriraLix.MobileErp
         /// </summary>
         public static string PortalUrl => Environment.GetEnvironmentVariable("PRIRALIX_PORTAL_URL") is string url && url.Length > 0
             ? url.TrimEnd('/') : Models.PortalConnectionData.PortalUrl;
+
+        /// <summary>
+        /// The file the network check times: docs/download.txt at the PRIRALIX_PORTAL_URL server;
+        /// the published file only when nothing is set.
+        /// </summary>
+        public static string DownloadTimeUrl => Environment.GetEnvironmentVariable("PRIRALIX_PORTAL_URL") is string url && url.Length > 0
+            ? url.TrimEnd('/') + "/docs/download.txt" : "https://downloads.example/docs/download.txt";
     }
 }

@@ -34,7 +34,6 @@ namespace PriraLix.MobileErp.Models
         Error,
         ExecuteNext,
         ExecuteSignature,
-        ExportPhonesToContact,
         FastLines,
         FastLinesByQuantity,
         FastLinesByScan,
@@ -49,7 +48,6 @@ namespace PriraLix.MobileErp.Models
         FormattableText,
         FreeAccess,
         Function,
-        GetEntities,
         Home,
         Info,
         InsertNewEntity,
@@ -133,6 +131,9 @@ namespace PriraLix.MobileErp.Models
         NewRecord = NewPage,
         Edit = EditPage,
         ShowRecord = Show,
-        query = SQLQUERY
+        query = SQLQUERY,
+        // A contacts or calendar command is a Sync command: SyncCommand sets Sync, Contact and Calendar test these names.
+        ExportPhonesToContact = Sync,
+        GetEntities = Sync
     }
 }

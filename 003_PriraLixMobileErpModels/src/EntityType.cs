@@ -9,7 +9,9 @@ namespace PriraLix.MobileErp.Models
         List,
         Command,
         Action,
-        Record,
-        Grid
+        Grid,
+
+        // A notification's command on a record: built as Command, checked as Record.
+        Record = Command
     }
 }

@@ -22,6 +22,7 @@ namespace PriraLix.MobileErp.ErpServer
     {
         readonly Store store;
         readonly Documents docs;
+        string baseUrl;
 
         public Erp(Store store, Documents docs)
         {
@@ -33,7 +34,7 @@ namespace PriraLix.MobileErp.ErpServer
         {
             lock (store)
             {
-                var err = store.Authenticate(sd?.ConnParams, out _);
+                var err = store.Authenticate(sd?.ConnParams, out var conn);
                 if (err != null)
                     return new ErpConnectionHandler { RetVal = false, ErrorMsg = err };
                 var s = store.Set.Settings;
@@ -42,15 +43,19 @@ namespace PriraLix.MobileErp.ErpServer
                 {
                     RetVal = true,
                     ErrorMsg = string.Join(";", get("MaxFileSize", "10485760"), get("Timeout", "60"),
-                        StringCrypto.EncryptString(""), get("ImageMaxFileSize", "25600"), get("ServerType", "Priority"))
+                        StringCrypto.EncryptString(conn.IdToRunFromURL), get("ImageMaxFileSize", "25600"), get("ServerType", "Priority"))
                 };
             }
         }
 
-        public SyncData Sync(SyncData sd)
+        /// <summary>
+        /// baseUrl is the address the request came in on, where the payment page is served.
+        /// </summary>
+        public SyncData Sync(SyncData sd, string baseUrl = "")
         {
             lock (store)
             {
+                this.baseUrl = baseUrl;
                 var started = DateTime.Now;
                 var reply = new SyncData { ServerVersion = store.Set.ServerVersion };
                 var err = store.Authenticate(sd.ConnParams, out var conn);
@@ -73,6 +78,10 @@ namespace PriraLix.MobileErp.ErpServer
                 }
                 var stamp = store.Tick();
                 reply.ClientChanges = Apply(conn, sd, stamp);
+                // Definitions changed through a sync are a schema change as well: every client
+                // rebuilds at its next sync.
+                if (reply.ClientChanges.Any(c => c.Status != Status.Error && SyncData.SystemTables.Concat(SyncData.NonMandatorySystemTables).Contains(c.TableName)))
+                    store.St.SchemaStamp = stamp;
                 if (req != null)
                     reply.ServerMessage = Run(conn, sd, stamp);
                 Calculate(stamp);
@@ -105,6 +114,14 @@ namespace PriraLix.MobileErp.ErpServer
                 var t = store.Def(c.TableName);
                 if (t != null && isNew(c.PrimaryKey) && c.ColumnName == t.Cols[t.Pk].Name && !c.HideInLog && !store.St.Applied.ContainsKey(appliedKey(conn, sd, c)))
                     store.St.NewKeys.Remove(newKeyId(conn, sd, t.Name, c.PrimaryKey));
+                // A record the device keyed itself (an action's input, under the action's name)
+                // comes into being with the change of its key column.
+                else if (t != null && !isNew(c.PrimaryKey) && !c.Deleted && c.ColumnName == t.Cols[t.Pk].Name && c.Value == c.PrimaryKey && findRow(conn, sd, t, c.PrimaryKey) == null)
+                {
+                    var row = store.NewRow(t, stamp);
+                    store.St.Rows[t.Name].Remove(row.d[t.Pk]);
+                    store.St.Rows[t.Name][row.d[t.Pk] = c.PrimaryKey] = row;
+                }
             }
             foreach (var c in changes)
             {
@@ -247,6 +264,8 @@ namespace PriraLix.MobileErp.ErpServer
             var req = sd.ActionRequest;
             if (req.ActionName == "ChangePassword")
                 return changePassword(conn, req);
+            if (def(req.ActionName)?.Kind == "Payment" && input(req, "creditcardurl") is string paid)
+                return payment(conn, sd, stamp, paid);
             if (req.ActionName != "_AutoFetch" && def(req.ActionName)?.Kind != "Set")
                 return Report(conn, sd, null);
             var (t, r) = record(conn, sd, req);
@@ -256,10 +275,28 @@ namespace PriraLix.MobileErp.ErpServer
             r.s = stamp;
             if (req.ActionName == "_AutoFetch")
                 return message("");
+            // A value "{Name}" takes the input field Name of the request.
             foreach (var kv in def(req.ActionName).Set)
                 if (t.Col(kv.Key) >= 0)
-                    r.d[t.Col(kv.Key)] = kv.Value;
+                    r.d[t.Col(kv.Key)] = kv.Value.StartsWith("{") ? input(req, kv.Value.Trim('{', '}')) : kv.Value;
             return message("OK");
+        }
+
+        /// <summary>
+        /// The page the card company sent the device to at the end of a payment: ok.html with the
+        /// transaction, which is kept as a row of the action's table for the record, or fail.html.
+        /// </summary>
+        ServerMessage payment(ConnDef conn, SyncData sd, string stamp, string url)
+        {
+            var (t, r) = record(conn, sd, sd.ActionRequest);
+            var tx = url.Contains("ok.html") ? System.Text.RegularExpressions.Regex.Match(url, "PelecardTransactionId=([^&]*)").Groups[1].Value : "";
+            if (r == null || tx.Length == 0)
+                return message("The payment was not completed");
+            var p = store.Def(def(sd.ActionRequest.ActionName).Table);
+            var row = store.NewRow(p, stamp);
+            row.d[p.Col("DocNo")] = r.d[t.Id];
+            row.d[p.Col("TransactionId")] = tx;
+            return message($"Payment {tx} received for {r.d[t.Id]}");
         }
 
         ServerMessage changePassword(ConnDef conn, ActionRequest req)
@@ -277,7 +314,7 @@ namespace PriraLix.MobileErp.ErpServer
         /// <summary>
         /// Report-only actions change nothing: a document of the current record (a signature
         /// document names the PDF first), rows found by a search sent back under the search
-        /// table's name, a chart, or an online list query.
+        /// table's name, a chart, a card payment page, or an online list query.
         /// </summary>
         ServerMessage Report(ConnDef conn, SyncData sd, List<Table> tables)
         {
@@ -302,6 +339,10 @@ namespace PriraLix.MobileErp.ErpServer
                     return message("OK");
                 case "Chart":
                     return message(docs.Chart(docs.ActionTitle(req.ActionName), a), 1);
+                case "Payment":
+                    if (r == null)
+                        return message($"Record {req.PrimaryKey} does not exist in {req.TableName}");
+                    return message(baseUrl + "/payment?doc=" + Uri.EscapeDataString(r.d[t.Id]), 1);
             }
             return message("Unknown action " + req.ActionName);
         }

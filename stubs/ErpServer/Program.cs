@@ -1,8 +1,9 @@
 // Stands in for the vendor portal and the ERP application server the app talks to (neither can be
-// had here): one local HTTP service that answers the portal calls and the ERP calls of
-// notes/protocol.md from its own data files. Start it with --port N (or --urls URL); --data DIR
-// names the folder it keeps its data in (default run-data beside the program) and --dataset FILE
-// the data set it is seeded from (default data/dataset.json beside the program).
+// had here), and for the card company's payment page: one local HTTP service that answers the
+// portal calls and the ERP calls of notes/protocol.md from its own data files. Start it with
+// --port N (or --urls URL); --data DIR names the folder it keeps its data in (default run-data
+// beside the program) and --dataset FILE the data set it is seeded from (default
+// data/dataset.json beside the program).
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -51,6 +52,8 @@ namespace PriraLix.MobileErp.ErpServer
                 return Results.Text("OK");
             });
 
+            // The file the app's network check downloads to time the line: a megabyte of text.
+            app.MapGet("/docs/download.txt", () => Results.Text(new string('0', 1 << 20)));
             app.MapPost("/validate", async (HttpRequest r) => json(JsonConvert.SerializeObject(erp.Validate(SyncData.fromJson(await body(r))))));
             app.MapPost("/sync", async (HttpRequest r) =>
             {
@@ -72,8 +75,13 @@ namespace PriraLix.MobileErp.ErpServer
                 else
                     text = await body(r);
                 var sd = SyncData.fromJson(text);
-                return json((sd == null ? SyncData.AddError("The request holds no sync data") : erp.Sync(sd)).toJson());
+                return json((sd == null ? SyncData.AddError("The request holds no sync data") : erp.Sync(sd, baseUrl(r))).toJson());
             });
+            // The card company's payment page: paying goes on to its ok.html with a transaction
+            // number, cancelling to its fail.html.
+            app.MapGet("/payment", (HttpRequest r) => Results.Content("<html><body>"
+                + $"<a href='{baseUrl(r)}/payment/ok.html?PelecardTransactionId={System.Security.Cryptography.RandomNumberGenerator.GetInt32(100000, 1000000)}'>Pay</a> "
+                + $"<a href='{baseUrl(r)}/payment/fail.html'>Cancel</a></body></html>", "text/html"));
             app.MapGet("/attachment", (HttpRequest r) =>
             {
                 var path = docs.Resolve(r.Query["filename"]);

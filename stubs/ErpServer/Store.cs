@@ -50,6 +50,10 @@ namespace PriraLix.MobileErp.ErpServer
         public string PasswordHint { get; set; } = "";
         public string AppName { get; set; } = "";
         public string CustomerCode { get; set; } = "";
+        /// <summary>
+        /// "company:ini": how links to the ERP's pages name this connection.
+        /// </summary>
+        public string IdToRunFromURL { get; set; } = "";
     }
 
     public class UserDef

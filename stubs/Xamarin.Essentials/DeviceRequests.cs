@@ -1,10 +1,12 @@
 // Stands in for the device parts of Xamarin.Essentials that the app calls (Launcher, MediaPicker,
-// FilePicker): no device is here, so each call is written to DeviceRequests.Log and answered as a
-// device on which the user did nothing (nothing opened, no photo taken, no file picked).
+// FilePicker): no device is here, so each call is written to DeviceRequests.Log. Nothing is opened;
+// the camera and the file picker answer with what the platform head hands them (DeviceRequests.Camera
+// and DeviceRequests.Files), else as a device on which the user took no photo and picked no file.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -15,6 +17,22 @@ namespace Xamarin.Essentials
         /// Every device request in order, e.g. "Launcher.OpenAsync https://host/page".
         /// </summary>
         public static readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
+
+        /// <summary>
+        /// Takes a photo: the path of the shot, or null.
+        /// </summary>
+        public static Func<string> Camera { get; set; }
+
+        /// <summary>
+        /// The files the user picks.
+        /// </summary>
+        public static Func<IEnumerable<string>> Files { get; set; }
+
+        static FileResult result(string path) => path == null ? null : new FileResult(path);
+
+        internal static FileResult Shot() => result(Camera?.Invoke());
+
+        internal static IEnumerable<FileResult> Picked() => Files?.Invoke()?.Select(result).ToList();
     }
 
     public static class Launcher
@@ -31,7 +49,7 @@ namespace Xamarin.Essentials
         public static Task<FileResult> CapturePhotoAsync()
         {
             DeviceRequests.Log.Enqueue("MediaPicker.CapturePhotoAsync");
-            return Task.FromResult<FileResult>(null);
+            return Task.FromResult(DeviceRequests.Shot());
         }
     }
 
@@ -40,13 +58,13 @@ namespace Xamarin.Essentials
         public static Task<FileResult> PickAsync()
         {
             DeviceRequests.Log.Enqueue("FilePicker.PickAsync");
-            return Task.FromResult<FileResult>(null);
+            return Task.FromResult(DeviceRequests.Picked()?.FirstOrDefault());
         }
 
         public static Task<IEnumerable<FileResult>> PickMultipleAsync()
         {
             DeviceRequests.Log.Enqueue("FilePicker.PickMultipleAsync");
-            return Task.FromResult<IEnumerable<FileResult>>(null);
+            return Task.FromResult(DeviceRequests.Picked());
         }
     }
 

@@ -1,0 +1,277 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace PriraLix.MobileErp.Tests
+{
+    /// <summary>
+    /// The account and the session: logging in, opening a connection (with its password),
+    /// reloading the connections, reset and exit, the hamburger menu's Home and the favourites.
+    /// </summary>
+    [Collection("App")]
+    public class AccountTests
+    {
+        const string Avi = "0507654321";
+
+        readonly AppFixture app;
+
+        public AccountTests(AppFixture app) => this.app = app;
+
+        [Fact]
+        public async Task UnknownPhoneAndWrongCodesAreRefusedAndTheThirdStartsOver()
+        {
+            await app.LogOut();
+            var login = (LoginViewModel)await app.ViewModel();
+            await Enter(login, "0500000000");
+            Assert.Equal("0500000000 is not registered", await app.WaitFor(() => login.HasError ? login.Message : null));
+            Assert.False(login.SmsSent);
+
+            await Enter(login, AppFixture.Phone);
+            await app.WaitFor(() => login.SmsSent);
+            var wrong = File.ReadAllText(Path.Combine(app.ServerData, "codes", AppFixture.Phone + ".txt")) == "000000" ? "111111" : "000000";
+            for (int i = 0; i < 2; i++)
+            {
+                await Enter(login, wrong);
+                Assert.Equal((true, true, "login_wrong_code"), await app.Run(() => (login.SmsSent, login.HasError, login.Message)));
+            }
+            await Enter(login, wrong);
+            var retry = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("retryToLogin", retry.Message);
+            await app.Run(() => retry.OkButtonCommand.Execute(null));
+            await app.WaitFor(() => !login.SmsSent && login.Hint == "login_phone_placeholder");
+        }
+
+        [Fact]
+        public async Task PasswordConnectionOpensAtStartAndFromTheListOnlyWithItsPassword()
+        {
+            await app.LogIn(Avi, "1234");
+            await Exit();
+            await app.Start();
+            var list = (ConnectionsViewModel)await app.ViewModel();
+            var prompt = await app.Popup<PopupEntryDialogViewModel>();
+            Assert.True(prompt.IsPassword);
+            Assert.Equal("four digits", prompt.Hint);
+            await app.Run(() =>
+            {
+                prompt.Message = "4321";
+                prompt.OkButtonCommand.Execute(null);
+            });
+            var refused = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("incorrect_password", refused.Message);
+            await app.Run(() => refused.OkButtonCommand.Execute(null));
+
+            await app.Run(() => list.ItemTappedCmd.Execute(list.Items.Single()));
+            prompt = await app.Popup<PopupEntryDialogViewModel>();
+            await app.Run(() =>
+            {
+                prompt.Message = "1234";
+                prompt.OkButtonCommand.Execute(null);
+            });
+            var menu = await app.WaitFor(() => Sync.SyncInProgress ? null : App.INSTANCE.CurrentViewModel as TilesMenuViewModel);
+            Assert.Equal("Demo Furniture", menu.Title);
+            Assert.Equal("avi", await app.Run(() => Connection.ActiveConnection.Login));
+        }
+
+        [Fact]
+        public async Task ExitAsksFirstAndTheReopenedAppShowsTheStartPage()
+        {
+            await app.LogIn();
+            await Hamburger(i => i.MenuItemIcon == "exit");
+            var confirm = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("exit_confirm_message", confirm.Message);
+            await app.Run(() => confirm.CancelButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage == null);
+            Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
+
+            await Exit();
+            await app.Start();
+            var menu = Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
+            Assert.Equal("Demo Furniture", menu.Title);
+        }
+
+        [Fact]
+        public async Task ReloadAsksFirstThenRebuildsTheConnectionFromThePortal()
+        {
+            await app.LogIn(Avi, "1234");
+            var list = await Settings<ConnectionsViewModel>("ConnectionList");
+            var reload = await app.Run(() => list.ToolbarItems.Single(i => (i as Command)?.Name == "ReloadConnections"));
+            await app.Run(() => reload.MenuItemCommand.Execute(null));
+            var confirm = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("data_delete_confirm_label", confirm.Message);
+            await app.Run(() => confirm.CancelButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage == null);
+            Assert.Same(list, await app.ViewModel());
+
+            // The connection comes anew from the portal: its password is asked again.
+            await app.Run(() => reload.MenuItemCommand.Execute(null));
+            confirm = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => confirm.OkButtonCommand.Execute(null));
+            var prompt = await app.Popup<PopupEntryDialogViewModel>();
+            Assert.Equal("four digits", prompt.Hint);
+            await app.Run(() =>
+            {
+                prompt.Message = "1234";
+                prompt.OkButtonCommand.Execute(null);
+            });
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is TilesMenuViewModel && Connection.IsActiveAndValid && !Sync.SyncInProgress);
+            Assert.Equal("Demo Furniture - avi", await app.Run(() => Database.Connections.Single().Name));
+        }
+
+        [Fact]
+        public async Task ResetAsksFirstThenWipesConnectionsAndFavouritesAndShowsTheLogin()
+        {
+            await app.LogIn();
+            await AddFavorite("Items", "Items");
+            var database = Path.Combine(app.AppData, "databases", "db_demo.db3");
+            Assert.True(File.Exists(database));
+            var advanced = await Settings<MenuViewModel>("Advanced");
+            var reset = await app.Run(() => advanced.Items.Single(c => c.Name == "LoadConnections"));
+            await app.Run(() => advanced.ItemTappedCmd.Execute(reset));
+            var confirm = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => confirm.CancelButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage == null);
+            Assert.Same(advanced, await app.ViewModel());
+            Assert.True(File.Exists(database));
+
+            await app.Run(() => advanced.ItemTappedCmd.Execute(reset));
+            confirm = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => confirm.OkButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is LoginViewModel && App.INSTANCE.MainPage.Navigation.NavigationStack.Count == 1);
+            Assert.Empty(await app.Run(() => Database.Connections));
+            Assert.Null(await app.Run(() => App.Favorites));
+            Assert.False(File.Exists(database));
+        }
+
+        [Fact]
+        public async Task HomeInTheHamburgerMenuLeadsBackToTheStartPage()
+        {
+            await app.LogIn();
+            await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Customers"), "CustName", "Harbour Cafe");
+            var home = (await Hamburger(i => (i as Command)?.Name == "Home"))[0];
+            Assert.Equal(("Home", "Demo Furniture - dana"), (((Command)home).Name, home.MenuItemTitle));
+            // The start page is all that is left: there is no way back.
+            var menu = await app.WaitFor(() => App.INSTANCE.MainPage.Navigation.NavigationStack.Count == 1 ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
+            Assert.Equal("Demo Furniture", menu.Title);
+        }
+
+        [Fact]
+        public async Task FavouritesOpenTheirListAndAreRenamedMovedAndDeleted()
+        {
+            await app.LogOut();
+            await app.LogIn();
+            await AddFavorite("Customers", "My customers");
+            await AddFavorite("Orders", "Orders");
+            await app.Home();
+            await Hamburger(i => i.MenuItemTitle == "My customers");
+            var customers = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as RecordListViewModel);
+            Assert.Equal("Customers", customers.Title);
+
+            // The same list again is refused.
+            await Hamburger(i => (i as Command)?.Name == "Favorites");
+            var name = await app.Popup<PopupEditorDialogViewModel>();
+            await app.Run(() => name.OkButtonCommand.Execute(null));
+            var exists = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("favorite_exists", exists.Message);
+            await app.Run(() => exists.OkButtonCommand.Execute(null));
+
+            var organise = await Settings<FavoritesViewModel>("FavoritesMenu");
+            Assert.Equal(new[] { "My customers", "Orders" }, await app.Run(() => organise.Items.Select(c => c.Title).ToArray()));
+            await app.Run(() => organise.ChangeItemOrder(organise.Items[1], true));
+            Assert.Equal(new[] { "Orders", "My customers" }, await app.Run(() => organise.Items.Select(c => c.Title).ToArray()));
+            await app.Run(() => { _ = organise.TapCommand(organise.Items[1]); });
+            var rename = await app.Popup<PopupEntryDialogViewModel>();
+            await app.Run(() =>
+            {
+                rename.Message = "Clients";
+                rename.OkButtonCommand.Execute(null);
+            });
+            await app.WaitFor(() => organise.Items[1].Title == "Clients");
+            await app.Run(() => { _ = organise.DeleteCommand(organise.Items[0]); });
+            var delete = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => delete.OkButtonCommand.Execute(null));
+            await app.WaitFor(() => organise.Items.Count == 1);
+
+            await app.Home();
+            var menu = await Hamburger(i => i.MenuItemTitle == "Clients");
+            Assert.Equal(new[] { "Clients" }, menu.OfType<FavoriteCommand>().Select(f => f.Title));
+            Assert.Equal("Customers", (await app.Next<RecordListViewModel>(organise)).Title);
+        }
+
+        /// <summary>
+        /// Opens the tile's list and adds it to the favourites under the name, through the
+        /// hamburger menu.
+        /// </summary>
+        async Task AddFavorite(string tile, string name)
+        {
+            await app.Tile<RecordListViewModel>(tile);
+            await Hamburger(i => (i as Command)?.Name == "Favorites");
+            var entry = await app.Popup<PopupEditorDialogViewModel>();
+            await app.Run(() =>
+            {
+                entry.Message = name;
+                entry.OkButtonCommand.Execute(null);
+            });
+            await app.WaitFor(() => App.Favorites?.Any(f => f.Title == name));
+        }
+
+        /// <summary>
+        /// Hamburger, Settings, then the entry of the settings menu; returns the view model it
+        /// opens.
+        /// </summary>
+        async Task<T> Settings<T>(string entry) where T : BaseViewModel
+        {
+            await Hamburger(i => (i as Command)?.Name == "Settings");
+            var settings = await app.WaitFor(() => App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == "app_settings" && !App.INSTANCE.NavigationInProgress ? m : null);
+            await app.Run(() => settings.ItemTappedCmd.Execute(settings.Items.Single(c => c.Name == entry)));
+            return await app.WaitFor(() => App.INSTANCE.CurrentViewModel is T vm && vm != settings ? vm : null);
+        }
+
+        /// <summary>
+        /// Hamburger, Exit, OK: waits until the app has closed.
+        /// </summary>
+        async Task Exit()
+        {
+            await Hamburger(i => i.MenuItemIcon == "exit");
+            var confirm = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => confirm.OkButtonCommand.Execute(null));
+            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
+        }
+
+        /// <summary>
+        /// Taps the hamburger button of the current page, then the entry of its menu; returns the
+        /// menu's entries.
+        /// </summary>
+        async Task<ICommandMenuItem[]> Hamburger(Func<ICommandMenuItem, bool> entry)
+        {
+            await app.WaitFor(() => !App.INSTANCE.NavigationInProgress);
+            await app.Run(() =>
+            {
+                var button = ((ContentPage)App.INSTANCE.CurrentPage).Toolbar.Buttons.First(b => (b.BindingContext as Command)?.MenuItemIcon == ToolbarView.favoritesMenuIconName);
+                button.Command.Execute(button.CommandParameter);
+            });
+            var menu = await app.Popup<PopupMenuViewModel>();
+            return await app.Run(() =>
+            {
+                var item = menu.ItemsMenuItemCommand.First(entry);
+                item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
+                App.INSTANCE.RemovePopup();
+                return menu.ItemsMenuItemCommand.ToArray();
+            });
+        }
+
+        /// <summary>
+        /// Types the text into the login page, taps OK and waits for the portal's answer.
+        /// </summary>
+        async Task Enter(LoginViewModel login, string text)
+        {
+            await app.Run(() =>
+            {
+                login.PhoneNumber = text;
+                login.BtnCommand.Execute(null);
+            });
+            await app.WaitFor(() => !((Start.PopupMenuService)Xamarin.Forms.DependencyService.Get<IPopupMenu>()).Visible);
+        }
+    }
+}

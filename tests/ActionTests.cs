@@ -1,0 +1,114 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PriraLix.MobileErp.Tests
+{
+    /// <summary>
+    /// Server actions run from an order's page: one with an input page and a next command, and a
+    /// card payment through the card company's page.
+    /// </summary>
+    [Collection("App")]
+    public class ActionTests
+    {
+        readonly AppFixture app;
+
+        public ActionTests(AppFixture app) => this.app = app;
+
+        /// <summary>
+        /// Opens the order's page from the Orders tile and runs its toolbar command.
+        /// </summary>
+        async Task<PageViewModel> RunOnOrder(string orderNo, string command)
+        {
+            var page = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", orderNo);
+            await app.Run(() => page.PageToolbarCommands.First(c => c.Name == command).MenuItemCommand.Execute(null));
+            return page;
+        }
+
+        /// <summary>
+        /// The web view of the payment page goes to url, as when the customer taps a link there.
+        /// </summary>
+        Task Navigate(string url) => app.Run(() => ((IWebViewController)((ContentPage)App.INSTANCE.CurrentPage).ChildView).SendNavigating(
+            new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url)));
+
+        /// <summary>
+        /// J22: the action asks for a remark on its input page, the server writes it into the
+        /// order, and its next command tells the user.
+        /// </summary>
+        [Fact]
+        public async Task ActionWithInputPageChangesTheOrderAndRunsItsNextCommand()
+        {
+            await app.LogIn();
+            var input = await app.Next<PageViewModel>(await RunOnOrder("1002", "AddOrderRemark"));
+            Assert.Equal("Add a remark", input.Title);
+            await app.Run(async () =>
+            {
+                await input.Items.First(f => f.ColumnName == "Remark").SetValue("Call before delivery");
+                input.EditOkCommand.Execute(null);
+            });
+
+            var done = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("The remark was added to the order", done.Message);
+            await app.Run(() => done.OkButtonCommand.Execute(null));
+            Assert.Equal("Call before delivery", app.ServerRows("Orders").Single(r => r[1] == "1002")[7]);
+        }
+
+        /// <summary>
+        /// J21: the server names the card company's page; the customer pays there, and the page it
+        /// goes on to is sent back, which the server keeps as the order's payment.
+        /// </summary>
+        [Fact]
+        public async Task CardPaymentIsConfirmedByTheServer()
+        {
+            await app.LogIn();
+            await RunOnOrder("1003", "PayOrder");
+            var pay = await app.Next<CCPaymentViewModel>(null);
+            var html = await new HttpClient().GetStringAsync(pay.NavigateToURL);
+            var ok = Regex.Match(html, "href='([^']*ok.html[^']*)'").Groups[1].Value;
+            var tx = ok.Substring(ok.IndexOf('=') + 1);
+            await Navigate(ok);
+
+            var done = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal($"Payment {tx} received for 1003", done.Message);
+            await app.Run(() => done.OkButtonCommand.Execute(null));
+            Assert.Contains(app.ServerRows("Payments"), r => r[1] == "1003" && r[2] == tx);
+        }
+
+        /// <summary>
+        /// Nothing reaches the server when the input page is cancelled or the payment page is
+        /// left; a refused payment is sent, and the server's answer is shown.
+        /// </summary>
+        [Fact]
+        public async Task CancelledInputAndUnfinishedPaymentsChangeNothing()
+        {
+            await app.LogIn();
+            var remark = app.ServerRows("Orders").Single(r => r[1] == "1001")[7];
+            var order = await RunOnOrder("1001", "AddOrderRemark");
+            var input = await app.Next<PageViewModel>(order);
+            await app.Run(async () =>
+            {
+                await input.Items.First(f => f.ColumnName == "Remark").SetValue("Never mind");
+                input.EditCancelCommand.Execute(null);
+            });
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+
+            await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "PayOrder").MenuItemCommand.Execute(null));
+            await app.Next<CCPaymentViewModel>(null);
+            await app.Run(() => App.INSTANCE.NavigateBack());
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+
+            await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "PayOrder").MenuItemCommand.Execute(null));
+            var pay = await app.Next<CCPaymentViewModel>(null);
+            await Navigate(Regex.Match(await new HttpClient().GetStringAsync(pay.NavigateToURL), "href='([^']*fail.html)'").Groups[1].Value);
+            var refused = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("The payment was not completed", refused.Message);
+            await app.Run(() => refused.OkButtonCommand.Execute(null));
+
+            Assert.Equal(remark, app.ServerRows("Orders").Single(r => r[1] == "1001")[7]);
+            Assert.DoesNotContain(app.ServerRows("Payments"), r => r[1] == "1001");
+        }
+    }
+}

@@ -1,0 +1,206 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
+using PdfSharp.Pdf.IO;
+using Xunit;
+
+namespace PriraLix.MobileErp.Tests
+{
+    /// <summary>
+    /// Documents: an order signed on the server's PDF or on one made on the device, a web page
+    /// shared and printed as a PDF the server makes, a list exported as text.
+    /// </summary>
+    [Collection("App")]
+    public class DocumentTests
+    {
+        readonly AppFixture app;
+
+        public DocumentTests(AppFixture app) => this.app = app;
+
+        Task<T> shown<T>() where T : BaseViewModel =>
+            app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel as T);
+
+        /// <summary>
+        /// Taps the tile, toolbar item or page toolbar button of the current view model (by its
+        /// command name, else its title).
+        /// </summary>
+        async Task tap(string name)
+        {
+            var vm = await shown<BaseViewModel>();
+            await app.Run(() =>
+            {
+                var c = (vm as TilesMenuViewModel)?.Items.First(i => i.Name == name)
+                    ?? vm.ToolbarItems.Concat(vm.PageToolbarCommands ?? new List<CommandLink>()).OfType<Command>().First(i => (i.Name ?? i.MenuItemTitle) == name);
+                c.MenuItemCommand.Execute(c.MenuItemCommandParameter);
+            });
+        }
+
+        async Task<RecordListViewModel> tile(string name)
+        {
+            await tap(name);
+            return await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.Items?.Count > 0 ? l : null);
+        }
+
+        async Task<PageViewModel> openOrder(string orderNo)
+        {
+            var orders = await tile("Orders");
+            await app.Run(() => orders.TapCommandForRecord(orders.Items.First(r => r.FindField("OrderNo", true).DisplayText == orderNo)).Execute(null));
+            return await shown<PageViewModel>();
+        }
+
+        static T find<T>(Xamarin.Forms.Element e) where T : Xamarin.Forms.Element =>
+            e as T ?? ((Xamarin.Forms.IElementController)e).LogicalChildren.Select(find<T>).FirstOrDefault(c => c != null);
+
+        /// <summary>
+        /// The user signs on the pad: the screen lays the page out, and the pad's renderer hands
+        /// on the strokes drawn.
+        /// </summary>
+        Task draw() => app.Run(() =>
+        {
+            var page = App.INSTANCE.CurrentPage;
+            page.ForceLayout();
+            find<SignaturePadView>(page).GetPointsFunc = () => new[] { new Syncfusion.Drawing.PointF(10, 10), new Syncfusion.Drawing.PointF(60, 40), new Syncfusion.Drawing.PointF(110, 15) };
+        });
+
+        /// <summary>
+        /// Signs on the signature page, OK, then OK on the attachment page that comes up; back on
+        /// the order, the description the attachment got.
+        /// </summary>
+        async Task<string> signAndKeep()
+        {
+            var sign = await shown<SignatureViewModel>();
+            await draw();
+            await app.Run(() => sign.EditOkCommand.Execute(null));
+            var entry = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is PageViewModel p && !(p is SignatureViewModel) && p.IsEditMode ? p : null);
+            var desc = await app.Run(() => entry.Fields.First(f => f.ColumnName == "Description").DisplayText);
+            await app.Run(() => entry.EditOkCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && p.Title == "Order");
+            return desc;
+        }
+
+        async Task sync()
+        {
+            await app.Home();
+            var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
+            await tap("Sync");
+            await app.WaitFor(() => !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
+        }
+
+        /// <summary>
+        /// The file the server stored for the order's attachment with this description.
+        /// </summary>
+        string serverAttachment(string orderKey, string desc)
+        {
+            using var doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(app.ServerData, "state.json")));
+            var row = doc.RootElement.GetProperty("Rows").GetProperty("OrderAttachments").EnumerateObject().Select(p => p.Value.GetProperty("d"))
+                .Single(d => d[1].GetString() == orderKey && d[3].GetString() == desc);
+            return Path.Combine(app.ServerData, row[2].GetString().TrimStart('.', '/'));
+        }
+
+        /// <summary>
+        /// The operators of the PDF's first page.
+        /// </summary>
+        static List<string> operators(string pdf)
+        {
+            using var doc = PdfReader.Open(pdf, PdfDocumentOpenMode.Import);
+            return ContentReader.ReadContent(doc.Pages[0]).OfType<COperator>().Select(o => o.Name).ToList();
+        }
+
+        /// <summary>
+        /// The file named last on the first line the app printed after the mark that starts
+        /// with the prefix ("share: title: file", "open file: file").
+        /// </summary>
+        Task<string> printed(int mark, string prefix) =>
+            app.WaitFor(() => app.AppOutput.Substring(mark).Split('\n').FirstOrDefault(l => l.StartsWith(prefix))?.Split(": ").Last().Trim());
+
+        [Fact]
+        public async Task SigningOnlineStoresTheServersPdfSignedAsAnAttachment()
+        {
+            await app.LogIn();
+            await openOrder("1001");
+            await tap("SignOrder");
+            var desc = await signAndKeep();
+            await sync();
+
+            var signed = operators(serverAttachment("1001", desc));
+            Assert.Contains("'", signed);       // the server's document lines
+            Assert.Contains("l", signed);       // the strokes drawn over it
+            Assert.Contains("S", signed);
+        }
+
+        [Fact]
+        public async Task SigningOfflineStoresAPdfMadeOnTheDeviceAsAnAttachment()
+        {
+            await app.LogIn();
+            await openOrder("1003");
+            await tap("SignOrderOffline");
+            var desc = await signAndKeep();
+            await sync();
+
+            var signed = operators(serverAttachment("1003", desc));
+            Assert.DoesNotContain("'", signed);
+            Assert.Contains("Tj", signed);      // the order's fields, written on the device
+            Assert.Contains("S", signed);
+        }
+
+        [Fact]
+        public async Task SignatureWithoutStrokesIsRefusedAndCancelLeavesTheOrder()
+        {
+            await app.LogIn();
+            var order = await openOrder("1001");
+            await tap("SignOrder");
+            var sign = await shown<SignatureViewModel>();
+            await app.Run(() => sign.EditOkCommand.Execute(null));
+            var popup = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("empty_signature", popup.Message);
+            await app.Run(() => popup.OkButtonCommand.Execute(null));
+            await app.Run(() => sign.EditCancelCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order);
+        }
+
+        [Fact]
+        public async Task WebPageIsSharedAndPrintedAsAPdfTheServerMakes()
+        {
+            await app.LogIn();
+            await openOrder("1001");
+            await tap("OrderAttachments");
+            var list = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.RecList.Name == "OrderAttachmentsList" ? l : null);
+            await app.Run(() =>
+            {
+                var terms = list.Items.First(r => r.FileDesc.DisplayText == "Terms");
+                list.TapCommandForRecord(terms).Execute(terms);
+            });
+            var web = await shown<WebLinkViewModel>();
+            Assert.Equal("Terms", web.Title);
+            Assert.EndsWith("1001-terms.html", web.Link.Url);
+
+            var mark = app.AppOutput.Length;
+            await tap("Share");
+            var shared = await printed(mark, "share: ");
+            await tap("Print");
+            Assert.Equal(shared, await printed(mark, "open file: "));
+            var text = Encoding.Latin1.GetString(File.ReadAllBytes(shared));
+            Assert.StartsWith("%PDF", text);
+            Assert.Contains("(Delivery within 14 days.)", text);
+        }
+
+        [Fact]
+        public async Task ItemsListIsExportedAsTextAndShared()
+        {
+            await app.LogIn();
+            var items = await tile("Items");
+            var mark = app.AppOutput.Length;
+            await tap("ExportAsText");
+            var file = await printed(mark, "share: ");
+
+            var lines = File.ReadAllText(file, Encoding.Unicode).TrimEnd('\n').Split('\n');
+            Assert.Equal("Item\tCategory\tImage\tNo.\tPrice", lines[0]);
+            Assert.Equal(await app.Run(() => items.Items.Select(r => r.FindField("PartName", true).DisplayText).ToArray()), lines.Skip(1).Select(l => l.Split('\t')[0]));
+        }
+    }
+}

@@ -1,0 +1,311 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace PriraLix.MobileErp.Tests
+{
+    /// <summary>
+    /// The settings menu of the hamburger button and what it leads to: display and language,
+    /// change password, notifications, advanced settings, the image cache and the user guides.
+    /// </summary>
+    [Collection("App")]
+    public class SettingsTests
+    {
+        readonly AppFixture app;
+
+        public SettingsTests(AppFixture app) => this.app = app;
+
+        /// <summary>
+        /// Taps the hamburger button of the current page, then its Settings entry.
+        /// </summary>
+        async Task<MenuViewModel> openSettings()
+        {
+            await ready();
+            var hamburger = await app.WaitFor(() => (App.INSTANCE.CurrentPage as ContentPage)?.Toolbar?.Buttons?.FirstOrDefault(b => (b.BindingContext as Command)?.MenuItemIcon == ToolbarView.favoritesMenuIconName));
+            await app.Run(() => hamburger.Command.Execute(hamburger.CommandParameter));
+            await tapPopupItem(i => (i as Command)?.Name == "Settings");
+            return await app.WaitFor(() => App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == Translate.getTranslation("app_settings") ? m : null);
+        }
+
+        /// <summary>
+        /// Until the page shown has settled: the app ignores taps that would navigate before.
+        /// </summary>
+        Task ready() => app.WaitFor(() => !App.INSTANCE.NavigationInProgress);
+
+        async Task tapItem(MenuViewModel menu, string name)
+        {
+            await ready();
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.First(c => c.Name == name)));
+        }
+
+        /// <summary>
+        /// Taps the menu item and waits for the view model it opens.
+        /// </summary>
+        async Task<T> tap<T>(MenuViewModel menu, string name) where T : BaseViewModel
+        {
+            await tapItem(menu, name);
+            return await app.WaitFor(() => App.INSTANCE.CurrentViewModel != menu ? App.INSTANCE.CurrentViewModel as T : null);
+        }
+
+        Task<T> popup<T>() where T : PopupBaseViewModel => app.WaitFor(() => App.INSTANCE.popupPage?.BindingContext as T);
+
+        /// <summary>
+        /// Taps an item of the popup menu shown, as its button does: runs it, then closes the popup.
+        /// </summary>
+        async Task tapPopupItem(Func<ICommandMenuItem, bool> which)
+        {
+            var menu = await popup<PopupBaseViewModel>();
+            await ready();
+            await app.Run(() =>
+            {
+                var item = menu.ItemsMenuItemCommand.First(which);
+                item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
+                App.INSTANCE.RemovePopup();
+            });
+        }
+
+        /// <summary>
+        /// Waits for the message popup, returns its text and taps its OK.
+        /// </summary>
+        async Task<string> okMessage()
+        {
+            var dialog = await popup<PopupDialogViewModel>();
+            var text = await app.Run(() => dialog.Message);
+            await app.Run(() => dialog.OkButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage == null);
+            return text;
+        }
+
+        [Fact]
+        public async Task SettingsMenuListsTheSystemSettingsAndTheServersCommands()
+        {
+            await app.LogIn();
+            var menu = await openSettings();
+            var items = await app.Run(() => menu.Items.ToDictionary(c => c.Name, c => c.Title));
+            Assert.Equal(new[] { "ConnectionList", "ChangePasswordCmd", "Display", "Notifications" }, items.Keys.Take(4));
+            Assert.Equal("Change password", items["ChangePasswordCmd"]);
+            Assert.Contains("Advanced", items.Keys);
+            Assert.Equal(new[] { "UserGuides", "About" }, items.Keys.TakeLast(2));
+        }
+
+        /// <summary>
+        /// Display, language, Hebrew: the start page comes back with the connection's Hebrew
+        /// titles, the choice is stored; English again the same way.
+        /// </summary>
+        [Fact]
+        public async Task ChoosingALanguageShowsTheConnectionsTextsAndIsStored()
+        {
+            await app.LogIn();
+            try
+            {
+                var display = await tap<MenuViewModel>(await openSettings(), "Display");
+                await tapItem(display, "Locale");
+                var languages = await popup<PopupMenuViewModel>();
+                Assert.Equal("Choose language", await app.Run(() => languages.Title));
+                Assert.Equal(new[] { "English (United States)", "English", "Hebrew" }, await app.Run(() => languages.ItemsMenuItemCommand.Select(i => i.MenuItemTitle).ToArray()));
+                await tapPopupItem(i => i.MenuItemTitle == "Hebrew");
+
+                var tiles = await app.WaitFor(() => Translate.Locale == "he" ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
+                Assert.Equal(new[] { "לקוחות", "הזמנות", "פריטים" }, await app.Run(() => tiles.Items.Take(3).Select(c => c.Title).ToArray()));
+                Assert.Equal("he", await app.Run(() => Database.ExecuteQuery("select Value from Preference where Key = 'Locale'", typeof(string)).Single()[0]));
+
+                display = await tap<MenuViewModel>(await openSettings(), "Display");
+                await tapItem(display, "Locale");
+                languages = await popup<PopupMenuViewModel>();
+                Assert.Equal("בחירת שפה", await app.Run(() => languages.Title));
+                await tapPopupItem(i => i.MenuItemTitle == "English (United States)");
+                tiles = await app.WaitFor(() => Translate.Locale == "en-US" ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
+                Assert.Equal("Customers", await app.Run(() => tiles.Items.First().Title));
+            }
+            finally
+            {
+                await app.Run(() => Settings.ChangeLanguage("en-US"));
+            }
+        }
+
+        /// <summary>
+        /// App texts by the full locale, else its language code; entity and column titles from
+        /// the connection's Translations; the key itself when there is no text.
+        /// </summary>
+        [Fact]
+        public async Task TranslateTakesTheConnectionsTextsForTheLanguageOrGivesTheKey()
+        {
+            await app.LogIn();
+            try
+            {
+                var texts = await app.Run(() =>
+                {
+                    Settings.ChangeLanguage("he-IL");
+                    return new[] { "choose_language_label", "display_settings", "Customers", "CustomersList.CustName", "CustomersList.City" }
+                        .Select(k => Translate.getTranslation(k)).ToArray();
+                });
+                Assert.Equal(new[] { "בחירת שפה", "display_settings", "לקוחות", "שם לקוח", "CustomersList.City" }, texts);
+                Assert.Equal(new[] { "Choose language", "Customers" }, await app.Run(() =>
+                {
+                    Settings.ChangeLanguage("en-GB");
+                    return new[] { "choose_language_label", "Customers" }.Select(k => Translate.getTranslation(k)).ToArray();
+                }));
+            }
+            finally
+            {
+                await app.Run(() => Settings.ChangeLanguage("en-US"));
+            }
+        }
+
+        /// <summary>
+        /// The change-password command's input page: current password, new one twice and a hint;
+        /// OK sends them to the server's ChangePassword action.
+        /// </summary>
+        async Task<string> changePassword(string current, string password, string again, string hint)
+        {
+            await app.Home();
+            var page = await tap<PageViewModel>(await openSettings(), "ChangePasswordCmd");
+            await ready();
+            await app.Run(() =>
+            {
+                page.StartEditCommand();
+                foreach (var (column, value) in new[] { ("OldPassword", current), ("NewPassword", password), ("ConfirmPassword", again), ("PasswordHint", hint) })
+                    page.Items.First(f => f.ColumnName == column).SetValue(value);
+                page.EditOkCommand.Execute(null);
+            });
+            return await okMessage();
+        }
+
+        /// <summary>
+        /// The password the server keeps for the connection now; null while it keeps the data
+        /// set's.
+        /// </summary>
+        string serverPassword()
+        {
+            using var state = JsonDocument.Parse(File.ReadAllText(Path.Combine(app.ServerData, "state.json")));
+            return state.RootElement.GetProperty("Passwords").TryGetProperty("demo", out var p) ? p.GetString() : null;
+        }
+
+        [Fact]
+        public async Task ChangedPasswordIsKeptByTheServerAndTheConnection()
+        {
+            await app.LogIn();
+            try
+            {
+                Assert.Equal("password_changed", await changePassword("", "5678", "5678", "digits"));
+                Assert.Equal("5678", serverPassword());
+                Assert.Equal((true, "digits"), await app.Run(() => (Connection.ActiveConnection.HasPassword, Database.ExecuteQuery("select PasswordHint from Connection where IsCurrent = 1", typeof(string)).Single()[0] as string)));
+            }
+            finally
+            {
+                Assert.Equal("password_changed", await changePassword("5678", "", "", ""));
+            }
+            Assert.False(await app.Run(() => Connection.ActiveConnection.HasPassword));
+        }
+
+        [Fact]
+        public async Task RefusedPasswordChangeShowsTheServersReasonAndKeepsThePassword()
+        {
+            await app.LogIn();
+            Assert.Equal("The new passwords do not match", await changePassword("", "5678", "8765", ""));
+            Assert.False(await app.Run(() => Connection.ActiveConnection.HasPassword));
+            Assert.True(string.IsNullOrEmpty(serverPassword()));
+        }
+
+        /// <summary>
+        /// Beep on: its sound option shows right under it, and the next message beeps without
+        /// vibrating; beep off again takes the option away.
+        /// </summary>
+        [Fact]
+        public async Task BeepSettingAddsItsSoundAndGovernsTheFeedbackOfMessages()
+        {
+            await app.LogIn();
+            var notifications = await tap<NotificationsViewModel>(await openSettings(), "Notifications");
+            await tapItem(notifications, "BeepState");
+            try
+            {
+                Assert.Equal(new[] { ("VibrateState", "cancel_mark"), ("BeepState", "ok_mark"), ("BeepSound", "") },
+                    await app.Run(() => notifications.Items.Take(3).Select(c => (c.Name, c.Icon)).ToArray()));
+
+                await app.Home();
+                var heard = Start.SoundManager.Speaker.Items.Count;
+                var advanced = await tap<MenuViewModel>(await openSettings(), "Advanced");
+                await tapItem(advanced, "BarcodeDeviceChar");
+                var warning = await popup<PopupDialogViewModel>();
+                await app.Run(() => warning.CancelButtonCommand.Execute(null));
+                Assert.Equal(new[] { "notification beep default" }, Start.SoundManager.Speaker.Items.Skip(heard));
+            }
+            finally
+            {
+                await app.Home();
+                notifications = await tap<NotificationsViewModel>(await openSettings(), "Notifications");
+                await tapItem(notifications, "BeepState");
+            }
+            Assert.DoesNotContain("BeepSound", await app.Run(() => notifications.Items.Select(c => c.Name)));
+        }
+
+        [Fact]
+        public async Task AdvancedSettingsStoreTheChosenNavigationAppAndUsbDevice()
+        {
+            await app.LogIn();
+            var advanced = await tap<MenuViewModel>(await openSettings(), "Advanced");
+            Assert.Equal(new[] { "ImageCache", "BarcodeDeviceChar", "ReloadConnections", "LoadConnections", "defaultNavigationAppKey", "UsbSelectedDeviceSettingsStateKey", "AutomaticAttachmentsAdd" },
+                await app.Run(() => advanced.Items.Select(c => c.Name).ToArray()));
+
+            await tapItem(advanced, "defaultNavigationAppKey");
+            await tapPopupItem(i => i.MenuItemTitle == "Maps");
+            Assert.Equal("maps", await app.Run(() => AdvancedSettings.DefaultNavigationAppPackageName));
+
+            var usb = Xamarin.Forms.DependencyService.Get<IUsbDeviceManager>();
+            usb.UpdateLastConnectedDevice("Barcode reader DS2208", 1504);
+            try
+            {
+                await tapItem(advanced, "UsbSelectedDeviceSettingsStateKey");
+                await tapPopupItem(i => i.MenuItemTitle == "Barcode reader DS2208");
+                Assert.Equal("Barcode reader DS2208", await app.WaitFor(() => AdvancedSettings.SelectedUsbDevice));
+            }
+            finally
+            {
+                usb.UpdateLastConnectedDevice("Barcode reader DS2208", 1504, false);
+            }
+        }
+
+        /// <summary>
+        /// Load fetches every picture the lists show into the cache and sums up; clear empties it.
+        /// </summary>
+        [Fact]
+        public async Task ImageCacheLoadsTheListsPicturesAndClearsThem()
+        {
+            await app.LogIn();
+            var cache = await tap<ImageCacheViewModel>(await tap<MenuViewModel>(await openSettings(), "Advanced"), "ImageCache");
+            await app.Run(() => cache.ClearCacheCmd.Execute(null));
+            Assert.Equal("0 files in the cache", await app.Run(() => cache.CurrentFileCountText));
+
+            await app.Run(() => cache.LoadImagesCmd.Execute(null));
+            var summary = System.Text.RegularExpressions.Regex.Match(await okMessage(), @"^(\d+) images: (\d+) loaded, 0 failed$");
+            Assert.True(summary.Success);
+            Assert.True(int.Parse(summary.Groups[1].Value) >= 4);
+            Assert.Equal(summary.Groups[1].Value, summary.Groups[2].Value);
+            Assert.Equal(summary.Groups[1].Value + " files in the cache", await app.Run(() => cache.CurrentFileCountText));
+
+            await app.Run(() => cache.ClearCacheCmd.Execute(null));
+            Assert.Equal("0 files in the cache", await app.Run(() => cache.CurrentFileCountText));
+        }
+
+        [Fact]
+        public async Task UserGuidesListTheGuidesAndOpenTheChosenOne()
+        {
+            await app.LogIn();
+            var guides = await tap<RecordListViewModel>(await openSettings(), "UserGuides");
+            Assert.Equal("User guides", await app.Run(() => guides.Title));
+            Assert.Equal(new[] { "Quick start", "Taking orders" }, await app.WaitFor(() => guides.Items?.Select(r => r.FindField("Title", true).DisplayText).ToArray()));
+            var printed = app.AppOutput.Length;
+            await ready();
+            await app.Run(() =>
+            {
+                var row = guides.Items.First();
+                guides.TapCommandForRecord(row).Execute(row);
+            });
+            var opened = await app.WaitFor(() => app.AppOutput.Substring(printed).Split('\n').FirstOrDefault(l => l.StartsWith("open file: ")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(app.DataSetFile), "attachments", "guides", "quick-start.pdf")), File.ReadAllBytes(opened.Substring("open file: ".Length).Trim()));
+        }
+    }
+}

@@ -1,0 +1,396 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using PriraLix.MobileErp.Models;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PriraLix.MobileErp.Tests
+{
+    /// <summary>
+    /// Synchronising: the user's changes go to the server, which applies them and answers; the
+    /// change log; the sync settings; the phone's contacts and calendar; pushes and links; the
+    /// records a sync marks new.
+    /// </summary>
+    [Collection("App")]
+    public class SyncTests
+    {
+        readonly AppFixture app;
+
+        public SyncTests(AppFixture app) => this.app = app;
+
+        /// <summary>
+        /// Another user of the company changes the ERP's data through a sync of their own device;
+        /// the server's answer.
+        /// </summary>
+        async Task<SyncData> backOffice(params Change[] changes)
+        {
+            var stamp = Guid.NewGuid().ToString("N");
+            for (int i = 0; i < changes.Length; i++)
+                (changes[i].RowId, changes[i].Timestamp) = (i + 1, stamp);
+            var sd = new SyncData { ConnParams = new ConnectionParameters { ClientId = "demo", Login = "dana", Password = "", DeviceId = "back-office" }, ClientChanges = changes.ToList() };
+            using var http = new HttpClient();
+            var reply = await http.PostAsync(app.ServerUrl + "/sync", new StringContent(sd.toJson()));
+            return SyncData.fromJson(await reply.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>
+        /// The back office adds a record (with more changes in the same request); its key.
+        /// </summary>
+        async Task<string> backOfficeAdds(string table, string idColumn, string id, params Change[] more)
+        {
+            var key = Table.NEW_RECORD_PREFIX + "1";
+            var made = await backOffice(new[] { new Change { TableName = table, PrimaryKey = key, ColumnName = "PrimaryKey", Value = key } }
+                .Concat(more.Select(c => { c.PrimaryKey ??= key; return c; })).ToArray());
+            return made.Tables.First(t => t.Name == table).Rows.First(r => r[idColumn] == id)["PrimaryKey"];
+        }
+
+        Change set(string table, string column, string value, string key = null) => new Change { TableName = table, PrimaryKey = key, ColumnName = column, Value = value };
+
+        Task<object> local(string sql) => app.Run(() => Connection.ActiveConnection.ExecuteQuery(sql).FirstOrDefault()?[0]);
+
+        /// <summary>
+        /// The start page, once its charts are in: a sync started while a chart loads is refused.
+        /// </summary>
+        async Task<TilesMenuViewModel> home()
+        {
+            await app.Home();
+            var menu = (TilesMenuViewModel)await app.ViewModel();
+            await app.WaitFor(() => menu.Items.All(c => c?.NeedsWebView != true || !string.IsNullOrEmpty(c.Url)));
+            return menu;
+        }
+
+        async Task tapSync()
+        {
+            var menu = await home();
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c?.Name == "Sync")));
+        }
+
+        /// <summary>
+        /// Taps the Sync tile of the start page and waits for the sync to end.
+        /// </summary>
+        async Task sync()
+        {
+            var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
+            await tapSync();
+            await app.WaitFor(() => !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
+        }
+
+        /// <summary>
+        /// Edit, the new value, OK.
+        /// </summary>
+        async Task edit(PageViewModel page, string column, string value)
+        {
+            await app.Run(() =>
+            {
+                if (!page.IsEditMode)
+                    page.StartEditCommand();
+                page.Items.Single(f => f.ColumnName == column).SetValue(value);
+                page.EditOkCommand.Execute(null);
+            });
+            await app.WaitFor(() => !page.IsEditMode || App.INSTANCE.CurrentViewModel != page);
+        }
+
+        /// <summary>
+        /// Hamburger, Settings, then Sync: the sync settings menu.
+        /// </summary>
+        async Task<MenuViewModel> syncSettings()
+        {
+            await app.Run(() =>
+            {
+                var hamburger = ((ContentPage)App.INSTANCE.CurrentPage).Toolbar.Buttons.First(b => (b.BindingContext as Command)?.MenuItemIcon == ToolbarView.favoritesMenuIconName);
+                hamburger.Command.Execute(hamburger.CommandParameter);
+            });
+            await popupItem("Settings");
+            var settings = await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == Translate.getTranslation("app_settings") ? m : null);
+            await tapItem(settings, "Sync");
+            return await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == SyncSettings.SyncSettingsName ? m : null);
+        }
+
+        Task tapItem(MenuViewModel menu, string name) => app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c.Name == name)));
+
+        /// <summary>
+        /// Taps the item of the popup menu that is up, as its button does (run, then close).
+        /// </summary>
+        async Task popupItem(string name)
+        {
+            var popup = await app.WaitFor(() => App.INSTANCE.popupPage?.BindingContext as PopupBaseViewModel);
+            await app.Run(() =>
+            {
+                var item = popup.ItemsMenuItemCommand.First(c => (c as Command)?.Name == name);
+                item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
+                App.INSTANCE.RemovePopup();
+            });
+        }
+
+        async Task itemMenu(ListRecord row, string name)
+        {
+            await app.Run(() => row.ItemMenuCmd.Execute(row));
+            await popupItem(name);
+        }
+
+        /// <summary>
+        /// Answers OK to the message or question that is up; its text.
+        /// </summary>
+        async Task<string> ok()
+        {
+            var dialog = await app.Popup<PopupDialogViewModel>();
+            var text = await app.Run(() => dialog.Message);
+            await app.Run(() => dialog.OkButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage?.BindingContext != dialog);
+            return text;
+        }
+
+        static string shown(ListRecord row, string column) => row.ListFields.Single(f => f.ColumnName == column).DisplayText;
+
+        /// <summary>
+        /// The change log row of the record's changes.
+        /// </summary>
+        Task<ChangeRecord> changeRow(ChangeListViewModel log, string table, string key) =>
+            app.WaitFor(() => log.Items.OfType<ChangeRecord>().SingleOrDefault(r => r.Items.Any(c => c.TableName == table && c.PrimaryKey == key)));
+
+        /// <summary>
+        /// J06: a manual sync sends the user's change; the server applies it, works out the order's
+        /// total, and its answer shows that total on the device.
+        /// </summary>
+        [Fact]
+        public async Task ManualSyncSendsTheChangeAndBringsBackWhatTheServerWorkedOut()
+        {
+            await app.LogIn();
+            var order = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", "1001");
+            var lines = await app.Tap<RecordListViewModel>(order, "OrderLines");
+            await edit(await app.Row<PageViewModel>(lines, "PartName", "Office chair"), "Quantity", "3");
+            Assert.NotEmpty(await app.Run(() => Connection.ActiveConnection.AllPendingChanges));
+
+            var before = app.AppOutput.Length;
+            await sync();
+            Assert.Contains("loading: sync_msg", app.AppOutput.Substring(before));
+            var line = app.ServerRows("OrderItems").Single(r => r[0] == "1");
+            Assert.Equal(("3", "1350"), (line[4], line[6]));
+            Assert.Equal("2550", app.ServerRows("Orders").Single(r => r[0] == "1001")[6]);
+            Assert.Empty(await app.Run(() => Connection.ActiveConnection.AllPendingChanges));
+            var orders = await app.Tile<RecordListViewModel>("Orders");
+            Assert.Equal("2,550", await app.Run(() => shown(orders.Items.Single(r => shown(r, "OrderNo") == "1001"), "Total")));
+        }
+
+        /// <summary>
+        /// J07: the change log lists the pending change, shows what it changes, and undoes it.
+        /// </summary>
+        [Fact]
+        public async Task ChangeLogShowsThePendingChangeAndUndoesIt()
+        {
+            await app.LogIn();
+            var customer = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Customers"), "CustName", "Sunny School");
+            await edit(customer, "City", "Ashdod");
+
+            await tapItem(await syncSettings(), "ChangeLog");
+            var log = await app.Next<ChangeListViewModel>(null);
+            var row = await changeRow(log, "Customers", "5");
+            Assert.Equal("clock", await app.Run(() => shown(row, "Status")));
+            await app.Run(() => log.TapCommandForRecord(row).Execute(row));
+            var details = await app.Next<RecordListViewModel>(log);
+            Assert.Equal(new[] { "City", "Rehovot", "Ashdod" }, await app.Run(() => new[] { "ColumnName", "FromValue", "ToValue" }.Select(c => shown(details.Items.Single(), c))));
+            await app.Run(() => App.INSTANCE.NavigateBack());
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == log);
+
+            await itemMenu(row, "ChangeUndo");
+            Assert.Equal("undo_changes_question", await ok());
+            await app.WaitFor(() => !log.Items.OfType<ChangeRecord>().Any(r => r.Items.Any(c => c.TableName == "Customers" && c.PrimaryKey == "5")));
+            Assert.Equal("Rehovot", await local("select City from Customers where PrimaryKey = '5'"));
+        }
+
+        /// <summary>
+        /// J07, refused change: another user deleted the order the user edited; the sync ends with
+        /// an error that leads to the change log, where it is explained, retried and undone.
+        /// </summary>
+        [Fact]
+        public async Task ARefusedChangeLeadsToTheChangeLogWhereItIsExplainedRetriedAndUndone()
+        {
+            await app.LogIn();
+            var key = await backOfficeAdds("Orders", "Remarks", "From the office", set("Orders", "CustNo", "C1002"),
+                set("Orders", "CustName", "Harbour Cafe"), set("Orders", "OrderDate", "2026-12-10"), set("Orders", "Remarks", "From the office"));
+            await sync();
+            await edit(await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", key), "Remarks", "Ring twice");
+            await backOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
+
+            await tapSync();
+            Assert.Equal("sync_one_error_msg", await ok());
+            var log = await app.Next<ChangeListViewModel>(null);
+            var row = await changeRow(log, "Orders", key);
+            var error = $"Record {key} does not exist in Orders";
+            Assert.Equal(("exclamation_sign", error), await app.Run(() => (shown(row, "Status"), shown(row, "Message"))));
+            await itemMenu(row, "ChangeShowError");
+            Assert.Equal(error, await ok());
+
+            await itemMenu(row, "ChangeRetry");
+            row = await app.WaitFor(() => log.Items.OfType<ChangeRecord>().SingleOrDefault(r => r.Items.Any(c => c.PrimaryKey == key) && shown(r, "Status") == "clock"));
+            Assert.Empty(await app.Run(() => Connection.ActiveConnection.AllErrors));
+            await itemMenu(row, "ChangeUndo");
+            await ok();
+            await app.WaitFor(() => !log.Items.OfType<ChangeRecord>().Any(r => r.Items.Any(c => c.PrimaryKey == key)));
+            Assert.Empty(await app.Run(() => Connection.ActiveConnection.AllPendingChanges.Where(c => c.PrimaryKey == key)));
+        }
+
+        /// <summary>
+        /// J35: auto sync is off until the user turns it on in the sync settings; then leaving an
+        /// edited record sends the change by itself.
+        /// </summary>
+        [Fact]
+        public async Task AutoSyncSettingSendsTheChangeOnLeavingTheRecord()
+        {
+            await app.LogIn();
+            var menu = await syncSettings();
+            var auto = await app.Run(() => menu.Items.Single(c => c.Name == AdvancedSettings.AutoSyncStateKey));
+            Assert.Equal("cancel_mark", await app.Run(() => auto.Icon));
+            await tapItem(menu, AdvancedSettings.AutoSyncStateKey);
+            Assert.Equal("ok_mark", await app.Run(() => auto.Icon));
+            try
+            {
+                var customer = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Customers"), "CustName", "Blue Desk Studio");
+                await edit(customer, "Address", "41 Jaffa St");
+                await app.Run(() => App.INSTANCE.NavigateBack());
+                await app.WaitFor(() => app.ServerRows("Customers").Single(r => r[0] == "3")[5] == "41 Jaffa St", 60);
+            }
+            finally
+            {
+                await app.Run(() => Preference.UpdateState(AdvancedSettings.AutoSyncStateKey, false));
+            }
+        }
+
+        static List<Contact> contacts() => Start.Contacts.Book.Items.Select(e => e.Contact).ToList();
+
+        /// <summary>
+        /// J29: turned on in the sync settings, the customers go to the phone's contacts and the
+        /// orders to its calendar; a customer the ERP changes is changed on the phone at the next
+        /// sync; turned off, both are taken off the phone.
+        /// </summary>
+        [Fact]
+        public async Task CustomersGoToThePhonesContactsAndOrdersToItsCalendar()
+        {
+            await app.LogIn();
+            var menu = await syncSettings();
+            try
+            {
+                await tapItem(menu, "SyncContacts");
+                var customers = Convert.ToInt32(await local("select count(*) from Customers"));
+                await app.WaitFor(() => contacts().Count == customers);
+                Assert.Contains(contacts(), c => c.ContactName == "Sunny School" && c.PhoneNum == "+972-8-5551005" && c.City == "Rehovot");
+                await app.WaitFor(() => menu.Items.Single(c => c.Name == "SyncContacts").Title.EndsWith($"({customers}/{customers})"));
+
+                await tapItem(menu, "SyncCalendar");
+                Assert.Equal("calendar_name Demo Furniture - dana", await ok());
+                Assert.Contains(Start.Calendars.Events.Items, e => e.Event.Subject == "Green Office Ltd" && e.Event.Date == "2026-11-02"
+                    && e.Event.Url == "priority:priform#ORDERS:1001:demo:demo.ini");
+
+                await backOffice(set("Customers", "Phone", "+972-4-5559999", "4"));
+                await sync();
+                Assert.Single(contacts(), c => c.ContactName == "North Hotel" && c.PhoneNum == "+972-4-5559999");
+                Assert.Equal(customers, contacts().Count);
+
+                menu = await syncSettings();
+                await tapItem(menu, "SyncContacts");
+                Assert.Equal("contacts_cancelsync", await ok());
+                await app.WaitFor(() => contacts().Count == 0);
+                await tapItem(menu, "SyncCalendar");
+                Assert.Equal("calendar_cancelsync", await ok());
+                Assert.Equal("calendar_canceledsync", await ok());
+                Assert.Empty(Start.Calendars.List.Items);
+            }
+            finally
+            {
+                await app.Run(() =>
+                {
+                    Preference.UpdateState(SyncSettings.SyncContactStateKey(), false);
+                    Preference.UpdateState(SyncSettings.SyncCalendarStateKey(), false);
+                });
+            }
+        }
+
+        /// <summary>
+        /// J39, as the platform hands them on: a tapped notification about a customer opens its
+        /// page or runs its command, a link to an order by its number opens the order; a sync push
+        /// syncs in the background.
+        /// </summary>
+        [Fact]
+        public async Task NotificationsAndLinksOpenTheRecordAndASyncPushSyncs()
+        {
+            await app.LogIn();
+            await home();
+            var name = await app.Run(() => Connection.ActiveConnection.Name);
+            Assert.True(await app.Run(() => App.ExecuteExternalCommand(new ExternalCmdParams { ConnectionName = name, PageName = "CustomerPage", KeyValue = "3", EntityType = EntityType.Page })));
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "CustName") == "Blue Desk Studio");
+            Assert.True(await app.Run(() => App.ExecuteExternalCommand(new ExternalCmdParams { ConnectionName = name, PageName = "CustomerPage", KeyValue = "1", CommandName = "CustomerOrders", EntityType = EntityType.Command })));
+            var orders = await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.RecList.Name == "OrdersList" ? l : null);
+            Assert.All(await app.Column(orders, "CustName"), n => Assert.Equal("Green Office Ltd", n));
+
+            var link = new ExternalCmdParams();
+            Assert.True(link.SetParams("priform#ORDERS:1002:demo:demo.ini"));
+            Assert.True(await app.Run(() => App.ExecuteExternalCommand(link)));
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "OrderNo") == "1002");
+
+            await home();
+            await backOffice(set("Items", "PartDesc", "LED desk lamp, dimmable", "4"));
+            var push = new SNSMessage { ConnectionName = name };
+            push.SetIsSyncNotification();
+            await app.Run(() => App.ExecuteSyncForNotification(push));
+            await app.WaitFor(() => "LED desk lamp, dimmable".Equals(Connection.ActiveConnection.ExecuteQuery("select PartDesc from Items where PrimaryKey = 4").Single()[0]));
+        }
+
+        static IEnumerable<Element> tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(tree));
+
+        /// <summary>
+        /// The badge of the start page's tile, once it reads as expected.
+        /// </summary>
+        Task badge(string tile, string expected) =>
+            app.WaitFor(() => tree(App.INSTANCE.CurrentPage).OfType<MenuButton>().Single(b => b.CommandName == tile).TextToDraw == expected);
+
+        async Task<string[]> markedCustomers()
+        {
+            var list = await app.Tile<RecordListViewModel>("Customers");
+            return await app.Run(() => list.Items.Where(r => r.MarkAsNew).Select(r => shown(r, "CustName")).ToArray());
+        }
+
+        /// <summary>
+        /// New records: a sync's insert marks the record new, the tile counts it and the list marks
+        /// it; "all read" clears the mark; a delete forgets it; a rebuild (the ERP's definitions
+        /// changed) marks only the rows the device did not have.
+        /// </summary>
+        [Fact]
+        public async Task RecordsASyncBringsAreMarkedNewUntilReadOrDeleted()
+        {
+            await app.LogIn();
+            var bakery = await backOfficeAdds("Customers", "CustNo", "C2001", set("Customers", "CustNo", "C2001"), set("Customers", "CustName", "Corner Bakery"));
+            await sync();
+            await badge("Customers", "1");
+            Assert.Equal(new[] { "Corner Bakery" }, await markedCustomers());
+            await app.Run(() =>
+            {
+                var read = App.INSTANCE.CurrentViewModel.ToolbarItems.Single(c => (c as Command)?.Name == BaseViewModel.ClearNewCmdName);
+                read.MenuItemCommand.Execute(read.MenuItemCommandParameter);
+            });
+            Assert.Empty(await markedCustomers());
+            await app.Home();
+            await badge("Customers", null);
+
+            var bar = await backOfficeAdds("Customers", "CustNo", "C2002", set("Customers", "CustNo", "C2002"), set("Customers", "CustName", "Night Owl Bar"));
+            await sync();
+            await badge("Customers", "1");
+            await backOffice(new Change { TableName = "Customers", PrimaryKey = bar, ColumnName = "CustName", Deleted = true });
+            await sync();
+            await badge("Customers", null);
+
+            var deli = await backOfficeAdds("Customers", "CustNo", "C2003", set("Customers", "CustNo", "C2003"), set("Customers", "CustName", "Deli"),
+                set("Menus", "MenuTitle", "Demo Furniture", "MainMenu"));
+            await sync();
+            await app.Home();
+            await badge("Customers", "1");
+            Assert.Equal(new[] { "Deli" }, await markedCustomers());
+
+            await backOffice(new Change { TableName = "Customers", PrimaryKey = bakery, ColumnName = "CustName", Deleted = true },
+                new Change { TableName = "Customers", PrimaryKey = deli, ColumnName = "CustName", Deleted = true });
+            await sync();
+        }
+    }
+}
