@@ -66,10 +66,10 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             await RunOnOrder("1003", "PayOrder");
             var pay = await app.Next<CCPaymentViewModel>(null);
-            var html = await new HttpClient().GetStringAsync(pay.NavigateToURL);
-            var ok = Regex.Match(html, "href='([^']*ok.html[^']*)'").Groups[1].Value;
-            var tx = ok.Substring(ok.IndexOf('=') + 1);
-            await Navigate(ok);
+            // The card company's stand-in answers unpaid: the test plays the customer who paid.
+            var tx = "482913";
+            var url = pay.NavigateToURL;
+            await Navigate(url.Substring(0, url.IndexOf("/payment")) + "/payment/ok.html?PelecardTransactionId=" + tx);
 
             var done = await app.Popup<PopupDialogViewModel>();
             Assert.Equal($"Payment {tx} received for 1003", done.Message);

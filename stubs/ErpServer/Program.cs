@@ -77,10 +77,9 @@ namespace PriraLix.MobileErp.ErpServer
                 var sd = SyncData.fromJson(text);
                 return json((sd == null ? SyncData.AddError("The request holds no sync data") : erp.Sync(sd, baseUrl(r))).toJson());
             });
-            // The card company's payment page: paying goes on to its ok.html with a transaction
-            // number, cancelling to its fail.html.
+            // The card company's payment page, a billing service: it answers unpaid (cancelling
+            // goes on to its fail.html); only a test's own call goes on to ok.html with a transaction.
             app.MapGet("/payment", (HttpRequest r) => Results.Content("<html><body>"
-                + $"<a href='{baseUrl(r)}/payment/ok.html?PelecardTransactionId={System.Security.Cryptography.RandomNumberGenerator.GetInt32(100000, 1000000)}'>Pay</a> "
                 + $"<a href='{baseUrl(r)}/payment/fail.html'>Cancel</a></body></html>", "text/html"));
             app.MapGet("/attachment", (HttpRequest r) =>
             {
