@@ -78,7 +78,7 @@ namespace PriraLix.MobileErp.Tests
         public async Task ExitAsksFirstAndTheReopenedAppShowsTheStartPage()
         {
             await app.LogIn();
-            await Hamburger(i => i.MenuItemIcon == "exit");
+            await app.Hamburger(i => i.MenuItemIcon == "exit");
             var confirm = await app.Popup<PopupDialogViewModel>();
             Assert.Equal("exit_confirm_message", confirm.Message);
             await app.Run(() => confirm.CancelButtonCommand.Execute(null));
@@ -95,7 +95,7 @@ namespace PriraLix.MobileErp.Tests
         public async Task ReloadAsksFirstThenRebuildsTheConnectionFromThePortal()
         {
             await app.LogIn(Avi, "1234");
-            var list = await Settings<ConnectionsViewModel>("ConnectionList");
+            var list = await app.MenuItem<ConnectionsViewModel>(await app.OpenSettings(), "ConnectionList");
             var reload = await app.Run(() => list.ToolbarItems.Single(i => (i as Command)?.Name == "ReloadConnections"));
             await app.Run(() => reload.MenuItemCommand.Execute(null));
             var confirm = await app.Popup<PopupDialogViewModel>();
@@ -126,7 +126,7 @@ namespace PriraLix.MobileErp.Tests
             await AddFavorite("Items", "Items");
             var database = Path.Combine(app.AppData, "databases", "db_demo.db3");
             Assert.True(File.Exists(database));
-            var advanced = await Settings<MenuViewModel>("Advanced");
+            var advanced = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Advanced");
             var reset = await app.Run(() => advanced.Items.Single(c => c.Name == "LoadConnections"));
             await app.Run(() => advanced.ItemTappedCmd.Execute(reset));
             var confirm = await app.Popup<PopupDialogViewModel>();
@@ -149,7 +149,7 @@ namespace PriraLix.MobileErp.Tests
         {
             await app.LogIn();
             await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Customers"), "CustName", "Harbour Cafe");
-            var home = (await Hamburger(i => (i as Command)?.Name == "Home"))[0];
+            var home = (await app.Hamburger(i => (i as Command)?.Name == "Home"))[0];
             Assert.Equal(("Home", "Demo Furniture - dana"), (((Command)home).Name, home.MenuItemTitle));
             // The start page is all that is left: there is no way back.
             var menu = await app.WaitFor(() => App.INSTANCE.MainPage.Navigation.NavigationStack.Count == 1 ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
@@ -164,19 +164,19 @@ namespace PriraLix.MobileErp.Tests
             await AddFavorite("Customers", "My customers");
             await AddFavorite("Orders", "Orders");
             await app.Home();
-            await Hamburger(i => i.MenuItemTitle == "My customers");
+            await app.Hamburger(i => i.MenuItemTitle == "My customers");
             var customers = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as RecordListViewModel);
             Assert.Equal("Customers", customers.Title);
 
             // The same list again is refused.
-            await Hamburger(i => (i as Command)?.Name == "Favorites");
+            await app.Hamburger(i => (i as Command)?.Name == "Favorites");
             var name = await app.Popup<PopupEditorDialogViewModel>();
             await app.Run(() => name.OkButtonCommand.Execute(null));
             var exists = await app.Popup<PopupDialogViewModel>();
             Assert.Equal("favorite_exists", exists.Message);
             await app.Run(() => exists.OkButtonCommand.Execute(null));
 
-            var organise = await Settings<FavoritesViewModel>("FavoritesMenu");
+            var organise = await app.MenuItem<FavoritesViewModel>(await app.OpenSettings(), "FavoritesMenu");
             Assert.Equal(new[] { "My customers", "Orders" }, await app.Run(() => organise.Items.Select(c => c.Title).ToArray()));
             await app.Run(() => organise.ChangeItemOrder(organise.Items[1], true));
             Assert.Equal(new[] { "Orders", "My customers" }, await app.Run(() => organise.Items.Select(c => c.Title).ToArray()));
@@ -194,7 +194,7 @@ namespace PriraLix.MobileErp.Tests
             await app.WaitFor(() => organise.Items.Count == 1);
 
             await app.Home();
-            var menu = await Hamburger(i => i.MenuItemTitle == "Clients");
+            var menu = await app.Hamburger(i => i.MenuItemTitle == "Clients");
             Assert.Equal(new[] { "Clients" }, menu.OfType<FavoriteCommand>().Select(f => f.Title));
             Assert.Equal("Customers", (await app.Next<RecordListViewModel>(organise)).Title);
         }
@@ -206,7 +206,7 @@ namespace PriraLix.MobileErp.Tests
         async Task AddFavorite(string tile, string name)
         {
             await app.Tile<RecordListViewModel>(tile);
-            await Hamburger(i => (i as Command)?.Name == "Favorites");
+            await app.Hamburger(i => (i as Command)?.Name == "Favorites");
             var entry = await app.Popup<PopupEditorDialogViewModel>();
             await app.Run(() =>
             {
@@ -217,48 +217,14 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// Hamburger, Settings, then the entry of the settings menu; returns the view model it
-        /// opens.
-        /// </summary>
-        async Task<T> Settings<T>(string entry) where T : BaseViewModel
-        {
-            await Hamburger(i => (i as Command)?.Name == "Settings");
-            var settings = await app.WaitFor(() => App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == "app_settings" && !App.INSTANCE.NavigationInProgress ? m : null);
-            await app.Run(() => settings.ItemTappedCmd.Execute(settings.Items.Single(c => c.Name == entry)));
-            return await app.WaitFor(() => App.INSTANCE.CurrentViewModel is T vm && vm != settings ? vm : null);
-        }
-
-        /// <summary>
         /// Hamburger, Exit, OK: waits until the app has closed.
         /// </summary>
         async Task Exit()
         {
-            await Hamburger(i => i.MenuItemIcon == "exit");
+            await app.Hamburger(i => i.MenuItemIcon == "exit");
             var confirm = await app.Popup<PopupDialogViewModel>();
             await app.Run(() => confirm.OkButtonCommand.Execute(null));
             Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
-        }
-
-        /// <summary>
-        /// Taps the hamburger button of the current page, then the entry of its menu; returns the
-        /// menu's entries.
-        /// </summary>
-        async Task<ICommandMenuItem[]> Hamburger(Func<ICommandMenuItem, bool> entry)
-        {
-            await app.WaitFor(() => !App.INSTANCE.NavigationInProgress);
-            await app.Run(() =>
-            {
-                var button = ((ContentPage)App.INSTANCE.CurrentPage).Toolbar.Buttons.First(b => (b.BindingContext as Command)?.MenuItemIcon == ToolbarView.favoritesMenuIconName);
-                button.Command.Execute(button.CommandParameter);
-            });
-            var menu = await app.Popup<PopupMenuViewModel>();
-            return await app.Run(() =>
-            {
-                var item = menu.ItemsMenuItemCommand.First(entry);
-                item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
-                App.INSTANCE.RemovePopup();
-                return menu.ItemsMenuItemCommand.ToArray();
-            });
         }
 
         /// <summary>

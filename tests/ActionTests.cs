@@ -23,7 +23,7 @@ namespace PriraLix.MobileErp.Tests
         /// </summary>
         async Task<PageViewModel> RunOnOrder(string orderNo, string command)
         {
-            var page = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", orderNo);
+            var page = await app.Order(orderNo);
             await app.Run(() => page.PageToolbarCommands.First(c => c.Name == command).MenuItemCommand.Execute(null));
             return page;
         }

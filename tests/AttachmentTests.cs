@@ -18,34 +18,12 @@ namespace PriraLix.MobileErp.Tests
         public AttachmentTests(AppFixture app) => this.app = app;
 
         /// <summary>
-        /// The view model shown once no page is on its way.
-        /// </summary>
-        Task<T> shown<T>() where T : BaseViewModel =>
-            app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel as T);
-
-        /// <summary>
-        /// Taps the tile or toolbar item of the current view model.
-        /// </summary>
-        async Task tap(string name)
-        {
-            var vm = await shown<BaseViewModel>();
-            await app.Run(() =>
-            {
-                var c = (vm as TilesMenuViewModel)?.Items.First(i => i.Name == name) ?? vm.ToolbarItems.OfType<CommandLink>().First(i => i.Name == name);
-                c.MenuItemCommand.Execute(c.MenuItemCommandParameter);
-            });
-        }
-
-        /// <summary>
         /// Orders tile, the order's row, then its Attachments command.
         /// </summary>
         async Task<RecordListViewModel> openAttachments(string orderNo)
         {
-            await tap("Orders");
-            var orders = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.Items?.Count > 0 ? l : null);
-            await app.Run(() => orders.TapCommandForRecord(orders.Items.First(r => r.FindField("OrderNo", true).DisplayText == orderNo)).Execute(null));
-            await shown<PageViewModel>();
-            await tap("OrderAttachments");
+            await app.Order(orderNo);
+            await app.TapItem("OrderAttachments");
             return await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.RecList.Name == "OrderAttachmentsList" ? l : null);
         }
 
@@ -55,7 +33,7 @@ namespace PriraLix.MobileErp.Tests
         async Task<string> confirmNewAttachment(RecordListViewModel list)
         {
             var count = await app.Run(() => list.Items.Count);
-            var page = await shown<PageViewModel>();
+            var page = await app.Next<PageViewModel>(null);
             var desc = await app.Run(() => page.Fields.First(f => f.ColumnName == "Description").DisplayText);
             await app.Run(() => page.EditOkCommand.Execute(null));
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == list && list.Items.Count == count + 1);
@@ -79,25 +57,6 @@ namespace PriraLix.MobileErp.Tests
                 App.INSTANCE.RemovePopup();
                 edit.MenuItemCommand.Execute(edit.MenuItemCommandParameter);
             });
-        }
-
-        /// <summary>
-        /// The message popup says the text; OK closes it.
-        /// </summary>
-        async Task dismiss(string message)
-        {
-            var popup = await app.Popup<PopupDialogViewModel>();
-            Assert.Equal(message, popup.Message);
-            await app.Run(() => popup.OkButtonCommand.Execute(null));
-            await app.WaitFor(() => App.INSTANCE.popupPage == null);
-        }
-
-        async Task sync()
-        {
-            await app.Home();
-            var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
-            await tap("Sync");
-            await app.WaitFor(() => !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
         }
 
         /// <summary>
@@ -139,10 +98,10 @@ namespace PriraLix.MobileErp.Tests
             foreach (var (command, file) in new[] { ("Camera", "items/chair.png"), ("Camera", "items/stool.png"), ("Gallery", "items/lamp.png"), ("FileExplorer", "orders/1001-quote.pdf") })
             {
                 var bytes = picture(file);
-                await tap(command);
+                await app.TapItem(command);
                 sent.Add((await confirmNewAttachment(list), bytes));
             }
-            await sync();
+            await app.RunSync();
 
             Assert.Equal(new[] { "Photo 1", "Photo 2", "Attachment 1", "1001-quote" }, sent.Select(s => s.Item1));
             var stored = serverAttachments("1003");
@@ -156,7 +115,7 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             var list = await openAttachments("1002");
             await editPicture(list, "Sketch");
-            await shown<ImageEditorViewModel>();
+            await app.Next<ImageEditorViewModel>(null);
             // The editor's own header: turn the picture a quarter, then Save.
             await app.Run(() =>
             {
@@ -165,7 +124,7 @@ namespace PriraLix.MobileErp.Tests
                 editor.Save();
             });
             var desc = await confirmNewAttachment(list);
-            await sync();
+            await app.RunSync();
 
             var png = Assert.Single(serverAttachments("1002"), s => s.desc == desc).file;
             var size = SixLabors.ImageSharp.Image.Identify(png);
@@ -194,11 +153,11 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             var list = await openAttachments("1001");
             picture(null);
-            await tap("Camera");
-            await dismiss("no_camera_err");
+            await app.TapItem("Camera");
+            Assert.Equal("no_camera_err", await app.Ok());
             await editPicture(list, "Quote");
-            await dismiss("not_image_error");
-            Assert.Same(list, await shown<RecordListViewModel>());
+            Assert.Equal("not_image_error", await app.Ok());
+            Assert.Same(list, await app.Next<RecordListViewModel>(null));
         }
     }
 }

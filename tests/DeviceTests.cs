@@ -18,15 +18,6 @@ namespace PriraLix.MobileErp.Tests
         public DeviceTests(AppFixture app) => this.app = app;
 
         /// <summary>
-        /// Taps a tile of the start page and waits for the list it opens.
-        /// </summary>
-        async Task<RecordListViewModel> OpenList(string tile)
-        {
-            var list = await app.Tile<RecordListViewModel>(tile);
-            return await app.WaitFor(() => list.Items?.Count > 0 ? list : null);
-        }
-
-        /// <summary>
         /// Taps the item of the popup menu that is up, by title or command name, as its menu button
         /// does (run, then close).
         /// </summary>
@@ -50,7 +41,7 @@ namespace PriraLix.MobileErp.Tests
         {
             await app.LogIn();
             File.WriteAllText(Path.Combine(app.AppData, "barcode.txt"), "TB-100\n");
-            var list = await OpenList("Items");
+            var list = await app.OpenList("Items");
             await app.Run(() =>
             {
                 list.ShowSearchCommand.Execute(null);
@@ -70,7 +61,7 @@ namespace PriraLix.MobileErp.Tests
         {
             await app.LogIn();
             File.WriteAllText(Path.Combine(app.AppData, "barcode.txt"), "");
-            var list = await OpenList("Items");
+            var list = await app.OpenList("Items");
             var all = await app.Run(() => list.Items.Count);
             var sounds = app.AppOutput.Split("sound: barcode").Length;
             await app.Run(() =>
@@ -99,7 +90,7 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => ((TilesMenuViewModel)App.INSTANCE.CurrentViewModel).Items.First(c => c.Name == "Sync").MenuItemCommand.Execute(null));
             await app.WaitFor(() => !Sync.SyncInProgress && App.INSTANCE.LastKnownPosition != null);
 
-            var list = await OpenList("Customers");
+            var list = await app.OpenList("Customers");
             var customer = await app.Run(() => list.Items.First());
             await app.Run(() => customer.ItemMenuCmd.Execute(customer));
             await TapMenu("ShowOnMap");
@@ -130,7 +121,7 @@ namespace PriraLix.MobileErp.Tests
         public async Task CallNavigateAndMailACustomer()
         {
             await app.LogIn();
-            var list = await OpenList("Customers");
+            var list = await app.OpenList("Customers");
             var customer = await app.Run(() => list.Items.First());
             var (phone, address, email) = await app.Run(() => (customer.FindField("Phone").DisplayText, customer.FindField("Address").DisplayText, customer.FindField("Email").DisplayText));
 

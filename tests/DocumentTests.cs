@@ -22,37 +22,6 @@ namespace PriraLix.MobileErp.Tests
 
         public DocumentTests(AppFixture app) => this.app = app;
 
-        Task<T> shown<T>() where T : BaseViewModel =>
-            app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel as T);
-
-        /// <summary>
-        /// Taps the tile, toolbar item or page toolbar button of the current view model (by its
-        /// command name, else its title).
-        /// </summary>
-        async Task tap(string name)
-        {
-            var vm = await shown<BaseViewModel>();
-            await app.Run(() =>
-            {
-                var c = (vm as TilesMenuViewModel)?.Items.First(i => i.Name == name)
-                    ?? vm.ToolbarItems.Concat(vm.PageToolbarCommands ?? new List<CommandLink>()).OfType<Command>().First(i => (i.Name ?? i.MenuItemTitle) == name);
-                c.MenuItemCommand.Execute(c.MenuItemCommandParameter);
-            });
-        }
-
-        async Task<RecordListViewModel> tile(string name)
-        {
-            await tap(name);
-            return await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.Items?.Count > 0 ? l : null);
-        }
-
-        async Task<PageViewModel> openOrder(string orderNo)
-        {
-            var orders = await tile("Orders");
-            await app.Run(() => orders.TapCommandForRecord(orders.Items.First(r => r.FindField("OrderNo", true).DisplayText == orderNo)).Execute(null));
-            return await shown<PageViewModel>();
-        }
-
         static T find<T>(Xamarin.Forms.Element e) where T : Xamarin.Forms.Element =>
             e as T ?? ((Xamarin.Forms.IElementController)e).LogicalChildren.Select(find<T>).FirstOrDefault(c => c != null);
 
@@ -73,7 +42,7 @@ namespace PriraLix.MobileErp.Tests
         /// </summary>
         async Task<string> signAndKeep()
         {
-            var sign = await shown<SignatureViewModel>();
+            var sign = await app.Next<SignatureViewModel>(null);
             await draw();
             await app.Run(() => sign.EditOkCommand.Execute(null));
             var entry = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is PageViewModel p && !(p is SignatureViewModel) && p.IsEditMode ? p : null);
@@ -81,14 +50,6 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => entry.EditOkCommand.Execute(null));
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && p.Title == "Order");
             return desc;
-        }
-
-        async Task sync()
-        {
-            await app.Home();
-            var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
-            await tap("Sync");
-            await app.WaitFor(() => !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
         }
 
         /// <summary>
@@ -122,10 +83,10 @@ namespace PriraLix.MobileErp.Tests
         public async Task SigningOnlineStoresTheServersPdfSignedAsAnAttachment()
         {
             await app.LogIn();
-            await openOrder("1001");
-            await tap("SignOrder");
+            await app.Order("1001");
+            await app.TapItem("SignOrder");
             var desc = await signAndKeep();
-            await sync();
+            await app.RunSync();
 
             var signed = operators(serverAttachment("1001", desc));
             Assert.Contains("'", signed);       // the server's document lines
@@ -137,10 +98,10 @@ namespace PriraLix.MobileErp.Tests
         public async Task SigningOfflineStoresAPdfMadeOnTheDeviceAsAnAttachment()
         {
             await app.LogIn();
-            await openOrder("1003");
-            await tap("SignOrderOffline");
+            await app.Order("1003");
+            await app.TapItem("SignOrderOffline");
             var desc = await signAndKeep();
-            await sync();
+            await app.RunSync();
 
             var signed = operators(serverAttachment("1003", desc));
             Assert.DoesNotContain("'", signed);
@@ -152,9 +113,9 @@ namespace PriraLix.MobileErp.Tests
         public async Task SignatureWithoutStrokesIsRefusedAndCancelLeavesTheOrder()
         {
             await app.LogIn();
-            var order = await openOrder("1001");
-            await tap("SignOrder");
-            var sign = await shown<SignatureViewModel>();
+            var order = await app.Order("1001");
+            await app.TapItem("SignOrder");
+            var sign = await app.Next<SignatureViewModel>(null);
             await app.Run(() => sign.EditOkCommand.Execute(null));
             var popup = await app.Popup<PopupDialogViewModel>();
             Assert.Equal("empty_signature", popup.Message);
@@ -167,22 +128,22 @@ namespace PriraLix.MobileErp.Tests
         public async Task WebPageIsSharedAndPrintedAsAPdfTheServerMakes()
         {
             await app.LogIn();
-            await openOrder("1001");
-            await tap("OrderAttachments");
+            await app.Order("1001");
+            await app.TapItem("OrderAttachments");
             var list = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.RecList.Name == "OrderAttachmentsList" ? l : null);
             await app.Run(() =>
             {
                 var terms = list.Items.First(r => r.FileDesc.DisplayText == "Terms");
                 list.TapCommandForRecord(terms).Execute(terms);
             });
-            var web = await shown<WebLinkViewModel>();
+            var web = await app.Next<WebLinkViewModel>(null);
             Assert.Equal("Terms", web.Title);
             Assert.EndsWith("1001-terms.html", web.Link.Url);
 
             var mark = app.AppOutput.Length;
-            await tap("Share");
+            await app.TapItem("Share");
             var shared = await printed(mark, "share: ");
-            await tap("Print");
+            await app.TapItem("Print");
             Assert.Equal(shared, await printed(mark, "open file: "));
             var text = Encoding.Latin1.GetString(File.ReadAllBytes(shared));
             Assert.StartsWith("%PDF", text);
@@ -193,9 +154,9 @@ namespace PriraLix.MobileErp.Tests
         public async Task ItemsListIsExportedAsTextAndShared()
         {
             await app.LogIn();
-            var items = await tile("Items");
+            var items = await app.OpenList("Items");
             var mark = app.AppOutput.Length;
-            await tap("ExportAsText");
+            await app.TapItem("ExportAsText");
             var file = await printed(mark, "share: ");
 
             var lines = File.ReadAllText(file, Encoding.Unicode).TrimEnd('\n').Split('\n');

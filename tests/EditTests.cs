@@ -40,30 +40,6 @@ namespace PriraLix.MobileErp.Tests
             return rows;
         }
 
-        /// <summary>
-        /// Answers the dialog that is up with OK and gives its text.
-        /// </summary>
-        async Task<string> answer()
-        {
-            var dialog = await app.Popup<PopupDialogViewModel>();
-            var text = await app.Run(() => dialog.Message);
-            await app.Run(() => dialog.OkButtonCommand.Execute(null));
-            await app.WaitFor(() => App.INSTANCE.popupPage == null);
-            return text;
-        }
-
-        /// <summary>
-        /// Taps the Sync tile and waits until the sync is done.
-        /// </summary>
-        async Task sync()
-        {
-            var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
-            await app.Home();
-            var menu = (TilesMenuViewModel)await app.ViewModel();
-            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c.Name == "Sync")));
-            await app.WaitFor(() => !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
-        }
-
         [Fact]
         public async Task EditACustomerAndTheChangeReachesTheServerOnSync()
         {
@@ -77,7 +53,7 @@ namespace PriraLix.MobileErp.Tests
             await app.WaitFor(() => !page.IsEditMode);
             Assert.Equal("+972-4-5550000", await shows(page, "Phone"));
 
-            await sync();
+            await app.RunSync();
             Assert.Equal("+972-4-5550000", app.ServerRows("Customers").Single(r => r[1] == "C1002")[3]);
         }
 
@@ -95,7 +71,7 @@ namespace PriraLix.MobileErp.Tests
             Assert.Equal("Harbour Cafe", await shows(page, "CustName"));
 
             await app.Run(() => page.EditCancelCommand.Execute(null));
-            await answer();
+            await app.Ok();
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == orders);
         }
 
@@ -119,7 +95,7 @@ namespace PriraLix.MobileErp.Tests
             });
             await app.WaitFor(() => notes.HtmlText.Contains("Gate code 4521"));
 
-            await sync();
+            await app.RunSync();
             Assert.Contains(app.ServerRows("OrderNotes"), r => r[1] == "1001" && r[2] == "Gate code 4521");
         }
 
@@ -142,13 +118,13 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => quantity.SetValue("2"));
             Assert.Equal("240", await shows(page, "LineTotal"));
             await app.Run(() => { quantity.SetValue("0"); });
-            Assert.Equal("The quantity must be above zero", await answer());
+            Assert.Equal("The quantity must be above zero", await app.Ok());
             Assert.Equal("2", await shows(page, "Quantity"));
             await app.Run(() => quantity.SetValue("3"));
             Assert.Equal("360", await shows(page, "LineTotal"));
 
             await app.Run(() => page.EditCancelCommand.Execute(null));
-            await answer();
+            await app.Ok();
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == lines);
         }
 
@@ -166,7 +142,7 @@ namespace PriraLix.MobileErp.Tests
             var page = await app.Tap<PageViewModel>(lines, "NewOrderLine");
             await choose(page, "PartNo", "Stool");
             await app.Run(() => page.EditOkCommand.Execute(null));
-            Assert.Equal("mandatory_field_missing", await answer());
+            Assert.Equal("mandatory_field_missing", await app.Ok());
             Assert.True(await app.Run(() => page.IsEditMode));
 
             var quantity = await field(page, "Quantity");
@@ -181,7 +157,7 @@ namespace PriraLix.MobileErp.Tests
                 delete.MenuItemCommand.Execute(delete.MenuItemCommandParameter);
                 App.INSTANCE.RemovePopup();
             });
-            await answer();
+            await app.Ok();
             await app.WaitFor(() => lines.Items?.Any(r => r.FindField("PartName", true)?.DisplayText == "Stool") == false);
             Assert.Equal(changes, await app.Run(() => Connection.ActiveConnection.ExecuteQuery("select count(*) from Change").Single()[0]));
 
@@ -192,7 +168,7 @@ namespace PriraLix.MobileErp.Tests
                 var delete = order.PageToolbarCommands.Single(c => c.Name == "Delete");
                 delete.MenuItemCommand.Execute(delete.MenuItemCommandParameter);
             });
-            Assert.Equal("rec_has_sons", await answer());
+            Assert.Equal("rec_has_sons", await app.Ok());
             Assert.Equal(changes, await app.Run(() => Connection.ActiveConnection.ExecuteQuery("select count(*) from Change").Single()[0]));
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -193,6 +194,21 @@ namespace PriraLix.MobileErp.Tests
             return await app.Next<T>(menu);
         }
 
+        /// <summary>
+        /// Taps a tile of the start page and waits for the list it opens to have its rows.
+        /// </summary>
+        public static async Task<RecordListViewModel> OpenList(this AppFixture app, string tile)
+        {
+            var list = await app.Tile<RecordListViewModel>(tile);
+            return await app.WaitFor(() => list.Items?.Count > 0 ? list : null);
+        }
+
+        /// <summary>
+        /// The Orders tile, then the order's row: its page.
+        /// </summary>
+        public static async Task<PageViewModel> Order(this AppFixture app, string orderNo) =>
+            await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", orderNo);
+
         public static async Task<T> Row<T>(this AppFixture app, RecordListViewModel list, string column, string value) where T : BaseViewModel
         {
             await app.Run(() =>
@@ -211,6 +227,108 @@ namespace PriraLix.MobileErp.Tests
                 item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
             });
             return await app.Next<T>(from);
+        }
+
+        /// <summary>
+        /// Taps the tile, toolbar item or page toolbar button of the view model shown (by its
+        /// command name, else its title).
+        /// </summary>
+        public static async Task TapItem(this AppFixture app, string name)
+        {
+            var vm = await app.Next<BaseViewModel>(null);
+            await app.Run(() =>
+            {
+                var c = (vm as TilesMenuViewModel)?.Items.First(i => i.Name == name)
+                    ?? vm.ToolbarItems.Concat(vm.PageToolbarCommands ?? new List<CommandLink>()).OfType<Command>().First(i => (i.Name ?? i.MenuItemTitle) == name);
+                c.MenuItemCommand.Execute(c.MenuItemCommandParameter);
+            });
+        }
+
+        /// <summary>
+        /// Taps the item of the menu once no page is being pushed.
+        /// </summary>
+        public static async Task MenuItem(this AppFixture app, MenuViewModel menu, string name)
+        {
+            await app.WaitFor(() => !App.INSTANCE.NavigationInProgress);
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c.Name == name)));
+        }
+
+        /// <summary>
+        /// Taps the item of the menu and waits for the view model it opens.
+        /// </summary>
+        public static async Task<T> MenuItem<T>(this AppFixture app, MenuViewModel menu, string name) where T : BaseViewModel
+        {
+            await app.MenuItem(menu, name);
+            return await app.Next<T>(menu);
+        }
+
+        /// <summary>
+        /// Taps the item of the popup menu that is up, as its button does (run, then close).
+        /// </summary>
+        public static async Task PopupItem(this AppFixture app, Func<ICommandMenuItem, bool> which)
+        {
+            var menu = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.popupPage?.BindingContext is PopupBaseViewModel p && p.ItemsMenuItemCommand?.Any(which) == true ? p : null);
+            await app.Run(() =>
+            {
+                var item = menu.ItemsMenuItemCommand.First(which);
+                item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
+                App.INSTANCE.RemovePopup();
+            });
+        }
+
+        /// <summary>
+        /// Taps the hamburger button of the current page, then the entry of its menu; returns the
+        /// menu's entries.
+        /// </summary>
+        public static async Task<ICommandMenuItem[]> Hamburger(this AppFixture app, Func<ICommandMenuItem, bool> entry)
+        {
+            var button = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : (App.INSTANCE.CurrentPage as ContentPage)?.Toolbar?.Buttons?.FirstOrDefault(b => (b.BindingContext as Command)?.MenuItemIcon == ToolbarView.favoritesMenuIconName));
+            await app.Run(() => button.Command.Execute(button.CommandParameter));
+            var menu = await app.Popup<PopupMenuViewModel>();
+            await app.PopupItem(entry);
+            return await app.Run(() => menu.ItemsMenuItemCommand.ToArray());
+        }
+
+        /// <summary>
+        /// Hamburger, Settings: the settings menu.
+        /// </summary>
+        public static async Task<MenuViewModel> OpenSettings(this AppFixture app)
+        {
+            await app.Hamburger(i => (i as Command)?.Name == "Settings");
+            return await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == Translate.getTranslation("app_settings") ? m : null);
+        }
+
+        /// <summary>
+        /// Answers OK to the message or question that is up, once it is gone; its text.
+        /// </summary>
+        public static async Task<string> Ok(this AppFixture app)
+        {
+            var dialog = await app.Popup<PopupDialogViewModel>();
+            var text = await app.Run(() => dialog.Message);
+            await app.Run(() => dialog.OkButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage?.BindingContext != dialog);
+            return text;
+        }
+
+        /// <summary>
+        /// Taps the Sync tile of the start page, once its charts are in: a sync started while a
+        /// chart loads is refused.
+        /// </summary>
+        public static async Task TapSync(this AppFixture app)
+        {
+            await app.Home();
+            var menu = (TilesMenuViewModel)await app.ViewModel();
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c?.Name == "Sync")));
+        }
+
+        /// <summary>
+        /// Taps the Sync tile and waits until the sync is done.
+        /// </summary>
+        public static async Task RunSync(this AppFixture app)
+        {
+            var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
+            await app.TapSync();
+            await app.WaitFor(() => !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
         }
 
         /// <summary>

@@ -19,71 +19,15 @@ namespace PriraLix.MobileErp.Tests
         public SettingsTests(AppFixture app) => this.app = app;
 
         /// <summary>
-        /// Taps the hamburger button of the current page, then its Settings entry.
-        /// </summary>
-        async Task<MenuViewModel> openSettings()
-        {
-            await ready();
-            var hamburger = await app.WaitFor(() => (App.INSTANCE.CurrentPage as ContentPage)?.Toolbar?.Buttons?.FirstOrDefault(b => (b.BindingContext as Command)?.MenuItemIcon == ToolbarView.favoritesMenuIconName));
-            await app.Run(() => hamburger.Command.Execute(hamburger.CommandParameter));
-            await tapPopupItem(i => (i as Command)?.Name == "Settings");
-            return await app.WaitFor(() => App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == Translate.getTranslation("app_settings") ? m : null);
-        }
-
-        /// <summary>
         /// Until the page shown has settled: the app ignores taps that would navigate before.
         /// </summary>
         Task ready() => app.WaitFor(() => !App.INSTANCE.NavigationInProgress);
-
-        async Task tapItem(MenuViewModel menu, string name)
-        {
-            await ready();
-            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.First(c => c.Name == name)));
-        }
-
-        /// <summary>
-        /// Taps the menu item and waits for the view model it opens.
-        /// </summary>
-        async Task<T> tap<T>(MenuViewModel menu, string name) where T : BaseViewModel
-        {
-            await tapItem(menu, name);
-            return await app.WaitFor(() => App.INSTANCE.CurrentViewModel != menu ? App.INSTANCE.CurrentViewModel as T : null);
-        }
-
-        Task<T> popup<T>() where T : PopupBaseViewModel => app.WaitFor(() => App.INSTANCE.popupPage?.BindingContext as T);
-
-        /// <summary>
-        /// Taps an item of the popup menu shown, as its button does: runs it, then closes the popup.
-        /// </summary>
-        async Task tapPopupItem(Func<ICommandMenuItem, bool> which)
-        {
-            var menu = await popup<PopupBaseViewModel>();
-            await ready();
-            await app.Run(() =>
-            {
-                var item = menu.ItemsMenuItemCommand.First(which);
-                item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
-                App.INSTANCE.RemovePopup();
-            });
-        }
-
-        /// <summary>
-        /// Waits for the message popup, returns its text and taps its OK.
-        /// </summary>
-        async Task<string> okMessage()
-        {
-            var dialog = await popup<PopupDialogViewModel>();
-            var text = await app.Run(() => dialog.Message);
-            await app.Run(() => dialog.OkButtonCommand.Execute(null));
-            await app.WaitFor(() => App.INSTANCE.popupPage == null);
-            return text;
-        }
 
         [Fact]
         public async Task SettingsMenuListsTheSystemSettingsAndTheServersCommands()
         {
             await app.LogIn();
-            var menu = await openSettings();
+            var menu = await app.OpenSettings();
             var items = await app.Run(() => menu.Items.ToDictionary(c => c.Name, c => c.Title));
             Assert.Equal(new[] { "ConnectionList", "ChangePasswordCmd", "Display", "Notifications" }, items.Keys.Take(4));
             Assert.Equal("Change password", items["ChangePasswordCmd"]);
@@ -101,22 +45,22 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             try
             {
-                var display = await tap<MenuViewModel>(await openSettings(), "Display");
-                await tapItem(display, "Locale");
-                var languages = await popup<PopupMenuViewModel>();
+                var display = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Display");
+                await app.MenuItem(display, "Locale");
+                var languages = await app.Popup<PopupMenuViewModel>();
                 Assert.Equal("Choose language", await app.Run(() => languages.Title));
                 Assert.Equal(new[] { "English (United States)", "English", "Hebrew" }, await app.Run(() => languages.ItemsMenuItemCommand.Select(i => i.MenuItemTitle).ToArray()));
-                await tapPopupItem(i => i.MenuItemTitle == "Hebrew");
+                await app.PopupItem(i => i.MenuItemTitle == "Hebrew");
 
                 var tiles = await app.WaitFor(() => Translate.Locale == "he" ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
                 Assert.Equal(new[] { "לקוחות", "הזמנות", "פריטים" }, await app.Run(() => tiles.Items.Take(3).Select(c => c.Title).ToArray()));
                 Assert.Equal("he", await app.Run(() => Database.ExecuteQuery("select Value from Preference where Key = 'Locale'", typeof(string)).Single()[0]));
 
-                display = await tap<MenuViewModel>(await openSettings(), "Display");
-                await tapItem(display, "Locale");
-                languages = await popup<PopupMenuViewModel>();
+                display = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Display");
+                await app.MenuItem(display, "Locale");
+                languages = await app.Popup<PopupMenuViewModel>();
                 Assert.Equal("בחירת שפה", await app.Run(() => languages.Title));
-                await tapPopupItem(i => i.MenuItemTitle == "English (United States)");
+                await app.PopupItem(i => i.MenuItemTitle == "English (United States)");
                 tiles = await app.WaitFor(() => Translate.Locale == "en-US" ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
                 Assert.Equal("Customers", await app.Run(() => tiles.Items.First().Title));
             }
@@ -162,7 +106,7 @@ namespace PriraLix.MobileErp.Tests
         async Task<string> changePassword(string current, string password, string again, string hint)
         {
             await app.Home();
-            var page = await tap<PageViewModel>(await openSettings(), "ChangePasswordCmd");
+            var page = await app.MenuItem<PageViewModel>(await app.OpenSettings(), "ChangePasswordCmd");
             await ready();
             await app.Run(() =>
             {
@@ -171,7 +115,7 @@ namespace PriraLix.MobileErp.Tests
                     page.Items.First(f => f.ColumnName == column).SetValue(value);
                 page.EditOkCommand.Execute(null);
             });
-            return await okMessage();
+            return await app.Ok();
         }
 
         /// <summary>
@@ -218,8 +162,8 @@ namespace PriraLix.MobileErp.Tests
         public async Task BeepSettingAddsItsSoundAndGovernsTheFeedbackOfMessages()
         {
             await app.LogIn();
-            var notifications = await tap<NotificationsViewModel>(await openSettings(), "Notifications");
-            await tapItem(notifications, "BeepState");
+            var notifications = await app.MenuItem<NotificationsViewModel>(await app.OpenSettings(), "Notifications");
+            await app.MenuItem(notifications, "BeepState");
             try
             {
                 Assert.Equal(new[] { ("VibrateState", "cancel_mark"), ("BeepState", "ok_mark"), ("BeepSound", "") },
@@ -227,17 +171,17 @@ namespace PriraLix.MobileErp.Tests
 
                 await app.Home();
                 var heard = Start.SoundManager.Speaker.Items.Count;
-                var advanced = await tap<MenuViewModel>(await openSettings(), "Advanced");
-                await tapItem(advanced, "BarcodeDeviceChar");
-                var warning = await popup<PopupDialogViewModel>();
+                var advanced = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Advanced");
+                await app.MenuItem(advanced, "BarcodeDeviceChar");
+                var warning = await app.Popup<PopupDialogViewModel>();
                 await app.Run(() => warning.CancelButtonCommand.Execute(null));
                 Assert.Equal(new[] { "notification beep default" }, Start.SoundManager.Speaker.Items.Skip(heard));
             }
             finally
             {
                 await app.Home();
-                notifications = await tap<NotificationsViewModel>(await openSettings(), "Notifications");
-                await tapItem(notifications, "BeepState");
+                notifications = await app.MenuItem<NotificationsViewModel>(await app.OpenSettings(), "Notifications");
+                await app.MenuItem(notifications, "BeepState");
             }
             Assert.DoesNotContain("BeepSound", await app.Run(() => notifications.Items.Select(c => c.Name)));
         }
@@ -246,20 +190,20 @@ namespace PriraLix.MobileErp.Tests
         public async Task AdvancedSettingsStoreTheChosenNavigationAppAndUsbDevice()
         {
             await app.LogIn();
-            var advanced = await tap<MenuViewModel>(await openSettings(), "Advanced");
+            var advanced = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Advanced");
             Assert.Equal(new[] { "ImageCache", "BarcodeDeviceChar", "ReloadConnections", "LoadConnections", "defaultNavigationAppKey", "UsbSelectedDeviceSettingsStateKey", "AutomaticAttachmentsAdd" },
                 await app.Run(() => advanced.Items.Select(c => c.Name).ToArray()));
 
-            await tapItem(advanced, "defaultNavigationAppKey");
-            await tapPopupItem(i => i.MenuItemTitle == "Maps");
+            await app.MenuItem(advanced, "defaultNavigationAppKey");
+            await app.PopupItem(i => i.MenuItemTitle == "Maps");
             Assert.Equal("maps", await app.Run(() => AdvancedSettings.DefaultNavigationAppPackageName));
 
             var usb = Xamarin.Forms.DependencyService.Get<IUsbDeviceManager>();
             usb.UpdateLastConnectedDevice("Barcode reader DS2208", 1504);
             try
             {
-                await tapItem(advanced, "UsbSelectedDeviceSettingsStateKey");
-                await tapPopupItem(i => i.MenuItemTitle == "Barcode reader DS2208");
+                await app.MenuItem(advanced, "UsbSelectedDeviceSettingsStateKey");
+                await app.PopupItem(i => i.MenuItemTitle == "Barcode reader DS2208");
                 Assert.Equal("Barcode reader DS2208", await app.WaitFor(() => AdvancedSettings.SelectedUsbDevice));
             }
             finally
@@ -275,12 +219,12 @@ namespace PriraLix.MobileErp.Tests
         public async Task ImageCacheLoadsTheListsPicturesAndClearsThem()
         {
             await app.LogIn();
-            var cache = await tap<ImageCacheViewModel>(await tap<MenuViewModel>(await openSettings(), "Advanced"), "ImageCache");
+            var cache = await app.MenuItem<ImageCacheViewModel>(await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Advanced"), "ImageCache");
             await app.Run(() => cache.ClearCacheCmd.Execute(null));
             Assert.Equal("0 files in the cache", await app.Run(() => cache.CurrentFileCountText));
 
             await app.Run(() => cache.LoadImagesCmd.Execute(null));
-            var summary = System.Text.RegularExpressions.Regex.Match(await okMessage(), @"^(\d+) images: (\d+) loaded, 0 failed$");
+            var summary = System.Text.RegularExpressions.Regex.Match(await app.Ok(), @"^(\d+) images: (\d+) loaded, 0 failed$");
             Assert.True(summary.Success);
             Assert.True(int.Parse(summary.Groups[1].Value) >= 4);
             Assert.Equal(summary.Groups[1].Value, summary.Groups[2].Value);
@@ -294,7 +238,7 @@ namespace PriraLix.MobileErp.Tests
         public async Task UserGuidesListTheGuidesAndOpenTheChosenOne()
         {
             await app.LogIn();
-            var guides = await tap<RecordListViewModel>(await openSettings(), "UserGuides");
+            var guides = await app.MenuItem<RecordListViewModel>(await app.OpenSettings(), "UserGuides");
             Assert.Equal("User guides", await app.Run(() => guides.Title));
             Assert.Equal(new[] { "Quick start", "Taking orders" }, await app.WaitFor(() => guides.Items?.Select(r => r.FindField("Title", true).DisplayText).ToArray()));
             var printed = app.AppOutput.Length;

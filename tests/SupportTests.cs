@@ -20,36 +20,13 @@ namespace PriraLix.MobileErp.Tests
         public SupportTests(AppFixture app) => this.app = app;
 
         /// <summary>
-        /// Logs in, back at the start page once its charts are drawn (their report request is
-        /// done, so the app takes the next one).
-        /// </summary>
-        async Task<TilesMenuViewModel> home()
-        {
-            await app.LogIn();
-            return await app.WaitFor(() => App.INSTANCE.CurrentViewModel is TilesMenuViewModel m
-                && m.Items.All(c => !c.NeedsWebView || !string.IsNullOrEmpty(c.Url)) ? m : null);
-        }
-
-        /// <summary>
         /// Opens Settings as the hamburger menu's Settings item does, and taps the item.
         /// </summary>
         async Task setting(string item)
         {
             await app.Run(() => new Settings().Present());
             var menu = await app.WaitFor(() => App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Items.Any(c => c.Name == "About") ? m : null);
-            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.First(c => c.Name == item)));
-        }
-
-        /// <summary>
-        /// Taps OK on the message shown and gives its text.
-        /// </summary>
-        async Task<string> ok()
-        {
-            var message = await app.Popup<PopupDialogViewModel>();
-            var text = await app.Run(() => message.Message);
-            await app.Run(() => message.OkButtonCommand.Execute(null));
-            await app.WaitFor(() => App.INSTANCE.popupPage == null);
-            return text;
+            await app.MenuItem(menu, item);
         }
 
         /// <summary>
@@ -71,13 +48,13 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task NetworkCheckValidatesTheServerTimesADownloadAndShowsTheSyncTimes()
         {
-            await home();
+            await app.LogIn();
             await setting("NetworkCheck");
             var check = await app.WaitFor(() => App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == "network_check_menu" ? m : null);
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "CheckServer")));
-            Assert.Equal("server_check_ok", await ok());
+            Assert.Equal("server_check_ok", await app.Ok());
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "DownloadTime")));
-            Assert.Matches(@"^✓ download_good\ndownload_total\n[\d.]+ Mb/sec$", await ok());
+            Assert.Matches(@"^✓ download_good\ndownload_total\n[\d.]+ Mb/sec$", await app.Ok());
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "SyncTime")));
             var times = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as WebLinkViewModel);
             Assert.Contains("synctime-demo-", await app.Run(() => times.Link.Url));
@@ -109,7 +86,7 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task BugReportCarriesTheDescriptionAndAPictureToTheServer()
         {
-            await home();
+            await app.LogIn();
             await setting("BugReport");
             var dialog = await app.Popup<PopupCrashDialogViewModel>();
             var picture = await attachPicture(dialog);
@@ -118,7 +95,7 @@ namespace PriraLix.MobileErp.Tests
                 dialog.EditorText = "The orders list stays empty";
                 dialog.OkButtonCommand.Execute(null);
             });
-            Assert.Equal("report_has_been_sent", await ok());
+            Assert.Equal("report_has_been_sent", await app.Ok());
             Assert.Contains("The orders list stays empty", reportText("service_call.txt"));
             Assert.Equal(png, report(picture));
         }
@@ -126,7 +103,7 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task ABugReportNeedsADescriptionAndDecliningItDropsTheAttachments()
         {
-            await home();
+            await app.LogIn();
             await setting("BugReport");
             var dialog = await app.Popup<PopupCrashDialogViewModel>();
             var picture = await attachPicture(dialog);
@@ -142,7 +119,7 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task ACrashIsOfferedAsAReportAtTheNextStart()
         {
-            await home();
+            await app.LogIn();
             // The platform's crash handler logs the crash; the app closes and is started again.
             await app.Run(() => Logger.AddErrorToLog(new InvalidOperationException("Orders page crashed"), true));
             await app.Run(() => { _ = App.INSTANCE.ConfirmExitAndCloseApp(); });
@@ -158,7 +135,7 @@ namespace PriraLix.MobileErp.Tests
                 dialog.EditorText = "It closed while I saved an order";
                 dialog.OkButtonCommand.Execute(null);
             });
-            Assert.Equal("report_has_been_sent", await ok());
+            Assert.Equal("report_has_been_sent", await app.Ok());
             Assert.Contains("It closed while I saved an order", reportText("crash_report.txt"));
             Assert.Contains("Orders page crashed", reportText(Logger.CurrentLogFileName));
         }
@@ -166,9 +143,8 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task ExportDbFromTheOrdersMenuMailsAZipOfTheDatabases()
         {
-            var menu = await home();
-            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.First(c => c.Name == "Orders")));
-            var orders = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as RecordListViewModel);
+            await app.LogIn();
+            var orders = await app.Tile<RecordListViewModel>("Orders");
             await app.Run(() =>
             {
                 var export = orders.ToolbarItems.OfType<Command>().First(c => c.Name == "ExportDB");
@@ -182,7 +158,7 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task AboutShowsTheVersionTheLoginAndTheLastSync()
         {
-            await home();
+            await app.LogIn();
             await setting("About");
             var about = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as AboutViewModel);
             Assert.StartsWith(typeof(App).Assembly.GetName().Version + ", updated_on ", await app.Run(() => about.Version));
@@ -194,7 +170,7 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task ANewerVersionOnThePortalRaisesAnUpdateNotification()
         {
-            await home();
+            await app.LogIn();
             await app.WaitFor(() => PriraLix.MobileErp.Start.NotificationManager.Shade.Items.Contains("update"));
 
             // A check within seven days of the last asks the portal nothing and notifies nothing.

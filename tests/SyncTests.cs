@@ -52,33 +52,6 @@ namespace PriraLix.MobileErp.Tests
         Task<object> local(string sql) => app.Run(() => Connection.ActiveConnection.ExecuteQuery(sql).FirstOrDefault()?[0]);
 
         /// <summary>
-        /// The start page, once its charts are in: a sync started while a chart loads is refused.
-        /// </summary>
-        async Task<TilesMenuViewModel> home()
-        {
-            await app.Home();
-            var menu = (TilesMenuViewModel)await app.ViewModel();
-            await app.WaitFor(() => menu.Items.All(c => c?.NeedsWebView != true || !string.IsNullOrEmpty(c.Url)));
-            return menu;
-        }
-
-        async Task tapSync()
-        {
-            var menu = await home();
-            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c?.Name == "Sync")));
-        }
-
-        /// <summary>
-        /// Taps the Sync tile of the start page and waits for the sync to end.
-        /// </summary>
-        async Task sync()
-        {
-            var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
-            await tapSync();
-            await app.WaitFor(() => !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
-        }
-
-        /// <summary>
         /// Edit, the new value, OK.
         /// </summary>
         async Task edit(PageViewModel page, string column, string value)
@@ -98,49 +71,14 @@ namespace PriraLix.MobileErp.Tests
         /// </summary>
         async Task<MenuViewModel> syncSettings()
         {
-            await app.Run(() =>
-            {
-                var hamburger = ((ContentPage)App.INSTANCE.CurrentPage).Toolbar.Buttons.First(b => (b.BindingContext as Command)?.MenuItemIcon == ToolbarView.favoritesMenuIconName);
-                hamburger.Command.Execute(hamburger.CommandParameter);
-            });
-            await popupItem("Settings");
-            var settings = await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == Translate.getTranslation("app_settings") ? m : null);
-            await tapItem(settings, "Sync");
+            await app.MenuItem(await app.OpenSettings(), "Sync");
             return await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == SyncSettings.SyncSettingsName ? m : null);
-        }
-
-        Task tapItem(MenuViewModel menu, string name) => app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c.Name == name)));
-
-        /// <summary>
-        /// Taps the item of the popup menu that is up, as its button does (run, then close).
-        /// </summary>
-        async Task popupItem(string name)
-        {
-            var popup = await app.WaitFor(() => App.INSTANCE.popupPage?.BindingContext as PopupBaseViewModel);
-            await app.Run(() =>
-            {
-                var item = popup.ItemsMenuItemCommand.First(c => (c as Command)?.Name == name);
-                item.MenuItemCommand.Execute(item.MenuItemCommandParameter);
-                App.INSTANCE.RemovePopup();
-            });
         }
 
         async Task itemMenu(ListRecord row, string name)
         {
             await app.Run(() => row.ItemMenuCmd.Execute(row));
-            await popupItem(name);
-        }
-
-        /// <summary>
-        /// Answers OK to the message or question that is up; its text.
-        /// </summary>
-        async Task<string> ok()
-        {
-            var dialog = await app.Popup<PopupDialogViewModel>();
-            var text = await app.Run(() => dialog.Message);
-            await app.Run(() => dialog.OkButtonCommand.Execute(null));
-            await app.WaitFor(() => App.INSTANCE.popupPage?.BindingContext != dialog);
-            return text;
+            await app.PopupItem(c => (c as Command)?.Name == name);
         }
 
         static string shown(ListRecord row, string column) => row.ListFields.Single(f => f.ColumnName == column).DisplayText;
@@ -165,7 +103,7 @@ namespace PriraLix.MobileErp.Tests
             Assert.NotEmpty(await app.Run(() => Connection.ActiveConnection.AllPendingChanges));
 
             var before = app.AppOutput.Length;
-            await sync();
+            await app.RunSync();
             Assert.Contains("loading: sync_msg", app.AppOutput.Substring(before));
             var line = app.ServerRows("OrderItems").Single(r => r[0] == "1");
             Assert.Equal(("3", "1350"), (line[4], line[6]));
@@ -185,7 +123,7 @@ namespace PriraLix.MobileErp.Tests
             var customer = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Customers"), "CustName", "Sunny School");
             await edit(customer, "City", "Ashdod");
 
-            await tapItem(await syncSettings(), "ChangeLog");
+            await app.MenuItem(await syncSettings(), "ChangeLog");
             var log = await app.Next<ChangeListViewModel>(null);
             var row = await changeRow(log, "Customers", "5");
             Assert.Equal("clock", await app.Run(() => shown(row, "Status")));
@@ -196,7 +134,7 @@ namespace PriraLix.MobileErp.Tests
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == log);
 
             await itemMenu(row, "ChangeUndo");
-            Assert.Equal("undo_changes_question", await ok());
+            Assert.Equal("undo_changes_question", await app.Ok());
             await app.WaitFor(() => !log.Items.OfType<ChangeRecord>().Any(r => r.Items.Any(c => c.TableName == "Customers" && c.PrimaryKey == "5")));
             Assert.Equal("Rehovot", await local("select City from Customers where PrimaryKey = '5'"));
         }
@@ -211,24 +149,24 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             var key = await backOfficeAdds("Orders", "Remarks", "From the office", set("Orders", "CustNo", "C1002"),
                 set("Orders", "CustName", "Harbour Cafe"), set("Orders", "OrderDate", "2026-12-10"), set("Orders", "Remarks", "From the office"));
-            await sync();
+            await app.RunSync();
             await edit(await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", key), "Remarks", "Ring twice");
             await backOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
 
-            await tapSync();
-            Assert.Equal("sync_one_error_msg", await ok());
+            await app.TapSync();
+            Assert.Equal("sync_one_error_msg", await app.Ok());
             var log = await app.Next<ChangeListViewModel>(null);
             var row = await changeRow(log, "Orders", key);
             var error = $"Record {key} does not exist in Orders";
             Assert.Equal(("exclamation_sign", error), await app.Run(() => (shown(row, "Status"), shown(row, "Message"))));
             await itemMenu(row, "ChangeShowError");
-            Assert.Equal(error, await ok());
+            Assert.Equal(error, await app.Ok());
 
             await itemMenu(row, "ChangeRetry");
             row = await app.WaitFor(() => log.Items.OfType<ChangeRecord>().SingleOrDefault(r => r.Items.Any(c => c.PrimaryKey == key) && shown(r, "Status") == "clock"));
             Assert.Empty(await app.Run(() => Connection.ActiveConnection.AllErrors));
             await itemMenu(row, "ChangeUndo");
-            await ok();
+            await app.Ok();
             await app.WaitFor(() => !log.Items.OfType<ChangeRecord>().Any(r => r.Items.Any(c => c.PrimaryKey == key)));
             Assert.Empty(await app.Run(() => Connection.ActiveConnection.AllPendingChanges.Where(c => c.PrimaryKey == key)));
         }
@@ -244,7 +182,7 @@ namespace PriraLix.MobileErp.Tests
             var menu = await syncSettings();
             var auto = await app.Run(() => menu.Items.Single(c => c.Name == AdvancedSettings.AutoSyncStateKey));
             Assert.Equal("cancel_mark", await app.Run(() => auto.Icon));
-            await tapItem(menu, AdvancedSettings.AutoSyncStateKey);
+            await app.MenuItem(menu, AdvancedSettings.AutoSyncStateKey);
             Assert.Equal("ok_mark", await app.Run(() => auto.Icon));
             try
             {
@@ -273,29 +211,29 @@ namespace PriraLix.MobileErp.Tests
             var menu = await syncSettings();
             try
             {
-                await tapItem(menu, "SyncContacts");
+                await app.MenuItem(menu, "SyncContacts");
                 var customers = Convert.ToInt32(await local("select count(*) from Customers"));
                 await app.WaitFor(() => contacts().Count == customers);
                 Assert.Contains(contacts(), c => c.ContactName == "Sunny School" && c.PhoneNum == "+972-8-5551005" && c.City == "Rehovot");
                 await app.WaitFor(() => menu.Items.Single(c => c.Name == "SyncContacts").Title.EndsWith($"({customers}/{customers})"));
 
-                await tapItem(menu, "SyncCalendar");
-                Assert.Equal("calendar_name Demo Furniture - dana", await ok());
+                await app.MenuItem(menu, "SyncCalendar");
+                Assert.Equal("calendar_name Demo Furniture - dana", await app.Ok());
                 Assert.Contains(Start.Calendars.Events.Items, e => e.Event.Subject == "Green Office Ltd" && e.Event.Date == "2026-11-02"
                     && e.Event.Url == "priority:priform#ORDERS:1001:demo:demo.ini");
 
                 await backOffice(set("Customers", "Phone", "+972-4-5559999", "4"));
-                await sync();
+                await app.RunSync();
                 Assert.Single(contacts(), c => c.ContactName == "North Hotel" && c.PhoneNum == "+972-4-5559999");
                 Assert.Equal(customers, contacts().Count);
 
                 menu = await syncSettings();
-                await tapItem(menu, "SyncContacts");
-                Assert.Equal("contacts_cancelsync", await ok());
+                await app.MenuItem(menu, "SyncContacts");
+                Assert.Equal("contacts_cancelsync", await app.Ok());
                 await app.WaitFor(() => contacts().Count == 0);
-                await tapItem(menu, "SyncCalendar");
-                Assert.Equal("calendar_cancelsync", await ok());
-                Assert.Equal("calendar_canceledsync", await ok());
+                await app.MenuItem(menu, "SyncCalendar");
+                Assert.Equal("calendar_cancelsync", await app.Ok());
+                Assert.Equal("calendar_canceledsync", await app.Ok());
                 Assert.Empty(Start.Calendars.List.Items);
             }
             finally
@@ -317,7 +255,7 @@ namespace PriraLix.MobileErp.Tests
         public async Task NotificationsAndLinksOpenTheRecordAndASyncPushSyncs()
         {
             await app.LogIn();
-            await home();
+            await app.Home();
             var name = await app.Run(() => Connection.ActiveConnection.Name);
             Assert.True(await app.Run(() => App.ExecuteExternalCommand(new ExternalCmdParams { ConnectionName = name, PageName = "CustomerPage", KeyValue = "3", EntityType = EntityType.Page })));
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "CustName") == "Blue Desk Studio");
@@ -330,7 +268,7 @@ namespace PriraLix.MobileErp.Tests
             Assert.True(await app.Run(() => App.ExecuteExternalCommand(link)));
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "OrderNo") == "1002");
 
-            await home();
+            await app.Home();
             await backOffice(set("Items", "PartDesc", "LED desk lamp, dimmable", "4"));
             var push = new SNSMessage { ConnectionName = name };
             push.SetIsSyncNotification();
@@ -362,7 +300,7 @@ namespace PriraLix.MobileErp.Tests
         {
             await app.LogIn();
             var bakery = await backOfficeAdds("Customers", "CustNo", "C2001", set("Customers", "CustNo", "C2001"), set("Customers", "CustName", "Corner Bakery"));
-            await sync();
+            await app.RunSync();
             await badge("Customers", "1");
             Assert.Equal(new[] { "Corner Bakery" }, await markedCustomers());
             await app.Run(() =>
@@ -375,22 +313,22 @@ namespace PriraLix.MobileErp.Tests
             await badge("Customers", null);
 
             var bar = await backOfficeAdds("Customers", "CustNo", "C2002", set("Customers", "CustNo", "C2002"), set("Customers", "CustName", "Night Owl Bar"));
-            await sync();
+            await app.RunSync();
             await badge("Customers", "1");
             await backOffice(new Change { TableName = "Customers", PrimaryKey = bar, ColumnName = "CustName", Deleted = true });
-            await sync();
+            await app.RunSync();
             await badge("Customers", null);
 
             var deli = await backOfficeAdds("Customers", "CustNo", "C2003", set("Customers", "CustNo", "C2003"), set("Customers", "CustName", "Deli"),
                 set("Menus", "MenuTitle", "Demo Furniture", "MainMenu"));
-            await sync();
+            await app.RunSync();
             await app.Home();
             await badge("Customers", "1");
             Assert.Equal(new[] { "Deli" }, await markedCustomers());
 
             await backOffice(new Change { TableName = "Customers", PrimaryKey = bakery, ColumnName = "CustName", Deleted = true },
                 new Change { TableName = "Customers", PrimaryKey = deli, ColumnName = "CustName", Deleted = true });
-            await sync();
+            await app.RunSync();
         }
     }
 }
