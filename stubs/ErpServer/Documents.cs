@@ -21,7 +21,14 @@ namespace PriraLix.MobileErp.ErpServer
             this.store = store;
         }
 
-        static ServerMessage message(string text, int ret = 0) => new ServerMessage { Message = text, ReturnValue = ret };
+        internal static ServerMessage message(string text, int ret = 0) => new ServerMessage { Message = text, ReturnValue = ret };
+
+        internal static string input(ActionRequest req, string name) => req.InputFields?.FirstOrDefault(f => f.Name == name)?.Value;
+
+        /// <summary>
+        /// A value "{Name}" takes the input field Name of the request.
+        /// </summary>
+        internal static string fill(ActionRequest req, string value) => value.StartsWith("{") ? input(req, value.Trim('{', '}')) : value;
 
         /// <summary>
         /// A file the client uploads before its sync waits under the part name it was sent with,
@@ -147,8 +154,7 @@ namespace PriraLix.MobileErp.ErpServer
             if (!store.Set.ListQueries.TryGetValue(name, out var q) || store.Def(q.Table) == null)
                 return message("Unknown list query " + name);
             var t = store.Def(q.Table);
-            string val(string v) => v.StartsWith("{") ? req.InputFields?.FirstOrDefault(f => f.Name == v.Trim('{', '}'))?.Value : v;
-            var rows = store.Live(q.Table).Where(x => q.Where.All(w => x.r.d[t.Col(w.Key)] == val(w.Value)));
+            var rows = store.Live(q.Table).Where(x => q.Where.All(w => x.r.d[t.Col(w.Key)] == fill(req, w.Value)));
             var body = string.Concat(rows.Select(x => string.Join("\t", q.Columns.Select(c => (x.r.d[t.Col(c)] ?? "").Replace('\t', ' ').Replace('\n', ' '))) + "\n"));
             return message(string.Join("\t", q.Columns) + "\u000B" + body, 1);
         }

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using PriraLix.MobileErp.Models;
 using PriraLix.MobileErp.Start;
+using static PriraLix.MobileErp.ErpServer.Documents;
 
 namespace PriraLix.MobileErp.ErpServer
 {
@@ -117,11 +118,7 @@ namespace PriraLix.MobileErp.ErpServer
                 // A record the device keyed itself (an action's input, under the action's name)
                 // comes into being with the change of its key column.
                 else if (t != null && !isNew(c.PrimaryKey) && !c.Deleted && c.ColumnName == t.Cols[t.Pk].Name && c.Value == c.PrimaryKey && findRow(conn, sd, t, c.PrimaryKey) == null)
-                {
-                    var row = store.NewRow(t, stamp);
-                    store.St.Rows[t.Name].Remove(row.d[t.Pk]);
-                    store.St.Rows[t.Name][row.d[t.Pk] = c.PrimaryKey] = row;
-                }
+                    store.NewRow(t, stamp, c.PrimaryKey);
             }
             foreach (var c in changes)
             {
@@ -250,10 +247,6 @@ namespace PriraLix.MobileErp.ErpServer
             return (t, r == null || r.del ? null : r);
         }
 
-        static string input(ActionRequest req, string name) => req.InputFields?.FirstOrDefault(f => f.Name == name)?.Value;
-
-        static ServerMessage message(string text, int ret = 0) => new ServerMessage { Message = text, ReturnValue = ret };
-
         /// <summary>
         /// A non-report action runs after the changes, so it sees a record created in the same
         /// request under its real key. Only "Set" actions change data; the others answer as their
@@ -275,10 +268,9 @@ namespace PriraLix.MobileErp.ErpServer
             r.s = stamp;
             if (req.ActionName == "_AutoFetch")
                 return message("");
-            // A value "{Name}" takes the input field Name of the request.
             foreach (var kv in def(req.ActionName).Set)
                 if (t.Col(kv.Key) >= 0)
-                    r.d[t.Col(kv.Key)] = kv.Value.StartsWith("{") ? input(req, kv.Value.Trim('{', '}')) : kv.Value;
+                    r.d[t.Col(kv.Key)] = fill(req, kv.Value);
             return message("OK");
         }
 

@@ -53,7 +53,8 @@ namespace PriraLix.MobileErp.ErpServer
             });
 
             // The file the app's network check downloads to time the line: a megabyte of text.
-            app.MapGet("/docs/download.txt", () => Results.Text(new string('0', 1 << 20)));
+            var download = new string('0', 1 << 20);
+            app.MapGet("/docs/download.txt", () => Results.Text(download));
             app.MapPost("/validate", async (HttpRequest r) => json(JsonConvert.SerializeObject(erp.Validate(SyncData.fromJson(await body(r))))));
             app.MapPost("/sync", async (HttpRequest r) =>
             {
@@ -81,12 +82,13 @@ namespace PriraLix.MobileErp.ErpServer
             // goes on to its fail.html); only a test's own call goes on to ok.html with a transaction.
             app.MapGet("/payment", (HttpRequest r) => Results.Content("<html><body>"
                 + $"<a href='{baseUrl(r)}/payment/fail.html'>Cancel</a></body></html>", "text/html"));
+            var types = new FileExtensionContentTypeProvider();
             app.MapGet("/attachment", (HttpRequest r) =>
             {
                 var path = docs.Resolve(r.Query["filename"]);
                 if (path == null)
                     return Results.Text("File does not exist: " + r.Query["filename"], "text/plain", statusCode: 404);
-                return Results.File(path, new FileExtensionContentTypeProvider().TryGetContentType(path, out var type) ? type : "application/octet-stream");
+                return Results.File(path, types.TryGetContentType(path, out var type) ? type : "application/octet-stream");
             });
             app.Run();
         }

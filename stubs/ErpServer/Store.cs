@@ -5,10 +5,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using PriraLix.MobileErp.Models;
+using PriraLix.MobileErp.Start;
 
 namespace PriraLix.MobileErp.ErpServer
 {
@@ -149,7 +148,7 @@ namespace PriraLix.MobileErp.ErpServer
             Set = JsonSerializer.Deserialize<Dataset>(text, jsonOpts);
             foreach (var t in Set.Tables)
                 prepare(t);
-            var hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
+            var hash = StringCrypto.ComputeHash(text);
             statePath = Path.Combine(dataDir, "state.json");
             if (File.Exists(statePath))
                 St = JsonSerializer.Deserialize<State>(File.ReadAllText(statePath), jsonOpts);
@@ -183,13 +182,7 @@ namespace PriraLix.MobileErp.ErpServer
         {
             if (!t.Columns.Any(c => c.Name == "_DeletionMarker_"))
                 t.Columns.Add(new ColumnDef { Name = "_DeletionMarker_", Type = "Bool", IsDeletionMarker = true });
-            t.Cols = t.Columns.Select(c => new TableColumn
-            {
-                Name = c.Name, TableName = t.Name, Type = Enum.Parse<ColType>(c.Type), IsPK = c.IsPK, IsFK = c.IsFK,
-                IsUrl = c.IsUrl, IsFileDesc = c.IsFileDesc, IsDeletionMarker = c.IsDeletionMarker, IsId = c.IsId,
-                IncludeAlways = c.IncludeAlways, IsLongitude = c.IsLongitude, IsLatitude = c.IsLatitude,
-                Decimal = c.Decimal, HideInTableMode = c.HideInTableMode
-            }).ToList();
+            t.Cols = t.Columns.Select(column).ToList();
             t.Pk = t.Cols.FindIndex(c => c.IsPK);
             t.Fk = t.Cols.FindIndex(c => c.IsFK);
             t.Id = t.Cols.FindIndex(c => c.IsId);
@@ -268,16 +261,18 @@ namespace PriraLix.MobileErp.ErpServer
             return list;
         }
 
+        static TableColumn column(ColumnDef c) => new TableColumn
+        {
+            Name = c.Name, Type = Enum.Parse<ColType>(c.Type), IsPK = c.IsPK, IsFK = c.IsFK, IsUrl = c.IsUrl, IsFileDesc = c.IsFileDesc,
+            IsDeletionMarker = c.IsDeletionMarker, IsId = c.IsId, IncludeAlways = c.IncludeAlways,
+            IsLongitude = c.IsLongitude, IsLatitude = c.IsLatitude, Decimal = c.Decimal, HideInTableMode = c.HideInTableMode
+        };
+
         public static Table ToTable(TableDef def, IEnumerable<TableRow> rows, string name = null)
         {
             var t = new Table();
-            foreach (var c in def.Cols)
-                t.Columns.Add(new TableColumn
-                {
-                    Name = c.Name, Type = c.Type, IsPK = c.IsPK, IsFK = c.IsFK, IsUrl = c.IsUrl, IsFileDesc = c.IsFileDesc,
-                    IsDeletionMarker = c.IsDeletionMarker, IsId = c.IsId, IncludeAlways = c.IncludeAlways,
-                    IsLongitude = c.IsLongitude, IsLatitude = c.IsLatitude, Decimal = c.Decimal, HideInTableMode = c.HideInTableMode
-                });
+            foreach (var c in def.Columns)
+                t.Columns.Add(column(c));
             t.Name = name ?? def.Name;
             t.FatherName = def.FatherName ?? "";
             t.Keys.AddRange(def.Keys);
@@ -308,9 +303,10 @@ namespace PriraLix.MobileErp.ErpServer
 
         /// <summary>
         /// A new row gets the next free number as its key (above every numeric key there is) and,
-        /// when it has an id column, that number as its document id too.
+        /// when it has an id column, that number as its document id too. A record the device keyed
+        /// itself keeps that key.
         /// </summary>
-        public Row NewRow(TableDef t, string stamp)
+        public Row NewRow(TableDef t, string stamp, string key = null)
         {
             if (!St.NextKey.TryGetValue(t.Name, out var next))
                 next = St.Rows[t.Name].Keys.Select(k => long.TryParse(k, out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1;
@@ -321,6 +317,8 @@ namespace PriraLix.MobileErp.ErpServer
             d[t.Pk] = next.ToString(CultureInfo.InvariantCulture);
             if (t.Id >= 0)
                 d[t.Id] = d[t.Pk];
+            if (key != null)
+                d[t.Pk] = key;
             var r = new Row { d = d, s = stamp, c = stamp };
             St.Rows[t.Name][d[t.Pk]] = r;
             return r;
