@@ -185,7 +185,7 @@ namespace PriraLix.MobileErp.Start
 
         public bool IsPhotoGalleryAvailable => Program.Camera.Available;
 
-        public Task<MediaFile> PickPhoto() => Task.FromResult(media(Program.Camera.Pictures.Select(p => Camera.CopyTo(p, files)).FirstOrDefault()));
+        public Task<MediaFile> PickPhoto() => Task.FromResult(media(Program.Camera.TakePicture(files)));
 
         public Task<MediaFile> TakePhoto() => Task.FromResult(media(Program.Camera.TakePicture(files)));
 
@@ -213,11 +213,9 @@ namespace PriraLix.MobileErp.Start
         public static readonly DeviceBook<Device> Connected = new DeviceBook<Device>(Program.DataFolder, "usb");
         public static readonly DeviceBook<string> Commands = new DeviceBook<string>(Program.DataFolder, "usb-commands");
 
-        public static bool Listening { get; private set; }
+        public void RegisterUsbReceiver() { }
 
-        public void RegisterUsbReceiver() => Listening = true;
-
-        public void UnregisterUsbReceiver() => Listening = false;
+        public void UnregisterUsbReceiver() { }
 
         public void UpdateLastConnectedDevice(string deviceDescription, int vendorID, bool connected = true) => Connected.Update(l =>
         {

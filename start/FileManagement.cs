@@ -219,7 +219,7 @@ namespace PriraLix.MobileErp.Start
         /// <summary>
         /// The phone's file picker hands over the files of the pictures folder.
         /// </summary>
-        public Task<List<FileData>> PickFile() => Task.FromResult(Directory.GetFiles(Program.PicturesFolder).OrderBy(f => f, StringComparer.Ordinal)
+        public Task<List<FileData>> PickFile() => Task.FromResult(Xamarin.Essentials.DeviceRequests.Files()
             .Select(f => new FileData { FileName = Path.GetFileName(f), FullPath = f, DataArray = File.ReadAllBytes(f), FileSize = new FileInfo(f).Length }).ToList());
 
         public Task SaveFileToLocalStorage(string fileSource, string title)

@@ -27,6 +27,8 @@ namespace PriraLix.MobileErp.Start
 
         string pathOf(string file) => Path.Combine(GetDBDirectory(), file);
 
+        string connectionString(string file) => new SqliteConnectionStringBuilder { DataSource = pathOf(file), Password = password ?? "", Pooling = false }.ToString();
+
         public bool DBExists(string filename) => File.Exists(pathOf(filename));
 
         /// <summary>
@@ -41,7 +43,7 @@ namespace PriraLix.MobileErp.Start
                     DeleteDB(filename);
                 this.filename = filename;
                 this.password = password;
-                connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = pathOf(filename), Password = password ?? "", Pooling = false }.ToString());
+                connection = new SqliteConnection(connectionString(filename));
                 connection.Open();
                 // The app's SQL writes some string literals in double quotes, as the phone's SQLite takes them.
                 SQLitePCL.raw.sqlite3_db_config(connection.Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DML, 1, out _);
@@ -329,7 +331,7 @@ namespace PriraLix.MobileErp.Start
             {
                 run("pragma wal_checkpoint(truncate)");
                 File.Copy(pathOf(filename), pathOf(newDbName), true);
-                using (var copy = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = pathOf(newDbName), Password = password ?? "", Pooling = false }.ToString()))
+                using (var copy = new SqliteConnection(connectionString(newDbName)))
                 {
                     copy.Open();
                     using (var cmd = copy.CreateCommand())

@@ -52,7 +52,7 @@ namespace PriraLix.MobileErp.Start
         public double MeasureString(string input, string font, double fontSize) => TextMeasure.Width(input, fontSize);
 
         public double MeasureFormattedString(FormattedString input, string font, double fontSize) =>
-            TextMeasure.Width(string.Concat(input.Spans.Select(s => s.Text)), fontSize);
+            TextMeasure.Width(input.ToString(), fontSize);
 
         public double MeasureMultiLineStringWidth(string text, string font, double fontSize, double width) =>
             TextMeasure.Measure(text, fontSize, width).Width;
@@ -68,7 +68,7 @@ namespace PriraLix.MobileErp.Start
         public double MeasureStringHeight(string text, string font, double fontSize, double width) => TextMeasure.Measure(text, fontSize, width).Height;
 
         public double MeasureFormattedStringHeight(FormattedString text, string font, double fontSize, double width) =>
-            TextMeasure.Measure(string.Concat(text.Spans.Select(s => s.Text)), fontSize, width).Height;
+            TextMeasure.Measure(text.ToString(), fontSize, width).Height;
 
         public int MeasureStringGetLineCount(string text, string font, double fontSize, double width) => TextMeasure.LineCount(text, fontSize, width);
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -85,9 +83,7 @@ namespace PriraLix.MobileErp.Start
 
     public class DesignManager : IDesignManager
     {
-        public static int Theme { get; private set; }
-
-        public void ChangeTheme(int thmeNum) => Theme = thmeNum;
+        public void ChangeTheme(int thmeNum) { }
     }
 
     /// <summary>
@@ -118,16 +114,12 @@ namespace PriraLix.MobileErp.Start
     {
         static string dir => DependencyService.Get<IFileManagement>().ImageCacheDir;
 
-        static string fileOf(string url)
-        {
-            using (var md5 = MD5.Create())
-                return Path.Combine(dir, string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(url)).Select(b => b.ToString("x2"))));
-        }
+        static string fileOf(string url) => Path.Combine(dir, Device.PlatformServices.GetMD5Hash(url));
 
         static async Task<string> load(string url)
         {
             var file = fileOf(url);
-            if (!File.Exists(file) && await DependencyService.Get<IHttpClient>().DownloadFile(await WebServiceClient.buildServerUriAsync(url), file, true) == null)
+            if (!File.Exists(file) && await DependencyService.Get<IHttpClient>().DownloadFile(url, file, true) == null)
                 throw new IOException("could not download " + url);
             return file;
         }

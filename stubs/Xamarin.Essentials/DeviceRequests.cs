@@ -1,9 +1,7 @@
 // Stands in for the device parts of Xamarin.Essentials that the app calls (Launcher, MediaPicker,
-// FilePicker): no device is here, so each call is written to DeviceRequests.Log. Nothing is opened;
-// the camera and the file picker answer with what the platform head hands them (DeviceRequests.Camera
+// FilePicker): no device is here, so nothing is opened; the camera and the file picker answer with what the platform head hands them (DeviceRequests.Camera
 // and DeviceRequests.Files), else as a device on which the user took no photo and picked no file.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -13,11 +11,6 @@ namespace Xamarin.Essentials
 {
     public static class DeviceRequests
     {
-        /// <summary>
-        /// Every device request in order, e.g. "Launcher.OpenAsync https://host/page".
-        /// </summary>
-        public static readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
-
         /// <summary>
         /// Takes a photo: the path of the shot, or null.
         /// </summary>
@@ -37,35 +30,19 @@ namespace Xamarin.Essentials
 
     public static class Launcher
     {
-        public static Task OpenAsync(Uri uri)
-        {
-            DeviceRequests.Log.Enqueue("Launcher.OpenAsync " + uri);
-            return Task.CompletedTask;
-        }
+        public static Task OpenAsync(Uri uri) => Task.CompletedTask;
     }
 
     public static class MediaPicker
     {
-        public static Task<FileResult> CapturePhotoAsync()
-        {
-            DeviceRequests.Log.Enqueue("MediaPicker.CapturePhotoAsync");
-            return Task.FromResult(DeviceRequests.Shot());
-        }
+        public static Task<FileResult> CapturePhotoAsync() => Task.FromResult(DeviceRequests.Shot());
     }
 
     public static class FilePicker
     {
-        public static Task<FileResult> PickAsync()
-        {
-            DeviceRequests.Log.Enqueue("FilePicker.PickAsync");
-            return Task.FromResult(DeviceRequests.Picked()?.FirstOrDefault());
-        }
+        public static Task<FileResult> PickAsync() => Task.FromResult(DeviceRequests.Picked()?.FirstOrDefault());
 
-        public static Task<IEnumerable<FileResult>> PickMultipleAsync()
-        {
-            DeviceRequests.Log.Enqueue("FilePicker.PickMultipleAsync");
-            return Task.FromResult(DeviceRequests.Picked());
-        }
+        public static Task<IEnumerable<FileResult>> PickMultipleAsync() => Task.FromResult(DeviceRequests.Picked());
     }
 
     public class FileResult

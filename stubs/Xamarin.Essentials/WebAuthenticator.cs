@@ -1,6 +1,5 @@
-// Stands in for Xamarin.Essentials WebAuthenticator: no browser is here, so the sign-in request is
-// written to DeviceRequests.Log and the task waits, as it would while nobody signs in, until the
-// platform hands back the address the sign-in page redirected to (Complete).
+// Stands in for Xamarin.Essentials WebAuthenticator: no browser is here, so the task waits, as it
+// would while nobody signs in, until the platform hands back the address the sign-in page redirected to (Complete).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -13,7 +12,6 @@ namespace Xamarin.Essentials
 
         public static Task<WebAuthenticatorResult> AuthenticateAsync(Uri url, Uri callbackUrl)
         {
-            DeviceRequests.Log.Enqueue($"WebAuthenticator.AuthenticateAsync {url} {callbackUrl}");
             var next = new TaskCompletionSource<WebAuthenticatorResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             System.Threading.Interlocked.Exchange(ref pending, next)?.TrySetCanceled();
             return next.Task;

@@ -17,20 +17,18 @@ namespace Xamarin.Forms.Platform.Headless
 {
     public static class Forms
     {
-        public static MainLoop Loop { get; private set; }
-
         /// <summary>
         /// Sets up the platform on a new main loop, which the caller then runs; storeDir keeps
         /// the application's store (image cache).
         /// </summary>
         public static MainLoop Init(string storeDir)
         {
-            Loop = new MainLoop();
-            Device.PlatformServices = new HeadlessPlatformServices(Loop, storeDir);
+            var loop = new MainLoop();
+            Device.PlatformServices = new HeadlessPlatformServices(loop, storeDir);
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
-            return Loop;
+            return loop;
         }
 
         /// <summary>
@@ -156,7 +154,7 @@ namespace Xamarin.Forms.Platform.Headless
             switch (view)
             {
                 case Label l:
-                    text = l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
+                    text = l.FormattedText?.ToString() ?? l.Text;
                     fontSize = l.FontSize;
                     break;
                 case Button b: text = b.Text; fontSize = b.FontSize; break;
