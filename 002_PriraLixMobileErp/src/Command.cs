@@ -40,6 +40,7 @@ namespace PriraLix.MobileErp
         ICommand menuItemCommand;
         ICommand executeCommand;
         List<Tuple<string, string>> conditions;
+        Command nextCommand;
 
         public Command()
         {
@@ -244,13 +245,18 @@ namespace PriraLix.MobileErp
                 reason = "invalid_conditions_for_record_message";
             else if (CmdType.ShouldCheckNextCommand() && !string.IsNullOrEmpty(NextCmd))
             {
-                var next = level < MaxChainLevel ? new Command(NextCmd, false, null, LocalVars) : null;
-                if (next == null)
+                if (level >= MaxChainLevel)
                     reason = "recursion_loop_send_bug_report";
-                else if (!next.validFor(rec, level + 1))
+                else
                 {
-                    ReasonForNotDisplaying = next.ReasonForNotDisplaying;
-                    return false;
+                    // The next command is read once; it shares this command's variables.
+                    nextCommand ??= new Command(NextCmd, false, null, LocalVars);
+                    nextCommand.LocalVars = LocalVars;
+                    if (!nextCommand.validFor(rec, level + 1))
+                    {
+                        ReasonForNotDisplaying = nextCommand.ReasonForNotDisplaying;
+                        return false;
+                    }
                 }
             }
             ReasonForNotDisplaying = reason == null ? null : Translate.getTranslation(reason);

@@ -26,8 +26,7 @@ namespace PriraLix.MobileErp
 		/// </summary>
 		private void checkNoResultAndExecuteCommand(object res)
 		{
-			if (hasNoResults(res))
-				App.INSTANCE.ShowError(Translate.getTranslation("no_values_to_choose_label"));
+			App.INSTANCE.ShowError(Translate.getTranslation("no_values_to_choose_label"));
 		}
 
 		/// <summary>

@@ -18,10 +18,7 @@ namespace PriraLix.MobileErp
         const string localeKey = "Locale";
         const string defaultLocale = "en-US";
 
-        static string locale;
         static CultureInfo currentCulture;
-        static string localeShort;
-        static bool rtl;
 
         public static string getTranslation(string key, bool decode = true)
         {
@@ -55,29 +52,20 @@ namespace PriraLix.MobileErp
         /// </summary>
         public static string Locale
         {
-            get
-            {
-                if (locale == null)
-                    apply(Preference.GetValue(localeKey) is string stored && stored.Length > 0 ? stored : CultureInfo.CurrentUICulture.Name);
-                return locale;
-            }
+            get => CurrentCulture.Name;
             set
             {
-                var old = locale;
+                var old = currentCulture?.Name;
                 apply(value);
-                if (locale != old)
-                    Preference.UpdateValue(localeKey, locale);
+                if (currentCulture.Name != old)
+                    Preference.UpdateValue(localeKey, currentCulture.Name);
             }
         }
 
         static void apply(string name)
         {
             // Without culture data (invariant globalization) only the invariant culture exists.
-            var culture = cultureOf(name) ?? cultureOf(defaultLocale) ?? (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            locale = culture.Name;
-            currentCulture = culture;
-            localeShort = culture.TwoLetterISOLanguageName;
-            rtl = culture.TextInfo.IsRightToLeft;
+            currentCulture = cultureOf(name) ?? cultureOf(defaultLocale) ?? (CultureInfo)CultureInfo.InvariantCulture.Clone();
         }
 
         static CultureInfo cultureOf(string name)
@@ -100,14 +88,22 @@ namespace PriraLix.MobileErp
         /// </summary>
         public static string checkLocale(string l) => cultureOf(l)?.Name is string n && n.Length > 0 ? n : Locale;
 
-        public static string LocaleShort { get { _ = Locale; return localeShort; } }
+        public static string LocaleShort => CurrentCulture.TwoLetterISOLanguageName;
 
-        public static bool RTL { get { _ = Locale; return rtl; } }
+        public static bool RTL => CurrentCulture.TextInfo.IsRightToLeft;
 
         /// <summary>
         /// Writable: BaseTable sets the date pattern of the connection's language on it.
         /// </summary>
-        public static CultureInfo CurrentCulture { get { _ = Locale; return currentCulture; } }
+        public static CultureInfo CurrentCulture
+        {
+            get
+            {
+                if (currentCulture == null)
+                    apply(Preference.GetValue(localeKey) is string stored && stored.Length > 0 ? stored : CultureInfo.CurrentUICulture.Name);
+                return currentCulture;
+            }
+        }
 
         public static NumberFormatInfo NumberFormat => CurrentCulture.NumberFormat;
 
