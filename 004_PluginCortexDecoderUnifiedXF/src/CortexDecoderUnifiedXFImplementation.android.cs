@@ -23,11 +23,6 @@ namespace Plugin.CortexDecoderUnifiedXF
         readonly CortexDecoderLibrary mCortexDecoderLibrary;
         readonly CortexDecoderDelegate mCortexDecoderDelegate;
 
-        /// <summary>
-        /// The corners of the codes last seen, one set of four x,y pairs per code, for the overlays.
-        /// </summary>
-        readonly List<int[]> barcodeCorners = new List<int[]>();
-
         public event EventHandler<DecodeEventArgs> decodeEvent;
 
         public CortexDecoderUnifiedXFImplementation()
@@ -81,10 +76,10 @@ namespace Plugin.CortexDecoderUnifiedXF
             return mCortexDecoderLibrary.IsLicenseActivated && !mCortexDecoderLibrary.IsLicenseExpired;
         }
 
-        public void RemoveBarcodeOverlays()
-        {
-            barcodeCorners.Clear();
-        }
+        /// <summary>
+        /// No view draws the codes' corners, so there are no overlays to remove.
+        /// </summary>
+        public void RemoveBarcodeOverlays() { }
 
         public void SetBarcodeDecodeCnt(int count, bool exactly)
         {
@@ -108,15 +103,9 @@ namespace Plugin.CortexDecoderUnifiedXF
                 mCortexDecoderLibrary.StopCameraPreview();
         }
 
-        internal void ReceivedBarcodeCorners(int[] corners)
-        {
-            barcodeCorners.Add(corners);
-        }
+        internal void ReceivedBarcodeCorners(int[] corners) { }
 
-        internal void ReceivedMultipleBarcodeCorners(IList<int[]> corners)
-        {
-            barcodeCorners.AddRange(corners);
-        }
+        internal void ReceivedMultipleBarcodeCorners(IList<int[]> corners) { }
 
         /// <summary>
         /// The decoder calls back on its own thread; the app's handler works on the page, so the event

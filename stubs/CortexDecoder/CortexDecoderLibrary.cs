@@ -16,8 +16,7 @@ namespace com.rensanor.decoder
         static CortexDecoderLibrary shared;
 
         object callback;
-        bool decoding, previewing, vibrateOnScan, beepPlayer, torch, exactlyNBarcodes;
-        int barcodesToDecode = 1;
+        bool decoding, previewing;
 
         public static CortexDecoderLibrary sharedObject(Context context, string name) => shared ?? (shared = new CortexDecoderLibrary());
 
@@ -35,11 +34,11 @@ namespace com.rensanor.decoder
         public void stopDecoding() => decoding = false;
         public void startCameraPreview() => previewing = true;
         public void stopCameraPreview() => previewing = false;
-        public void enableVibrateOnScan(bool enable) => vibrateOnScan = enable;
-        public void enableBeepPlayer(bool enable) => beepPlayer = enable;
-        public void setTorch(bool on) => torch = on;
-        public void setExactlyNBarcodes(bool exactly) => exactlyNBarcodes = exactly;
-        public int setNumberOfBarcodesToDecode(int count) => barcodesToDecode = count;
+        public void enableVibrateOnScan(bool enable) { }
+        public void enableBeepPlayer(bool enable) { }
+        public void setTorch(bool on) { }
+        public void setExactlyNBarcodes(bool exactly) { }
+        public int setNumberOfBarcodesToDecode(int count) => count;
 
         public static string stringFromSymbologyType(SymbologyType type) => type.ToString();
 

@@ -106,17 +106,19 @@ namespace Syncfusion.Pdf.Graphics
             GlobalFontSettings.FontResolver = new FontFiles();
         }
 
+        static readonly Lazy<string> machine = new Lazy<string>(() => register(File.ReadAllBytes(machineFont)));
+
         internal static string Register(Stream stream)
         {
-            byte[] data;
             if (stream == null)
-                data = File.ReadAllBytes(machineFont);
-            else
-            {
-                var copy = new MemoryStream();
-                stream.CopyTo(copy);
-                data = copy.ToArray();
-            }
+                return machine.Value;
+            var copy = new MemoryStream();
+            stream.CopyTo(copy);
+            return register(copy.ToArray());
+        }
+
+        static string register(byte[] data)
+        {
             string name;
             using (var sha = SHA256.Create())
                 name = "font" + BitConverter.ToString(sha.ComputeHash(data)).Replace("-", "");
