@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -28,9 +29,15 @@ namespace PriraLix.MobileErp.Start
                 return await client.SendAsync(request, cts.Token);
         }
 
-        async Task<string> post(string requestUri, HttpContent content, bool isSendingFile, bool ignoreConnectionError)
+        /// <summary>
+        /// A connection that signs in by single sign-on sends its token as the bearer.
+        /// </summary>
+        async Task<string> post(string requestUri, HttpContent content, Connection conn, bool isSendingFile, bool ignoreConnectionError)
         {
-            using (var response = await send(new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content }))
+            var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
+            if (conn?.OauthInfo != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", await conn.OauthToken(ignoreConnectionError));
+            using (var response = await send(request))
             {
                 var body = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
@@ -42,13 +49,13 @@ namespace PriraLix.MobileErp.Start
         }
 
         public Task<string> PostAsync(string requestUri, HttpContent content, Connection conn, bool isSendingFile = false, bool ignoreConnectionError = false) =>
-            post(requestUri, content, isSendingFile, ignoreConnectionError);
+            post(requestUri, content, conn, isSendingFile, ignoreConnectionError);
 
         public async Task<T> PostAsync<T>(string requestUri, HttpContent content, Connection conn,
             Func<int, Table, string[], int[], string[], bool, int> insertRow = null,
             bool isSendingFile = false, bool ignoreConnectionError = false)
         {
-            var json = await post(requestUri, content, isSendingFile, ignoreConnectionError);
+            var json = await post(requestUri, content, conn, isSendingFile, ignoreConnectionError);
             if (string.IsNullOrEmpty(json))
                 return default(T);
             if (typeof(T) == typeof(SyncData))

@@ -56,6 +56,8 @@ namespace PriraLix.MobileErp.Start
             // The camera shoots into temp/; the file picker offers every file of pictures/.
             Xamarin.Essentials.DeviceRequests.Camera = () => Camera.TakePicture(Path.Combine(DataFolder, "temp"));
             Xamarin.Essentials.DeviceRequests.Files = () => Directory.GetFiles(PicturesFolder).OrderBy(f => f, StringComparer.Ordinal);
+            // The browser a single sign-on opens: the address, for the user to open.
+            Xamarin.Essentials.WebAuthenticator.Browser = uri => Console.WriteLine("browser: " + uri.AbsoluteUri);
             Secrets = new KeyStore(Path.Combine(DataFolder, "keystore.json"));
             Dialer = new DeviceBook<string>(DataFolder, "calls");
             SQLitePCL.Batteries_V2.Init();

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -14,6 +17,7 @@ namespace PriraLix.MobileErp.Tests
     public class AccountTests
     {
         const string Avi = "0507654321";
+        const string Noa = "0509876543";
 
         readonly AppFixture app;
 
@@ -72,6 +76,27 @@ namespace PriraLix.MobileErp.Tests
             var menu = await app.WaitFor(() => Sync.SyncInProgress ? null : App.INSTANCE.CurrentViewModel as TilesMenuViewModel);
             Assert.Equal("Demo Furniture", menu.Title);
             Assert.Equal("avi", await app.Run(() => Connection.ActiveConnection.Login));
+
+            // Single sign-on: the browser opens the address the app prints, and the address it is
+            // sent back to reaches the app. A code issued for another challenge fails the app's
+            // verifier and is refused; the next sign-in opens the connection and syncs.
+            var opened = Opened().Length;
+            var signedIn = app.LogIn(Noa);
+            await Browse(opened, new string('A', 43));
+            var told = new List<string>();
+            await app.WaitFor(() =>
+            {
+                if (App.INSTANCE.popupPage?.BindingContext is PopupDialogViewModel d)
+                {
+                    told.Add(d.Message);
+                    d.CancelButtonCommand.Execute(null);
+                }
+                return told.Contains("network_error") && Opened().Length > opened + 1;
+            });
+            Assert.Contains("authorization_failed", told);
+            await Browse(opened + 1);
+            await signedIn;
+            Assert.Equal("noa", await app.Run(() => Connection.ActiveConnection.Login));
         }
 
         [Fact]
@@ -225,6 +250,23 @@ namespace PriraLix.MobileErp.Tests
             var confirm = await app.Popup<PopupDialogViewModel>();
             await app.Run(() => confirm.OkButtonCommand.Execute(null));
             Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
+        }
+
+        string[] Opened() => app.AppOutput.Split('\n').Where(l => l.StartsWith("browser: ")).Select(l => l.Substring(9).Trim()).ToArray();
+
+        /// <summary>
+        /// The phone's browser: opens the address the app printed (the n-th, from 0), with the
+        /// code challenge replaced when one is given, and hands the address the sign-in sends it
+        /// back to on to the app, as the platform head hands on a link.
+        /// </summary>
+        async Task Browse(int n, string challenge = null)
+        {
+            var address = await app.WaitFor(() => Opened().ElementAtOrDefault(n));
+            if (challenge != null)
+                address = Regex.Replace(address, "code_challenge=[^&]+", "code_challenge=" + challenge);
+            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            using (var answer = await browser.GetAsync(address))
+                Assert.True(Xamarin.Essentials.WebAuthenticator.Complete(answer.Headers.Location));
         }
 
         /// <summary>

@@ -86,6 +86,8 @@ namespace PriraLix.MobileErp.Tests
 
             Environment.SetEnvironmentVariable("PRIRALIX_PORTAL_URL", ServerUrl);
             Environment.SetEnvironmentVariable("PRIRALIX_DATA", AppData);
+            // The phone's secure storage (kept in the user's local data folder) is this run's own.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "home"));
             await Start();
         }
 
@@ -182,7 +184,8 @@ namespace PriraLix.MobileErp.Tests
                     prompt.OkButtonCommand.Execute(null);
                 });
             }
-            var shown = await WaitFor(() => App.INSTANCE?.CurrentViewModel is LoginViewModel ? null : App.INSTANCE?.CurrentViewModel);
+            // A popup's view model is current while it is up: the page comes once none is.
+            var shown = await WaitFor(() => App.INSTANCE?.CurrentViewModel is LoginViewModel || App.INSTANCE?.popupPage != null ? null : App.INSTANCE?.CurrentViewModel);
             if (shown is ConnectionsViewModel list)
                 await Run(() => list.ItemTappedCmd.Execute(list.Items.Single()));
             await WaitFor(() => !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)

@@ -31,11 +31,11 @@ namespace PriraLix.MobileErp.ErpServer
             this.docs = docs;
         }
 
-        public ErpConnectionHandler Validate(SyncData sd)
+        public ErpConnectionHandler Validate(SyncData sd, string bearer)
         {
             lock (store)
             {
-                var err = store.Authenticate(sd?.ConnParams, out var conn);
+                var err = store.Authenticate(sd?.ConnParams, bearer, out var conn);
                 if (err != null)
                     return new ErpConnectionHandler { RetVal = false, ErrorMsg = err };
                 var s = store.Set.Settings;
@@ -50,16 +50,17 @@ namespace PriraLix.MobileErp.ErpServer
         }
 
         /// <summary>
-        /// baseUrl is the address the request came in on, where the payment page is served.
+        /// baseUrl is the address the request came in on, where the payment page is served;
+        /// bearer the token the request carries.
         /// </summary>
-        public SyncData Sync(SyncData sd, string baseUrl = "")
+        public SyncData Sync(SyncData sd, string baseUrl = "", string bearer = null)
         {
             lock (store)
             {
                 this.baseUrl = baseUrl;
                 var started = DateTime.Now;
                 var reply = new SyncData { ServerVersion = store.Set.ServerVersion };
-                var err = store.Authenticate(sd.ConnParams, out var conn);
+                var err = store.Authenticate(sd.ConnParams, bearer, out var conn);
                 if (err != null)
                 {
                     reply.ServerMessage = new ServerMessage(err);

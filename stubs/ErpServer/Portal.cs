@@ -1,6 +1,7 @@
 // Stands in for the vendor portal: device registration by a code sent to the user's phone or
 // e-mail (written to the console and to codes/<phone>.txt in the data directory instead of an
-// SMS), and the connections of the registered user, all pointing at this server.
+// SMS), and the connections of the registered user, all pointing at this server (and a single
+// sign-on connection at its sign-in stand-in).
 using System;
 using System.IO;
 using System.Linq;
@@ -94,7 +95,9 @@ namespace PriraLix.MobileErp.ErpServer
                     ChecksumHash = StringCrypto.ComputeHash(device + baseUrl + c.Id),
                     AppName = StringCrypto.EncryptString(c.AppName ?? ""),
                     ServerVersion = store.Set.ServerVersion,
-                    CustomerCode = StringCrypto.EncryptString(c.CustomerCode ?? "")
+                    CustomerCode = StringCrypto.EncryptString(c.CustomerCode ?? ""),
+                    OidcDefs = c.OidcDefs == null ? null : new UserOidcDefs { BaseUrl = baseUrl, Scopes = c.OidcDefs.Scopes, ClientId = c.OidcDefs.ClientId,
+                        IdentClaimType = c.OidcDefs.IdentClaimType, TokenType = c.OidcDefs.TokenType, OidcId = c.OidcDefs.OidcId }
                 }).ToList();
                 return JsonConvert.SerializeObject(res);
             }

@@ -1,6 +1,7 @@
 // Stands in for the vendor portal and the ERP application server the app talks to (neither can be
-// had here), and for the card company's payment page: one local HTTP service that answers the
-// portal calls and the ERP calls of notes/protocol.md from its own data files. Start it with
+// had here), for the card company's payment page and for the single sign-on provider (SignIn.cs):
+// one local HTTP service that answers the portal calls and the ERP calls of notes/protocol.md from
+// its own data files. Start it with
 // --port N (or --urls URL); --data DIR names the folder it keeps its data in (default run-data
 // beside the program) and --dataset FILE the data set it is seeded from (default
 // data/dataset.json beside the program).
@@ -35,6 +36,7 @@ namespace PriraLix.MobileErp.ErpServer
             var docs = new Documents(store);
             var erp = new Erp(store, docs);
             var portal = new Portal(store);
+            var signIn = new SignIn(store);
             var app = builder.Build();
 
             app.MapPost("/getconnections", async (HttpRequest r) => json(portal.Connections(await body(r), baseUrl(r), false)));
@@ -55,7 +57,7 @@ namespace PriraLix.MobileErp.ErpServer
             // The file the app's network check downloads to time the line: a megabyte of text.
             var download = new string('0', 1 << 20);
             app.MapGet("/docs/download.txt", () => Results.Text(download));
-            app.MapPost("/validate", async (HttpRequest r) => json(JsonConvert.SerializeObject(erp.Validate(SyncData.fromJson(await body(r))))));
+            app.MapPost("/validate", async (HttpRequest r) => json(JsonConvert.SerializeObject(erp.Validate(SyncData.fromJson(await body(r)), bearer(r)))));
             app.MapPost("/sync", async (HttpRequest r) =>
             {
                 string text;
@@ -76,8 +78,13 @@ namespace PriraLix.MobileErp.ErpServer
                 else
                     text = await body(r);
                 var sd = SyncData.fromJson(text);
-                return json((sd == null ? SyncData.AddError("The request holds no sync data") : erp.Sync(sd, baseUrl(r))).toJson());
+                return json((sd == null ? SyncData.AddError("The request holds no sync data") : erp.Sync(sd, baseUrl(r), bearer(r))).toJson());
             });
+            // The single sign-on provider of the connections that have one (SignIn).
+            app.MapGet("/.well-known/openid-configuration", (HttpRequest r) => json(SignIn.Discovery(baseUrl(r))));
+            app.MapGet("/authorize", (HttpRequest r) => signIn.Authorize(r.Query) is string back ? Results.Redirect(back) : Results.BadRequest());
+            app.MapPost("/token", async (HttpRequest r) => signIn.Token(await r.ReadFormAsync()) is string tokens ? json(tokens)
+                : Results.Content("{\"error\":\"invalid_grant\"}", "application/json", statusCode: 400));
             // The card company's payment page, a billing service: it answers unpaid (cancelling
             // goes on to its fail.html); only a test's own call goes on to ok.html with a transaction.
             app.MapGet("/payment", (HttpRequest r) => Results.Content("<html><body>"
@@ -98,6 +105,8 @@ namespace PriraLix.MobileErp.ErpServer
             using (var reader = new StreamReader(r.Body))
                 return await reader.ReadToEndAsync();
         }
+
+        static string bearer(HttpRequest r) => r.Headers.Authorization.ToString() is string h && h.StartsWith("Bearer ") ? h.Substring(7) : null;
 
         static string baseUrl(HttpRequest r) => r.Scheme + "://" + r.Host + r.PathBase;
 

@@ -53,6 +53,10 @@ namespace PriraLix.MobileErp.ErpServer
         /// "company:ini": how links to the ERP's pages name this connection.
         /// </summary>
         public string IdToRunFromURL { get; set; } = "";
+        /// <summary>
+        /// Single sign-on by the sign-in stand-in (SignIn), whose BaseUrl is this server's address.
+        /// </summary>
+        public UserOidcDefs OidcDefs { get; set; }
     }
 
     public class UserDef
@@ -286,9 +290,10 @@ namespace PriraLix.MobileErp.ErpServer
         public string PasswordOf(ConnDef c) => St.Passwords.TryGetValue(c.Id, out var p) ? p : c.Password;
 
         /// <summary>
-        /// Checks the identity a request carries; returns the error text or null.
+        /// Checks the identity a request carries (and the bearer token of a single sign-on
+        /// connection); returns the error text or null.
         /// </summary>
-        public string Authenticate(ConnectionParameters p, out ConnDef conn)
+        public string Authenticate(ConnectionParameters p, string bearer, out ConnDef conn)
         {
             conn = findConn(p?.ClientId);
             if (conn == null)
@@ -298,6 +303,8 @@ namespace PriraLix.MobileErp.ErpServer
             var pwd = PasswordOf(conn);
             if (!string.IsNullOrEmpty(pwd) && pwd != p.Password)
                 return "Wrong password";
+            if (conn.OidcDefs != null && !SignIn.Accepts(conn, bearer))
+                return "You were not authorized to access this server. Please contact your system administrator";
             return null;
         }
 

@@ -1,5 +1,6 @@
-// Stands in for Xamarin.Essentials WebAuthenticator: no browser is here, so the task waits, as it
-// would while nobody signs in, until the platform hands back the address the sign-in page redirected to (Complete).
+// Stands in for Xamarin.Essentials WebAuthenticator: no browser is here, so the platform head is
+// handed the address the browser would open (Browser), and the task waits, as it would while
+// nobody signs in, until the platform hands back the address the sign-in page redirected to (Complete).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -10,10 +11,16 @@ namespace Xamarin.Essentials
     {
         static TaskCompletionSource<WebAuthenticatorResult> pending;
 
+        /// <summary>
+        /// Opens the sign-in address in the phone's browser.
+        /// </summary>
+        public static Action<Uri> Browser { get; set; }
+
         public static Task<WebAuthenticatorResult> AuthenticateAsync(Uri url, Uri callbackUrl)
         {
             var next = new TaskCompletionSource<WebAuthenticatorResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             System.Threading.Interlocked.Exchange(ref pending, next)?.TrySetCanceled();
+            Browser?.Invoke(url);
             return next.Task;
         }
 
