@@ -72,6 +72,26 @@ namespace PriraLix.MobileErp.Tests
             var menu = await app.WaitFor(() => Sync.SyncInProgress ? null : App.INSTANCE.CurrentViewModel as TilesMenuViewModel);
             Assert.Equal("Demo Furniture", menu.Title);
             Assert.Equal("avi", await app.Run(() => Connection.ActiveConnection.Login));
+
+            // A user of two connections picks from the list; leaving one with unsent changes asks first.
+            await app.LogIn();
+            var page = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Customers"), "CustName", "Harbour Cafe");
+            await app.Run(() => page.StartEditCommand());
+            await app.Run(() => page.Items.First(f => f.ColumnName == "Phone").SetValue("+972-4-5550001"));
+            await app.Run(() => page.EditOkCommand.Execute(null));
+            await app.WaitFor(() => !page.IsEditMode);
+            list = await app.MenuItem<ConnectionsViewModel>(await app.OpenSettings(), "ConnectionList");
+            Assert.Equal(new[] { "Demo Furniture - dana", "Demo Outlet - dana" }, await app.Run(() => list.Items.Select(c => c.Name).ToArray()));
+            await app.Run(() => list.ItemTappedCmd.Execute(list.Items[1]));
+            var warning = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal("exist_pending_changes_warning", warning.Message);
+            await app.Run(() => warning.CancelButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage == null);
+            Assert.Equal("demo", await app.Run(() => Connection.ActiveConnection.Id));
+            await app.Run(() => list.ItemTappedCmd.Execute(list.Items[1]));
+            warning = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => warning.OkButtonCommand.Execute(null));
+            await app.WaitFor(() => Connection.ActiveConnection?.Id == "demo-outlet" && App.INSTANCE.CurrentViewModel is TilesMenuViewModel);
         }
 
         [Fact]
@@ -193,10 +213,12 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => delete.OkButtonCommand.Execute(null));
             await app.WaitFor(() => organise.Items.Count == 1);
 
-            await app.Home();
+            // Run from another connection, the favourite switches back to its own and runs there.
+            await app.OpenConnection("Demo Outlet - dana");
             var menu = await app.Hamburger(i => i.MenuItemTitle == "Clients");
             Assert.Equal(new[] { "Clients" }, menu.OfType<FavoriteCommand>().Select(f => f.Title));
             Assert.Equal("Customers", (await app.Next<RecordListViewModel>(organise)).Title);
+            Assert.Equal("demo", await app.Run(() => Connection.ActiveConnection.Id));
         }
 
         /// <summary>

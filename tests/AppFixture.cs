@@ -30,7 +30,7 @@ namespace PriraLix.MobileErp.Tests
         readonly StringWriter output = new StringWriter();
         TextWriter console;
         Process server;
-        string signedIn;
+        string signedIn, signedInConnection;
 
         public MainLoop Loop { get; private set; }
 
@@ -146,15 +146,16 @@ namespace PriraLix.MobileErp.Tests
 
         /// <summary>
         /// Logs in as a new user does: phone number, the code the portal sent, then the connection
-        /// (its password, when it has one), and waits until the first sync is done and the start
-        /// page is current. When that user is already in, goes Home instead; when the app was
+        /// (its password, when it has one; the first, when the user has several), and waits until
+        /// the first sync is done and the start page is current. When that user is already in on
+        /// that connection, goes Home instead; when the app was
         /// closed, starts it again first; when another user is in, signs out first.
         /// </summary>
         public async Task LogIn(string phone = Phone, string password = null)
         {
             if (!Loop.Thread.IsAlive)
                 await Start();
-            if (await Run(() => signedIn == phone && Connection.IsActiveAndValid && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)))
+            if (await Run(() => signedIn == phone && Connection.ActiveConnection?.Id == signedInConnection && Connection.IsActiveAndValid && !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)))
             {
                 await Home();
                 return;
@@ -184,10 +185,11 @@ namespace PriraLix.MobileErp.Tests
             }
             var shown = await WaitFor(() => App.INSTANCE?.CurrentViewModel is LoginViewModel ? null : App.INSTANCE?.CurrentViewModel);
             if (shown is ConnectionsViewModel list)
-                await Run(() => list.ItemTappedCmd.Execute(list.Items.Single()));
+                await Run(() => list.ItemTappedCmd.Execute(list.Items.First()));
             await WaitFor(() => !string.IsNullOrEmpty(Connection.ActiveConnection?.SyncTimestamp)
                 && App.INSTANCE?.CurrentViewModel is BaseViewModel vm && !(vm is LoginViewModel || vm is ConnectionsViewModel) && settled(), 60);
             signedIn = phone;
+            signedInConnection = await Run(() => Connection.ActiveConnection.Id);
         }
 
         /// <summary>

@@ -33,8 +33,8 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J26: the decoder refuses its licence, so the barcode button reads the code through the
-        /// camera fallback and the list is searched for it.
+        /// J26: the portal hands out no decoder licence, so the barcode button reads the code through
+        /// the camera fallback and the list is searched for it.
         /// </summary>
         [Fact]
         public async Task ScannedBarcodeSearchesTheList()

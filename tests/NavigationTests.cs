@@ -27,7 +27,7 @@ namespace PriraLix.MobileErp.Tests
             Assert.Equal(("Demo Furniture", false), await app.Run(() => (menu.Title, menu.HasBackButton)));
             var chart = await app.Run(() => menu.Items.Single(c => c.Name == "SalesChart"));
             var url = await app.WaitFor(() => chart.Url);
-            Assert.StartsWith(app.ServerUrl + "/attachment?filename=", url);
+            Assert.StartsWith(app.ServerUrl + "/furniture/PriraLixService.svc/attachment?filename=", url);
             Assert.Contains("Green Office Ltd", await new System.Net.Http.HttpClient().GetStringAsync(url));
 
             var orders = await app.Tile<RecordListViewModel>("Orders");
@@ -91,6 +91,15 @@ namespace PriraLix.MobileErp.Tests
                 entry.OkButtonCommand.Execute(null);
             });
             Assert.Equal(new[] { "Office chair" }, await app.WaitFor(() => Taps.Values(search, "PartName") is var n && n.Length > 0 ? n : null));
+            // The server finds by the columns the list matches: a part number finds its rows.
+            await app.Run(() => search.KeyboardCommand.MenuItemCommand.Execute(null));
+            entry = await app.Popup<PopupEntryDialogViewModel>();
+            await app.Run(() =>
+            {
+                entry.Message = "CH-";
+                entry.OkButtonCommand.Execute(null);
+            });
+            Assert.Equal(new[] { "CH-100", "CH-200" }, await app.WaitFor(() => Taps.Values(search, "PartNo") is var n && n.Length == 2 ? n.OrderBy(x => x).ToArray() : null));
         }
 
         [Fact]
@@ -287,6 +296,18 @@ namespace PriraLix.MobileErp.Tests
             var menu = await app.Popup<PopupMenuViewModel>();
             await app.PopupItem(entry);
             return await app.Run(() => menu.ItemsMenuItemCommand.ToArray());
+        }
+
+        /// <summary>
+        /// Home, Settings, the connection list, the connection's row; once it is opened, its start
+        /// page.
+        /// </summary>
+        public static async Task<TilesMenuViewModel> OpenConnection(this AppFixture app, string name)
+        {
+            await app.Home();
+            var list = await app.MenuItem<ConnectionsViewModel>(await app.OpenSettings(), "ConnectionList");
+            await app.Run(() => list.ItemTappedCmd.Execute(list.Items.Single(c => c.Name == name)));
+            return await app.WaitFor(() => Connection.ActiveConnection?.Name == name && !Sync.SyncInProgress && !App.INSTANCE.NavigationInProgress ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null, 60);
         }
 
         /// <summary>

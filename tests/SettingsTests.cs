@@ -37,12 +37,13 @@ namespace PriraLix.MobileErp.Tests
 
         /// <summary>
         /// Display, language, Hebrew: the start page comes back with the connection's Hebrew
-        /// titles, the choice is stored; English again the same way.
+        /// titles, the choice is stored; English again the same way. Then the connection's theme.
         /// </summary>
         [Fact]
         public async Task ChoosingALanguageShowsTheConnectionsTextsAndIsStored()
         {
             await app.LogIn();
+            var theme = await app.Run(() => Theme.CurrentThemeName);
             try
             {
                 var display = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Display");
@@ -63,10 +64,18 @@ namespace PriraLix.MobileErp.Tests
                 await app.PopupItem(i => i.MenuItemTitle == "English (United States)");
                 tiles = await app.WaitFor(() => Translate.Locale == "en-US" ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
                 Assert.Equal("Customers", await app.Run(() => tiles.Items.First().Title));
+
+                // The connection's theme colours the toolbar.
+                display = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Display");
+                await app.MenuItem(await app.MenuItem<ThemeViewModel>(display, "ThemeKey"), "Demo");
+                await app.WaitFor(() => Theme.CurrentThemeName == "Demo" && !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is TilesMenuViewModel);
+                await app.OpenSettings();
+                Assert.Equal(Xamarin.Forms.Color.FromHex("#2E6DA4"), await app.Run(() => ((ContentPage)App.INSTANCE.CurrentPage).Toolbar.BackgroundColor));
             }
             finally
             {
                 await app.Run(() => Settings.ChangeLanguage("en-US"));
+                await app.Run(() => Theme.ChangeTheme(theme, false));
             }
         }
 

@@ -58,6 +58,13 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "SyncTime")));
             var times = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as WebLinkViewModel);
             Assert.Contains("synctime-demo-", await app.Run(() => times.Link.Url));
+
+            // The network check opens the customer's test page of the connection's address.
+            await app.Run(() => App.INSTANCE.NavigateBack());
+            await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "CheckNetwork")));
+            var page = await app.WaitFor(() => app.AppOutput.Split('\n').LastOrDefault(l => l.StartsWith("open: ") && l.Contains("testcomm.html")));
+            Assert.StartsWith("open: " + app.ServerUrl + "/furniture/testcomm.html?v=", page);
+            Assert.Contains("customer furniture reached", await new System.Net.Http.HttpClient().GetStringAsync(page.Substring(6).Trim()));
         }
 
         static readonly byte[] png = { 137, 80, 78, 71, 13, 10, 26, 10 };
@@ -153,6 +160,18 @@ namespace PriraLix.MobileErp.Tests
             var mail = await app.WaitFor(() => app.AppOutput.Split('\n').LastOrDefault(l => l.StartsWith("mail: to , \"Mobile4ERP debug data from dana\"")));
             using (var zip = ZipFile.OpenRead(mail.Substring(mail.IndexOf("attached ") + 9).Trim()))
                 Assert.Contains(zip.Entries, e => e.Name == "db_demo.db3");
+
+            // A connection the ERP runs in debug mode (its syncs say so) offers the debug entries in
+            // Settings.
+            await app.OpenConnection("Demo Outlet - dana");
+            await app.RunSync();
+            var settings = await app.OpenSettings();
+            Assert.Equal(new[] { "ExportDB", "ShowCommandNameString" }, await app.Run(() => settings.Items.Take(2).Select(c => c.Name).ToArray()));
+            var mails = app.AppOutput.Split('\n').Count(l => l.StartsWith("mail: to , \"Mobile4ERP debug data from dana\""));
+            await app.MenuItem(settings, "ExportDB");
+            mail = await app.WaitFor(() => app.AppOutput.Split('\n').Where(l => l.StartsWith("mail: to , \"Mobile4ERP debug data from dana\"")).Skip(mails).FirstOrDefault());
+            using (var zip = ZipFile.OpenRead(mail.Substring(mail.IndexOf("attached ") + 9).Trim()))
+                Assert.Contains(zip.Entries, e => e.Name == "db_demo-outlet.db3");
         }
 
         [Fact]
@@ -163,6 +182,7 @@ namespace PriraLix.MobileErp.Tests
             var about = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as AboutViewModel);
             Assert.StartsWith(typeof(App).Assembly.GetName().Version + ", updated_on ", await app.Run(() => about.Version));
             Assert.Equal("dana", await app.Run(() => about.LoginName));
+            Assert.Equal("furniture", await app.Run(() => about.CompanyName));
             var synced = await app.Run(() => DateTime.ParseExact(Connection.ActiveConnection.SyncTimestamp, "yyyyMMddHHmmss", null));
             Assert.Equal(synced.ToString(Translate.CurrentCulture.DateTimeFormat), await app.Run(() => about.LastSyncTime));
         }
@@ -177,6 +197,11 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => Settings.CheckVersionCmd(false));
             await app.Run(() => { });
             Assert.Single(PriraLix.MobileErp.Start.NotificationManager.Shade.Items, "update");
+
+            // Asked by the user, the update is offered with the address it is installed from.
+            await app.Run(() => { _ = Settings.CheckVersionCmd(true); });
+            Assert.StartsWith("update_ver_message", await app.Ok());
+            await app.WaitFor(() => app.AppOutput.Contains("update: market://details?id=com.priralix.mobile4erp\n"));
         }
     }
 }

@@ -249,7 +249,7 @@ namespace PriraLix.MobileErp.Tests
         /// <summary>
         /// J39, as the platform hands them on: a tapped notification about a customer opens its
         /// page or runs its command, a link to an order by its number opens the order; a sync push
-        /// syncs in the background.
+        /// syncs in the background; a wipe deletes the connection of the customer and user it names.
         /// </summary>
         [Fact]
         public async Task NotificationsAndLinksOpenTheRecordAndASyncPushSyncs()
@@ -274,6 +274,11 @@ namespace PriraLix.MobileErp.Tests
             push.SetIsSyncNotification();
             await app.Run(() => App.ExecuteSyncForNotification(push));
             await app.WaitFor(() => "LED desk lamp, dimmable".Equals(Connection.ActiveConnection.ExecuteQuery("select PartDesc from Items where PrimaryKey = 4").Single()[0]));
+
+            // A wipe push names the customer and the user: that connection alone is deleted.
+            Assert.False(await app.Run(() => ConnectionsViewModel.DeleteAllDB("outlet", "dana", null)));
+            Assert.Equal(new[] { "demo" }, await app.Run(() => Database.Connections.Select(c => c.Id).ToArray()));
+            await app.LogOut();
         }
 
         static IEnumerable<Element> tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(tree));

@@ -760,8 +760,7 @@ namespace PriraLix.MobileErp {
                 }
             }
 
-            // activeCon still holds the connection from before the switch, so after a switch this
-            // check is false unless running as the design app.
+            activeCon = PriraLix.MobileErp.Connection.ActiveConnection;
             if ((activeCon != null && activeCon.Name != null && activeCon.Name.Equals(connectionName)) || App.IsDesignApp) {
                 var home = Command.GetStartCommand(true);
                 await ToolbarView.GoHome();

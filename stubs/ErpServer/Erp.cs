@@ -70,12 +70,12 @@ namespace PriraLix.MobileErp.ErpServer
                 if (name.StartsWith("_") && name != "_AutoFetch")
                 {
                     reply.ServerMessage = docs.Internal(conn, name, sd.ServerMessage?.Message ?? "");
-                    return reply;
+                    return debug(conn, reply);
                 }
                 if (req != null && req.ReportOnly)
                 {
                     reply.ServerMessage = Report(conn, sd, reply.Tables);
-                    return reply;
+                    return debug(conn, reply);
                 }
                 var stamp = store.Tick();
                 reply.ClientChanges = Apply(conn, sd, stamp);
@@ -93,8 +93,18 @@ namespace PriraLix.MobileErp.ErpServer
                     (int)(DateTime.Now - started).TotalMilliseconds, reply.ClientChanges.Count,
                     reply.Tables.Sum(t => t.Rows.Count), reply.RebuildRequired ? "rebuild" : "delta", name));
                 store.Save();
-                return reply;
+                return debug(conn, reply);
             }
+        }
+
+        /// <summary>
+        /// A connection the ERP runs in debug mode says so in every answer.
+        /// </summary>
+        static SyncData debug(ConnDef conn, SyncData reply)
+        {
+            if (conn.Debug)
+                (reply.ServerMessage ??= new ServerMessage()).DebugNeeded = true;
+            return reply;
         }
 
         static string appliedKey(ConnDef conn, SyncData sd, Change c) =>
@@ -305,8 +315,9 @@ namespace PriraLix.MobileErp.ErpServer
 
         /// <summary>
         /// Report-only actions change nothing: a document of the current record (a signature
-        /// document names the PDF first), rows found by a search sent back under the search
-        /// table's name, a chart, a card payment page, or an online list query.
+        /// document names the PDF first), rows found by a search in their Text columns (those the
+        /// list matches) sent back under the search table's name, a chart, a card payment page, or
+        /// an online list query.
         /// </summary>
         ServerMessage Report(ConnDef conn, SyncData sd, List<Table> tables)
         {
@@ -325,7 +336,7 @@ namespace PriraLix.MobileErp.ErpServer
                     return message(a.Kind == "Signature" ? pdf + "\n" + html : html + "\n" + pdf, 1);
                 case "Search":
                     var text = (input(req, "LastSearchText") ?? req.InputFields?.FirstOrDefault()?.Value ?? "").ToLowerInvariant();
-                    var found = store.Live(a.Table).Where(x => x.r.d.Any(v => v != null && v.ToLowerInvariant().Contains(text)));
+                    var found = store.Live(a.Table).Where(x => x.r.d.Where((v, i) => x.t.Cols[i].Type == ColType.Text).Any(v => v != null && v.ToLowerInvariant().Contains(text)));
                     tables?.Add(Store.ToTable(store.Def(a.Table), found.Select(x => new TableRow { RawData = (string[])x.r.d.Clone(), Op = CrudOp.Insert }),
                         string.IsNullOrEmpty(req.SearchTable) ? a.Table : req.SearchTable));
                     return message("OK");

@@ -1,6 +1,7 @@
 // Stands in for the vendor portal: device registration by a code sent to the user's phone or
 // e-mail (written to the console and to codes/<phone>.txt in the data directory instead of an
-// SMS), and the connections of the registered user, all pointing at this server.
+// SMS), and the connections of the registered user, all pointing at this server under their
+// customer codes.
 using System;
 using System.IO;
 using System.Linq;
@@ -83,15 +84,17 @@ namespace PriraLix.MobileErp.ErpServer
                 }
                 res.Message = "OK";
                 res.sns = store.Set.Sns;
+                // Each connection's ERP address is <server>/<customer>/PriraLixService.svc.
+                string url(ConnDef c) => new Uri(baseUrl).GetLeftPart(UriPartial.Authority) + "/" + c.CustomerCode + "/PriraLixService.svc";
                 res.Connections = user.Connections.Select(c => new PortalConnectionData
                 {
                     Login = StringCrypto.EncryptString(c.Login),
                     PasswordHint = StringCrypto.EncryptString(c.PasswordHint ?? ""),
                     HasPassword = !string.IsNullOrEmpty(store.PasswordOf(c)),
                     ConnectionId = StringCrypto.EncryptString(c.Id),
-                    ConnectionUrl = StringCrypto.EncryptString(baseUrl),
+                    ConnectionUrl = StringCrypto.EncryptString(url(c)),
                     ConnectionName = StringCrypto.EncryptString(c.Name ?? ""),
-                    ChecksumHash = StringCrypto.ComputeHash(device + baseUrl + c.Id),
+                    ChecksumHash = StringCrypto.ComputeHash(device + url(c) + c.Id),
                     AppName = StringCrypto.EncryptString(c.AppName ?? ""),
                     ServerVersion = store.Set.ServerVersion,
                     CustomerCode = StringCrypto.EncryptString(c.CustomerCode ?? "")

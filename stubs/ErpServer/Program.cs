@@ -6,6 +6,8 @@
 // data/dataset.json beside the program).
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -37,9 +39,32 @@ namespace PriraLix.MobileErp.ErpServer
             var portal = new Portal(store);
             var app = builder.Build();
 
+            // The portal hands out each connection's ERP address as
+            // <server>/<customer>/PriraLixService.svc, and the app opens its test page at
+            // <server>/<customer>/testcomm.html: that prefix is taken off here (the customer is
+            // kept in the request's items), so the endpoints below answer under it as at the root.
+            app.Use((ctx, next) =>
+            {
+                var m = Regex.Match(ctx.Request.Path.Value ?? "", @"^/([^/]+)(/PriraLixService\.svc)?(/.*)$");
+                if (m.Success && (m.Groups[2].Success || m.Groups[3].Value == "/testcomm.html"))
+                {
+                    ctx.Items["customer"] = m.Groups[1].Value;
+                    ctx.Request.PathBase = ctx.Request.PathBase.Add("/" + m.Groups[1].Value + m.Groups[2].Value);
+                    ctx.Request.Path = m.Groups[3].Value;
+                }
+                return next();
+            });
+            app.UseRouting();
             app.MapPost("/getconnections", async (HttpRequest r) => json(portal.Connections(await body(r), baseUrl(r), false)));
             app.MapPost("/reloadconnections", async (HttpRequest r) => json(portal.Connections(await body(r), baseUrl(r), true)));
-            app.MapPost("/checkversion", () => json(store.Set.Version?.GetRawText() ?? "null"));
+            // The body is the JSON string "<app>\t<platform>\t<device id>": the data set's version
+            // of that app for that platform, or null when it has none.
+            app.MapPost("/checkversion", async (HttpRequest r) =>
+            {
+                var ask = (JsonConvert.DeserializeObject<string>(await body(r)) ?? "").Split('\t');
+                var v = store.Set.Versions.FirstOrDefault(v => ask.Length > 1 && v.App == ask[0] && v.Platform == ask[1]);
+                return json(v == null ? "null" : JsonConvert.SerializeObject(new { v.Name, v.Date, v.Url }));
+            });
             app.MapPost("/bugreport", async (HttpRequest r) =>
             {
                 var form = await r.ReadFormAsync();
@@ -55,6 +80,10 @@ namespace PriraLix.MobileErp.ErpServer
             // The file the app's network check downloads to time the line: a megabyte of text.
             var download = new string('0', 1 << 20);
             app.MapGet("/docs/download.txt", () => Results.Text(download));
+            // The page the network check opens in the browser: it answers when the customer's
+            // address is reached.
+            app.MapGet("/testcomm.html", (HttpRequest r) => Results.Content("<html><body>Communication test: customer "
+                + System.Net.WebUtility.HtmlEncode(r.HttpContext.Items["customer"] as string ?? "") + " reached ERP server " + store.Set.ServerVersion + "</body></html>", "text/html"));
             app.MapPost("/validate", async (HttpRequest r) => json(JsonConvert.SerializeObject(erp.Validate(SyncData.fromJson(await body(r))))));
             app.MapPost("/sync", async (HttpRequest r) =>
             {

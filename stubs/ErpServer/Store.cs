@@ -53,6 +53,23 @@ namespace PriraLix.MobileErp.ErpServer
         /// "company:ini": how links to the ERP's pages name this connection.
         /// </summary>
         public string IdToRunFromURL { get; set; } = "";
+        /// <summary>
+        /// The ERP runs this connection in debug mode: every sync says so (DebugNeeded).
+        /// </summary>
+        public bool Debug { get; set; }
+    }
+
+    /// <summary>
+    /// The newest version of an app for a platform, as the version check names them, and the
+    /// address it is installed from.
+    /// </summary>
+    public class VersionDef
+    {
+        public string App { get; set; }
+        public string Platform { get; set; }
+        public string Name { get; set; }
+        public string Date { get; set; }
+        public string Url { get; set; }
     }
 
     public class UserDef
@@ -90,7 +107,7 @@ namespace PriraLix.MobileErp.ErpServer
         public Dictionary<string, string> Settings { get; set; } = new Dictionary<string, string>();
         public List<UserDef> Users { get; set; } = new List<UserDef>();
         public string[] Sns { get; set; }
-        public JsonElement? Version { get; set; }
+        public List<VersionDef> Versions { get; set; } = new List<VersionDef>();
         public Dictionary<string, ListQueryDef> ListQueries { get; set; } = new Dictionary<string, ListQueryDef>();
         public Dictionary<string, ActionDef> ServerActions { get; set; } = new Dictionary<string, ActionDef>();
         public Dictionary<string, RuleDef> Rules { get; set; } = new Dictionary<string, RuleDef>();
