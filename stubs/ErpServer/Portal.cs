@@ -84,9 +84,11 @@ namespace PriraLix.MobileErp.ErpServer
                 }
                 res.Message = "OK";
                 res.sns = store.Set.Sns;
-                // Each connection's ERP address is <server>/<customer>/PriraLixService.svc.
+                // Each connection's ERP address is <server>/<customer>/PriraLixService.svc. Reached at
+                // such an address (an enterprise configuration names it), the portal hands out the
+                // connections at that address only.
                 string url(ConnDef c) => new Uri(baseUrl).GetLeftPart(UriPartial.Authority) + "/" + c.CustomerCode + "/PriraLixService.svc";
-                res.Connections = user.Connections.Select(c => new PortalConnectionData
+                res.Connections = user.Connections.Where(c => new Uri(baseUrl).AbsolutePath == "/" || url(c) == baseUrl).Select(c => new PortalConnectionData
                 {
                     Login = StringCrypto.EncryptString(c.Login),
                     PasswordHint = StringCrypto.EncryptString(c.PasswordHint ?? ""),
