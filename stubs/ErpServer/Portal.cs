@@ -1,7 +1,7 @@
 // Stands in for the vendor portal: device registration by a code sent to the user's phone or
 // e-mail (written to the console and to codes/<phone>.txt in the data directory instead of an
-// SMS), and the connections of the registered user, all pointing at this server (and a single
-// sign-on connection at its sign-in stand-in).
+// SMS), and the connections of the registered user, all pointing at this server under their
+// customer codes (and a single sign-on connection at its sign-in stand-in).
 using System;
 using System.IO;
 using System.Linq;
@@ -84,15 +84,19 @@ namespace PriraLix.MobileErp.ErpServer
                 }
                 res.Message = "OK";
                 res.sns = store.Set.Sns;
-                res.Connections = user.Connections.Select(c => new PortalConnectionData
+                // Each connection's ERP address is <server>/<customer>/PriraLixService.svc. Reached at
+                // such an address (an enterprise configuration names it), the portal hands out the
+                // connections at that address only.
+                string url(ConnDef c) => new Uri(baseUrl).GetLeftPart(UriPartial.Authority) + "/" + c.CustomerCode + "/PriraLixService.svc";
+                res.Connections = user.Connections.Where(c => new Uri(baseUrl).AbsolutePath == "/" || url(c) == baseUrl).Select(c => new PortalConnectionData
                 {
                     Login = StringCrypto.EncryptString(c.Login),
                     PasswordHint = StringCrypto.EncryptString(c.PasswordHint ?? ""),
                     HasPassword = !string.IsNullOrEmpty(store.PasswordOf(c)),
                     ConnectionId = StringCrypto.EncryptString(c.Id),
-                    ConnectionUrl = StringCrypto.EncryptString(baseUrl),
+                    ConnectionUrl = StringCrypto.EncryptString(url(c)),
                     ConnectionName = StringCrypto.EncryptString(c.Name ?? ""),
-                    ChecksumHash = StringCrypto.ComputeHash(device + baseUrl + c.Id),
+                    ChecksumHash = StringCrypto.ComputeHash(device + url(c) + c.Id),
                     AppName = StringCrypto.EncryptString(c.AppName ?? ""),
                     ServerVersion = store.Set.ServerVersion,
                     CustomerCode = StringCrypto.EncryptString(c.CustomerCode ?? ""),
