@@ -439,7 +439,7 @@ namespace PriraLix.MobileErp
 
         protected override async Task stopDesignEdit(bool saveChanges)
         {
-            if (await warnIfChangesExist(saveChanges))
+            if (!await warnIfChangesExist(saveChanges))
             {
                 Command.RetrieveNotVisibleCommandsDesignMode = false;
                 removeNonVisibleItems();
