@@ -289,8 +289,9 @@ namespace PriraLix.MobileErp
         {
             PageRecord itemRec = new PageRecord(sysPageItems);
             itemRec.FK.PendingValue = cmd.Name;
-            // The key format is command:menu:1 and must match how the menu item rows are keyed.
-            itemRec.PK.PendingValue = cmd.Name + ":" + menu.Name + ":1";
+            // The key format is command:menu:link type and must match how the menu item rows are
+            // keyed.
+            itemRec.PK.PendingValue = cmd.Name + ":" + menu.Name + ":" + (cmd is CommandLink link ? (int)link.LinkType : (int)CommandLinkType.Simple);
             itemRec.Refresh();
             return itemRec;
         }

@@ -79,15 +79,15 @@ namespace PriraLix.MobileErp.ErpServer
                 }
                 var stamp = store.Tick();
                 reply.ClientChanges = Apply(conn, sd, stamp);
-                // Definitions changed through a sync are a schema change as well: every client
-                // rebuilds at its next sync.
-                if (reply.ClientChanges.Any(c => c.Status != Status.Error && SyncData.SystemTables.Concat(SyncData.NonMandatorySystemTables).Contains(c.TableName)))
+                // Definitions changed through a sync, or through the design tables that show them,
+                // are a schema change as well: every client rebuilds at its next sync.
+                if (reply.ClientChanges.Any(c => c.Status != Status.Error && SyncData.SystemTables.Concat(SyncData.NonMandatorySystemTables).Contains(store.Def(c.TableName)?.Of ?? c.TableName)))
                     store.St.SchemaStamp = stamp;
                 if (req != null)
                     reply.ServerMessage = Run(conn, sd, stamp);
                 Calculate(stamp);
                 reply.RebuildRequired = store.NeedsRebuild(sd.Timestamp);
-                reply.Tables = store.Tables(reply.RebuildRequired ? null : sd.Timestamp);
+                reply.Tables = store.Tables(reply.RebuildRequired ? null : sd.Timestamp, conn.Developer);
                 reply.Timestamp = store.Tick();
                 store.St.SyncLog.Add(string.Join("\t", conn.Id, started.ToString("yyyy-MM-dd HH:mm:ss"),
                     (int)(DateTime.Now - started).TotalMilliseconds, reply.ClientChanges.Count,
@@ -197,6 +197,7 @@ namespace PriraLix.MobileErp.ErpServer
             }
             row.d[col] = value;
             row.s = stamp;
+            store.MapBack(t, row, col, stamp);
             return done;
         }
 

@@ -35,6 +35,13 @@ namespace PriraLix.MobileErp.ErpServer
         public List<ColumnDef> Columns { get; set; } = new List<ColumnDef>();
         public List<TableKey> Keys { get; set; } = new List<TableKey>();
         public List<string[]> Rows { get; set; } = new List<string[]>();
+        /// <summary>
+        /// A design table (Sys*) shows the rows of the definition table Of: a row's key joins its
+        /// Key columns with ':', and Map names the definition column behind each of its columns.
+        /// </summary>
+        public string Of { get; set; }
+        public List<string> Key { get; set; }
+        public Dictionary<string, string> Map { get; set; } = new Dictionary<string, string>();
         internal List<TableColumn> Cols;
         internal int Pk, Fk, Id;
         internal int Col(string name) => Cols.FindIndex(c => c.Name == name);
@@ -53,6 +60,11 @@ namespace PriraLix.MobileErp.ErpServer
         /// "company:ini": how links to the ERP's pages name this connection.
         /// </summary>
         public string IdToRunFromURL { get; set; } = "";
+        /// <summary>
+        /// A developer connection gets the rows of the design tables (Sys*), which offers the app's
+        /// designer; the others get those tables empty.
+        /// </summary>
+        public bool Developer { get; set; }
     }
 
     public class UserDef
@@ -170,6 +182,13 @@ namespace PriraLix.MobileErp.ErpServer
                         rows[d[t.Pk]] = new Row { d = d, s = St.SchemaStamp, c = St.SchemaStamp };
                     }
                 }
+                foreach (var t in Set.Tables.Where(t => t.Of != null))
+                    foreach (var src in St.Rows[t.Of].Values)
+                    {
+                        var d = t.Cols.Select(c => c.IsDeletionMarker ? "0" : t.Map.TryGetValue(c.Name, out var m) ? src.d[Def(t.Of).Col(m)] : null).ToArray();
+                        d[t.Pk] = designKey(t, src);
+                        St.Rows[t.Name][d[t.Pk]] = new Row { d = d, s = St.SchemaStamp, c = St.SchemaStamp };
+                    }
                 Save();
             }
         }
@@ -199,6 +218,22 @@ namespace PriraLix.MobileErp.ErpServer
             var parts = v.Substring(1).Split('.');
             var type = typeof(SyncData).Assembly.GetType("PriraLix.MobileErp.Models." + parts[0]);
             return type == null ? v : Convert.ToInt64(Enum.Parse(type, parts[1])).ToString(CultureInfo.InvariantCulture);
+        }
+
+        string designKey(TableDef t, Row src) => string.Join(":", t.Key.Select(k => src.d[Def(t.Of).Col(k)]));
+
+        /// <summary>
+        /// A design table's changed column goes on to the definition rows it shows.
+        /// </summary>
+        public void MapBack(TableDef t, Row row, int col, string stamp)
+        {
+            if (t.Of == null || !t.Map.TryGetValue(t.Cols[col].Name, out var m) || t.Key.Contains(m))
+                return;
+            foreach (var src in St.Rows[t.Of].Values.Where(r => designKey(t, r) == row.d[t.Pk]))
+            {
+                src.d[Def(t.Of).Col(m)] = row.d[col];
+                src.s = stamp;
+            }
         }
 
         public void Save()
@@ -246,14 +281,14 @@ namespace PriraLix.MobileErp.ErpServer
         /// <summary>
         /// All tables with their live rows (rebuild), or only rows changed after the timestamp
         /// (delta: rows new to the client as Insert, changed ones as Replace, deleted ones as
-        /// Delete), leaving out unchanged tables.
+        /// Delete), leaving out unchanged tables. The design tables have rows for a developer only.
         /// </summary>
-        public List<Table> Tables(string since)
+        public List<Table> Tables(string since, bool developer)
         {
             var list = new List<Table>();
             foreach (var def in Set.Tables)
             {
-                var rows = St.Rows[def.Name].Values.Where(r => since == null ? !r.del : string.CompareOrdinal(r.s, since) > 0).ToList();
+                var rows = St.Rows[def.Name].Values.Where(r => (developer || !def.Name.StartsWith("Sys")) && (since == null ? !r.del : string.CompareOrdinal(r.s, since) > 0)).ToList();
                 if (since != null && rows.Count == 0)
                     continue;
                 list.Add(ToTable(def, rows.Select(r => new TableRow { RawData = (string[])r.d.Clone(), Op = r.del ? CrudOp.Delete : since == null || string.CompareOrdinal(r.c, since) > 0 ? CrudOp.Insert : CrudOp.Replace })));
