@@ -1460,10 +1460,10 @@ namespace PriraLix.MobileErp
 
             PageRecord rec = new PageRecord(new Page(SysCmdFromEnt, CommandType.NoProcedure,null,pr));
             rec.FK.PendingValue = cmd.Name;
-            // The key is page name, command name and link type number joined by colons. Commands
+            // The key is command name, page name and link type number joined by colons. Commands
             // that are not CommandLink use the ItemRibbon type. removeFromOtherChanges matches
             // records by this key.
-            rec.PK.PendingValue = pageName + ":" + cmd.Name + ":" + ((cmd is CommandLink) ? ((int)((CommandLink)cmd).LinkType) : ((int)CommandLinkType.ItemRibbon));
+            rec.PK.PendingValue = cmd.Name + ":" + pageName + ":" + ((cmd is CommandLink) ? ((int)((CommandLink)cmd).LinkType) : ((int)CommandLinkType.ItemRibbon));
             rec.Refresh(false);
             // A new command record is marked visible by default.
             if(setVisible)

@@ -2411,8 +2411,8 @@ namespace PriraLix.MobileErp
                 {
                     var cmdRec = new PageRecord(commandsPage);
                     cmdRec.FK.PendingValue = cmd.Name;
-                    // Command records are keyed as page:name:linkType.
-                    cmdRec.PK.PendingValue = string.Format("{0}:{1}:{2}", myRec.PageName, cmd.Name, (int)(cmd?.LinkType ?? CommandLinkType.Standart));
+                    // Command records are keyed as name:page:linkType, as the command settings are.
+                    cmdRec.PK.PendingValue = string.Format("{0}:{1}:{2}", cmd.Name, myRec.PageName, (int)(cmd?.LinkType ?? CommandLinkType.Standart));
                     cmdRec.Refresh();
                     designCurrentCommands[cmd] = cmdRec;
                 }

@@ -37,10 +37,11 @@ namespace PriraLix.MobileErp.ErpServer
         public List<string[]> Rows { get; set; } = new List<string[]>();
         /// <summary>
         /// A design table (Sys*) shows the rows of the definition table Of: a row's key joins its
-        /// Key columns with ':', and Map names the definition column behind each of its columns.
+        /// Key columns with Join, and Map names the definition column behind each of its columns.
         /// </summary>
         public string Of { get; set; }
         public List<string> Key { get; set; }
+        public string Join { get; set; } = ":";
         public Dictionary<string, string> Map { get; set; } = new Dictionary<string, string>();
         internal List<TableColumn> Cols;
         internal int Pk, Fk, Id;
@@ -220,7 +221,7 @@ namespace PriraLix.MobileErp.ErpServer
             return type == null ? v : Convert.ToInt64(Enum.Parse(type, parts[1])).ToString(CultureInfo.InvariantCulture);
         }
 
-        string designKey(TableDef t, Row src) => string.Join(":", t.Key.Select(k => src.d[Def(t.Of).Col(k)]));
+        string designKey(TableDef t, Row src) => string.Join(t.Join, t.Key.Select(k => src.d[Def(t.Of).Col(k)]));
 
         /// <summary>
         /// A design table's changed column goes on to the definition rows it shows.
