@@ -16,18 +16,22 @@ namespace PriraLix.MobileErp.Tests
         public DesignTests(AppFixture app) => this.app = app;
 
         [Fact]
-        public async Task MovedTileKeepsItsPlaceAfterSaveAndSync()
+        public async Task MovedTileAndPageCommandKeepTheirPlaceAfterSaveAndSync()
         {
             // The app tells a developer connection when it opens one: at its start.
             await app.LogIn(DeveloperPhone);
             app.Loop.Quit();
+            Assert.True(app.Loop.Thread.Join(System.TimeSpan.FromSeconds(30)));
             await app.Start();
             var before = await tiles();
             var moved = new[] { before[2] }.Concat(before.Where(n => n != before[2])).ToArray();
+            // Cancelled, the move is dropped.
+            await moveTile(before[2], before[0], false);
+            Assert.Equal(before, await tiles());
             try
             {
                 // The third tile, dropped on the first, takes its place; the save syncs.
-                await move(before[2], before[0]);
+                await moveTile(before[2], before[0]);
                 Assert.Equal(moved, await tiles());
                 await app.RunSync();
                 Assert.Equal(moved, await tiles());
@@ -36,7 +40,19 @@ namespace PriraLix.MobileErp.Tests
             {
                 // The definitions are every connection's: dropped on the tile now third, the tile
                 // goes back to its place.
-                await move(before[2], before[1]);
+                await moveTile(before[2], before[1]);
+            }
+
+            // On a record page, a toolbar command dropped on the first takes its place.
+            var commands = await toolbar(await app.Order("1001"));
+            try
+            {
+                await moveCommand("CloseOrder", commands[0]);
+                Assert.Equal(new[] { "CloseOrder" }.Concat(commands.Where(n => n != "CloseOrder")), await toolbar(await app.Order("1001")));
+            }
+            finally
+            {
+                await moveCommand("CloseOrder", commands[commands.IndexOf("CloseOrder") - 1]);
             }
         }
 
@@ -46,19 +62,41 @@ namespace PriraLix.MobileErp.Tests
         Task<string[]> tiles() => app.WaitFor(() => !Sync.SyncInProgress && App.INSTANCE.CurrentViewModel is TilesMenuViewModel m
             ? m.Items.Where(c => c?.MenuItemIcon != null).Select(c => c.Name).ToArray() : null);
 
-        /// <summary>
-        /// The magic wand, a tile dropped on another, OK.
-        /// </summary>
-        async Task move(string source, string destination)
+        Task<System.Collections.Generic.List<string>> toolbar(PageViewModel page) =>
+            app.Run(() => page.PageToolbarCommands.Where(c => !BaseViewModel.isEmptyCommand(c)).Select(c => c.Name).ToList());
+
+        async Task moveTile(string source, string destination, bool save = true)
         {
             await app.Home();
             var menu = (TilesMenuViewModel)await app.ViewModel();
-            await app.Run(() => menu.ToolbarItems.OfType<Command>().Single(i => i.Name == BaseViewModel.DesignModeCommandName).MenuItemCommand.Execute(null));
-            await app.WaitFor(() => menu.DesignModeEnabled);
-            await app.Run(() => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == source), menu.Items.Single(c => c?.Name == destination)));
+            await design(menu, () => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == source), menu.Items.Single(c => c?.Name == destination)), save);
+        }
+
+        async Task moveCommand(string source, string destination)
+        {
+            var page = await app.Order("1001");
+            await design(page, () => page.DesignExchangeCommands(page.PageToolbarCommands.Single(c => c?.Name == source), page.PageToolbarCommands.Single(c => c?.Name == destination)));
+        }
+
+        /// <summary>
+        /// The magic wand, the drop, then OK, which saves and syncs, or Cancel and yes to dropping
+        /// the changes.
+        /// </summary>
+        async Task design(BaseViewModel vm, System.Action drop, bool save = true)
+        {
+            await app.Run(() => vm.ToolbarItems.OfType<Command>().Single(i => i.Name == BaseViewModel.DesignModeCommandName).MenuItemCommand.Execute(null));
+            await app.WaitFor(() => vm.DesignModeEnabled);
+            await app.Run(drop);
+            if (!save)
+            {
+                await app.Run(() => vm.DesignCancelCommand.Execute(null));
+                Assert.Equal("cancel_changes_question", await app.Ok());
+                await app.WaitFor(() => !vm.DesignModeEnabled);
+                return;
+            }
             var sent = await app.Run(() => Connection.ActiveConnection.SyncTimestamp);
-            await app.Run(() => menu.DesignOkCommand.Execute(null));
-            await app.WaitFor(() => !menu.DesignModeEnabled && !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
+            await app.Run(() => vm.DesignOkCommand.Execute(null));
+            await app.WaitFor(() => !vm.DesignModeEnabled && !Sync.SyncInProgress && Connection.ActiveConnection.SyncTimestamp != sent, 60);
         }
     }
 }
