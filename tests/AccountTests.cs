@@ -77,18 +77,33 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task ExitAsksFirstAndTheReopenedAppShowsTheStartPage()
         {
+            await app.LogOut();
             await app.LogIn();
             await app.Hamburger(i => i.MenuItemIcon == "exit");
             var confirm = await app.Popup<PopupDialogViewModel>();
             Assert.Equal("exit_confirm_message", confirm.Message);
             await app.Run(() => confirm.CancelButtonCommand.Execute(null));
             await app.WaitFor(() => App.INSTANCE.popupPage == null);
-            Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
+            var menu = Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
+            // The server's Exit tile asks the same.
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c?.Name == "Exit")));
+            confirm = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal(("exit_confirm_message", "Exit"), (confirm.Message, await app.Run(() => menu.Items.Single(c => c?.Name == "Exit").Title)));
+            await app.Run(() => confirm.CancelButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage == null);
 
             await Exit();
             await app.Start();
-            var menu = Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
+            menu = Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
             Assert.Equal("Demo Furniture", menu.Title);
+
+            // The server's Sign out tile, with nothing left to send, wipes the connection and
+            // closes the app, which opens again at the login page.
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c?.Name == "SignOut")));
+            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
+            Assert.False(File.Exists(Path.Combine(app.AppData, "databases", "db_demo.db3")));
+            await app.Start();
+            Assert.IsType<LoginViewModel>(await app.ViewModel());
         }
 
         [Fact]

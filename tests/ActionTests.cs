@@ -54,6 +54,16 @@ namespace PriraLix.MobileErp.Tests
             Assert.Equal("The remark was added to the order", done.Message);
             await app.Run(() => done.OkButtonCommand.Execute(null));
             Assert.Equal("Call before delivery", app.ServerRows("Orders").Single(r => r[1] == "1002")[7]);
+
+            // A report whose input page has an e-mail field is mailed to that address.
+            input = await app.Next<PageViewModel>(await RunOnOrder("1002", "MailOrder"));
+            await app.Run(async () =>
+            {
+                await input.Items.Single(f => f.ColumnName == "Email").SetValue("desk@bluedesk.example");
+                input.EditOkCommand.Execute(null);
+            });
+            var mail = await app.WaitFor(() => app.AppOutput.Split('\n').LastOrDefault(l => l.StartsWith("mail: to desk@bluedesk.example")));
+            Assert.EndsWith(".pdf", mail.Trim());
         }
 
         /// <summary>

@@ -50,7 +50,45 @@ namespace PriraLix.MobileErp.Tests
 
             var found = await app.WaitFor(() => list.SearchText == "TB-100" && list.Items.Count == 1 ? list.Items[0] : null);
             Assert.Equal("Desk", await app.Run(() => found.FindField("PartName").DisplayText));
+
+            // A find list opens the single item the scan finds by itself.
+            var find = await app.OpenList("FindItem");
+            await app.Run(() =>
+            {
+                find.ShowSearchCommand.Execute(null);
+                find.BarcodeCmd.MenuItemCommand.Execute(null);
+            });
+            var item = await app.Next<PageViewModel>(find);
+            Assert.Equal("Desk", await app.Run(() => Taps.Shown(item, "PartName")));
+
+            // The barcode button of a field (offered while the phone has a camera) puts the scanned
+            // code in it, and its triggers run.
+            var picture = Path.Combine(Directory.CreateDirectory(Path.Combine(app.AppData, "pictures")).FullName, "~scan.png");
+            File.WriteAllBytes(picture, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            PageViewModel line;
+            try
+            {
+                var lines = await app.Tap<RecordListViewModel>(await app.Order("1002"), "OrderLines");
+                line = await app.Tap<PageViewModel>(lines, "NewOrderLine");
+                await app.Run(() =>
+                {
+                    var button = all<PageCellView>(App.INSTANCE.CurrentPage).Where(c => (c.BindingContext as PageField)?.ColumnName == "PartNo")
+                        .SelectMany(all<IconButton>).Single(b => b.IconName == "barcode");
+                    button.Command.Execute(button.CommandParameter);
+                });
+            }
+            finally
+            {
+                File.Delete(picture);
+            }
+            await app.WaitFor(() => Taps.Shown(line, "PartName") == "Desk");
+            Assert.Equal("TB-100", await app.Run(() => Taps.Shown(line, "PartNo")));
+            await app.Run(() => line.EditCancelCommand.Execute(null));
+            await app.Ok();
         }
+
+        static System.Collections.Generic.IEnumerable<T> all<T>(Xamarin.Forms.Element e) where T : Xamarin.Forms.Element =>
+            e is T t ? new[] { t } : ((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(all<T>);
 
         /// <summary>
         /// With nothing in front of the camera the scan clears the search: the whole list is back,
@@ -114,8 +152,8 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J28: dial and navigate from a customer's item menu; mail from the e-mail field of its
-        /// page.
+        /// J28: dial (the mobile number, which the app prefers when there is one) and navigate from
+        /// a customer's item menu; mail, SMS, WhatsApp and the web site from the fields of its page.
         /// </summary>
         [Fact]
         public async Task CallNavigateAndMailACustomer()
@@ -123,11 +161,12 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             var list = await app.OpenList("Customers");
             var customer = await app.Run(() => list.Items.First());
-            var (phone, address, email) = await app.Run(() => (customer.FindField("Phone").DisplayText, customer.FindField("Address").DisplayText, customer.FindField("Email").DisplayText));
+            var (no, address, email) = await app.Run(() => (customer.FindField("CustNo").DisplayText, customer.FindField("Address").DisplayText, customer.FindField("Email").DisplayText));
+            var mobile = app.ServerRows("Customers").Single(r => r[1] == no)[10];
 
             await app.Run(() => customer.ItemMenuCmd.Execute(customer));
             await TapMenu("Dial");
-            await app.WaitFor(() => Start.Program.Dialer.Items.LastOrDefault() == phone);
+            await app.WaitFor(() => Start.Program.Dialer.Items.LastOrDefault() == mobile);
             await app.Run(() => customer.ItemMenuCmd.Execute(customer));
             await TapMenu("Navigate");
             await app.WaitFor(() => app.AppOutput.Contains("navigate: " + address));
@@ -136,6 +175,15 @@ namespace PriraLix.MobileErp.Tests
             var page = await app.Next<PageViewModel>(list);
             await app.Run(() => PageField.DeviceCommand.Execute(page.Items.First(f => f.ColumnName == "Email")));
             await app.WaitFor(() => app.AppOutput.Contains("open: mailto:" + email));
+            var site = await app.Run(() => Taps.Shown(page, "Website"));
+            await app.Run(() =>
+            {
+                foreach (var column in new[] { "Mobile", "WhatsApp", "Website" })
+                    PageField.DeviceCommand.Execute(page.Items.First(f => f.ColumnName == column));
+            });
+            await app.WaitFor(() => app.AppOutput.Contains("open: sms:" + mobile));
+            await app.WaitFor(() => app.AppOutput.Contains("open: whatsapp://send/?phone=" + new string(mobile.Where(char.IsDigit).ToArray()) + "&type=phone_number"));
+            await app.WaitFor(() => app.AppOutput.Contains("open: " + site));
         }
     }
 }

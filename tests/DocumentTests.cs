@@ -85,6 +85,9 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             await app.Order("1001");
             await app.TapItem("SignOrder");
+            // The signature box shows the order's number and customer, carried by the command.
+            var sign = await app.Next<SignatureViewModel>(null);
+            Assert.Equal(("1001", "Green Office Ltd"), await app.Run(() => (Taps.Shown(sign, "OrderNo"), Taps.Shown(sign, "CustName"))));
             var desc = await signAndKeep();
             await app.RunSync();
 

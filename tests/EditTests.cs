@@ -70,9 +70,21 @@ namespace PriraLix.MobileErp.Tests
             Assert.Equal("C1002", await shows(page, "CustNo"));
             Assert.Equal("Harbour Cafe", await shows(page, "CustName"));
 
-            await app.Run(() => page.EditCancelCommand.Execute(null));
-            await app.Ok();
-            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == orders);
+            // The customer's name is shown only: the server fills it in from the customer number.
+            await app.Run(() => page.EditOkCommand.Execute(null));
+            Assert.Equal("Date must be filled in", await app.Ok());
+            await app.Run(async () =>
+            {
+                await page.Items.First(f => f.ColumnName == "OrderDate").SetValue("2026-12-14");
+                page.EditOkCommand.Execute(null);
+            });
+            await app.WaitFor(() => !page.IsEditMode);
+            var before = app.ServerRows("Orders").Select(r => r[0]).ToList();
+            await app.RunSync();
+            var made = app.ServerRows("Orders").Single(r => !before.Contains(r[0]));
+            Assert.Equal(("C1002", "Harbour Cafe"), (made[2], made[3]));
+            orders = await app.OpenList("Orders");
+            Assert.Equal("Harbour Cafe", await app.Run(() => orders.Items.Single(r => r.FindField("OrderNo").DisplayText == made[1]).FindField("CustName").DisplayText));
         }
 
         [Fact]
@@ -142,7 +154,7 @@ namespace PriraLix.MobileErp.Tests
             var page = await app.Tap<PageViewModel>(lines, "NewOrderLine");
             await choose(page, "PartNo", "Stool");
             await app.Run(() => page.EditOkCommand.Execute(null));
-            Assert.Equal("mandatory_field_missing", await app.Ok());
+            Assert.Equal("Quantity must be filled in", await app.Ok());
             Assert.True(await app.Run(() => page.IsEditMode));
 
             var quantity = await field(page, "Quantity");

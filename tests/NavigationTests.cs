@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -29,6 +30,7 @@ namespace PriraLix.MobileErp.Tests
             var url = await app.WaitFor(() => chart.Url);
             Assert.StartsWith(app.ServerUrl + "/attachment?filename=", url);
             Assert.Contains("Green Office Ltd", await new System.Net.Http.HttpClient().GetStringAsync(url));
+            Assert.Equal("Sync", await app.Run(() => menu.Items.Single(c => c?.Name == "Sync").Title));
 
             var orders = await app.Tile<RecordListViewModel>("Orders");
             Assert.Equal(("Orders", true), await app.Run(() => (orders.Title, orders.HasBackButton)));
@@ -47,7 +49,10 @@ namespace PriraLix.MobileErp.Tests
             var open = app.ServerRows("Orders").Where(r => r[5] == "Open").Select(r => r[1]).OrderBy(n => n);
             Assert.Equal(open, (await app.Column(online, "OrderNo")).OrderBy(n => n));
 
-            var orders = await app.Tile<RecordListViewModel>("Orders");
+            // The count bar: the rows and the sum of the summarized column.
+            var orders = await app.OpenList("Orders");
+            var total = app.ServerRows("Orders").Sum(r => double.Parse(r[6], CultureInfo.InvariantCulture)).ToString("0.##", CultureInfo.InvariantCulture);
+            Assert.Equal($"Lines: {app.ServerRows("Orders").Length}, Total: {total}", await app.Run(() => orders.LinesCountTitle));
             var calendar = await app.Run(() => orders.ToolbarItems.Single(i => (i as Command)?.Name == "Calendar"));
             await app.Run(() => calendar.MenuItemCommand.Execute(null));
             try

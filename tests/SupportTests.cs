@@ -58,6 +58,19 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "SyncTime")));
             var times = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as WebLinkViewModel);
             Assert.Contains("synctime-demo-", await app.Run(() => times.Link.Url));
+
+            // By e-mail: the address asked for on the input page gets the report from the server.
+            await app.Run(() => App.INSTANCE.NavigateBack());
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == check && !App.INSTANCE.NavigationInProgress);
+            await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "SyncTimeMail")));
+            var input = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel as PageViewModel);
+            await app.Run(async () =>
+            {
+                await input.Items.Single(f => f.IsEmail).SetValue("it@example.com");
+                input.EditOkCommand.Execute(null);
+            });
+            Assert.Equal("The sync time report was sent to it@example.com", await app.Ok());
+            Assert.Single(Directory.GetFiles(Path.Combine(app.ServerData, "outbox"), "it@example.com-synctime-demo-*.html"));
         }
 
         static readonly byte[] png = { 137, 80, 78, 71, 13, 10, 26, 10 };
