@@ -130,6 +130,7 @@ namespace PriraLix.MobileErp.Start
                 case bool b: return b ? 1 : 0;
                 case DateTime d: return d.ToString(ColTypeExtensions.TimeFormat, CultureInfo.InvariantCulture);
                 case Enum e: return Convert.ToInt64(e);
+                case TableField f: return inValue(f);
                 default: return value;
             }
         }

@@ -37,17 +37,23 @@ namespace PriraLix.MobileErp.Tests
         });
 
         /// <summary>
-        /// Signs on the signature page, OK, then OK on the attachment page that comes up; back on
-        /// the order, the description the attachment got.
+        /// Signs on the signature page, OK, then OK on each attachment page that comes up; back on
+        /// the order, the description the (last) attachment got.
         /// </summary>
-        async Task<string> signAndKeep()
+        async Task<string> signAndKeep(int attachments = 1)
         {
             var sign = await app.Next<SignatureViewModel>(null);
             await draw();
             await app.Run(() => sign.EditOkCommand.Execute(null));
-            var entry = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is PageViewModel p && !(p is SignatureViewModel) && p.IsEditMode ? p : null);
-            var desc = await app.Run(() => entry.Fields.First(f => f.ColumnName == "Description").DisplayText);
-            await app.Run(() => entry.EditOkCommand.Execute(null));
+            string desc = null;
+            PageViewModel entry = null;
+            for (int i = 0; i < attachments; i++)
+            {
+                var last = entry;
+                entry = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel is PageViewModel p && !(p is SignatureViewModel) && p != last && p.IsEditMode ? p : null);
+                desc = await app.Run(() => entry.Fields.First(f => f.ColumnName == "Description").DisplayText);
+                await app.Run(() => entry.EditOkCommand.Execute(null));
+            }
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && p.Title == "Order");
             return desc;
         }
@@ -95,6 +101,16 @@ namespace PriraLix.MobileErp.Tests
             Assert.Contains("'", signed);       // the server's document lines
             Assert.Contains("l", signed);       // the strokes drawn over it
             Assert.Contains("S", signed);
+
+            // Signing to keep the signature also stores the signature alone, as a second PDF.
+            await app.Order("1001");
+            await app.TapItem("SignOrderCopy");
+            desc = await signAndKeep(2);
+            await app.RunSync();
+            var copy = serverAttachment("1001", desc);
+            Assert.EndsWith("-signature.pdf", copy);
+            Assert.DoesNotContain("'", operators(copy));
+            Assert.Contains("S", operators(copy));
         }
 
         [Fact]
@@ -110,7 +126,41 @@ namespace PriraLix.MobileErp.Tests
             Assert.DoesNotContain("'", signed);
             Assert.Contains("Tj", signed);      // the order's fields, written on the device
             Assert.Contains("S", signed);
+
+            // Signature templates: from the orders list the template attachments are downloaded,
+            // and an order is then signed on its template, without the server's document.
+            var orders = await app.OpenList("Orders");
+            await listMenu(orders, "DownloadSignatures");
+            Assert.Equal("1 files downloaded", await app.Ok());
+            var template = await app.Run(() => Connection.ActiveConnection.ExecuteQuery("select Path from Templates where ChildTableName = 'OrderAttachments' and Id = '1003'").Single()[0] as string);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(app.DataSetFile), "attachments", "orders", "1003-delivery.pdf")), File.ReadAllBytes(template));
+            await app.Order("1003");
+            await app.TapItem("SignOrderOffline");
+            desc = await signAndKeep();
+            await app.RunSync();
+            signed = operators(serverAttachment("1003", desc));
+            Assert.Contains("'", signed);       // the template's lines
+            Assert.Contains("S", signed);
+
+            // The documents to sign of the orders listed are prepared the same way.
+            orders = await app.OpenList("Orders");
+            await app.Run(() =>
+            {
+                orders.ShowSearchCommand.Execute(null);
+                orders.SearchText = "1002";
+            });
+            await app.WaitFor(() => orders.Items.Count == 1);
+            await listMenu(orders, "PrepareSignatures");
+            Assert.Equal("1 files downloaded", await app.Ok());
+            var prepared = await app.Run(() => Connection.ActiveConnection.ExecuteQuery("select Path from Templates where TableName = 'Orders' and Id = '1002'").Single()[0] as string);
+            Assert.Contains("'", operators(prepared));
         }
+
+        Task listMenu(RecordListViewModel list, string name) => app.Run(() =>
+        {
+            var c = list.ToolbarItems.OfType<Command>().First(i => i.Name == name);
+            c.MenuItemCommand.Execute(c.MenuItemCommandParameter);
+        });
 
         [Fact]
         public async Task SignatureWithoutStrokesIsRefusedAndCancelLeavesTheOrder()

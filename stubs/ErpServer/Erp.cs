@@ -305,7 +305,8 @@ namespace PriraLix.MobileErp.ErpServer
 
         /// <summary>
         /// Report-only actions change nothing: a document of the current record (a signature
-        /// document names the PDF first), rows found by a search sent back under the search
+        /// document names the PDF first; asked with the list's fields as parameters, as a list
+        /// prepares its documents to sign, the PDF alone), rows found by a search sent back under the search
         /// table's name, a chart, a card payment page, or an online list query.
         /// </summary>
         ServerMessage Report(ConnDef conn, SyncData sd, List<Table> tables)
@@ -322,6 +323,8 @@ namespace PriraLix.MobileErp.ErpServer
                     if (r == null)
                         return message($"Record {req.PrimaryKey} does not exist in {req.TableName}");
                     var (html, pdf) = docs.Document(docs.ActionTitle(req.ActionName), t, r);
+                    if (a.Kind == "Signature" && req.HasParameter)
+                        return message(pdf, 1);
                     return message(a.Kind == "Signature" ? pdf + "\n" + html : html + "\n" + pdf, 1);
                 case "Search":
                     var text = (input(req, "LastSearchText") ?? req.InputFields?.FirstOrDefault()?.Value ?? "").ToLowerInvariant();
