@@ -306,8 +306,8 @@ namespace PriraLix.MobileErp.ErpServer
         /// <summary>
         /// Report-only actions change nothing: a document of the current record (a signature
         /// document names the PDF first; asked with the list's fields as parameters, as a list
-        /// prepares its documents to sign, the PDF alone), rows found by a search sent back under the search
-        /// table's name, a chart, a card payment page, or an online list query.
+        /// prepares its documents to sign, the PDF alone), rows found by a search sent back under
+        /// the search table's name, a chart, a card payment page, or an online list query.
         /// </summary>
         ServerMessage Report(ConnDef conn, SyncData sd, List<Table> tables)
         {
