@@ -93,12 +93,10 @@ namespace Syncfusion.Pdf.Graphics
 
     /// <summary>
     /// Serves PDFsharp the font files handed to PdfTrueTypeFont, each under a name made from its
-    /// bytes. The app's own DejaVu Sans resource is not in its sources, so a missing stream takes
-    /// the same font from the machine (Debian's fonts-dejavu-core).
+    /// bytes.
     /// </summary>
     class FontFiles : IFontResolver
     {
-        const string machineFont = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
         static readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
 
         static FontFiles()
@@ -106,19 +104,11 @@ namespace Syncfusion.Pdf.Graphics
             GlobalFontSettings.FontResolver = new FontFiles();
         }
 
-        static readonly Lazy<string> machine = new Lazy<string>(() => register(File.ReadAllBytes(machineFont)));
-
         internal static string Register(Stream stream)
         {
-            if (stream == null)
-                return machine.Value;
             var copy = new MemoryStream();
             stream.CopyTo(copy);
-            return register(copy.ToArray());
-        }
-
-        static string register(byte[] data)
-        {
+            var data = copy.ToArray();
             string name;
             using (var sha = SHA256.Create())
                 name = "font" + BitConverter.ToString(sha.ComputeHash(data)).Replace("-", "");
