@@ -47,10 +47,20 @@ namespace PriraLix.MobileErp.Tests
         public async Task PasswordConnectionOpensAtStartAndFromTheListOnlyWithItsPassword()
         {
             await app.LogIn(Avi, "1234");
-            await Exit();
+            var open = await app.MenuItem<ConnectionsViewModel>(await app.OpenSettings(), "ConnectionList");
+            await app.Run(() => open.ItemTappedCmd.Execute(open.Items.Single()));
+            var prompt = await app.Popup<PopupEntryDialogViewModel>();
+            await app.Run(() =>
+            {
+                prompt.Message = "1234";
+                prompt.OkButtonCommand.Execute(null);
+            });
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is TilesMenuViewModel && Connection.IsActiveAndValid && !Sync.SyncInProgress);
+            var id = await app.Run(() => Connection.ActiveConnection.Id);
+            await app.Exit();
             await app.Start();
             var list = (ConnectionsViewModel)await app.ViewModel();
-            var prompt = await app.Popup<PopupEntryDialogViewModel>();
+            prompt = await app.Popup<PopupEntryDialogViewModel>();
             Assert.True(prompt.IsPassword);
             Assert.Equal("four digits", prompt.Hint);
             await app.Run(() =>
@@ -71,7 +81,7 @@ namespace PriraLix.MobileErp.Tests
             });
             var menu = await app.WaitFor(() => Sync.SyncInProgress ? null : App.INSTANCE.CurrentViewModel as TilesMenuViewModel);
             Assert.Equal("Demo Furniture", menu.Title);
-            Assert.Equal("avi", await app.Run(() => Connection.ActiveConnection.Login));
+            Assert.Equal(("avi", id), await app.Run(() => (Connection.ActiveConnection.Login, Connection.ActiveConnection.Id)));
         }
 
         [Fact]
@@ -85,7 +95,7 @@ namespace PriraLix.MobileErp.Tests
             await app.WaitFor(() => App.INSTANCE.popupPage == null);
             Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
 
-            await Exit();
+            await app.Exit();
             await app.Start();
             var menu = Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
             Assert.Equal("Demo Furniture", menu.Title);
@@ -214,17 +224,6 @@ namespace PriraLix.MobileErp.Tests
                 entry.OkButtonCommand.Execute(null);
             });
             await app.WaitFor(() => App.Favorites?.Any(f => f.Title == name));
-        }
-
-        /// <summary>
-        /// Hamburger, Exit, OK: waits until the app has closed.
-        /// </summary>
-        async Task Exit()
-        {
-            await app.Hamburger(i => i.MenuItemIcon == "exit");
-            var confirm = await app.Popup<PopupDialogViewModel>();
-            await app.Run(() => confirm.OkButtonCommand.Execute(null));
-            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
         }
 
         /// <summary>

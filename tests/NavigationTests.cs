@@ -290,6 +290,17 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
+        /// Hamburger, Exit, OK: waits until the app has closed.
+        /// </summary>
+        public static async Task Exit(this AppFixture app)
+        {
+            await app.Hamburger(i => i.MenuItemIcon == "exit");
+            var confirm = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => confirm.OkButtonCommand.Execute(null));
+            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
+        }
+
+        /// <summary>
         /// Hamburger, Settings: the settings menu.
         /// </summary>
         public static async Task<MenuViewModel> OpenSettings(this AppFixture app)

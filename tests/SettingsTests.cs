@@ -137,6 +137,20 @@ namespace PriraLix.MobileErp.Tests
                 Assert.Equal("password_changed", await changePassword("", "5678", "5678", "digits"));
                 Assert.Equal("5678", serverPassword());
                 Assert.Equal((true, "digits"), await app.Run(() => (Connection.ActiveConnection.HasPassword, Database.ExecuteQuery("select PasswordHint from Connection where IsCurrent = 1", typeof(string)).Single()[0] as string)));
+
+                // The next start opens the same local data with the new password.
+                var id = await app.Run(() => Connection.ActiveConnection.Id);
+                await app.Home();
+                await app.Exit();
+                await app.Start();
+                var prompt = await app.Popup<PopupEntryDialogViewModel>();
+                await app.Run(() =>
+                {
+                    prompt.Message = "5678";
+                    prompt.OkButtonCommand.Execute(null);
+                });
+                await app.WaitFor(() => App.INSTANCE.CurrentViewModel is TilesMenuViewModel && Connection.IsActiveAndValid && !Sync.SyncInProgress);
+                Assert.Equal(id, await app.Run(() => Connection.ActiveConnection.Id));
             }
             finally
             {

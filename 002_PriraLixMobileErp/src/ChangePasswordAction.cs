@@ -38,6 +38,8 @@ namespace PriraLix.MobileErp
 
             Exception ex = null;
             try { 
+                // The connection's database is keyed with its password, so it takes the new one.
+                Connection.ActiveConnection.DB.Rekey(password, Connection.ActiveConnection.HasPassword);
                 Connection.ActiveConnection.Password = password;
                 // Only the hash, the hint and the password flag are written to the database; the
                 // plain password stays in memory on the connection.

@@ -502,9 +502,14 @@ namespace PriraLix.MobileErp
                 Password = pwStr;
 
                 // The active instance may be another object with the same Id, so it gets the
-                // password too. Otherwise its DB getter would open with an empty key.
+                // password too. Otherwise its DB getter would open with an empty key; a handle it
+                // opened so before the password was given is closed.
                 if (_activeConnection !=null && _activeConnection.Id == Id && _activeConnection.Password == null)
+                {
                     _activeConnection.Password = pwStr;
+                    if (_activeConnection._dbconn != null)
+                        _activeConnection.CloseConnection();
+                }
             }
             return true;
         }
