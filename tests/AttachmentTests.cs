@@ -99,6 +99,20 @@ namespace PriraLix.MobileErp.Tests
             {
                 var bytes = picture(file);
                 await app.TapItem(command);
+                if (sent.Count == 0)
+                {
+                    // The mandatory description, emptied, is asked for; the photo stays.
+                    var page = await app.Next<PageViewModel>(null);
+                    var desc = await app.Run(() => page.Fields.First(f => f.ColumnName == "Description"));
+                    var shown = await app.Run(() => desc.DisplayText);
+                    await app.Run(async () =>
+                    {
+                        await desc.SetValue("");
+                        page.EditOkCommand.Execute(null);
+                    });
+                    Assert.Equal("mandatory_field_missing", await app.Ok());
+                    await app.Run(() => desc.SetValue(shown));
+                }
                 sent.Add((await confirmNewAttachment(list), bytes));
             }
             await app.RunSync();

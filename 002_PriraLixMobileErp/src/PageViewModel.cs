@@ -438,7 +438,8 @@ namespace PriraLix.MobileErp
         private string removeExtraText(string text, int maxLength)
         {
             string res = text?.Trim();
-            if (res != null && res.EndsWith("BarcodeCharacter"))
+            string barcodeChar = Preference.GetValue(AdvancedSettings.BarcodeDeviceChar);
+            if (res != null && !string.IsNullOrEmpty(barcodeChar) && res.EndsWith(barcodeChar))
                 res = res.Substring(0, res.Length - 1);
             // >= is used, so a string exactly MaxLength long is cut to the same length and stays
             // unchanged.
@@ -1497,7 +1498,7 @@ namespace PriraLix.MobileErp
 
         private bool wereChanges()
         {
-            return fieldsChanged(Fields);
+            return fieldsChanged(myRec?.PageFields);
         }
 
         /// <summary>

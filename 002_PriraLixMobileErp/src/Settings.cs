@@ -241,9 +241,8 @@ namespace PriraLix.MobileErp
                 // The date is stored only after a successful server response.
                 Preference.UpdateValue(CheckVersionStateKey, DateTime.Today.ToString());
                 var curVer = sys.AssemblyVersion;
-                // Ordinal string comparison: equal or lower server name means no update; "1.10"
-                // orders below "1.9" this way.
-                if (string.CompareOrdinal(v.Name, curVer) <= 0)
+                // Compared as versions: an equal or lower server version means no update.
+                if (new Version(v.Name) <= new Version(curVer))
                 {
                     if (byUser) 
                      await App.INSTANCE.ShowErrorAndWait(TranslateExtensions.translateDictKey("latest_ver_message"), false);
