@@ -95,6 +95,12 @@ namespace PriraLix.MobileErp.Tests
             });
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
 
+            // Back leaves the input page for the order too.
+            await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "AddOrderRemark").MenuItemCommand.Execute(null));
+            input = await app.Next<PageViewModel>(order);
+            await app.Run(() => App.INSTANCE.NavigateBack());
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+
             await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "PayOrder").MenuItemCommand.Execute(null));
             await app.Next<CCPaymentViewModel>(null);
             await app.Run(() => App.INSTANCE.NavigateBack());

@@ -2097,6 +2097,12 @@ namespace PriraLix.MobileErp
                     viewmodel.DesignCancelCommand.Execute(null);
                     return;
                 }
+                else if (viewmodel is PageViewModel pvm && pvm.myPage?.PageType == PageType.Text && pvm.myPage.HasReturnTask && !pvm.myPage.IsTaskCompleted)
+                {
+                    // An action's input page is left by the action that awaits it, as on Cancel.
+                    pvm.myPage.ReturnValue = null;
+                    return;
+                }
                 else if (CurrentPage is RecordListView && (CurrentPage as RecordListView).Swiped)
                 {
                     (CurrentPage as RecordListView).RemoveSwipes();
