@@ -91,6 +91,15 @@ namespace PriraLix.MobileErp.Tests
                 entry.OkButtonCommand.Execute(null);
             });
             Assert.Equal(new[] { "Office chair" }, await app.WaitFor(() => Taps.Values(search, "PartName") is var n && n.Length > 0 ? n : null));
+
+            // On a phone: the typed text, then the toolbar's search command.
+            await app.Run(() =>
+            {
+                search.ShowSearchCommand.Execute(null);
+                search.SearchText = "desk";
+            });
+            await app.TapItem("SearchItemsCmd");
+            Assert.Equal(new[] { "Desk", "Desk lamp" }, await app.WaitFor(() => Taps.Values(search, "PartName") is var n && n.Length > 1 ? n : null));
         }
 
         [Fact]

@@ -209,11 +209,13 @@ namespace PriraLix.MobileErp
         public bool HidePrimary { get; set; }
 
         /// <summary>
-        /// Runs the command unless another command is set.
+        /// Runs the command unless another command is set. A list's database-search link runs
+        /// the search of the list shown, which runs the command with the search text and shows
+        /// the rows it brought.
         /// </summary>
         public ICommand MenuItemCommand
         {
-            get => menuItemCommand ?? (executeCommand ?? (executeCommand = new Xamarin.Forms.Command(async p => await Execute(p as Record))));
+            get => menuItemCommand ?? (executeCommand ?? (executeCommand = new Xamarin.Forms.Command(async p => await (this is CommandLink { LinkType: CommandLinkType.DBSearch } && App.INSTANCE.CurrentViewModel is RecordListViewModel list ? list.DBSearch() : Execute(p as Record)))));
             set => menuItemCommand = value;
         }
 
