@@ -299,6 +299,11 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
+        /// The element and all its logical children, as the page shows them.
+        /// </summary>
+        public static IEnumerable<Xamarin.Forms.Element> Tree(Xamarin.Forms.Element e) => new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Tree));
+
+        /// <summary>
         /// Hamburger, Exit, OK: waits until the app has closed.
         /// </summary>
         public static async Task Exit(this AppFixture app)

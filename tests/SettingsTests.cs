@@ -224,6 +224,39 @@ namespace PriraLix.MobileErp.Tests
             {
                 usb.UpdateLastConnectedDevice("Barcode reader DS2208", 1504, false);
             }
+
+            // The scanner's character, stored here, is cut from what the scanner types into a field.
+            await app.MenuItem(advanced, "BarcodeDeviceChar");
+            Assert.Equal("barcode_setting_warning", await app.Ok());
+            var entry = await app.Popup<PopupEntryDialogViewModel>();
+            await app.Run(() =>
+            {
+                entry.Message = "#";
+                entry.OkButtonCommand.Execute(null);
+            });
+            Assert.Equal("barcode_init_done", await app.Ok());
+            try
+            {
+                var page = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Customers"), "CustName", "Harbour Cafe");
+                await app.Run(() => page.StartEditCommand());
+                var phone = await app.WaitFor(() => Taps.Tree(App.INSTANCE.CurrentPage).OfType<PageEntry>().FirstOrDefault(e => (e.BindingContext as PageField)?.ColumnName == "Phone"));
+                var field = (PageField)phone.BindingContext;
+                var stored = await app.Run(() => field.DisplayText);
+                App.AddScannerInput(phone, "0541234567#");
+                Assert.Equal("0541234567", await app.WaitFor(() => field.PendingValue as string));
+                await app.Run(async () =>
+                {
+                    await field.SetValue(stored);
+                    page.EditOkCommand.Execute(null);
+                });
+                await app.WaitFor(() => !page.IsEditMode);
+            }
+            finally
+            {
+                // No scanner again; the app reads whether it is one once a process.
+                await app.Run(() => Preference.UpdateValue(AdvancedSettings.BarcodeDeviceChar, ""));
+                typeof(AdvancedSettings).GetField("_isBarcodeScannerOrDevice", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            }
         }
 
         /// <summary>

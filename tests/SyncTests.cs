@@ -276,13 +276,11 @@ namespace PriraLix.MobileErp.Tests
             await app.WaitFor(() => "LED desk lamp, dimmable".Equals(Connection.ActiveConnection.ExecuteQuery("select PartDesc from Items where PrimaryKey = 4").Single()[0]));
         }
 
-        static IEnumerable<Element> tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(tree));
-
         /// <summary>
         /// The badge of the start page's tile, once it reads as expected.
         /// </summary>
         Task badge(string tile, string expected) =>
-            app.WaitFor(() => tree(App.INSTANCE.CurrentPage).OfType<MenuButton>().Single(b => b.CommandName == tile).TextToDraw == expected);
+            app.WaitFor(() => Taps.Tree(App.INSTANCE.CurrentPage).OfType<MenuButton>().Single(b => b.CommandName == tile).TextToDraw == expected);
 
         async Task<string[]> markedCustomers()
         {
