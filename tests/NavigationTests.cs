@@ -105,6 +105,15 @@ namespace PriraLix.MobileErp.Tests
                 entry.OkButtonCommand.Execute(null);
             });
             Assert.Equal(new[] { "CH-100", "CH-200" }, await app.WaitFor(() => Taps.Values(search, "PartNo") is var n && n.Length == 2 ? n.OrderBy(x => x).ToArray() : null));
+
+            // On a phone: the typed text, then the toolbar's search command.
+            await app.Run(() =>
+            {
+                search.ShowSearchCommand.Execute(null);
+                search.SearchText = "desk";
+            });
+            await app.TapItem("SearchItemsCmd");
+            Assert.Equal(new[] { "Desk", "Desk lamp" }, await app.WaitFor(() => Taps.Values(search, "PartName") is var n && n.Contains("Desk lamp") ? n : null));
         }
 
         [Fact]
@@ -313,6 +322,22 @@ namespace PriraLix.MobileErp.Tests
             var list = await app.MenuItem<ConnectionsViewModel>(await app.OpenSettings(), "ConnectionList");
             await app.Run(() => list.ItemTappedCmd.Execute(list.Items.Single(c => c.Name == name)));
             return await app.WaitFor(() => Connection.ActiveConnection?.Name == name && !Sync.SyncInProgress && !App.INSTANCE.NavigationInProgress ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null, 60);
+        }
+
+        /// <summary>
+        /// The element and all its logical children, as the page shows them.
+        /// </summary>
+        public static IEnumerable<Xamarin.Forms.Element> Tree(Xamarin.Forms.Element e) => new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Tree));
+
+        /// <summary>
+        /// Hamburger, Exit, OK: waits until the app has closed.
+        /// </summary>
+        public static async Task Exit(this AppFixture app)
+        {
+            await app.Hamburger(i => i.MenuItemIcon == "exit");
+            var confirm = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => confirm.OkButtonCommand.Execute(null));
+            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
         }
 
         /// <summary>
