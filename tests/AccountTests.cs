@@ -17,7 +17,7 @@ namespace PriraLix.MobileErp.Tests
     public class AccountTests
     {
         const string Avi = "0507654321";
-        const string Noa = "0509876543";
+        const string Tal = "0508642097";
 
         readonly AppFixture app;
 
@@ -51,10 +51,20 @@ namespace PriraLix.MobileErp.Tests
         public async Task PasswordConnectionOpensAtStartAndFromTheListOnlyWithItsPassword()
         {
             await app.LogIn(Avi, "1234");
-            await Exit();
+            var open = await app.MenuItem<ConnectionsViewModel>(await app.OpenSettings(), "ConnectionList");
+            await app.Run(() => open.ItemTappedCmd.Execute(open.Items.Single()));
+            var prompt = await app.Popup<PopupEntryDialogViewModel>();
+            await app.Run(() =>
+            {
+                prompt.Message = "1234";
+                prompt.OkButtonCommand.Execute(null);
+            });
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is TilesMenuViewModel && Connection.IsActiveAndValid && !Sync.SyncInProgress);
+            var id = await app.Run(() => Connection.ActiveConnection.Id);
+            await app.Exit();
             await app.Start();
             var list = (ConnectionsViewModel)await app.ViewModel();
-            var prompt = await app.Popup<PopupEntryDialogViewModel>();
+            prompt = await app.Popup<PopupEntryDialogViewModel>();
             Assert.True(prompt.IsPassword);
             Assert.Equal("four digits", prompt.Hint);
             await app.Run(() =>
@@ -75,7 +85,7 @@ namespace PriraLix.MobileErp.Tests
             });
             var menu = await app.WaitFor(() => Sync.SyncInProgress ? null : App.INSTANCE.CurrentViewModel as TilesMenuViewModel);
             Assert.Equal("Demo Furniture", menu.Title);
-            Assert.Equal("avi", await app.Run(() => Connection.ActiveConnection.Login));
+            Assert.Equal(("avi", id), await app.Run(() => (Connection.ActiveConnection.Login, Connection.ActiveConnection.Id)));
 
             // A user of two connections picks from the list; leaving one with unsent changes asks first.
             await app.LogIn();
@@ -101,7 +111,7 @@ namespace PriraLix.MobileErp.Tests
             // sent back to reaches the app. A code issued for another challenge fails the app's
             // verifier and is refused; the next sign-in opens the connection and syncs.
             var opened = Opened().Length;
-            var signedIn = app.LogIn(Noa);
+            var signedIn = app.LogIn(Tal);
             await Browse(opened, new string('A', 43));
             var told = new List<string>();
             await app.WaitFor(() =>
@@ -116,24 +126,39 @@ namespace PriraLix.MobileErp.Tests
             Assert.Contains("authorization_failed", told);
             await Browse(opened + 1);
             await signedIn;
-            Assert.Equal("noa", await app.Run(() => Connection.ActiveConnection.Login));
+            Assert.Equal("tal", await app.Run(() => Connection.ActiveConnection.Login));
         }
 
         [Fact]
         public async Task ExitAsksFirstAndTheReopenedAppShowsTheStartPage()
         {
+            await app.LogOut();
             await app.LogIn();
             await app.Hamburger(i => i.MenuItemIcon == "exit");
             var confirm = await app.Popup<PopupDialogViewModel>();
             Assert.Equal("exit_confirm_message", confirm.Message);
             await app.Run(() => confirm.CancelButtonCommand.Execute(null));
             await app.WaitFor(() => App.INSTANCE.popupPage == null);
-            Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
-
-            await Exit();
-            await app.Start();
             var menu = Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
+            // The server's Exit tile asks the same.
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c?.Name == "Exit")));
+            confirm = await app.Popup<PopupDialogViewModel>();
+            Assert.Equal(("exit_confirm_message", "Exit"), (confirm.Message, await app.Run(() => menu.Items.Single(c => c?.Name == "Exit").Title)));
+            await app.Run(() => confirm.CancelButtonCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.popupPage == null);
+
+            await app.Exit();
+            await app.Start();
+            menu = Assert.IsType<TilesMenuViewModel>(await app.ViewModel());
             Assert.Equal("Demo Furniture", menu.Title);
+
+            // The server's Sign out tile, with nothing left to send, wipes the connection and
+            // closes the app, which opens again at the login page.
+            await app.Run(() => menu.ItemTappedCmd.Execute(menu.Items.Single(c => c?.Name == "SignOut")));
+            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
+            Assert.False(File.Exists(Path.Combine(app.AppData, "databases", "db_demo.db3")));
+            await app.Start();
+            Assert.IsType<LoginViewModel>(await app.ViewModel());
         }
 
         [Fact]
@@ -264,16 +289,6 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// Hamburger, Exit, OK: waits until the app has closed.
-        /// </summary>
-        async Task Exit()
-        {
-            await app.Hamburger(i => i.MenuItemIcon == "exit");
-            var confirm = await app.Popup<PopupDialogViewModel>();
-            await app.Run(() => confirm.OkButtonCommand.Execute(null));
-            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
-        }
-
         string[] Opened() => app.AppOutput.Split('\n').Where(l => l.StartsWith("browser: ")).Select(l => l.Substring(9).Trim()).ToArray();
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -29,6 +30,7 @@ namespace PriraLix.MobileErp.Tests
             var url = await app.WaitFor(() => chart.Url);
             Assert.StartsWith(app.ServerUrl + "/furniture/PriraLixService.svc/attachment?filename=", url);
             Assert.Contains("Green Office Ltd", await new System.Net.Http.HttpClient().GetStringAsync(url));
+            Assert.Equal("Sync", await app.Run(() => menu.Items.Single(c => c?.Name == "Sync").Title));
 
             var orders = await app.Tile<RecordListViewModel>("Orders");
             Assert.Equal(("Orders", true), await app.Run(() => (orders.Title, orders.HasBackButton)));
@@ -47,7 +49,10 @@ namespace PriraLix.MobileErp.Tests
             var open = app.ServerRows("Orders").Where(r => r[5] == "Open").Select(r => r[1]).OrderBy(n => n);
             Assert.Equal(open, (await app.Column(online, "OrderNo")).OrderBy(n => n));
 
-            var orders = await app.Tile<RecordListViewModel>("Orders");
+            // The count bar: the rows and the sum of the summarized column.
+            var orders = await app.OpenList("Orders");
+            var total = app.ServerRows("Orders").Sum(r => double.Parse(r[6], CultureInfo.InvariantCulture)).ToString("0.##", CultureInfo.InvariantCulture);
+            Assert.Equal($"Lines: {app.ServerRows("Orders").Length}, Total: {total}", await app.Run(() => orders.LinesCountTitle));
             var calendar = await app.Run(() => orders.ToolbarItems.Single(i => (i as Command)?.Name == "Calendar"));
             await app.Run(() => calendar.MenuItemCommand.Execute(null));
             try
@@ -100,6 +105,15 @@ namespace PriraLix.MobileErp.Tests
                 entry.OkButtonCommand.Execute(null);
             });
             Assert.Equal(new[] { "CH-100", "CH-200" }, await app.WaitFor(() => Taps.Values(search, "PartNo") is var n && n.Length == 2 ? n.OrderBy(x => x).ToArray() : null));
+
+            // On a phone: the typed text, then the toolbar's search command.
+            await app.Run(() =>
+            {
+                search.ShowSearchCommand.Execute(null);
+                search.SearchText = "desk";
+            });
+            await app.TapItem("SearchItemsCmd");
+            Assert.Equal(new[] { "Desk", "Desk lamp" }, await app.WaitFor(() => Taps.Values(search, "PartName") is var n && n.Contains("Desk lamp") ? n : null));
         }
 
         [Fact]
@@ -308,6 +322,22 @@ namespace PriraLix.MobileErp.Tests
             var list = await app.MenuItem<ConnectionsViewModel>(await app.OpenSettings(), "ConnectionList");
             await app.Run(() => list.ItemTappedCmd.Execute(list.Items.Single(c => c.Name == name)));
             return await app.WaitFor(() => Connection.ActiveConnection?.Name == name && !Sync.SyncInProgress && !App.INSTANCE.NavigationInProgress ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null, 60);
+        }
+
+        /// <summary>
+        /// The element and all its logical children, as the page shows them.
+        /// </summary>
+        public static IEnumerable<Xamarin.Forms.Element> Tree(Xamarin.Forms.Element e) => new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Tree));
+
+        /// <summary>
+        /// Hamburger, Exit, OK: waits until the app has closed.
+        /// </summary>
+        public static async Task Exit(this AppFixture app)
+        {
+            await app.Hamburger(i => i.MenuItemIcon == "exit");
+            var confirm = await app.Popup<PopupDialogViewModel>();
+            await app.Run(() => confirm.OkButtonCommand.Execute(null));
+            Assert.True(app.Loop.Thread.Join(TimeSpan.FromSeconds(30)));
         }
 
         /// <summary>

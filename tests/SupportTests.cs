@@ -65,6 +65,18 @@ namespace PriraLix.MobileErp.Tests
             var page = await app.WaitFor(() => app.AppOutput.Split('\n').LastOrDefault(l => l.StartsWith("open: ") && l.Contains("testcomm.html")));
             Assert.StartsWith("open: " + app.ServerUrl + "/furniture/testcomm.html?v=", page);
             Assert.Contains("customer furniture reached", await new System.Net.Http.HttpClient().GetStringAsync(page.Substring(6).Trim()));
+
+            // By e-mail: the address asked for on the input page gets the report from the server.
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == check && !App.INSTANCE.NavigationInProgress);
+            await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "SyncTimeMail")));
+            var input = await app.WaitFor(() => App.INSTANCE.NavigationInProgress ? null : App.INSTANCE.CurrentViewModel as PageViewModel);
+            await app.Run(async () =>
+            {
+                await input.Items.Single(f => f.IsEmail).SetValue("it@example.com");
+                input.EditOkCommand.Execute(null);
+            });
+            Assert.Equal("The sync time report was sent to it@example.com", await app.Ok());
+            Assert.Single(Directory.GetFiles(Path.Combine(app.ServerData, "outbox"), "it@example.com-synctime-demo-*.html"));
         }
 
         static readonly byte[] png = { 137, 80, 78, 71, 13, 10, 26, 10 };

@@ -438,7 +438,8 @@ namespace PriraLix.MobileErp
         private string removeExtraText(string text, int maxLength)
         {
             string res = text?.Trim();
-            if (res != null && res.EndsWith("BarcodeCharacter"))
+            string barcodeChar = Preference.GetValue(AdvancedSettings.BarcodeDeviceChar);
+            if (res != null && !string.IsNullOrEmpty(barcodeChar) && res.EndsWith(barcodeChar))
                 res = res.Substring(0, res.Length - 1);
             // >= is used, so a string exactly MaxLength long is cut to the same length and stays
             // unchanged.
@@ -1497,7 +1498,7 @@ namespace PriraLix.MobileErp
 
         private bool wereChanges()
         {
-            return fieldsChanged(Fields);
+            return fieldsChanged(myRec?.PageFields);
         }
 
         /// <summary>
@@ -2411,8 +2412,8 @@ namespace PriraLix.MobileErp
                 {
                     var cmdRec = new PageRecord(commandsPage);
                     cmdRec.FK.PendingValue = cmd.Name;
-                    // Command records are keyed as page:name:linkType.
-                    cmdRec.PK.PendingValue = string.Format("{0}:{1}:{2}", myRec.PageName, cmd.Name, (int)(cmd?.LinkType ?? CommandLinkType.Standart));
+                    // Command records are keyed as name:page:linkType, as the command settings are.
+                    cmdRec.PK.PendingValue = string.Format("{0}:{1}:{2}", cmd.Name, myRec.PageName, (int)(cmd?.LinkType ?? CommandLinkType.Standart));
                     cmdRec.Refresh();
                     designCurrentCommands[cmd] = cmdRec;
                 }

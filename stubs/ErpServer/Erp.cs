@@ -80,15 +80,15 @@ namespace PriraLix.MobileErp.ErpServer
                 }
                 var stamp = store.Tick();
                 reply.ClientChanges = Apply(conn, sd, stamp);
-                // Definitions changed through a sync are a schema change as well: every client
-                // rebuilds at its next sync.
-                if (reply.ClientChanges.Any(c => c.Status != Status.Error && SyncData.SystemTables.Concat(SyncData.NonMandatorySystemTables).Contains(c.TableName)))
+                // Definitions changed through a sync, or through the design tables that show them,
+                // are a schema change as well: every client rebuilds at its next sync.
+                if (reply.ClientChanges.Any(c => c.Status != Status.Error && SyncData.SystemTables.Concat(SyncData.NonMandatorySystemTables).Contains(store.Def(c.TableName)?.Of ?? c.TableName)))
                     store.St.SchemaStamp = stamp;
                 if (req != null)
                     reply.ServerMessage = Run(conn, sd, stamp);
                 Calculate(stamp);
                 reply.RebuildRequired = store.NeedsRebuild(sd.Timestamp);
-                reply.Tables = store.Tables(reply.RebuildRequired ? null : sd.Timestamp);
+                reply.Tables = store.Tables(reply.RebuildRequired ? null : sd.Timestamp, conn.Developer);
                 reply.Timestamp = store.Tick();
                 store.St.SyncLog.Add(string.Join("\t", conn.Id, started.ToString("yyyy-MM-dd HH:mm:ss"),
                     (int)(DateTime.Now - started).TotalMilliseconds, reply.ClientChanges.Count,
@@ -208,6 +208,7 @@ namespace PriraLix.MobileErp.ErpServer
             }
             row.d[col] = value;
             row.s = stamp;
+            store.MapBack(t, row, col, stamp);
             return done;
         }
 
@@ -316,9 +317,10 @@ namespace PriraLix.MobileErp.ErpServer
 
         /// <summary>
         /// Report-only actions change nothing: a document of the current record (a signature
-        /// document names the PDF first), rows found by a search in their Text columns (those the
-        /// list matches) sent back under the search table's name, a chart, a card payment page, or
-        /// an online list query.
+        /// document names the PDF first; asked with the list's fields as parameters, as a list
+        /// prepares its documents to sign, the PDF alone), rows found by a search in their Text
+        /// columns (those the list matches) sent back under the search table's name, a chart, a card
+        /// payment page, or an online list query.
         /// </summary>
         ServerMessage Report(ConnDef conn, SyncData sd, List<Table> tables)
         {
@@ -334,6 +336,8 @@ namespace PriraLix.MobileErp.ErpServer
                     if (r == null)
                         return message($"Record {req.PrimaryKey} does not exist in {req.TableName}");
                     var (html, pdf) = docs.Document(docs.ActionTitle(req.ActionName), t, r);
+                    if (a.Kind == "Signature" && req.HasParameter)
+                        return message(pdf, 1);
                     return message(a.Kind == "Signature" ? pdf + "\n" + html : html + "\n" + pdf, 1);
                 case "Search":
                     var text = (input(req, "LastSearchText") ?? req.InputFields?.FirstOrDefault()?.Value ?? "").ToLowerInvariant();
