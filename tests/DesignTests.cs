@@ -43,6 +43,13 @@ namespace PriraLix.MobileErp.Tests
                 await moveTile(before[2], before[1]);
             }
 
+            // A command chosen from the designer's list of commands is a new tile after the save's
+            // sync; hidden again, it is gone.
+            await addTile("ListUserGuides");
+            Assert.Equal(before.Append("ListUserGuides"), await tiles());
+            await hideTile("ListUserGuides");
+            Assert.Equal(before, await tiles());
+
             // On a record page, a toolbar command dropped on the first takes its place.
             var commands = await toolbar(await app.Order("1001"));
             try
@@ -69,24 +76,46 @@ namespace PriraLix.MobileErp.Tests
         {
             await app.Home();
             var menu = (TilesMenuViewModel)await app.ViewModel();
-            await design(menu, () => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == source), menu.Items.Single(c => c?.Name == destination)), save);
+            await design(menu, () => app.Run(() => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == source), menu.Items.Single(c => c?.Name == destination))), save);
+        }
+
+        /// <summary>
+        /// The designer's add button, then the command's row in the list of commands it opens.
+        /// </summary>
+        async Task addTile(string command)
+        {
+            await app.Home();
+            var menu = (TilesMenuViewModel)await app.ViewModel();
+            await design(menu, async () =>
+            {
+                await app.Run(() => { _ = menu.DesignAddCommand(); });
+                var list = await app.Next<RecordListViewModel>(menu);
+                await app.Row<TilesMenuViewModel>(await app.WaitFor(() => list.Items?.Count > 0 ? list : null), "CommandName", command);
+            });
+        }
+
+        async Task hideTile(string name)
+        {
+            await app.Home();
+            var menu = (TilesMenuViewModel)await app.ViewModel();
+            await design(menu, () => app.Run(() => menu.DesignDeleteCommand(menu.Items.Single(c => c?.Name == name))));
         }
 
         async Task moveCommand(string source, string destination)
         {
             var page = await app.Order("1001");
-            await design(page, () => page.DesignExchangeCommands(page.PageToolbarCommands.Single(c => c?.Name == source), page.PageToolbarCommands.Single(c => c?.Name == destination)));
+            await design(page, () => app.Run(() => page.DesignExchangeCommands(page.PageToolbarCommands.Single(c => c?.Name == source), page.PageToolbarCommands.Single(c => c?.Name == destination))));
         }
 
         /// <summary>
         /// The magic wand, the drop, then OK, which saves and syncs, or Cancel and yes to dropping
         /// the changes.
         /// </summary>
-        async Task design(BaseViewModel vm, System.Action drop, bool save = true)
+        async Task design(BaseViewModel vm, System.Func<Task> drop, bool save = true)
         {
             await app.Run(() => vm.ToolbarItems.OfType<Command>().Single(i => i.Name == BaseViewModel.DesignModeCommandName).MenuItemCommand.Execute(null));
             await app.WaitFor(() => vm.DesignModeEnabled);
-            await app.Run(drop);
+            await drop();
             if (!save)
             {
                 await app.Run(() => vm.DesignCancelCommand.Execute(null));

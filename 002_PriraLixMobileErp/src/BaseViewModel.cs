@@ -1179,6 +1179,7 @@ namespace PriraLix.MobileErp
                 Command.RetrieveNotVisibleCommandsDesignMode = false;
                 retVal1.DisableDesignGestures=true;
                 retVal1.DoNotDispose = true;
+                retVal1.HasReturnTask = true;
                 object obj = await retVal1.Present();
                 var name = obj as string;
                 if (!string.IsNullOrEmpty(name))

@@ -241,13 +241,24 @@ namespace PriraLix.MobileErp.ErpServer
         string designKey(TableDef t, Row src) => string.Join(t.Join, t.Key.Select(k => src.d[Def(t.Of).Col(k)]));
 
         /// <summary>
-        /// A design table's changed column goes on to the definition rows it shows.
+        /// A design table's changed column goes on to the definition rows it shows. A design row
+        /// that shows none yet (a command the designer added) gets its definition row, keyed as the
+        /// design row is, with the Key columns its key names.
         /// </summary>
         public void MapBack(TableDef t, Row row, int col, string stamp)
         {
             if (t.Of == null || !t.Map.TryGetValue(t.Cols[col].Name, out var m) || t.Key.Contains(m))
                 return;
-            foreach (var src in St.Rows[t.Of].Values.Where(r => designKey(t, r) == row.d[t.Pk]))
+            var rows = St.Rows[t.Of].Values.Where(r => designKey(t, r) == row.d[t.Pk]).ToList();
+            if (rows.Count == 0)
+            {
+                var added = NewRow(Def(t.Of), stamp, row.d[t.Pk]);
+                var parts = row.d[t.Pk].Split(t.Join);
+                for (int i = 0; i < t.Key.Count && i < parts.Length; i++)
+                    added.d[Def(t.Of).Col(t.Key[i])] = parts[i];
+                rows.Add(added);
+            }
+            foreach (var src in rows)
             {
                 src.d[Def(t.Of).Col(m)] = row.d[col];
                 src.s = stamp;
