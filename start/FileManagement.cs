@@ -24,7 +24,7 @@ namespace PriraLix.MobileErp.Start
         static string uniqueIn(string dir, string uri, string preferredName)
         {
             var name = !string.IsNullOrEmpty(preferredName) ? Path.GetFileName(preferredName)
-                : Guid.NewGuid().ToString("N") + Path.GetExtension(uri == null ? "" : uri.Split('?')[0]);
+                : Guid.NewGuid().ToString("N") + (uri == null ? "" : WebServiceClient.getUriExtension(uri.Contains("/attachment?") ? uri : uri.Split('?')[0]));
             var path = Path.Combine(dir, name);
             for (int i = 1; File.Exists(path); i++)
                 path = Path.Combine(dir, $"{Path.GetFileNameWithoutExtension(name)}({i}){Path.GetExtension(name)}");
@@ -261,9 +261,9 @@ namespace PriraLix.MobileErp.Start
 
         /// <summary>
         /// Read from (a picked file) or written to (a document made on the device, created
-        /// when missing).
+        /// when missing); others may open it meanwhile, as on the phone.
         /// </summary>
-        public Stream CreateFileStream(string path) => File.Open(local(path), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+        public Stream CreateFileStream(string path) => File.Open(local(path), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
 
         /// <summary>
         /// The copy in files/ when the device has one (an attachment not synced yet); else the

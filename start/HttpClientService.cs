@@ -70,11 +70,16 @@ namespace PriraLix.MobileErp.Start
         /// <summary>
         /// Saves the answer to tempFile and returns it; null when the server answers an error. A
         /// server file path (as actions and synced rows give it) is fetched through the active
-        /// connection's attachment link.
+        /// connection's attachment link; a local path or file:// address is copied.
         /// </summary>
         public async Task<string> DownloadFile(string uri, string tempFile, bool ignoreErrorsMessage = false)
         {
             uri = await WebServiceClient.buildServerUriAsync(uri);
+            if (Uri.TryCreate(uri, UriKind.Absolute, out var local) && local.IsFile)
+            {
+                File.Copy(local.LocalPath, tempFile, true);
+                return tempFile;
+            }
             using (var response = await send(new HttpRequestMessage(HttpMethod.Get, uri)))
             {
                 if (!response.IsSuccessStatusCode || await WebServiceClient.ContentHasError(response.Content, uri))

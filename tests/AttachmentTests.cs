@@ -109,26 +109,62 @@ namespace PriraLix.MobileErp.Tests
                 Assert.Equal(bytes, Assert.Single(stored, s => s.desc == desc).file);
         }
 
-        [Fact]
-        public async Task EditedPictureOfAStoredAttachmentIsAddedAsANewOne()
+        /// <summary>
+        /// Edit picture on the row, then in the editor's own header: turn the picture a quarter,
+        /// then Save.
+        /// </summary>
+        async Task rotatePicture(RecordListViewModel list, string desc)
         {
-            await app.LogIn();
-            var list = await openAttachments("1002");
-            await editPicture(list, "Sketch");
+            await editPicture(list, desc);
             await app.Next<ImageEditorViewModel>(null);
-            // The editor's own header: turn the picture a quarter, then Save.
             await app.Run(() =>
             {
                 var editor = ((Xamarin.Forms.Layout<Xamarin.Forms.View>)((ContentPage)App.INSTANCE.CurrentPage).ChildView).Children.OfType<Syncfusion.SfImageEditor.XForms.SfImageEditor>().Single();
                 editor.Rotate();
                 editor.Save();
             });
+        }
+
+        /// <summary>
+        /// Taps the row; the file the device's viewer was asked to open.
+        /// </summary>
+        async Task<string> openAttachment(RecordListViewModel list, string desc)
+        {
+            var printed = app.AppOutput.Length;
+            var row = await app.WaitFor(() => list.Items?.FirstOrDefault(r => r.FileDesc.DisplayText == desc));
+            await app.Run(() => list.TapCommandForRecord(row).Execute(row));
+            return await app.WaitFor(() => app.AppOutput.Substring(printed).Split('\n').FirstOrDefault(l => l.StartsWith("open file: "))?.Substring(11).Trim());
+        }
+
+        static (int, int) size(byte[] picture)
+        {
+            var info = SixLabors.ImageSharp.Image.Identify(picture);
+            return (info.Width, info.Height);
+        }
+
+        /// <summary>
+        /// J19 and J24: an edited stored picture is added as a new one; a picture from the gallery
+        /// not yet synced is edited in place and opens from the device's copy, before and after
+        /// the sync.
+        /// </summary>
+        [Fact]
+        public async Task EditedPictureOfAStoredAttachmentIsAddedAsANewOne()
+        {
+            await app.LogIn();
+            var list = await openAttachments("1002");
+            await rotatePicture(list, "Sketch");
             var desc = await confirmNewAttachment(list);
+            picture("orders/1002-sketch.png");
+            await app.TapItem("Gallery");
+            var added = await confirmNewAttachment(list);
+            await rotatePicture(list, added);
+            await app.Next<RecordListViewModel>(null);
+            Assert.Equal((32, 64), size(File.ReadAllBytes(await openAttachment(list, added))));
             await app.RunSync();
 
-            var png = Assert.Single(serverAttachments("1002"), s => s.desc == desc).file;
-            var size = SixLabors.ImageSharp.Image.Identify(png);
-            Assert.Equal((32, 64), (size.Width, size.Height));
+            Assert.Equal((32, 64), size(Assert.Single(serverAttachments("1002"), s => s.desc == desc).file));
+            Assert.Equal((32, 64), size(Assert.Single(serverAttachments("1002"), s => s.desc == added).file));
+            Assert.Equal((32, 64), size(File.ReadAllBytes(await openAttachment(await openAttachments("1002"), added))));
         }
 
         [Fact]
@@ -136,13 +172,7 @@ namespace PriraLix.MobileErp.Tests
         {
             await app.LogIn();
             var list = await openAttachments("1001");
-            var printed = app.AppOutput.Length;
-            await app.Run(() =>
-            {
-                var quote = list.Items.First(r => r.FileDesc.DisplayText == "Quote");
-                list.TapCommandForRecord(quote).Execute(quote);
-            });
-            var opened = await app.WaitFor(() => app.AppOutput.Substring(printed).Split('\n').FirstOrDefault(l => l.StartsWith("open file: "))?.Substring(11).Trim());
+            var opened = await openAttachment(list, "Quote");
             Assert.StartsWith(app.AppData, opened);
             Assert.Equal(File.ReadAllBytes(dataSetFile("orders/1001-quote.pdf")), File.ReadAllBytes(opened));
         }

@@ -143,6 +143,7 @@ namespace PriraLix.MobileErp.Tests
             var mark = app.AppOutput.Length;
             await app.TapItem("Share");
             var shared = await printed(mark, "share: ");
+            Assert.EndsWith(".pdf", shared);
             await app.TapItem("Print");
             Assert.Equal(shared, await printed(mark, "open file: "));
             var text = Encoding.Latin1.GetString(File.ReadAllBytes(shared));
