@@ -170,6 +170,36 @@ namespace PriraLix.MobileErp.Start
             Shade.Add("update");
             Console.WriteLine("notification: a new version is available");
         }
+
+        /// <summary>
+        /// A push's notification: the shade keeps its data until the user taps it.
+        /// </summary>
+        public static void Show(string push)
+        {
+            Shade.Add(push);
+            Console.WriteLine("notification: " + push);
+        }
+
+        /// <summary>
+        /// The user taps the push's notification: the app opens its record or runs its command.
+        /// </summary>
+        public static void Tap(string push)
+        {
+            Shade.Update(l => l.Remove(push));
+            var msg = System.Text.Json.JsonSerializer.Deserialize<Models.SNSMessage>(push);
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _ = App.ExecuteExternalCommand(new ExternalCmdParams
+            {
+                KeyValue = msg.Key,
+                ConnectionName = msg.ConnectionName,
+                PageName = msg.PageName,
+                CommandName = msg.CommandName,
+                CustomerCode = msg.CustomerCode,
+                UserName = msg.UserName,
+                CompanyCode = msg.CompanyCode,
+                ById = !string.IsNullOrEmpty(msg.ClientID),
+                EntityType = !string.IsNullOrEmpty(msg.CommandName) ? Models.EntityType.Command : Models.EntityType.Page
+            }));
+        }
     }
 
     /// <summary>

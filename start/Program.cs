@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.ComponentModel;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using Devices;
+using PriraLix.MobileErp.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Headless;
 
@@ -13,7 +15,8 @@ namespace PriraLix.MobileErp.Start
     /// <summary>
     /// The app's platform head on this machine: sets up the stand-in platform, registers the
     /// platform services, creates the App on the main loop and prints each page and popup shown.
-    /// The program ends at the end of standard input.
+    /// Each line of standard input is one thing the phone delivers to the app (Deliver); the
+    /// program ends at the end of standard input.
     /// </summary>
     public static class Program
     {
@@ -38,10 +41,58 @@ namespace PriraLix.MobileErp.Start
             var loop = Setup();
             new Thread(() =>
             {
-                while (Console.In.ReadLine() != null) { }
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                    Deliver(line);
                 loop.Quit();
             }) { IsBackground = true }.Start();
             loop.Run();
+        }
+
+        /// <summary>
+        /// Hands the app, on its main loop, what the phone delivers, as the Android head does:
+        /// "link ADDRESS" (the callback of a waiting sign-in, else a link opened with the app),
+        /// "push JSON" (a push's data: SNSMessage fields), "scan TEXT" (a hardware scanner, into
+        /// the focused field) or "share PATH|PATH..." (files, else the line is text shared).
+        /// </summary>
+        public static void Deliver(string line)
+        {
+            var parts = line.Split(' ', 2);
+            var value = parts.Length > 1 ? parts[1] : "";
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                switch (parts[0])
+                {
+                    case "link":
+                        var link = new ExternalCmdParams();
+                        if (Uri.TryCreate(value, UriKind.Absolute, out var uri) && uri.GetLeftPart(UriPartial.Path) == Xamarin.Essentials.WebAuthenticator.Callback?.GetLeftPart(UriPartial.Path))
+                            Xamarin.Essentials.WebAuthenticator.Complete(uri);
+                        else if (link.SetParams(value.StartsWith("priority:") ? value.Substring(9).TrimStart('/') : value))
+                            _ = App.ExecuteExternalCommand(link);
+                        break;
+                    case "push":
+                        var push = JsonSerializer.Deserialize<SNSMessage>(value);
+                        if (push.IsSyncNotification())
+                            App.ExecuteSyncForNotification(push);
+                        else if (push.IsBlockerNotification())
+                            _ = ConnectionsViewModel.DeleteAllDB(push.CustomerCode, push.UserName, push.CompanyCode);
+                        else
+                            NotificationManager.Show(value);
+                        break;
+                    case "scan":
+                        App.AddScannerInput(focusedInput(), value);
+                        break;
+                    case "share":
+                        var files = value.Split('|');
+                        if (!files.All(File.Exists))
+                            App.INSTANCE.EnableFileSharing(true, copiedText: value);
+                        else if (files.Length == 1)
+                            App.INSTANCE.EnableFileSharing(true, value);
+                        else
+                            App.INSTANCE.EnableFileSharing(true, multipleUrls: files.ToList());
+                        break;
+                }
+            });
         }
 
         /// <summary>
@@ -84,9 +135,62 @@ namespace PriraLix.MobileErp.Start
 
             // A crash leaves the crash file that the app offers to report at its next start.
             AppDomain.CurrentDomain.UnhandledException += (s, e) => Logger.AddErrorToLog(e.ExceptionObject as Exception, true);
-            loop.Post(_ => Forms.LoadApplication(new App()), null);
+            loop.Post(_ =>
+            {
+                var app = new App();
+                app.DescendantAdded += (s, e) => takeFocusRequests(e.Element);
+                Forms.LoadApplication(app);
+            }, null);
             loop.AfterWork += printShown;
             return loop;
+        }
+
+        /// <summary>
+        /// The screen's one focus, as the Android renderers keep it: a focus request, a PageEntry's
+        /// through its ForceFocus, moves it to the element.
+        /// </summary>
+        static VisualElement focused;
+
+        static void takeFocusRequests(Element element)
+        {
+            if (element is VisualElement ve)
+            {
+                ve.FocusChangeRequested -= focusRequested;
+                ve.FocusChangeRequested += focusRequested;
+            }
+            if (element is PageEntry entry)
+            {
+                entry.PropertyChanged -= forceFocusChanged;
+                entry.PropertyChanged += forceFocusChanged;
+            }
+        }
+
+        static void focusRequested(object sender, VisualElement.FocusRequestArgs e) => e.Result = focus((VisualElement)sender, e.Focus);
+
+        static void forceFocusChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(PageEntry.ForceFocus) && sender is PageEntry { ForceFocus: true } entry)
+                entry.ForceFocus = !focus(entry, true);
+        }
+
+        static bool focus(VisualElement element, bool on)
+        {
+            if (on && focused != null && focused != element)
+                ((IElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, on);
+            focused = on ? element : focused == element ? null : focused;
+            return true;
+        }
+
+        /// <summary>
+        /// The focused input field of the page shown (its popup included), else null.
+        /// </summary>
+        static InputView focusedInput()
+        {
+            for (Element e = focused; e != null; e = e.Parent)
+                if (e == App.INSTANCE.CurrentPage)
+                    return focused as InputView;
+            return null;
         }
 
         static Xamarin.Forms.Page shownPage;

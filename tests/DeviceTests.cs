@@ -34,7 +34,7 @@ namespace PriraLix.MobileErp.Tests
 
         /// <summary>
         /// J26: the decoder refuses its licence, so the barcode button reads the code through the
-        /// camera fallback and the list is searched for it.
+        /// camera fallback and the list is searched for it; so is a hardware scanner's code.
         /// </summary>
         [Fact]
         public async Task ScannedBarcodeSearchesTheList()
@@ -50,6 +50,10 @@ namespace PriraLix.MobileErp.Tests
 
             var found = await app.WaitFor(() => list.SearchText == "TB-100" && list.Items.Count == 1 ? list.Items[0] : null);
             Assert.Equal("Desk", await app.Run(() => found.FindField("PartName").DisplayText));
+
+            // A hardware scanner's code goes into the focused field, the search.
+            Start.Program.Deliver("scan  CH-200 ");
+            await app.WaitFor(() => list.SearchText == "CH-200" && list.Items.Count == 1 && list.Items[0].FindField("PartName").DisplayText == "Stool");
         }
 
         /// <summary>

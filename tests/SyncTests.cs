@@ -247,9 +247,9 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J39, as the platform hands them on: a tapped notification about a customer opens its
-        /// page or runs its command, a link to an order by its number opens the order; a sync push
-        /// syncs in the background.
+        /// J39, as the phone hands them to the start: a push about a customer shows a
+        /// notification, whose tap opens its page or runs its command; a link to an order by its
+        /// number opens the order; a sync push syncs in the background.
         /// </summary>
         [Fact]
         public async Task NotificationsAndLinksOpenTheRecordAndASyncPushSyncs()
@@ -257,22 +257,25 @@ namespace PriraLix.MobileErp.Tests
             await app.LogIn();
             await app.Home();
             var name = await app.Run(() => Connection.ActiveConnection.Name);
-            Assert.True(await app.Run(() => App.ExecuteExternalCommand(new ExternalCmdParams { ConnectionName = name, PageName = "CustomerPage", KeyValue = "3", EntityType = EntityType.Page })));
-            await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "CustName") == "Blue Desk Studio");
-            Assert.True(await app.Run(() => App.ExecuteExternalCommand(new ExternalCmdParams { ConnectionName = name, PageName = "CustomerPage", KeyValue = "1", CommandName = "CustomerOrders", EntityType = EntityType.Command })));
+            async Task tapNotification(string data)
+            {
+                var push = $"{{\"ConnectionName\":\"{name}\",\"PageName\":\"CustomerPage\",{data}}}";
+                Start.Program.Deliver("push " + push);
+                await app.WaitFor(() => Start.NotificationManager.Shade.Items.Contains(push));
+                Start.NotificationManager.Tap(push);
+            }
+            await tapNotification("\"Key\":\"3\"");
+            await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "CustName") == "Blue Desk Studio");
+            await tapNotification("\"Key\":\"1\",\"CommandName\":\"CustomerOrders\"");
             var orders = await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.RecList.Name == "OrdersList" ? l : null);
             Assert.All(await app.Column(orders, "CustName"), n => Assert.Equal("Green Office Ltd", n));
 
-            var link = new ExternalCmdParams();
-            Assert.True(link.SetParams("priform#ORDERS:1002:demo:demo.ini"));
-            Assert.True(await app.Run(() => App.ExecuteExternalCommand(link)));
+            Start.Program.Deliver("link priority:priform#ORDERS:1002:demo:demo.ini");
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "OrderNo") == "1002");
 
             await app.Home();
             await backOffice(set("Items", "PartDesc", "LED desk lamp, dimmable", "4"));
-            var push = new SNSMessage { ConnectionName = name };
-            push.SetIsSyncNotification();
-            await app.Run(() => App.ExecuteSyncForNotification(push));
+            Start.Program.Deliver($"push {{\"ConnectionName\":\"{name}\",\"PageName\":\"_CLOUDSYNC_\",\"Key\":\"_CLOUDSYNC_\"}}");
             await app.WaitFor(() => "LED desk lamp, dimmable".Equals(Connection.ActiveConnection.ExecuteQuery("select PartDesc from Items where PrimaryKey = 4").Single()[0]));
         }
 

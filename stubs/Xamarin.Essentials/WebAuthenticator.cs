@@ -10,8 +10,14 @@ namespace Xamarin.Essentials
     {
         static TaskCompletionSource<WebAuthenticatorResult> pending;
 
+        /// <summary>
+        /// The callback address of the sign-in that waits, else null.
+        /// </summary>
+        public static Uri Callback { get; private set; }
+
         public static Task<WebAuthenticatorResult> AuthenticateAsync(Uri url, Uri callbackUrl)
         {
+            Callback = callbackUrl;
             var next = new TaskCompletionSource<WebAuthenticatorResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             System.Threading.Interlocked.Exchange(ref pending, next)?.TrySetCanceled();
             return next.Task;
@@ -30,6 +36,7 @@ namespace Xamarin.Essentials
                 if (kv[0].Length > 0)
                     properties[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : "";
             }
+            Callback = null;
             return System.Threading.Interlocked.Exchange(ref pending, null)?.TrySetResult(new WebAuthenticatorResult(properties)) ?? false;
         }
     }
