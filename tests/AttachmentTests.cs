@@ -7,8 +7,8 @@ using Xunit;
 namespace PriraLix.MobileErp.Tests
 {
     /// <summary>
-    /// Attachments of an order: from the camera, the gallery and the file explorer, an edited
-    /// picture, each sent to the server on the next sync; opening a stored attachment.
+    /// Attachments of an order: from the camera, the gallery, the file explorer and another app's
+    /// share, an edited picture, each sent to the server on the next sync; opening an attachment.
     /// </summary>
     [Collection("App")]
     public class AttachmentTests
@@ -101,9 +101,12 @@ namespace PriraLix.MobileErp.Tests
                 await app.TapItem(command);
                 sent.Add((await confirmNewAttachment(list), bytes));
             }
+            // A file shared from another app is attached to the attachment list shown.
+            Start.Program.Deliver("share " + dataSetFile("items/table.png"));
+            sent.Add((await confirmNewAttachment(list), File.ReadAllBytes(dataSetFile("items/table.png"))));
             await app.RunSync();
 
-            Assert.Equal(new[] { "Photo 1", "Photo 2", "Attachment 1", "1001-quote" }, sent.Select(s => s.Item1));
+            Assert.Equal(new[] { "Photo 1", "Photo 2", "Attachment 1", "1001-quote", "Attachment 2" }, sent.Select(s => s.Item1));
             var stored = serverAttachments("1003");
             foreach (var (desc, bytes) in sent)
                 Assert.Equal(bytes, Assert.Single(stored, s => s.desc == desc).file);

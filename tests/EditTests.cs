@@ -82,6 +82,9 @@ namespace PriraLix.MobileErp.Tests
             var order = await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", "1001");
             var notes = await app.Tap<TextPageViewModel>(order, "OrderNotes");
             Assert.Contains("Call the office before delivery.", await app.Run(() => notes.HtmlText));
+            // Text shared from another app becomes the text of the text page shown.
+            Start.Program.Deliver("share Ring twice at the back door");
+            await app.WaitFor(() => notes.HtmlText.Contains("Ring twice at the back door"));
             await app.Run(() =>
             {
                 var add = notes.ToolbarItems.OfType<Command>().Single(c => c.Name == "Add");
