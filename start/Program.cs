@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
@@ -138,6 +138,8 @@ namespace PriraLix.MobileErp.Start
             loop.Post(_ =>
             {
                 var app = new App();
+                foreach (var element in app.Descendants())
+                    takeFocusRequests(element);
                 app.DescendantAdded += (s, e) => takeFocusRequests(e.Element);
                 Forms.LoadApplication(app);
             }, null);
@@ -165,21 +167,26 @@ namespace PriraLix.MobileErp.Start
             }
         }
 
-        static void focusRequested(object sender, VisualElement.FocusRequestArgs e) => e.Result = focus((VisualElement)sender, e.Focus);
+        static void focusRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            focus((VisualElement)sender, e.Focus);
+            e.Result = true;
+        }
 
         static void forceFocusChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(PageEntry.ForceFocus) && sender is PageEntry { ForceFocus: true } entry)
-                entry.ForceFocus = !focus(entry, true);
+            if (e.PropertyName != nameof(PageEntry.ForceFocus) || !(sender is PageEntry { ForceFocus: true } entry))
+                return;
+            focus(entry, true);
+            entry.ForceFocus = false;
         }
 
-        static bool focus(VisualElement element, bool on)
+        static void focus(VisualElement element, bool on)
         {
             if (on && focused != null && focused != element)
                 ((IElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, on);
             focused = on ? element : focused == element ? null : focused;
-            return true;
         }
 
         /// <summary>
