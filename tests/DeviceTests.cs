@@ -34,7 +34,7 @@ namespace PriraLix.MobileErp.Tests
 
         /// <summary>
         /// J26: the portal hands out no decoder licence, so the barcode button reads the code through
-        /// the camera fallback and the list is searched for it.
+        /// the camera fallback and the list is searched for it; so is a hardware scanner's code.
         /// </summary>
         [Fact]
         public async Task ScannedBarcodeSearchesTheList()
@@ -50,6 +50,10 @@ namespace PriraLix.MobileErp.Tests
 
             var found = await app.WaitFor(() => list.SearchText == "TB-100" && list.Items.Count == 1 ? list.Items[0] : null);
             Assert.Equal("Desk", await app.Run(() => found.FindField("PartName").DisplayText));
+
+            // A hardware scanner's code goes into the focused field, the search.
+            Start.Program.Deliver("scan  CH-200 ");
+            await app.WaitFor(() => list.SearchText == "CH-200" && list.Items.Count == 1 && list.Items[0].FindField("PartName").DisplayText == "Stool");
 
             // A find list opens the single item the scan finds by itself.
             var find = await app.OpenList("FindItem");
@@ -72,8 +76,8 @@ namespace PriraLix.MobileErp.Tests
                 line = await app.Tap<PageViewModel>(lines, "NewOrderLine");
                 await app.Run(() =>
                 {
-                    var button = all<PageCellView>(App.INSTANCE.CurrentPage).Where(c => (c.BindingContext as PageField)?.ColumnName == "PartNo")
-                        .SelectMany(all<IconButton>).Single(b => b.IconName == "barcode");
+                    var button = Taps.Tree(App.INSTANCE.CurrentPage).OfType<PageCellView>().Where(c => (c.BindingContext as PageField)?.ColumnName == "PartNo")
+                        .SelectMany(c => Taps.Tree(c).OfType<IconButton>()).Single(b => b.IconName == "barcode");
                     button.Command.Execute(button.CommandParameter);
                 });
             }
@@ -86,9 +90,6 @@ namespace PriraLix.MobileErp.Tests
             await app.Run(() => line.EditCancelCommand.Execute(null));
             await app.Ok();
         }
-
-        static System.Collections.Generic.IEnumerable<T> all<T>(Xamarin.Forms.Element e) where T : Xamarin.Forms.Element =>
-            e is T t ? new[] { t } : ((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(all<T>);
 
         /// <summary>
         /// With nothing in front of the camera the scan clears the search: the whole list is back,
