@@ -187,18 +187,7 @@ namespace PriraLix.MobileErp.Start
         {
             Shade.Update(l => l.Remove(push));
             var msg = System.Text.Json.JsonSerializer.Deserialize<Models.SNSMessage>(push);
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _ = App.ExecuteExternalCommand(new ExternalCmdParams
-            {
-                KeyValue = msg.Key,
-                ConnectionName = msg.ConnectionName,
-                PageName = msg.PageName,
-                CommandName = msg.CommandName,
-                CustomerCode = msg.CustomerCode,
-                UserName = msg.UserName,
-                CompanyCode = msg.CompanyCode,
-                ById = !string.IsNullOrEmpty(msg.ClientID),
-                EntityType = !string.IsNullOrEmpty(msg.CommandName) ? Models.EntityType.Command : Models.EntityType.Page
-            }));
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _ = App.ExecuteExternalCommand(App.getExternalParams(msg)));
         }
     }
 

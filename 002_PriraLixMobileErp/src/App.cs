@@ -3332,7 +3332,7 @@ namespace PriraLix.MobileErp
             });
         }
 
-        private static ExternalCmdParams getExternalParams(SNSMessage msg)
+        internal static ExternalCmdParams getExternalParams(SNSMessage msg)
         {
             return new ExternalCmdParams()
             {
