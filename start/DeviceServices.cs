@@ -170,6 +170,25 @@ namespace PriraLix.MobileErp.Start
             Shade.Add("update");
             Console.WriteLine("notification: a new version is available");
         }
+
+        /// <summary>
+        /// A push's notification: the shade keeps its data until the user taps it.
+        /// </summary>
+        public static void Show(string push)
+        {
+            Shade.Add(push);
+            Console.WriteLine("notification: " + push);
+        }
+
+        /// <summary>
+        /// The user taps the push's notification: the app opens its record or runs its command.
+        /// </summary>
+        public static void Tap(string push)
+        {
+            Shade.Update(l => l.Remove(push));
+            var msg = System.Text.Json.JsonSerializer.Deserialize<Models.SNSMessage>(push);
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _ = App.ExecuteExternalCommand(App.getExternalParams(msg)));
+        }
     }
 
     /// <summary>

@@ -293,8 +293,8 @@ namespace PriraLix.MobileErp.Tests
 
         /// <summary>
         /// The phone's browser: opens the address the app printed (the n-th, from 0), with the
-        /// code challenge replaced when one is given, and hands the address the sign-in sends it
-        /// back to on to the app, as the platform head hands on a link.
+        /// code challenge replaced when one is given; the address the sign-in sends it back to
+        /// reaches the app as the start's link line.
         /// </summary>
         async Task Browse(int n, string challenge = null)
         {
@@ -303,7 +303,7 @@ namespace PriraLix.MobileErp.Tests
                 address = Regex.Replace(address, "code_challenge=[^&]+", "code_challenge=" + challenge);
             using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
             using (var answer = await browser.GetAsync(address))
-                Assert.True(Xamarin.Essentials.WebAuthenticator.Complete(answer.Headers.Location));
+                Start.Program.Deliver("link " + answer.Headers.Location.OriginalString);
         }
 
         /// <summary>

@@ -16,8 +16,14 @@ namespace Xamarin.Essentials
         /// </summary>
         public static Action<Uri> Browser { get; set; }
 
+        /// <summary>
+        /// The callback address of the sign-in that waits, else null.
+        /// </summary>
+        public static Uri Callback { get; private set; }
+
         public static Task<WebAuthenticatorResult> AuthenticateAsync(Uri url, Uri callbackUrl)
         {
+            Callback = callbackUrl;
             var next = new TaskCompletionSource<WebAuthenticatorResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             System.Threading.Interlocked.Exchange(ref pending, next)?.TrySetCanceled();
             Browser?.Invoke(url);
@@ -37,6 +43,7 @@ namespace Xamarin.Essentials
                 if (kv[0].Length > 0)
                     properties[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : "";
             }
+            Callback = null;
             return System.Threading.Interlocked.Exchange(ref pending, null)?.TrySetResult(new WebAuthenticatorResult(properties)) ?? false;
         }
     }
