@@ -110,6 +110,11 @@ namespace PriraLix.MobileErp.Tests
             input = await app.Next<PageViewModel>(order);
             await app.Run(() => App.INSTANCE.NavigateBack());
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+            // So does the phone's back key, once.
+            await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "AddOrderRemark").MenuItemCommand.Execute(null));
+            await app.Next<PageViewModel>(order);
+            await app.Run(() => App.INSTANCE.MainPage.SendBackButtonPressed());
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
 
             await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "PayOrder").MenuItemCommand.Execute(null));
             await app.Next<CCPaymentViewModel>(null);
@@ -125,6 +130,12 @@ namespace PriraLix.MobileErp.Tests
 
             Assert.Equal(remark, app.ServerRows("Orders").Single(r => r[1] == "1001")[7]);
             Assert.DoesNotContain(app.ServerRows("Payments"), r => r[1] == "1001");
+
+            // Home from the input page leads to the start page, and it stays.
+            await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "AddOrderRemark").MenuItemCommand.Execute(null));
+            await app.Next<PageViewModel>(order);
+            await app.Home();
+            Assert.Equal((1, true), await app.Run(() => (App.INSTANCE.MainPage.Navigation.NavigationStack.Count, App.INSTANCE.CurrentViewModel is TilesMenuViewModel)));
         }
     }
 }

@@ -118,9 +118,22 @@ namespace PriraLix.MobileErp.Tests
             // A file shared from another app is attached to the attachment list shown.
             Start.Program.Deliver("share " + dataSetFile("items/table.png"));
             sent.Add((await confirmNewAttachment(list), File.ReadAllBytes(dataSetFile("items/table.png"))));
+            // Two files shared together are attached one after the other; the next share replaces them.
+            var count = await app.Run(() => list.Items.Count);
+            Start.Program.Deliver("share " + dataSetFile("items/stool.png") + "|" + dataSetFile("guides/quick-start.pdf"));
+            PageViewModel shared = null;
+            foreach (var file in new[] { "items/stool.png", "guides/quick-start.pdf" })
+            {
+                shared = await app.Next<PageViewModel>(shared);
+                sent.Add((await app.Run(() => shared.Fields.First(f => f.ColumnName == "Description").DisplayText), File.ReadAllBytes(dataSetFile(file))));
+                await app.Run(() => shared.EditOkCommand.Execute(null));
+            }
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == list && list.Items.Count == count + 2);
+            Start.Program.Deliver("share " + dataSetFile("orders/1001-terms.html"));
+            sent.Add((await confirmNewAttachment(list), File.ReadAllBytes(dataSetFile("orders/1001-terms.html"))));
             await app.RunSync();
 
-            Assert.Equal(new[] { "Photo 1", "Photo 2", "Attachment 1", "1001-quote", "Attachment 2" }, sent.Select(s => s.Item1));
+            Assert.Equal(new[] { "Photo 1", "Photo 2", "Attachment 1", "1001-quote", "Attachment 2", "Attachment 3", "Attachment 4", "Attachment 5" }, sent.Select(s => s.Item1));
             var stored = serverAttachments("1003");
             foreach (var (desc, bytes) in sent)
                 Assert.Equal(bytes, Assert.Single(stored, s => s.desc == desc).file);

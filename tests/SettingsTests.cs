@@ -65,10 +65,11 @@ namespace PriraLix.MobileErp.Tests
                 tiles = await app.WaitFor(() => Translate.Locale == "en-US" ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
                 Assert.Equal("Customers", await app.Run(() => tiles.Items.First().Title));
 
-                // The connection's theme colours the toolbar.
+                // The connection's theme colours the toolbar, the start page's too.
                 display = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Display");
                 await app.MenuItem(await app.MenuItem<ThemeViewModel>(display, "ThemeKey"), "Demo");
                 await app.WaitFor(() => Theme.CurrentThemeName == "Demo" && !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is TilesMenuViewModel);
+                Assert.Equal(Xamarin.Forms.Color.FromHex("#2E6DA4"), await app.Run(() => ((ContentPage)App.INSTANCE.CurrentPage).Toolbar.BackgroundColor));
                 await app.OpenSettings();
                 Assert.Equal(Xamarin.Forms.Color.FromHex("#2E6DA4"), await app.Run(() => ((ContentPage)App.INSTANCE.CurrentPage).Toolbar.BackgroundColor));
             }
@@ -172,6 +173,11 @@ namespace PriraLix.MobileErp.Tests
         public async Task RefusedPasswordChangeShowsTheServersReasonAndKeepsThePassword()
         {
             await app.LogIn();
+            // The phone's back key leaves the input page for Settings.
+            var settings = await app.OpenSettings();
+            await app.MenuItem<PageViewModel>(settings, "ChangePasswordCmd");
+            await app.Run(() => App.INSTANCE.MainPage.SendBackButtonPressed());
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == settings && !App.INSTANCE.NavigationInProgress);
             Assert.Equal("The new passwords do not match", await changePassword("", "5678", "8765", ""));
             Assert.False(await app.Run(() => Connection.ActiveConnection.HasPassword));
             Assert.True(string.IsNullOrEmpty(serverPassword()));

@@ -312,7 +312,9 @@ namespace PriraLix.MobileErp
 
                             if (pageRecord == null)
                             {
-                                if (p.MyCmdType != CommandType.UpdateOrganization)
+                                // The input page is popped only while it is still on top: the phone's back
+                                // key and Home have already left it.
+                                if (p.MyCmdType != CommandType.UpdateOrganization && App.INSTANCE.MainPage.Navigation.NavigationStack.LastOrDefault()?.BindingContext is PageViewModel pvm && pvm.myPage == p)
                                 {
                                     await App.INSTANCE.NavigateBack();
                                 }

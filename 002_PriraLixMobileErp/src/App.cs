@@ -893,14 +893,16 @@ namespace PriraLix.MobileErp
 
         public void EnableFileSharing(bool enable, string url = null, string copiedText = null, List<string> multipleUrls = null)
         {
-            // A list of urls replaces only the list, and a single url replaces only the single
-            // url. A value set before stays until it is overwritten.
+            // Each call sets both the list and the single url, so a share replaces what was shared
+            // before, and turning sharing off clears it.
             if (multipleUrls != null)
             {
                 MultipleFileSharingUrl = multipleUrls;
+                FileSharingUrl = null;
             }
             else
             {
+                MultipleFileSharingUrl = null;
                 FileSharingUrl = url;
             }
             fileSharingEnabled = enable && (!string.IsNullOrEmpty(FileSharingUrl) || MultipleFileSharingUrl != null);
@@ -2095,12 +2097,6 @@ namespace PriraLix.MobileErp
                 if (viewmodel != null && viewmodel.DesignModeEnabled)
                 {
                     viewmodel.DesignCancelCommand.Execute(null);
-                    return;
-                }
-                else if (viewmodel is PageViewModel pvm && pvm.myPage?.PageType == PageType.Text && pvm.myPage.HasReturnTask && !pvm.myPage.IsTaskCompleted)
-                {
-                    // An action's input page is left by the action that awaits it, as on Cancel.
-                    pvm.myPage.ReturnValue = null;
                     return;
                 }
                 else if (CurrentPage is RecordListView && (CurrentPage as RecordListView).Swiped)

@@ -66,7 +66,7 @@ namespace PriraLix.MobileErp
 
             scroll.Content = mainLayout;
             ChildView = scroll;
-            Toolbar.SetBinding(BackgroundColorProperty, new Binding("RecordStatus", converter: StatusToColor, source:this));
+            Toolbar.SetBinding(BackgroundColorProperty, new Binding("RecordStatus", converter: StatusToColor, converterParameter: this));
 
             addRemoveEvent(true);
         }
