@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using PriraLix.MobileErp.Models;
 using Xunit;
 
 namespace PriraLix.MobileErp.Tests
@@ -61,6 +62,19 @@ namespace PriraLix.MobileErp.Tests
             {
                 await moveCommand("CloseOrder", commands[commands.IndexOf("CloseOrder") - 1]);
             }
+
+            // In the designer of the orders list's menu, its last command dropped on the first
+            // takes its place.
+            var listMenu = await listMenuCommands();
+            try
+            {
+                await moveListMenuCommand(listMenu[^1], listMenu[0]);
+                Assert.Equal(listMenu.TakeLast(1).Concat(listMenu.SkipLast(1)), await listMenuCommands());
+            }
+            finally
+            {
+                await moveListMenuCommand(listMenu[^1], listMenu[^2]);
+            }
         }
 
         /// <summary>
@@ -105,6 +119,30 @@ namespace PriraLix.MobileErp.Tests
         {
             var page = await app.Order("1001");
             await design(page, () => app.Run(() => page.DesignExchangeCommands(page.PageToolbarCommands.Single(c => c?.Name == source), page.PageToolbarCommands.Single(c => c?.Name == destination))));
+        }
+
+        async Task<string[]> listMenuCommands()
+        {
+            var list = await app.Tile<RecordListViewModel>("Orders");
+            return await app.Run(() => list.ToolbarItems.OfType<CommandLink>().Where(c => c.LinkType == CommandLinkType.ListMenu).Select(c => c.Name).ToArray());
+        }
+
+        /// <summary>
+        /// A long press on a command of the orders list's menu opens the menu's designer; there the
+        /// drop, then OK, back to the list.
+        /// </summary>
+        async Task moveListMenuCommand(string source, string destination)
+        {
+            var list = await app.Tile<RecordListViewModel>("Orders");
+            await design(list, async () =>
+            {
+                await app.Run(() => { _ = list.DesignShowMenuForCommand(list.ToolbarItems.OfType<CommandLink>().Single(c => c.Name == source)); });
+                var menu = await app.Next<MenuViewModel>(list);
+                await app.WaitFor(() => menu.DesignModeEnabled);
+                await app.Run(() => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == source), menu.Items.Single(c => c?.Name == destination)));
+                await app.Run(() => menu.DesignOkCommand.Execute(null));
+                await app.Next<RecordListViewModel>(menu);
+            });
         }
 
         /// <summary>

@@ -252,9 +252,9 @@ namespace PriraLix.MobileErp
         protected PageRecord createDesignRecord(Page sysPageItems, Command cmd)
         {
             var record = (new PageRecord(sysPageItems) { FK = { PendingValue = cmd.Name } });
-            // The key has the form "menu:command:type", e.g. "Main:Orders:0" when 0 is the link
+            // The key has the form "command:menu:type", e.g. "Orders:Main:0" when 0 is the link
             // type's value. Commands that are not CommandLink use the Simple type.
-            record.PK.PendingValue = ($"{menu.Name}:{cmd.Name}:{(cmd is CommandLink link ? (int)link.LinkType : (int)CommandLinkType.Simple)}");
+            record.PK.PendingValue = ($"{cmd.Name}:{menu.Name}:{(cmd is CommandLink link ? (int)link.LinkType : (int)CommandLinkType.Simple)}");
             record.Refresh(false);
             return record;
         }
