@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
+using System.Threading.Tasks;
 using Devices;
 using PriraLix.MobileErp.Models;
 using Xamarin.Forms;
@@ -75,7 +76,7 @@ namespace PriraLix.MobileErp.Start
                         if (push.IsSyncNotification())
                             App.ExecuteSyncForNotification(push);
                         else if (push.IsBlockerNotification())
-                            _ = ConnectionsViewModel.DeleteAllDB(push.CustomerCode, push.UserName, push.CompanyCode);
+                            _ = wipe(push);
                         else
                             NotificationManager.Show(value);
                         break;
@@ -93,6 +94,22 @@ namespace PriraLix.MobileErp.Start
                         break;
                 }
             });
+        }
+
+        /// <summary>
+        /// A wipe push deletes the connections of the customer and user it names; when the active
+        /// one was among them, the app shows what it shows with no active connection: the
+        /// connection list while connections remain, else the login page.
+        /// </summary>
+        static async Task wipe(SNSMessage push)
+        {
+            if (!await ConnectionsViewModel.DeleteAllDB(push.CustomerCode, push.UserName, push.CompanyCode))
+                return;
+            App.INSTANCE.ResetNavigation = true;
+            if (Database.Connections.Count > 0)
+                await App.INSTANCE.NavigateTo<ConnectionsViewModel>();
+            else
+                await App.INSTANCE.NavigateTo<LoginViewModel>();
         }
 
         /// <summary>

@@ -282,6 +282,9 @@ namespace PriraLix.MobileErp.Tests
             // A wipe push names the customer and the user: that connection alone is deleted.
             Start.Program.Deliver("push {\"CustomerCode\":\"outlet\",\"UserName\":\"dana\",\"PageName\":\"BLOCK\",\"Key\":\"BLOCK\"}");
             await app.WaitFor(() => Database.Connections.Select(c => c.Id).SequenceEqual(new[] { "demo" }));
+            // A wipe of the active connection, the last one, leaves the login page up.
+            Start.Program.Deliver("push {\"CustomerCode\":\"furniture\",\"UserName\":\"dana\",\"PageName\":\"BLOCK\",\"Key\":\"BLOCK\"}");
+            await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is LoginViewModel);
             await app.LogOut();
         }
 
