@@ -167,7 +167,8 @@ namespace PriraLix.MobileErp.Start
 
         public void CreateUpdateNotification()
         {
-            Shade.Add("update");
+            // Shaded as the push the app itself answers: its tap runs the app's update path.
+            Shade.Add("{\"PageName\":\"NGV_GOOGLEPLAY\"}");
             Console.WriteLine("notification: a new version is available");
         }
 

@@ -116,7 +116,10 @@ namespace PriraLix.MobileErp.Start
 
         public void ClearResources() => GC.Collect();
 
-        public void UpdateApp(string url = null) => Console.WriteLine("update: " + url);
+        /// <summary>
+        /// With no address, the app's own store page, as the Android head opens it by its package name.
+        /// </summary>
+        public void UpdateApp(string url = null) => Console.WriteLine("update: " + (url ?? "market://details?id=" + App.AndroidPackageName));
 
         /// <summary>
         /// A picker takes the width it is given and at most two thirds of the height.

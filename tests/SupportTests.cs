@@ -202,18 +202,24 @@ namespace PriraLix.MobileErp.Tests
         [Fact]
         public async Task ANewerVersionOnThePortalRaisesAnUpdateNotification()
         {
+            const string update = "{\"PageName\":\"NGV_GOOGLEPLAY\"}";
             await app.LogIn();
-            await app.WaitFor(() => PriraLix.MobileErp.Start.NotificationManager.Shade.Items.Contains("update"));
+            await app.WaitFor(() => PriraLix.MobileErp.Start.NotificationManager.Shade.Items.Contains(update));
 
             // A check within seven days of the last asks the portal nothing and notifies nothing.
             await app.Run(() => Settings.CheckVersionCmd(false));
             await app.Run(() => { });
-            Assert.Single(PriraLix.MobileErp.Start.NotificationManager.Shade.Items, "update");
+            Assert.Single(PriraLix.MobileErp.Start.NotificationManager.Shade.Items, update);
 
             // Asked by the user, the update is offered with the address it is installed from.
             await app.Run(() => { _ = Settings.CheckVersionCmd(true); });
             Assert.StartsWith("update_ver_message", await app.Ok());
             await app.WaitFor(() => app.AppOutput.Contains("update: market://details?id=com.priralix.mobile4erp\n"));
+
+            // Tapped, the notification opens the app's own store page.
+            var seen = app.AppOutput.Length;
+            PriraLix.MobileErp.Start.NotificationManager.Tap(update);
+            await app.WaitFor(() => app.AppOutput.Substring(seen).Contains("update: market://details?id=com.priralix.mobile4erp\n"));
         }
     }
 }
