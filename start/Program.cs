@@ -67,7 +67,7 @@ namespace PriraLix.MobileErp.Start
                         var link = new ExternalCmdParams();
                         if (Uri.TryCreate(value, UriKind.Absolute, out var uri) && uri.GetLeftPart(UriPartial.Path) == Xamarin.Essentials.WebAuthenticator.Callback?.GetLeftPart(UriPartial.Path))
                             Xamarin.Essentials.WebAuthenticator.Complete(uri);
-                        else if (link.SetParams(value.StartsWith("priority:") ? value.Substring(9).TrimStart('/') : value))
+                        else if (link.SetParams(value.Substring(Math.Max(0, value.IndexOf("priform")))))
                             _ = App.ExecuteExternalCommand(link);
                         break;
                     case "push":

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -30,6 +32,27 @@ namespace PriraLix.MobileErp.Tests
 
             var customers = await app.Run(() => Connection.ActiveConnection.ExecuteQuery("select count(*) from Customers").Single()[0]);
             Assert.Equal(set["Customers"].Count, System.Convert.ToInt32(customers));
+
+            // J01 by the enterprise configuration, as the README runs the start: with settings.json
+            // in a new data folder, it logs in by the e-mail alone and shows the start page.
+            var data = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(app.AppData), "enterprise")).FullName;
+            File.WriteAllText(Path.Combine(data, "settings.json"), JsonSerializer.Serialize(new Dictionary<string, string> { ["Server1\tServer1Url"] = app.ServerUrl + "/furniture/PriraLixService.svc", ["Server1\tServer1Name"] = "Local ERP", ["UserEmail"] = "dana@example.com" }));
+            using var start = Process.Start(new ProcessStartInfo(System.Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                ArgumentList = { typeof(Start.Program).Assembly.Location },
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                Environment = { ["PRIRALIX_DATA"] = data, ["XDG_DATA_HOME"] = data }
+            });
+            try
+            {
+                var shown = Task.Run(() => { string l; do l = start.StandardOutput.ReadLine(); while (l != null && !l.EndsWith("(TilesMenuViewModel)")); return l; });
+                Assert.NotNull(await shown.WaitAsync(System.TimeSpan.FromSeconds(60)));
+            }
+            finally
+            {
+                start.Kill(true);
+            }
         }
     }
 }

@@ -114,6 +114,9 @@ namespace PriraLix.MobileErp.Tests
             });
             await app.TapItem("SearchItemsCmd");
             Assert.Equal(new[] { "Desk", "Desk lamp" }, await app.WaitFor(() => Taps.Values(search, "PartName") is var n && n.Contains("Desk lamp") ? n : null));
+            // A found row opens its item's page.
+            var item = await app.Row<PageViewModel>(search, "PartName", "Desk");
+            Assert.Equal(("TB-100", "1,200"), await app.Run(() => (Taps.Shown(item, "PartNo"), Taps.Shown(item, "Price"))));
         }
 
         [Fact]

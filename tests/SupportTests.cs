@@ -52,7 +52,7 @@ namespace PriraLix.MobileErp.Tests
             await setting("NetworkCheck");
             var check = await app.WaitFor(() => App.INSTANCE.CurrentViewModel is MenuViewModel m && m.Title == "network_check_menu" ? m : null);
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "CheckServer")));
-            Assert.Equal("server_check_ok", await app.Ok());
+            Assert.Matches(@"^The server of customer furniture answered in [\d.]+ seconds$", await app.Ok());
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "DownloadTime")));
             Assert.Matches(@"^✓ download_good\ndownload_total\n[\d.]+ Mb/sec$", await app.Ok());
             await app.Run(() => check.ItemTappedCmd.Execute(check.Items.First(c => c.Name == "SyncTime")));
@@ -194,6 +194,7 @@ namespace PriraLix.MobileErp.Tests
             var about = await app.WaitFor(() => App.INSTANCE.CurrentViewModel as AboutViewModel);
             Assert.StartsWith(typeof(App).Assembly.GetName().Version + ", updated_on ", await app.Run(() => about.Version));
             Assert.Equal("dana", await app.Run(() => about.LoginName));
+            Assert.Equal("Demo Furniture - dana (demo)", await app.Run(() => about.ConnectionName));
             Assert.Equal("furniture", await app.Run(() => about.CompanyName));
             var synced = await app.Run(() => DateTime.ParseExact(Connection.ActiveConnection.SyncTimestamp, "yyyyMMddHHmmss", null));
             Assert.Equal(synced.ToString(Translate.CurrentCulture.DateTimeFormat), await app.Run(() => about.LastSyncTime));

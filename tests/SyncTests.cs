@@ -220,7 +220,7 @@ namespace PriraLix.MobileErp.Tests
                 await app.MenuItem(menu, "SyncCalendar");
                 Assert.Equal("calendar_name Demo Furniture - dana", await app.Ok());
                 Assert.Contains(Start.Calendars.Events.Items, e => e.Event.Subject == "Green Office Ltd" && e.Event.Date == "2026-11-02"
-                    && e.Event.Url == "priority:priform#ORDERS:1001:demo:demo.ini");
+                    && e.Event.Url.Split(':', 2)[1] == "priform#ORDERS:1001:demo:demo.ini");
 
                 await backOffice(set("Customers", "Phone", "+972-4-5559999", "4"));
                 await app.RunSync();
@@ -271,7 +271,8 @@ namespace PriraLix.MobileErp.Tests
             var orders = await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.RecList.Name == "OrdersList" ? l : null);
             Assert.All(await app.Column(orders, "CustName"), n => Assert.Equal("Green Office Ltd", n));
 
-            Start.Program.Deliver("link priority:priform#ORDERS:1002:demo:demo.ini");
+            // The start takes a link from its "priform" on, whatever its scheme.
+            Start.Program.Deliver("link erp:priform#ORDERS:1002:demo:demo.ini");
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "OrderNo") == "1002");
 
             await app.Home();
