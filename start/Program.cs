@@ -68,7 +68,7 @@ namespace PriraLix.MobileErp.Start
                         var link = new ExternalCmdParams();
                         if (Uri.TryCreate(value, UriKind.Absolute, out var uri) && uri.GetLeftPart(UriPartial.Path) == Xamarin.Essentials.WebAuthenticator.Callback?.GetLeftPart(UriPartial.Path))
                             Xamarin.Essentials.WebAuthenticator.Complete(uri);
-                        else if (link.SetParams(value.Substring(Math.Max(0, value.IndexOf("priform")))))
+                        else if (link.SetParams(uri != null ? value.Substring(uri.Scheme.Length + 1).TrimStart('/') : value))
                             _ = App.ExecuteExternalCommand(link);
                         break;
                     case "push":

@@ -271,7 +271,7 @@ namespace PriraLix.MobileErp.Tests
             var orders = await app.WaitFor(() => !App.INSTANCE.NavigationInProgress && App.INSTANCE.CurrentViewModel is RecordListViewModel l && l.RecList.Name == "OrdersList" ? l : null);
             Assert.All(await app.Column(orders, "CustName"), n => Assert.Equal("Green Office Ltd", n));
 
-            // The start takes a link from its "priform" on, whatever its scheme.
+            // The start takes the part of a link after its scheme, whatever the scheme is.
             Start.Program.Deliver("link erp:priform#ORDERS:1002:demo:demo.ini");
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "OrderNo") == "1002");
 

@@ -40,11 +40,12 @@ namespace PriraLix.MobileErp.ErpServer
                     return new ErpConnectionHandler { RetVal = false, ErrorMsg = err };
                 var s = store.Set.Settings;
                 string get(string k, string d) => s.TryGetValue(k, out var v) ? v : d;
+                // An empty server type leaves the app's default type.
                 return new ErpConnectionHandler
                 {
                     RetVal = true,
                     ErrorMsg = string.Join(";", get("MaxFileSize", "10485760"), get("Timeout", "60"),
-                        StringCrypto.EncryptString(conn.IdToRunFromURL), get("ImageMaxFileSize", "25600"), get("ServerType", "Priority"))
+                        StringCrypto.EncryptString(conn.IdToRunFromURL), get("ImageMaxFileSize", "25600"), get("ServerType", ""))
                 };
             }
         }
