@@ -1392,7 +1392,10 @@ namespace PriraLix.MobileErp
                 {
                     if (await App.INSTANCE?.ShowWarningAndWait(sm?.Message, "warning_title"))
                     {
-                        await ExecuteNextCmd(cmd);
+                        if (cmd != null)
+                        {
+                            await ExecuteNextCmd(cmd);
+                        }
                         return true;
                     }
                     else
