@@ -56,7 +56,7 @@ namespace PriraLix.MobileErp
 
 			listCell?.mainList.DisplayDesignFloatButton(false, false);
 
-			if (listCell != null && sourceField != null)
+			if (listCell != null && sourceField != null && sourceField.Type != Models.ColType.Icon)
 			{
 				listCell.getBindingContext?.DesignInsertToNewLine(sourceField, targetLine);
 			}
