@@ -363,10 +363,12 @@ namespace PriraLix.MobileErp {
 
         async Task setNavigationDefaultApp() {
             IEnumerable<Tuple<string, string>> names = DependencyService.Get<INavigationManager>().GetNavaigtionAppsNames();
-            // Shows an error when no navigation apps are found, but execution continues. A null
-            // list would then fail at the Select below.
+            // Shows an error when no navigation apps are found. An empty list still offers
+            // "ask always", which clears a default app; with no list at all it stops here.
             if (names == null || names.Count() <= 0)
                 await App.INSTANCE.ShowFileTypeError();
+            if (names == null)
+                return;
             string defName = DefaultNavigationAppPackageName;
             List<CommandLink> options = names.Select(n => new CommandLink { 
                 MenuItemTitle = n.Item1,
