@@ -1545,6 +1545,11 @@ namespace PriraLix.MobileErp
                                     }
                                 }
                             }
+
+                            if (conn != null && !string.IsNullOrEmpty(par.PageName) && (ignorePageName || connHasPage(conn, par.PageName)))
+                            {
+                                break;
+                            }
                         }
                     }
                 }
@@ -2221,7 +2226,9 @@ namespace PriraLix.MobileErp
 
             for (int i = 0; i < num; i++)
             {
-                var page = this.navigation.NavigationStack?.Last();
+                // Off the main thread nothing is removed yet, so the i-th page from the top is
+                // taken now; a page pushed before the queued removal runs stays.
+                var page = this.navigation.NavigationStack?.ElementAt(this.navigation.NavigationStack.Count - 1 - (IsMainThread ? 0 : i));
                 if (page != null)
                 {
                     if (IsMainThread)
