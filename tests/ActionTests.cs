@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using PriraLix.MobileErp.Models;
 using Xamarin.Forms;
 using Xunit;
 
@@ -64,6 +65,42 @@ namespace PriraLix.MobileErp.Tests
             });
             var mail = await app.WaitFor(() => app.AppOutput.Split('\n').LastOrDefault(l => l.StartsWith("mail: to desk@bluedesk.example")));
             Assert.EndsWith(".pdf", mail.Trim());
+        }
+
+        /// <summary>
+        /// J22, under a warning command: another user deleted the open order before it was
+        /// closed; the server's answer is shown as a warning, and accepting it ends the command.
+        /// </summary>
+        [Fact]
+        public async Task WarningActionEndsOnceTheServersRefusalIsAccepted()
+        {
+            await app.LogIn();
+            var key = Table.NEW_RECORD_PREFIX + "1";
+            var made = await backOffice(new[] { ("PrimaryKey", key), ("CustNo", "C1002"), ("Status", "Open"), ("Remarks", "Phoned in") }
+                .Select(c => new Change { TableName = "Orders", PrimaryKey = key, ColumnName = c.Item1, Value = c.Item2 }).ToArray());
+            key = made.Tables.First(t => t.Name == "Orders").Rows.First(r => r["Remarks"] == "Phoned in")["PrimaryKey"];
+            await app.RunSync();
+            await backOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
+
+            var order = await app.Order(key);
+            var close = app.Run(() => order.PageToolbarCommands.First(c => c.Name == "CloseOrder").Execute());
+            await app.Ok();
+            Assert.Equal($"Record {key} does not exist in Orders", await app.Ok());
+            // The command finishes without an error once the warning is accepted.
+            await close;
+        }
+
+        /// <summary>
+        /// Another user of the company changes the ERP's data through a sync of their own device.
+        /// </summary>
+        async Task<SyncData> backOffice(params Change[] changes)
+        {
+            var stamp = System.Guid.NewGuid().ToString("N");
+            for (int i = 0; i < changes.Length; i++)
+                (changes[i].RowId, changes[i].Timestamp) = (i + 1, stamp);
+            var sd = new SyncData { ConnParams = new ConnectionParameters { ClientId = "demo", Login = "dana", Password = "", DeviceId = "back-office" }, ClientChanges = changes.ToList() };
+            var reply = await new HttpClient().PostAsync(app.ServerUrl + "/sync", new StringContent(sd.toJson()));
+            return SyncData.fromJson(await reply.Content.ReadAsStringAsync());
         }
 
         /// <summary>
