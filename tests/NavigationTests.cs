@@ -48,6 +48,9 @@ namespace PriraLix.MobileErp.Tests
             var online = await app.Tile<RecordListViewModel>("OpenOrders");
             var open = app.ServerRows("Orders").Where(r => r[5] == "Open").Select(r => r[1]).OrderBy(n => n);
             Assert.Equal(open, (await app.Column(online, "OrderNo")).OrderBy(n => n));
+            // Each row keeps the key the server sent with it: its order's own key.
+            var keys = app.ServerRows("Orders").ToDictionary(r => r[1], r => r[0]);
+            Assert.Equal((await app.Column(online, "OrderNo")).Select(n => keys[n]), await app.Run(() => online.Items.Select(r => r.PK.Value.ToString()).ToArray()));
 
             // The count bar: the rows and the sum of the summarized column.
             var orders = await app.OpenList("Orders");
