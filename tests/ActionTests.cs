@@ -68,19 +68,17 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J22, under a warning command: another user deleted the open order before it was
+        /// Under a warning command: another user deleted the open order before it was
         /// closed; the server's answer is shown as a warning, and accepting it ends the command.
         /// </summary>
         [Fact]
         public async Task WarningActionEndsOnceTheServersRefusalIsAccepted()
         {
             await app.LogIn();
-            var key = Table.NEW_RECORD_PREFIX + "1";
-            var made = await backOffice(new[] { ("PrimaryKey", key), ("CustNo", "C1002"), ("Status", "Open"), ("Remarks", "Phoned in") }
-                .Select(c => new Change { TableName = "Orders", PrimaryKey = key, ColumnName = c.Item1, Value = c.Item2 }).ToArray());
-            key = made.Tables.First(t => t.Name == "Orders").Rows.First(r => r["Remarks"] == "Phoned in")["PrimaryKey"];
+            var key = await app.BackOfficeAdds("Orders", "Remarks", "Phoned in", new[] { ("CustNo", "C1002"), ("Status", "Open"), ("Remarks", "Phoned in") }
+                .Select(c => new Change { TableName = "Orders", ColumnName = c.Item1, Value = c.Item2 }).ToArray());
             await app.RunSync();
-            await backOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
+            await app.BackOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
 
             var order = await app.Order(key);
             var close = app.Run(() => order.PageToolbarCommands.First(c => c.Name == "CloseOrder").Execute());
@@ -88,19 +86,6 @@ namespace PriraLix.MobileErp.Tests
             Assert.Equal($"Record {key} does not exist in Orders", await app.Ok());
             // The command finishes without an error once the warning is accepted.
             await close;
-        }
-
-        /// <summary>
-        /// Another user of the company changes the ERP's data through a sync of their own device.
-        /// </summary>
-        async Task<SyncData> backOffice(params Change[] changes)
-        {
-            var stamp = System.Guid.NewGuid().ToString("N");
-            for (int i = 0; i < changes.Length; i++)
-                (changes[i].RowId, changes[i].Timestamp) = (i + 1, stamp);
-            var sd = new SyncData { ConnParams = new ConnectionParameters { ClientId = "demo", Login = "dana", Password = "", DeviceId = "back-office" }, ClientChanges = changes.ToList() };
-            var reply = await new HttpClient().PostAsync(app.ServerUrl + "/sync", new StringContent(sd.toJson()));
-            return SyncData.fromJson(await reply.Content.ReadAsStringAsync());
         }
 
         /// <summary>

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
+using PriraLix.MobileErp.Models;
 using PriraLix.MobileErp.Start;
 using Xamarin.Forms.Platform.Headless;
 using Xunit;
@@ -144,6 +146,32 @@ namespace PriraLix.MobileErp.Tests
                     throw new TimeoutException($"Waited {seconds}s; the current view model is {(await ViewModel())?.GetType().Name ?? "none"}; the app printed:\n{AppOutput}\nits log:\n{await Run(() => Database.LastMinutesLog())}");
                 await Task.Delay(50);
             }
+        }
+
+        /// <summary>
+        /// Another user of the company changes the ERP's data through a sync of their own device;
+        /// the server's answer.
+        /// </summary>
+        public async Task<SyncData> BackOffice(params Change[] changes)
+        {
+            var stamp = Guid.NewGuid().ToString("N");
+            for (int i = 0; i < changes.Length; i++)
+                (changes[i].RowId, changes[i].Timestamp) = (i + 1, stamp);
+            var sd = new SyncData { ConnParams = new ConnectionParameters { ClientId = "demo", Login = "dana", Password = "", DeviceId = "back-office" }, ClientChanges = changes.ToList() };
+            using var http = new HttpClient();
+            var reply = await http.PostAsync(ServerUrl + "/sync", new StringContent(sd.toJson()));
+            return SyncData.fromJson(await reply.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>
+        /// The back office adds a record (with more changes in the same request); its key.
+        /// </summary>
+        public async Task<string> BackOfficeAdds(string table, string idColumn, string id, params Change[] more)
+        {
+            var key = Table.NEW_RECORD_PREFIX + "1";
+            var made = await BackOffice(new[] { new Change { TableName = table, PrimaryKey = key, ColumnName = "PrimaryKey", Value = key } }
+                .Concat(more.Select(c => { c.PrimaryKey ??= key; return c; })).ToArray());
+            return made.Tables.First(t => t.Name == table).Rows.First(r => r[idColumn] == id)["PrimaryKey"];
         }
 
         /// <summary>

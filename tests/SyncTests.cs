@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using PriraLix.MobileErp.Models;
 using Xamarin.Forms;
@@ -20,32 +19,6 @@ namespace PriraLix.MobileErp.Tests
         readonly AppFixture app;
 
         public SyncTests(AppFixture app) => this.app = app;
-
-        /// <summary>
-        /// Another user of the company changes the ERP's data through a sync of their own device;
-        /// the server's answer.
-        /// </summary>
-        async Task<SyncData> backOffice(params Change[] changes)
-        {
-            var stamp = Guid.NewGuid().ToString("N");
-            for (int i = 0; i < changes.Length; i++)
-                (changes[i].RowId, changes[i].Timestamp) = (i + 1, stamp);
-            var sd = new SyncData { ConnParams = new ConnectionParameters { ClientId = "demo", Login = "dana", Password = "", DeviceId = "back-office" }, ClientChanges = changes.ToList() };
-            using var http = new HttpClient();
-            var reply = await http.PostAsync(app.ServerUrl + "/sync", new StringContent(sd.toJson()));
-            return SyncData.fromJson(await reply.Content.ReadAsStringAsync());
-        }
-
-        /// <summary>
-        /// The back office adds a record (with more changes in the same request); its key.
-        /// </summary>
-        async Task<string> backOfficeAdds(string table, string idColumn, string id, params Change[] more)
-        {
-            var key = Table.NEW_RECORD_PREFIX + "1";
-            var made = await backOffice(new[] { new Change { TableName = table, PrimaryKey = key, ColumnName = "PrimaryKey", Value = key } }
-                .Concat(more.Select(c => { c.PrimaryKey ??= key; return c; })).ToArray());
-            return made.Tables.First(t => t.Name == table).Rows.First(r => r[idColumn] == id)["PrimaryKey"];
-        }
 
         Change set(string table, string column, string value, string key = null) => new Change { TableName = table, PrimaryKey = key, ColumnName = column, Value = value };
 
@@ -147,11 +120,11 @@ namespace PriraLix.MobileErp.Tests
         public async Task ARefusedChangeLeadsToTheChangeLogWhereItIsExplainedRetriedAndUndone()
         {
             await app.LogIn();
-            var key = await backOfficeAdds("Orders", "Remarks", "From the office", set("Orders", "CustNo", "C1002"),
+            var key = await app.BackOfficeAdds("Orders", "Remarks", "From the office", set("Orders", "CustNo", "C1002"),
                 set("Orders", "CustName", "Harbour Cafe"), set("Orders", "OrderDate", "2026-12-10"), set("Orders", "Remarks", "From the office"));
             await app.RunSync();
             await edit(await app.Row<PageViewModel>(await app.Tile<RecordListViewModel>("Orders"), "OrderNo", key), "Remarks", "Ring twice");
-            await backOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
+            await app.BackOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
 
             await app.TapSync();
             Assert.Equal("sync_one_error_msg", await app.Ok());
@@ -222,7 +195,7 @@ namespace PriraLix.MobileErp.Tests
                 Assert.Contains(Start.Calendars.Events.Items, e => e.Event.Subject == "Green Office Ltd" && e.Event.Date == "2026-11-02"
                     && e.Event.Url.Split(':', 2)[1] == "priform#ORDERS:1001:demo:demo.ini");
 
-                await backOffice(set("Customers", "Phone", "+972-4-5559999", "4"));
+                await app.BackOffice(set("Customers", "Phone", "+972-4-5559999", "4"));
                 await app.RunSync();
                 Assert.Single(contacts(), c => c.ContactName == "North Hotel" && c.PhoneNum == "+972-4-5559999");
                 Assert.Equal(customers, contacts().Count);
@@ -276,7 +249,7 @@ namespace PriraLix.MobileErp.Tests
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel is PageViewModel p && Taps.Shown(p, "OrderNo") == "1002");
 
             await app.Home();
-            await backOffice(set("Items", "PartDesc", "LED desk lamp, dimmable", "4"));
+            await app.BackOffice(set("Items", "PartDesc", "LED desk lamp, dimmable", "4"));
             Start.Program.Deliver($"push {{\"ConnectionName\":\"{name}\",\"PageName\":\"_CLOUDSYNC_\",\"Key\":\"_CLOUDSYNC_\"}}");
             await app.WaitFor(() => "LED desk lamp, dimmable".Equals(Connection.ActiveConnection.ExecuteQuery("select PartDesc from Items where PrimaryKey = 4").Single()[0]));
 
@@ -310,7 +283,7 @@ namespace PriraLix.MobileErp.Tests
         public async Task RecordsASyncBringsAreMarkedNewUntilReadOrDeleted()
         {
             await app.LogIn();
-            var bakery = await backOfficeAdds("Customers", "CustNo", "C2001", set("Customers", "CustNo", "C2001"), set("Customers", "CustName", "Corner Bakery"));
+            var bakery = await app.BackOfficeAdds("Customers", "CustNo", "C2001", set("Customers", "CustNo", "C2001"), set("Customers", "CustName", "Corner Bakery"));
             await app.RunSync();
             await badge("Customers", "1");
             Assert.Equal(new[] { "Corner Bakery" }, await markedCustomers());
@@ -323,21 +296,21 @@ namespace PriraLix.MobileErp.Tests
             await app.Home();
             await badge("Customers", null);
 
-            var bar = await backOfficeAdds("Customers", "CustNo", "C2002", set("Customers", "CustNo", "C2002"), set("Customers", "CustName", "Night Owl Bar"));
+            var bar = await app.BackOfficeAdds("Customers", "CustNo", "C2002", set("Customers", "CustNo", "C2002"), set("Customers", "CustName", "Night Owl Bar"));
             await app.RunSync();
             await badge("Customers", "1");
-            await backOffice(new Change { TableName = "Customers", PrimaryKey = bar, ColumnName = "CustName", Deleted = true });
+            await app.BackOffice(new Change { TableName = "Customers", PrimaryKey = bar, ColumnName = "CustName", Deleted = true });
             await app.RunSync();
             await badge("Customers", null);
 
-            var deli = await backOfficeAdds("Customers", "CustNo", "C2003", set("Customers", "CustNo", "C2003"), set("Customers", "CustName", "Deli"),
+            var deli = await app.BackOfficeAdds("Customers", "CustNo", "C2003", set("Customers", "CustNo", "C2003"), set("Customers", "CustName", "Deli"),
                 set("Menus", "MenuTitle", "Demo Furniture", "MainMenu"));
             await app.RunSync();
             await app.Home();
             await badge("Customers", "1");
             Assert.Equal(new[] { "Deli" }, await markedCustomers());
 
-            await backOffice(new Change { TableName = "Customers", PrimaryKey = bakery, ColumnName = "CustName", Deleted = true },
+            await app.BackOffice(new Change { TableName = "Customers", PrimaryKey = bakery, ColumnName = "CustName", Deleted = true },
                 new Change { TableName = "Customers", PrimaryKey = deli, ColumnName = "CustName", Deleted = true });
             await app.RunSync();
         }
