@@ -137,6 +137,18 @@ namespace PriraLix.MobileErp.Tests
             await app.Next<PageViewModel>(order);
             await app.Run(() => App.INSTANCE.MainPage.SendBackButtonPressed());
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+            // Pressed twice while a list is still scrolling, the back key leaves one page only.
+            await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "AddOrderRemark").MenuItemCommand.Execute(null));
+            await app.Next<PageViewModel>(order);
+            await app.Run(() =>
+            {
+                ContentPage.IsScrolling = true;
+                App.INSTANCE.MainPage.SendBackButtonPressed();
+                App.INSTANCE.MainPage.SendBackButtonPressed();
+            });
+            await app.WaitFor(() => !ContentPage.IsScrolling && App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+            await Task.Delay(500);
+            Assert.Same(order, await app.ViewModel());
 
             await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "PayOrder").MenuItemCommand.Execute(null));
             await app.Next<CCPaymentViewModel>(null);
