@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using PriraLix.MobileErp.Models;
 using Xamarin.Forms;
 using Xunit;
 
@@ -67,6 +68,27 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
+        /// Under a warning command: another user deleted the open order before it was
+        /// closed; the server's answer is shown as a warning, and accepting it ends the command.
+        /// </summary>
+        [Fact]
+        public async Task WarningActionEndsOnceTheServersRefusalIsAccepted()
+        {
+            await app.LogIn();
+            var key = await app.BackOfficeAdds("Orders", "Remarks", "Phoned in", new[] { ("CustNo", "C1002"), ("Status", "Open"), ("Remarks", "Phoned in") }
+                .Select(c => new Change { TableName = "Orders", ColumnName = c.Item1, Value = c.Item2 }).ToArray());
+            await app.RunSync();
+            await app.BackOffice(new Change { TableName = "Orders", PrimaryKey = key, ColumnName = "Remarks", Deleted = true });
+
+            var order = await app.Order(key);
+            var close = app.Run(() => order.PageToolbarCommands.First(c => c.Name == "CloseOrder").Execute());
+            await app.Ok();
+            Assert.Equal($"Record {key} does not exist in Orders", await app.Ok());
+            // The command finishes without an error once the warning is accepted.
+            await close;
+        }
+
+        /// <summary>
         /// J21: the server names the card company's page; the customer pays there, and the page it
         /// goes on to is sent back, which the server keeps as the order's payment.
         /// </summary>
@@ -115,6 +137,18 @@ namespace PriraLix.MobileErp.Tests
             await app.Next<PageViewModel>(order);
             await app.Run(() => App.INSTANCE.MainPage.SendBackButtonPressed());
             await app.WaitFor(() => App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+            // Pressed twice while a list is still scrolling, the back key leaves one page only.
+            await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "AddOrderRemark").MenuItemCommand.Execute(null));
+            await app.Next<PageViewModel>(order);
+            await app.Run(() =>
+            {
+                ContentPage.IsScrolling = true;
+                App.INSTANCE.MainPage.SendBackButtonPressed();
+                App.INSTANCE.MainPage.SendBackButtonPressed();
+            });
+            await app.WaitFor(() => !ContentPage.IsScrolling && App.INSTANCE.CurrentViewModel == order && !App.INSTANCE.NavigationInProgress);
+            await Task.Delay(500);
+            Assert.Same(order, await app.ViewModel());
 
             await app.Run(() => order.PageToolbarCommands.First(c => c.Name == "PayOrder").MenuItemCommand.Execute(null));
             await app.Next<CCPaymentViewModel>(null);
