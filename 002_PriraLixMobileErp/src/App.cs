@@ -1545,6 +1545,11 @@ namespace PriraLix.MobileErp
                                     }
                                 }
                             }
+
+                            if (conn != null && !string.IsNullOrEmpty(par.PageName) && (ignorePageName || connHasPage(conn, par.PageName)))
+                            {
+                                break;
+                            }
                         }
                     }
                 }
@@ -2232,7 +2237,7 @@ namespace PriraLix.MobileErp
                     {
                         Device.InvokeOnMainThreadAsync(async () =>
                         {
-                            return removePage(page);
+                            return removePage(this.navigation?.NavigationStack?.LastOrDefault());
                         });
                     }
                 }
