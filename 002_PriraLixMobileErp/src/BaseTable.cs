@@ -906,7 +906,7 @@ namespace PriraLix.MobileErp
                 if (startCommandHasPrivateColumnName(name))
                 {
                     string cn_mangled = getStartCommandPrivateColumnName(name);
-                    if (startCommandData.TryGetValue(cn_mangled, out val))
+                    if (cn_mangled != null && startCommandData.TryGetValue(cn_mangled, out val))
                         return (T)Convert.ChangeType(val, typeof(T));
                 }
             }
