@@ -789,7 +789,7 @@ namespace PriraLix.MobileErp
             get
             {
                 if (_designModeCommandEditMode == null)
-                    _designModeCommandEditMode = createDesignModeCommand(false);
+                    _designModeCommandEditMode = createDesignModeCommand(true);
                 return _designModeCommandEditMode;
             }
         }
