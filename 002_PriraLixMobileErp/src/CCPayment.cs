@@ -55,9 +55,9 @@ namespace PriraLix.MobileErp
 
             App.INSTANCE.AddDebugMessage( "CCPayment: Present - navigate to base.Present");
 
-            // The base task is returned without being awaited, so the caller awaits the server
+            // The base task is awaited here, so the caller receives the server result after the
             // round trip.
-            return base.Present();
+            return await base.Present();
         }
 
         /// <summary>
