@@ -63,12 +63,13 @@ namespace PriraLix.MobileErp
 				{
 					if (catalog != null && catalog.GalleryImageState == GalleryViewMode.ImageUp && catalog.CellsInRow == 1)
 					{//Show small line of info in gallery up mode.
-						// CatalogEditColumns itself must not be null, since foreach over a null
-						// sequence throws.
-						foreach (var col in catalog.RecList?.CatalogEditColumns)
-							result -= col.SameCatalogLine ? 0 : pageCellHeight * (col.FieldFormat == PageFieldFormats.SingleLine ? 1 : 2);
+						// A catalog without edit columns (no fill command, or read-only) has no
+						// lines to subtract.
+						if (catalog.RecList?.CatalogEditColumns != null)
+							foreach (var col in catalog.RecList.CatalogEditColumns)
+								result -= col.SameCatalogLine ? 0 : pageCellHeight * (col.FieldFormat == PageFieldFormats.SingleLine ? 1 : 2);
 						result -= 2;
-						result += catalog.RecList?.CatalogEditColumns.Count > 0 && catalog.RecList.CatalogEditColumns.All(c => c.SameCatalogLine) ?
+						result += catalog.RecList?.CatalogEditColumns?.Count > 0 && catalog.RecList.CatalogEditColumns.All(c => c.SameCatalogLine) ?
 							pageCellHeight * (catalog.RecList.CatalogEditColumns[0].FieldFormat == PageFieldFormats.SingleLine ? 1 : 2) : 0;
 					}
 				}
