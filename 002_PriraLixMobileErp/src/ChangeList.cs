@@ -128,7 +128,8 @@ namespace PriraLix.MobileErp
                         Logger.AddMessageToLog("ChangeList: FillList: Father page name not found for " + fatherTable + ", father table name " + rec.TableName + ".");
                         if (rec != null)
                         {
-                            rec.Page?.SetIsReadOnly(true, Translate.getTranslation("father_table_not_found"));
+                            foreach (var child in lg)
+                                ((ChangeRecord)child).Rec.Page?.SetIsReadOnly(true, Translate.getTranslation("father_table_not_found"));
                         }
                     }
                     else
