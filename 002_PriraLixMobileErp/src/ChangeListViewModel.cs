@@ -140,7 +140,7 @@ namespace PriraLix.MobileErp
                 return;
             }
             // Kept true around the delete or undo so these edits are not recorded as new changes;
-            // an early return after the warning leaves it set.
+            // it is cleared again if the warning is declined.
             r.Rec.DontSaveChanges = true;
             // A new record is undone by deleting it; an existing one is rolled back to its saved
             // values.
@@ -155,7 +155,10 @@ namespace PriraLix.MobileErp
                 // undo one.
                 if (!silent_mode && !await App.INSTANCE.ShowWarningAndWait(
                     (r.Rec.IsNewRecord ? "delete_record_question" : "undo_changes_question").translateDictKey()))
+                {
+                    r.Rec.DontSaveChanges = false;
                     return;
+                }
                 r.Rec.UndoAllChanges();
                 r.Rec.SaveChanges(true, true, true, inoreEvents);
                 r.Rec.removeTrace();
