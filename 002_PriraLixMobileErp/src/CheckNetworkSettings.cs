@@ -225,7 +225,7 @@ namespace PriraLix.MobileErp
 				{
 					await App.INSTANCE.ShowErrorAndWait("Failed to validate connection for " + customerCode + " - " + ex.Message);
 				}
-				// The loading popup shown above is not hidden on this path.
+				// ShowErrorAndWait hides the loading popup shown above before it shows the error.
 				return;
 			}
 
