@@ -72,8 +72,8 @@ namespace PriraLix.MobileErp
             var rel = itemsList as Xamarin.Forms.ListView;
 
             // Scrolls only when the list has items and ListStartPosition is greater than zero and
-            // no more than the item count. A start position of 0 leaves the list where it is.
-            if (vm != null && rel != null && rel.ItemsSource != null && rel.ItemsSource.Cast<object>().Count() > 0 && vm.ListStartPosition > 0 && vm.ListStartPosition <= rel.ItemsSource.Cast<object>().Count())
+            // less than the item count. A start position of 0 leaves the list where it is.
+            if (vm != null && rel != null && rel.ItemsSource != null && rel.ItemsSource.Cast<object>().Count() > 0 && vm.ListStartPosition > 0 && vm.ListStartPosition < rel.ItemsSource.Cast<object>().Count())
             {
                 // IsScrolling stays set during the jump and is cleared 500 ms later.
                 ContentPage.IsScrolling = true;
