@@ -187,7 +187,7 @@ namespace PriraLix.MobileErp
         {
             try
             {
-                return Database.ExecuteQuery("select count(*) from \"ConnectionPages\" where ConnectionName = ?",Name).Count() > 0;
+                return Database.ExecuteQuery("select 1 from \"ConnectionPages\" where ConnectionName = ? limit 1",Name).Count() > 0;
             }
             catch (Exception )
             {
