@@ -142,6 +142,7 @@ namespace PriraLix.MobileErp
 
                 foreach (var t in tables)
                 {
+                    cons = new List<Contact>();
                     SyncCommand cmd;
                     if (string.IsNullOrEmpty(t.SyncCommand))
                         cmd = new SyncCommand(true);
@@ -161,16 +162,16 @@ namespace PriraLix.MobileErp
                             {
                                 var rr = cmd.GetEntities<Contact>(r.RawData[index]);
                                 addDetails(cmd, rr);
-                                cons.AddRange(rr);
+                                cons.AddRange(rr.Where(contact => contact.ToSync));
                             }
                         }
                     }
-                    // cons is never cleared between tables, so contacts from earlier tables are
-                    // written and sent again on each later iteration.
+                    // cons holds only the current table's contacts, since it is renewed at the start
+                    // of each iteration.
                     copyContactsToBackupTable(cons);
                     // The result is false if any AddContacts call fails, and stays false for later
                     // tables.
-                    retval = retval && DependencyService.Get<IContacts>().AddContacts(Calendar.AccountName(), cons);
+                    retval = DependencyService.Get<IContacts>().AddContacts(Calendar.AccountName(), cons) && retval;
                 }
             }
             return retval;
