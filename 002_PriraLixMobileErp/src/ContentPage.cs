@@ -18,6 +18,7 @@ namespace PriraLix.MobileErp {
         private View _childView;
         public static bool IsScrolling = false;
         private object lockObject = new object();
+        private bool scrollHandlingPending = false;
         /// <summary>
         /// Shared by all pages. Runs the app's exit confirmation, so back on the root page never
         /// quits without asking.
@@ -142,7 +143,10 @@ namespace PriraLix.MobileErp {
         private void tryToHandleScrolling() {
             if (Monitor.TryEnter(lockObject)) {
                 try {
-                    Task.Run(async () => { await handleIsScrollingAsync(); });
+                    if (!scrollHandlingPending) {
+                        scrollHandlingPending = true;
+                        Task.Run(async () => { await handleIsScrollingAsync(); });
+                    }
                 }
                 finally {
                     Monitor.Exit(lockObject);
@@ -162,7 +166,7 @@ namespace PriraLix.MobileErp {
                         break;
                 }
                 if (App.INSTANCE.OpenPagesCount == 1) {
-                    closeAppCommand.Execute(null);
+                    Device.BeginInvokeOnMainThread(() => closeAppCommand.Execute(null));
                 }
                 else
                     Device.BeginInvokeOnMainThread(async () => {
@@ -176,6 +180,7 @@ namespace PriraLix.MobileErp {
                 // The flag is cleared even when navigation throws, so later back presses are not
                 // swallowed.
                 IsScrolling = false;
+                scrollHandlingPending = false;
             }
         }
 
