@@ -37,7 +37,7 @@ namespace PriraLix.MobileErp
 		void scrollDropEvent(object sender, DropEventArgs e)
 		{
 			e.Handled = true;
-			var cmd = e.Data.Properties["dragSourceProperty"];
+			var cmd = e.Data.Properties.ContainsKey("dragSourceProperty") ? e.Data.Properties["dragSourceProperty"] : null;
 			if (pageView != null)
 			{
 				if (cmd is CommandLink)
@@ -262,7 +262,8 @@ namespace PriraLix.MobileErp
               left = 0;
             CustomLayout.SetLayoutBounds(button, new Rectangle(left, top, button.WidthRequest, button.HeightRequest));
             button.BindingContext = command;
-            mainLayout.Children.Add(button);
+            if (!mainLayout.Children.Contains(button))
+              mainLayout.Children.Add(button);
           }
 
           var children = CustomLayout.GetLayoutBounds(this).Height;
