@@ -294,7 +294,7 @@ namespace PriraLix.MobileErp
 
             // An empty id in a new record shows a placeholder such as "#3" built from the record's
             // NewRecordId.
-            if (IsId && IsEmpty && Rec.IsNewRecord)
+            if (IsId && IsEmpty && IsNewRecord)
             {
                 displayText = "#" + Rec.NewRecordId;
             }
@@ -533,13 +533,11 @@ namespace PriraLix.MobileErp
                     else if (value is string)
                     {
                         double l;
-                        // The fallback 0 is boxed as int, not double, which matters to callers
-                        // that cast to double.
                         pendingVal = double.TryParse(value as string, NumberStyles.Number, Translate.CurrentCulture, out l) ? l : 0;
                     }
                     else
                     {
-                        pendingVal = 0;
+                        pendingVal = 0d;
                     }
                     break;
                 default:
