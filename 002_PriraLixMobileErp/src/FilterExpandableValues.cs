@@ -112,20 +112,19 @@ namespace PriraLix.MobileErp
                 {
                     _valueButtonCommand = new Xamarin.Forms.Command(r =>
                     {
-                        // Runs off the UI thread, and the lookup matches on Name, which is the
+                        // Runs on the UI thread, and the lookup matches on Name, which is the
                         // command parameter set in createCommand.
-                        Task.Run(() =>
+                        Device.BeginInvokeOnMainThread(() =>
                         {
                             if (!(r is string attributeName))
                                 return;
                             // Only allItems is searched, so a value can be toggled even while its
                             // group is collapsed.
-                            var command = allItems.FirstOrDefault(c => c != null && c.Name.Equals(attributeName));
+                            var command = allItems.FirstOrDefault(c => c != null && attributeName.Equals(c.Name));
                             if (command == null)
                                 return;
-                            // This flips Icon, while SelectedValues and ResetSelections read
-                            // MenuItemIcon.
-                            command.Icon = "unchecked_square".Equals(command.Icon) ? "checked_square" : "unchecked_square";
+                            // This flips MenuItemIcon, which SelectedValues and ResetSelections read.
+                            command.MenuItemIcon = "unchecked_square".Equals(command.MenuItemIcon) ? "checked_square" : "unchecked_square";
                             parentModel?.FilterCategories(false);
                         });
                     });
