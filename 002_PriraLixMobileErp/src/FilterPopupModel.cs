@@ -265,7 +265,7 @@ namespace PriraLix.MobileErp
                 await App.INSTANCE.ShowErrorAndWait(Translate.getTranslation("no_filter_items_msg"));
                 return null;
             }
-            return base.Present();
+            return await base.Present();
         }
 
         public override System.Type GetViewModelType()
