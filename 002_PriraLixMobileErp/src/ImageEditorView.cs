@@ -89,7 +89,7 @@ namespace PriraLix.MobileErp
 			if (Device.RuntimePlatform == Device.Android)
 			{
 				var orientationProperty = ImageFile.FromFile(Source).Properties.Get(ExifTag.Orientation);
-				switch (orientationProperty.Value is Orientation ? (Orientation)orientationProperty.Value : Orientation.TopLeft)
+				switch (orientationProperty?.Value is Orientation ? (Orientation)orientationProperty.Value : Orientation.TopLeft)
 				{
 					// BottomRight is upside down, so two quarter turns give 180 degrees.
 					case Orientation.BottomRight:
@@ -107,6 +107,7 @@ namespace PriraLix.MobileErp
 
 					// Three quarter turns make one quarter turn the other way.
 					case Orientation.RightBottom:
+					case Orientation.LeftBottom:
 						imageEditor.Rotate();
 						imageEditor.Rotate();
 						imageEditor.Rotate();
