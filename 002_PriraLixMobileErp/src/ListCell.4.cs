@@ -60,6 +60,7 @@ namespace PriraLix.MobileErp
 			// When only the single box is wanted, every existing box is removed, so a fresh one is
 			// created below.
 			removeExtraSwipeBoxes(mainView, swipeBoxes.Count - (countSwipeBoxes == 1 ? 0 : countSwipeBoxes));
+			swipeBoxes = mainView?.Children?.Where(c => c is DesignSwipeBoxView)?.Cast<DesignSwipeBoxView>()?.ToList();
 			if (countSwipeBoxes == 1) swipeBoxes.Clear();
 			for (int i = 0; i < countSwipeBoxes; i++)
 			{
