@@ -181,7 +181,7 @@ namespace PriraLix.MobileErp
         {
             // Only a dragged field that is shown as a column value is deleted when it is dropped
             // on the background. The float button is hidden before the delete runs.
-            object dragSource = e.Data.Properties["dragSourceProperty"];
+            object dragSource = e.Data.Properties.ContainsKey("dragSourceProperty") ? e.Data.Properties["dragSourceProperty"] : null;
             if (dragSource is ListField lf && lf.ColumnToShowValue)
             {
                 if (parentList?.BindingContext is RecordListViewModel vm)
@@ -368,9 +368,8 @@ namespace PriraLix.MobileErp
                 return;
             }
 
-            // Unlike the async pass, the icon bounds here are used without adding the stack's X
-            // offset.
-            double startX = 0;
+            // As in the async pass, the stack's X offset is added to the icon bounds.
+            double startX = CustomLayout.GetLayoutBounds(icons).X;
             int i = 0;
             foreach (View child in icons.Children)
             {
