@@ -274,7 +274,7 @@ namespace PriraLix.MobileErp
 				}
 				// This loop only runs when there are more cells than records, so it removes the
 				// surplus.
-				for (; i <= mainLayout.Children.Count && i > bindingList.Count; i++)
+				for (; i <= mainLayout.Children.Count && i > bindingList.Count; i--)
 				{
 					var cell = cellsList.FirstOrDefault();
 					mainLayout.Children.Remove(cell.View);
