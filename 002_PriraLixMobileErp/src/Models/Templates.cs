@@ -171,8 +171,8 @@ namespace PriraLix.MobileErp.Models
             if (relevantTables == null || !relevantTables.Any())
                 return;
             // Stale rows are only possible in synced tables that have a URL column and at least
-            // one deleted row. A rebuild widens the check to every known table.
-            var changedTables = sync.Tables?.Where(t => t != null && t.Columns?.Any(c => c.IsUrl) == true && t != null && t.Rows?.Any(r => r.Op == CrudOp.Delete) == true)?.Select(t => t.Name)?.ToList();
+            // one changed row. A rebuild widens the check to every known table.
+            var changedTables = sync.Tables?.Where(t => t != null && t.Columns?.Any(c => c.IsUrl) == true && t != null && t.Rows?.Any() == true)?.Select(t => t.Name)?.ToList();
             var rebuildNeeded = sync.RebuildRequired;
             
             var tablesToCheck = changedTables;
@@ -209,11 +209,11 @@ namespace PriraLix.MobileErp.Models
             var fm = DependencyService.Get<IFileManagement>();
             foreach (var td in toDelete)
             {
-                // The file is removed before its row, because the row holds the only record of the
-                // path.
-                if (!String.IsNullOrEmpty(td.Item3))
-                    fm.DeleteFile(td.Item3);
+                // The row is removed first; its file is removed only when no remaining row still
+                // points to the same path.
                 Connection.ActiveConnection.ExecuteNonQuery($"delete from Templates where ChildId = '{sqlValue(td.Item1)}' and ChildTableName = '{sqlValue(td.Item2)}'");
+                if (!String.IsNullOrEmpty(td.Item3) && Connection.ActiveConnection.ExecuteQuery($"select Path from Templates where Path = '{sqlValue(td.Item3)}'", typeof(string))?.Any() != true)
+                    fm.DeleteFile(td.Item3);
             }
         }
 
