@@ -2092,7 +2092,16 @@ namespace PriraLix.MobileErp
                 var e = new org.mariuszgromada.math.mxparser.Expression(exp);
                 // The syntax is checked before calculating. The result is written using the
                 // current culture's number format.
-                if (e.checkSyntax())
+                while (!e.checkSyntax())
+                {
+                    await App.INSTANCE.ShowErrorAndWait(Translate.getTranslation("not_valid_expression"), true, "message_title", default(Color), false);
+                    exp = await getExpression(exp);
+                    if (exp == null)
+                    {
+                        return;
+                    }
+                    e = new org.mariuszgromada.math.mxparser.Expression(exp);
+                }
                 { 
                     //calculate result
                     double result = e.calculate();
@@ -2101,11 +2110,6 @@ namespace PriraLix.MobileErp
                     {
                         jumpNextLine();
                     }
-                }
-                else
-                {
-                    await App.INSTANCE.ShowErrorAndWait(Translate.getTranslation("not_valid_expression"), true, "message_title", default(Color), false);
-                    await getExpression(exp);
                 }
 
             }
