@@ -356,10 +356,10 @@ namespace PriraLix.MobileErp
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(cmd.NextCmd))
+                    if (p != null && !string.IsNullOrEmpty(cmd.NextCmd))
                     {
-                        // Throws NullReferenceException if the entity was not a Page but a NextCmd
-                        // is set.
+                        // Skipped when the entity was not a Page, as there is no page record to
+                        // chain from.
                         cmd = new Command(cmd.NextCmd, true, p.Rec);
 
                         if (cmd == null || !cmd.IsValid)
