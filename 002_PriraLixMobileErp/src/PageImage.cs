@@ -59,7 +59,10 @@ namespace PriraLix.MobileErp
             base.OnBindingContextChanged();
 
             //load image
-                string base64Image = await WebServiceClient.buildServerUriAsync((BindingContext as PageField)?.DisplayText);
+                var requestedContext = BindingContext;
+                string base64Image = await WebServiceClient.buildServerUriAsync((requestedContext as PageField)?.DisplayText);
+                if (!ReferenceEquals(requestedContext, BindingContext))
+                    return;
                 Source = base64Image;
         }
 
