@@ -1141,32 +1141,32 @@ namespace PriraLix.MobileErp
         UsbParameters createParamsForUsb (ConcurrentDictionary<string,TableField> localvars)
         {
             UsbParameters usbParams = new UsbParameters ();
-            // Serial settings come only from local variables named exactly baudrate, databits,
-            // stopbits and parity holding integer text; anything else keeps the defaults.
-            if (localvars.ContainsKey ("baudrate"))
+            // Serial settings come only from local variables named local.baudrate, local.databits,
+            // local.stopbits and local.parity holding integer text; anything else keeps the defaults.
+            if (localvars.ContainsKey ("local.baudrate"))
             {
-                string val = localvars["baudrate"]?.DisplayText;
+                string val = localvars["local.baudrate"]?.DisplayText;
                 int baud;
                 if (!string.IsNullOrEmpty (val) && int.TryParse (val, out baud))
                     usbParams.BaudRate = baud;
             }
-            if (localvars.ContainsKey ("databits"))
+            if (localvars.ContainsKey ("local.databits"))
             {
-                string val = localvars["databits"]?.DisplayText;
+                string val = localvars["local.databits"]?.DisplayText;
                 int bits;
                 if (!string.IsNullOrEmpty (val) && int.TryParse (val, out bits))
                     usbParams.DataBits = bits;
             }
-            if (localvars.ContainsKey ("stopbits"))
+            if (localvars.ContainsKey ("local.stopbits"))
             {
-                string val = localvars["stopbits"]?.DisplayText;
+                string val = localvars["local.stopbits"]?.DisplayText;
                 int bits;
                 if (!string.IsNullOrEmpty (val) && int.TryParse (val, out bits))
                     usbParams.StopBits = bits;
             }
-            if (localvars.ContainsKey ("parity"))
+            if (localvars.ContainsKey ("local.parity"))
             {
-                string val = localvars["parity"]?.DisplayText;
+                string val = localvars["local.parity"]?.DisplayText;
                 int bits;
                 if (!string.IsNullOrEmpty (val) && int.TryParse (val, out bits))
                     usbParams.Parity = bits;
