@@ -693,13 +693,15 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// Central exit path for every edit action. Returns false and stays in edit mode when a
         /// guard fails: already stopping, popup open, trigger error, missing mandatory field, empty
-        /// new record, no next/previous record, or the user declines. The finally block always
-        /// clears isStopping and IgnoreOnBindingContextChanged, including after an exception.
+        /// new record, no next/previous record, or the user declines. The finally block clears
+        /// isStopping when this call set it, and IgnoreOnBindingContextChanged, including after an
+        /// exception.
         /// </summary>
         protected virtual async Task<bool> stopEdit(ActionButtons action, TriggerActions triggerAction = TriggerActions.None,
             bool ignoreNeedBack = false)
         {
             bool isNextOrNew = action == ActionButtons.NextOrNew;
+            bool ownsStopping = false;
             try
             {
                 if (DesignModeEnabled)
@@ -720,6 +722,7 @@ namespace PriraLix.MobileErp
                 }
 
                 isStopping = true;
+                ownsStopping = true;
                 // Sampled before any await, while the focused field still reports its pending
                 // work. It is used only for the log message below.
                 bool anyInEditField = anyFieldInProgress; //while still in focus
@@ -1123,7 +1126,8 @@ namespace PriraLix.MobileErp
             }
             finally
             {
-                isStopping = false;
+                if (ownsStopping)
+                    isStopping = false;
                 IgnoreOnBindingContextChanged = false;
             }
         }
