@@ -54,8 +54,9 @@ namespace PriraLix.MobileErp
          // otherwise on PartNo.
          var on  = HasParts || isPartPrices ? "PartCategories.Part = " + TableName +".PartKey" : "PartCategories.PartNo = " + TableName +".PartNo";
          var q   = " inner join PartCategories on (PartCategories.Category = ? and " + on + ") "; 
-         // Binds the "?" in the join; appended on each call, so every query build adds one
-         // condition.
+         // Binds the "?" in the join; the list is reset on each call, so every query build holds
+         // one condition.
+         privateConditions.Clear();
          privateConditions.Add(new Field ( new Column { Name ="CategoryNo", Type = ColType.Text }) { Value=CategoryNo});
          return q;
       }
@@ -69,12 +70,14 @@ namespace PriraLix.MobileErp
          var sortStr   = HasSort ? ", PartCategories.Sort" : string.Empty;
          // Types pushed here must match the extra selected columns in order: key, optional
          // ListPrice as Float, then the trailing entry.
+         privateTypes.Clear();
          privateTypes.Add(ColType.List);
 
          if (addListPrice)
             privateTypes.Add(ColType.Float);
 
-         privateTypes.Add(ColType.List);
+         if (HasSort)
+            privateTypes.Add(ColType.List);
          return ", PartCategories." +  PartKey + " " + pricesStr + " " + sortStr;
       }
 
