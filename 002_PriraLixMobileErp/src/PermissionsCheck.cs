@@ -209,6 +209,8 @@ namespace PriraLix.MobileErp
           bool result = await requestPermissionsAsync(requestList, isRequired);
           if (isRequired && result == false)
             return false;
+          if (requestList.Contains(Permission.Location) && await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location) == PermissionStatus.Granted)
+            DependencyService.Get<ISystemMethods>().StartToListenLocationChanges();
           return true;
         }
         // For optional permissions the explanation is shown only before the first request;
