@@ -146,7 +146,7 @@ namespace PriraLix.MobileErp
         /// <summary>
         /// Attaches the popup to the current page's root layout on the main thread. The task
         /// completes with true when shown and false when there is no page content. If an exception
-        /// is thrown, it is logged and the task never completes.
+        /// is thrown, it is logged and the task completes with false.
         /// </summary>
         public async Task<bool> AddPopupToView(View view)
         {
@@ -193,6 +193,8 @@ namespace PriraLix.MobileErp
                 catch (Exception e)
                 {
                     Logger.AddErrorToLog(e);
+                    App.INSTANCE.NavigationInProgress = false;
+                    result.TrySetResult(false);
                 }
 
             });
