@@ -1230,9 +1230,9 @@ namespace PriraLix.MobileErp
         /// The two arrays are parallel by index. Each entry in the second is the operator to use
         /// when the one in the first appears after the value.
         /// </summary>
-        static readonly string[] expressionOps = new string[] {">=", "<=", "=>", "=<", "<>", ">", "<", "=", "==", "!=", "=!", "!<", "<!", "!>", ">!",
+        static readonly string[] expressionOps = new string[] {">=", "<=", "=>", "=<", "<>", ">", "<", "==", "=", "!=", "=!", "!<", "<!", "!>", ">!",
                                     "not between", "between", "not like", "like", "not glob", "glob", "not in", "is null", "is not", "is", "in"};
-        static readonly string[] expressionsAaops = new string[] {">=", "<=", "<=", ">=", "<>", ">", "<", "=", "==", "!=", "!=", "!<", "!>", "!>", "!<",
+        static readonly string[] expressionsAaops = new string[] {"<=", ">=", "<=", ">=", "<>", "<", ">", "==", "=", "!=", "!=", "!>", "!>", "!<", "!<",
                                     "not between", "between", "not like", "like", "not glob", "glob", "not in", "is null", "is not", "is", "in"};
 
         /// <summary>
