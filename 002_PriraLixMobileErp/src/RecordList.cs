@@ -839,7 +839,7 @@ typeof(int), typeof(bool), typeof(string), typeof(bool), typeof(bool))?.Select(r
 			var strnames = srvColumnNames.Split('\t');
 			string newCols = string.Empty;
 			var pk = Columns.Where(c => c.IsPK).FirstOrDefault();
-			if (pk != null || !strnames.Contains(pk.Name))
+			if (pk != null && !strnames.Contains(pk.Name))
 			{
 				srvColumnNames = srvColumnNames + '\t' + pk.Name;
 				newCols += "pk\t";
@@ -848,7 +848,7 @@ typeof(int), typeof(bool), typeof(string), typeof(bool), typeof(bool))?.Select(r
 			if (!string.IsNullOrEmpty(Table.FatherName))
 			{
 				var fk = Columns.Where(c => c.IsFK).FirstOrDefault();
-				if (fk != null || !strnames.Contains(fk.Name))
+				if (fk != null && !strnames.Contains(fk.Name))
 				{
 					srvColumnNames = srvColumnNames + '\t' + fk.Name;
 					newCols += "fk\t";
@@ -1885,8 +1885,8 @@ typeof(int), typeof(bool), typeof(string), typeof(bool), typeof(bool))?.Select(r
 			{
 				case ColType.Integer:
 					// The subtraction can overflow for integers far apart, which would flip the
-					// sign of the comparison. Mixed int and long values fall into the long cast.
-					return val1 is int && val2 is int ? (int)val1 - (int)val2 : (int)((long)val1 - (long)val2);
+					// sign of the comparison. Mixed int and long values are converted to long.
+					return val1 is int && val2 is int ? (int)val1 - (int)val2 : (int)(Convert.ToInt64(val1) - Convert.ToInt64(val2));
 				case ColType.Date:
 				case ColType.Time:
 				case ColType.TimeStamp:
