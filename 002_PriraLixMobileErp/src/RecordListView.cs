@@ -247,7 +247,7 @@ namespace PriraLix.MobileErp
         /// </summary>
         private void scrollToStartTableMode()
         {
-            if ((horizontalScroll == null) && !Translate.RTL)
+            if ((horizontalScroll == null) || !Translate.RTL)
                 return;
             var screenWidth = DependencyService.Get<ISystemMethods>().ScreenWidth;
             var dx = (viewWidth > screenWidth) ? (viewWidth - screenWidth) : 0;
@@ -665,7 +665,7 @@ namespace PriraLix.MobileErp
                     if (s == null)
                     {
                         s = new Splitter(splittersLayout, r.Height) { WidthRequest = SplitterWidth, BindingContext = f };
-                        s.IsVisible = !(BindingContext as RecordListViewModel).FieldHasTableModeSize(f.ColumnName);
+                        s.IsVisible = (f != null) && !(BindingContext as RecordListViewModel).FieldHasTableModeSize(f.ColumnName);
                         splittersLayout.Children.Add(s);
                     }
                     xStart = r.X + (Translate.RTL ? 0 : r.Width - SplitterWidth);
