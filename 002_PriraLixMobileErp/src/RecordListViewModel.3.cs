@@ -69,7 +69,7 @@ namespace PriraLix.MobileErp
 		{
 			if (!HasPicture) return;
 			var cellsNum = Preference.GetValue(listGalleryCellsNumberState, null, galleryStateCellsNumberKey);
-			var mode = Preference.GetValue(listGalleryViewModeState, galleryViewModeKey, null);
+			var mode = Preference.GetValue(listGalleryViewModeState, null, galleryViewModeKey);
 			updateImageOptionState(state, null, num);
 			Preference.UpdateValue(listGalleryCellsNumberState,cellsNum);
 			Preference.UpdateValue(listGalleryViewModeState,mode);
@@ -208,7 +208,7 @@ namespace PriraLix.MobileErp
 		}
 		private Command createCommand(string title, Xamarin.Forms.Command cmd)
 		{
-			return new Command() { MenuItemTitle = Title = title, MenuItemCommand = cmd };
+			return new Command() { MenuItemTitle = title, MenuItemCommand = cmd };
 		}
 
 		internal static async Task<bool> ShowRouteByTime(string title, List<ListRecord> itemsList, bool ignoreDetails = false, bool ignoreNavigation = false)
