@@ -332,9 +332,9 @@ namespace PriraLix.MobileErp
                 if (activeMenuFilters != null)
                     foreach (var menuFilter in activeMenuFilters)
                     {
-                        // itemsToFilter.ToList() is called on the passed value, so entering this
-                        // loop with a null itemsToFilter throws.
-                        itemsToFilter = getMenuFilterItems(menuFilter.Item1, menuFilter.Item2, activeMenuFilters.Count, itemsToFilter.ToList());
+                        // A null itemsToFilter is passed on as null, so the menu filter starts
+                        // from the original items.
+                        itemsToFilter = getMenuFilterItems(menuFilter.Item1, menuFilter.Item2, activeMenuFilters.Count, itemsToFilter?.ToList());
                     }
                 items = getListFilteredItems(itemsToFilter);
             }
