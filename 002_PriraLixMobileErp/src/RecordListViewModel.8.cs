@@ -491,12 +491,12 @@ namespace PriraLix.MobileErp
 
         internal void DesignAddSwipeCommand(Command cmd, int position, CommandLinkType type, bool added = false)
         {
-            // The work runs later on a pool thread after a one-millisecond delay, so callers
-            // return before the list changes; the UI calls inside run off the main thread.
+            // The work runs later after a one-millisecond delay, so callers return before the
+            // list changes; the UI calls inside run on the main thread.
             Task.Run(async () =>
             {
                 await Task.Delay(1);
-                _designAddSwipeCommand(cmd, position, type, added);
+                Device.BeginInvokeOnMainThread(() => _designAddSwipeCommand(cmd, position, type, added));
             });
         }
         private void _designAddSwipeCommand(Command cmd, int position, CommandLinkType type, bool added = false)
