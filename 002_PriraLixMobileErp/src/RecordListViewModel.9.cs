@@ -212,7 +212,7 @@ namespace PriraLix.MobileErp
                 {
                     foreach (var c in RecList.Columns.Where(c => c.IsFieldShown))
                     {
-                        if (FieldHasTableModeSize(c.Name))
+                        if (i < res.Length && FieldHasTableModeSize(c.Name))
                         {
                             res[i] = FieldTableModeSize(c.Name);
                         }
@@ -224,7 +224,7 @@ namespace PriraLix.MobileErp
                 {
                     foreach (var c in RecList.CatalogEditColumns)
                     {
-                        if (FieldHasTableModeSize(c.Name))
+                        if (i < res.Length && FieldHasTableModeSize(c.Name))
                         {
                             res[i] = FieldTableModeSize(c.Name);
                         }
@@ -473,7 +473,7 @@ namespace PriraLix.MobileErp
             }
 
             if (App.IsMainThread)
-                element.Text += text;
+                element.Text = text;
             else
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -483,7 +483,7 @@ namespace PriraLix.MobileErp
             // the entry control.
             if (element is PageEntry pe && pe.BindingContext is PageField pf)
             {
-                var val = element.Text;
+                var val = text;
                 pf.SetValue(val);
             }
 
