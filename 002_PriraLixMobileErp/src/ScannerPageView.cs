@@ -111,6 +111,13 @@ namespace PriraLix.MobileErp
             this.StartVideoCapturing();
         }
 
+        protected override void OnDisappearing()
+        {
+            currentDecoder.EnableDecoding(false);
+            currentDecoder.EnableVideoCapture(false);
+            base.OnDisappearing();
+        }
+
         /// <summary>
         /// Holds the status from the last SetLicenseKey call; until IsAvailable has run it keeps
         /// the enum's default value.
