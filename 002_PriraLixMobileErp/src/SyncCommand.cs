@@ -220,8 +220,10 @@ namespace PriraLix.MobileErp
             url = "priority:" + ((Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS) ? "//" : "") + "priform#" + BaseTable.PageUrlId(TargetEntityName) + ":" + id + ":" + Connection.ActiveConnection.IdToRunFromURL;
             foreach (CommandItem cmditem in Items.Where(i => i.Summarize))
             {
-                // f is used without a null check, so every Summarize item needs a matching field.
+                // Summarize items without a matching field are skipped.
                 Field f = pr.Fields?.FirstOrDefault(fld => fld.ColumnName.Equals(cmditem.ToCol));
+                if (f == null)
+                    continue;
                 string fv = f.DisplayText;
                 if (f.FieldValue != null && !string.IsNullOrEmpty(f.FieldValue.ToString()) && !f.FieldValue.ToString().Equals(f.Type.defaultValue().ToString()))
                 {
