@@ -195,7 +195,11 @@ namespace PriraLix.MobileErp
 				// correct it, and nothing is saved.
 				if (!await p.TextField.RunTriggers(newValue))
 				{
-					addTextCmd.Execute(null);
+					Device.BeginInvokeOnMainThread(async () =>
+					{
+						string retryText = await getTextFromPopup(newValue);
+						await updateText(retryText, raiseNotifications);
+					});
 					return;
 				}
 
@@ -328,10 +332,10 @@ namespace PriraLix.MobileErp
 			ToolbarItems.Add(eraseCommand);
 		}
 
-		private async Task<string> getTextFromPopup()
+		private async Task<string> getTextFromPopup(string shownText = null)
 		{
 			TextPage txt = myPage as TextPage;
-			string txtToShow = txt.TextField.DisplayText;
+			string txtToShow = shownText ?? txt.TextField.DisplayText;
 			// Trigger text is trimmed before it is shown, so surrounding whitespace is dropped if
 			// the user confirms.
 			if (txt.IsTrigger)
