@@ -97,7 +97,7 @@ namespace PriraLix.MobileErp
                 if (themeIconsTable != null)
                     foreach (var row in themeIconsTable.Rows)
                         Database.ExecuteNonQuery(
-                            "insert or replace into \"ThemeIcons\" (\"FatherKey\", \"Name\", \"Value\") values(?,?,?)", row["ThemeNo"], row["IconName"], row["Text"]);
+                            "insert or replace into \"ThemeIcons\" (\"FatherKey\", \"Name\", \"Value\") values(?,?,?)", row["FatherKey"], row["IconName"], row["Text"]);
             });
             // The registry is reloaded only after the transaction, so new themes become selectable
             // only once their rows are committed.
@@ -242,7 +242,7 @@ namespace PriraLix.MobileErp
                     retVal = true;
                 }
 
-                if (retVal)
+                if (retVal && !firstTime)
                     Preference.UpdateValue(themeKey, prevThemeName);
             }
 
