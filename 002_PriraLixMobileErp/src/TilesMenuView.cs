@@ -24,6 +24,7 @@ namespace PriraLix.MobileErp
 
         bool scrollDown;
         bool scrollUp;
+        int scrollLoopId;
 
         #endregion
 
@@ -1018,6 +1019,11 @@ namespace PriraLix.MobileErp
 
             // Each step scrolls three tile heights; with no tiles the step is 0.
             double height = buttons.FirstOrDefault()?.HeightRequest * 3 ?? 0;
+            if (down ? scrollDown : scrollUp)
+            {
+                return;
+            }
+            int loopId = ++scrollLoopId;
             scrollUp = !down;
             scrollDown = down;
 
@@ -1028,7 +1034,7 @@ namespace PriraLix.MobileErp
                 // Keeps scrolling until a tile receives drag-over, the content's top or bottom is
                 // reached, or the other direction starts; both flags are shared, so a new
                 // drag-over replaces the current direction.
-                while (down ? scrollDown : scrollUp)
+                while ((down ? scrollDown : scrollUp) && loopId == scrollLoopId)
                 {
                     await Device.InvokeOnMainThreadAsync(async () =>
                     {
