@@ -266,11 +266,14 @@ namespace PriraLix.MobileErp
                 recMenu.Refresh();
                 Page pageMenuItems = new Page(SysCmdFromEnt, CommandType.query,
                          null, recMenu);
-                // The design lists are reset before the hidden items are added. addHiddenItems
-                // appends the hidden commands to Items, so the loop below also creates records for
-                // them.
-                resetDesignLists();
-                addHiddenItems();
+                // For the full item list, the design lists are reset before the hidden items are
+                // added. addHiddenItems appends the hidden commands to Items, so the loop below also
+                // creates records for them.
+                if (cmds == Items)
+                {
+                    resetDesignLists();
+                    addHiddenItems();
+                }
                 // Commands with a null icon get no design record. This skips the padding tiles.
                 foreach (var cmd in cmds.Where(c => c != null && c.MenuItemIcon != null))
                     designTilesCurrentItems[cmd] = createDesignRecord(pageMenuItems, cmd);
