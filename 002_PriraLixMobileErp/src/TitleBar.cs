@@ -281,19 +281,19 @@ namespace PriraLix.MobileErp
                 - editMenuWidth
                 - (2 * padding);
             var title = titleLabel.Text;
-            // Counts only explicit newlines, so a two-line title gives 1, and a title with no
-            // newline gives 0 even when it wraps.
-            var linesCount = !string.IsNullOrEmpty(title) ? title.Count(c => c == '\n') : 0;
+            // Counts explicit lines, ignoring a newline after the last one, so "a\nb\n" and "a\nb"
+            // both give 2, and a title with no newline gives 1 even when it wraps.
+            var linesCount = !string.IsNullOrEmpty(title) ? title.TrimEnd('\n').Count(c => c == '\n') + 1 : 0;
             var txtSize = messageService.MeasureFormattedStringHeight(title, Theme.DefaultFontFamily, titleLabel.FontSize, titleWidth);
 
             if ((this is LinesCountBar) &&
-                linesCount > 0)
+                title?.Contains('\n') == true)
             {
                 var lineCnt = messageService.MeasureStringGetLineCount(title, Theme.DefaultFontFamily, titleLabel.FontSize, titleWidth);
 
                 // For a LinesCountBar with explicit breaks, the height is rescaled from the
-                // measured wrapped lines to the newline count. Measured 60 over 3 wrapped lines
-                // with 1 newline gives 20.
+                // measured wrapped lines to the explicit line count. Measured 60 over 3 wrapped
+                // lines with 2 explicit lines gives 40.
                 txtSize = (txtSize / lineCnt) * linesCount;
             }
 
