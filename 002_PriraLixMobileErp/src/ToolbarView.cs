@@ -248,7 +248,7 @@ namespace PriraLix.MobileErp {
                 if (numberToHide > 0) {
                     // Items with the highest LinkOrder are hidden first; items that are not
                     // CommandLink count as order 10.
-                    foreach (ICommandMenuItem item in ToolbarItems?.Where(i => i.IsPrimary == true).OrderByDescending(i => i is CommandLink ? (int)((CommandLink)i).LinkOrder : 10)?.Take(numberToHide)) {
+                    foreach (ICommandMenuItem item in ToolbarItems?.Where(i => i.IsPrimary == true && !i.HidePrimary).OrderByDescending(i => i is CommandLink ? (int)((CommandLink)i).LinkOrder : 10)?.Take(numberToHide)) {
                         item.HidePrimary = true;
                     }
                     res = true;
