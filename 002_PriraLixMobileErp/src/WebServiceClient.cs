@@ -357,7 +357,7 @@ namespace PriraLix.MobileErp
                 {
                     Logger.AddMessageToLog("Retrying(" + post_try_counter + ") posting to " + actionUrl + " because of the following exception:");
                     Logger.AddErrorToLog(exception);
-                    return await PostOneMessage<T>(actionUrl, content, false, null, false, con, ignoreConnectionError, blockingPost);
+                    return await PostOneMessage<T>(actionUrl, content, false, insertRow, isSendingFile, con, ignoreConnectionError, blockingPost);
                 }
             }
             else
