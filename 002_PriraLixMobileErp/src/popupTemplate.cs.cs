@@ -46,6 +46,9 @@ namespace PriraLix.MobileErp {
 			}
 
 			base.OnBindingContextChanged();
+			// The explicit-source binding does not follow the row's context, so it is set again
+			// once the separator has the new context.
+			separator.SetBinding (IsVisibleProperty, new Binding ("BindingContext.ItemsMenuItemCommand", converter: IsLastConverter, converterParameter: separator, source: popupView));
 		}
 
 		protected virtual void setViewHeight () {
