@@ -92,6 +92,8 @@ namespace PriraLix.MobileErp.Models
                                 // The array always has exactly cols slots. Extra JSON values are
                                 // counted but dropped, and missing ones stay null. Example: with
                                 // cols 3 and ["a","b","c","d"], d holds a, b and c.
+                                DateParseHandling prevDateHandling = reader.DateParseHandling;
+                                reader.DateParseHandling = DateParseHandling.None;
                                 ret.d = new string[cols];
                                 int i = 0;
                                 while (true)
@@ -111,9 +113,8 @@ namespace PriraLix.MobileErp.Models
                                     {
                                         if (i < ret.d.Length)
                                         {
-                                            // A value the reader parsed as a date is stored
-                                            // through ToString, so the stored text can differ from
-                                            // the source text.
+                                            // Date parsing is turned off while reading the array,
+                                            // so the stored text matches the source text.
                                             ret.d[i] = reader.Value.ToString();
                                         }
 
@@ -124,6 +125,8 @@ namespace PriraLix.MobileErp.Models
                                         break;
                                     }
                                 }
+
+                                reader.DateParseHandling = prevDateHandling;
                             }
 
 
