@@ -20,6 +20,8 @@ namespace PriraLix.MobileErp.Tests
             row["CustName"] = "Dana \"Ltd\"";
             table.Rows.Add(row);
             table.Rows.Add(new TableRow(table) { Op = CrudOp.Delete, RawData = new[] { "8", null } });
+            // A text that looks like a date stays as it was written.
+            table.Rows.Add(new TableRow(table) { Op = CrudOp.Replace, RawData = new[] { "9", "2026-11-02T10:00:00" } });
             var sent = new SyncData { Tables = new List<Table> { table }, ClientChanges = new List<Change>(), Timestamp = "20240101120000" };
 
             var back = SyncData.fromJson(sent.toJson());
@@ -33,6 +35,7 @@ namespace PriraLix.MobileErp.Tests
             Assert.Equal(CrudOp.Replace, t.Rows[0].Op);
             Assert.Null(t.Rows[1]["CustName"]);
             Assert.Equal(CrudOp.Delete, t.Rows[1].Op);
+            Assert.Equal("2026-11-02T10:00:00", t.Rows[2]["CustName"]);
         }
 
         static readonly ConcurrentDictionary<string, TableField> locals = new ConcurrentDictionary<string, TableField>
