@@ -2239,7 +2239,7 @@ namespace PriraLix.MobileErp
                     {
                         Device.InvokeOnMainThreadAsync(async () =>
                         {
-                            return removePage(page);
+                            return removePage(this.navigation?.NavigationStack?.LastOrDefault());
                         });
                     }
                 }
