@@ -1232,12 +1232,12 @@ namespace PriraLix.MobileErp
         /// </summary>
         static readonly string[] expressionOps = new string[] {">=", "<=", "=>", "=<", "<>", ">", "<", "==", "=", "!=", "=!", "!<", "<!", "!>", ">!",
                                     "not between", "between", "not like", "like", "not glob", "glob", "not in", "is null", "is not", "is", "in"};
-        static readonly string[] expressionsAaops = new string[] {"<=", ">=", "<=", ">=", "<>", "<", ">", "==", "=", "!=", "!=", "!>", "!>", "!<", "!<",
+        static readonly string[] mirroredExpressionOps = new string[] {"<=", ">=", "<=", ">=", "<>", "<", ">", "==", "=", "!=", "!=", "!>", "!>", "!<", "!<",
                                     "not between", "between", "not like", "like", "not glob", "glob", "not in", "is null", "is not", "is", "in"};
 
         /// <summary>
         /// Splits a condition into an operator and an operand. The operator may lead, as in "&gt;=
-        /// 5", or trail, as in "5 &lt;=". A trailing operator is mirrored through expressionsAaops,
+        /// 5", or trail, as in "5 &lt;=". A trailing operator is mirrored through mirroredExpressionOps,
         /// so "5 &lt;=" becomes op "&gt;=" with value "5". List order matters: longer operators
         /// come first, so "&gt;=" is matched before "&gt;". Word operators must stand on a word
         /// boundary. A quoted value is unquoted and flagged as a string, and even empty quotes
@@ -1260,8 +1260,8 @@ namespace PriraLix.MobileErp
                     }
                     else if (new Regex(@"\b" + expressionOps[i] + @"$").IsMatch(valuea.ToLower()))
                     {
-                        op = expressionsAaops[i];
-                        v = valuea.Substring(0, valuea.Length - expressionsAaops[i].Length);
+                        op = mirroredExpressionOps[i];
+                        v = valuea.Substring(0, valuea.Length - mirroredExpressionOps[i].Length);
                     }
                     else
                     {
@@ -1275,10 +1275,10 @@ namespace PriraLix.MobileErp
                 }
                 else if (valuea.ToLower().EndsWith(expressionOps[i]))
                 {
-                    op = expressionsAaops[i];
+                    op = mirroredExpressionOps[i];
                     // The cut uses the length of the mirrored operator. All mirrored pairs have
                     // equal length, so this removes exactly the trailing operator.
-                    v = valuea.Substring(0, valuea.Length - expressionsAaops[i].Length);
+                    v = valuea.Substring(0, valuea.Length - mirroredExpressionOps[i].Length);
                 }
                 else
                 {
