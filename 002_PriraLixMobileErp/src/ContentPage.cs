@@ -55,7 +55,7 @@ namespace PriraLix.MobileErp {
 
         public static double ScreenWidth { get; set; }
         public static double ScreenHeight { get; set; }
-        private static bool isPortrait { get; set; }
+        private static bool isLandscape { get; set; }
 
         protected FloatingButton floatButton { get; set; }
         protected FloatingButton attachSharedFile { get; set; }
@@ -221,8 +221,8 @@ namespace PriraLix.MobileErp {
         /// Swaps the stored width and height only when the orientation really changes. Calling it
         /// twice with the same value leaves the sizes as they are.
         /// </summary>
-        protected static void RecalculateScreenSizes(bool portrait) {
-            if (isPortrait != portrait) {
+        protected static void RecalculateScreenSizes(bool landscape) {
+            if (isLandscape != landscape) {
                 var temp = ScreenWidth;
                 ScreenWidth = ScreenHeight;
                 ScreenHeight = temp;
@@ -231,7 +231,7 @@ namespace PriraLix.MobileErp {
         }
 
         private static void setScreenMode() {
-            isPortrait = ScreenWidth > ScreenHeight;
+            isLandscape = ScreenWidth > ScreenHeight;
         }
 
         /// <summary>
