@@ -35,7 +35,7 @@ namespace PriraLix.MobileErp.Tests
             new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url)));
 
         /// <summary>
-        /// J22: the action asks for a remark on its input page, the server writes it into the
+        /// The action asks for a remark on its input page, the server writes it into the
         /// order, and its next command tells the user.
         /// </summary>
         [Fact]
@@ -67,7 +67,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J21: the server names the card company's page; the customer pays there, and the page it
+        /// The server names the card company's page; the customer pays there, and the page it
         /// goes on to is sent back, which the server keeps as the order's payment.
         /// </summary>
         [Fact]

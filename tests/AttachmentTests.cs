@@ -173,7 +173,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J19 and J24: an edited stored picture is added as a new one; a picture from the gallery
+        /// An edited stored picture is added as a new one; a picture from the gallery
         /// not yet synced is edited in place and opens from the device's copy, before and after
         /// the sync.
         /// </summary>

@@ -33,7 +33,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J26: the portal hands out no decoder licence, so the barcode button reads the code through
+        /// The portal hands out no decoder licence, so the barcode button reads the code through
         /// the camera fallback and the list is searched for it; so is a hardware scanner's code.
         /// </summary>
         [Fact]
@@ -116,7 +116,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J27: a customer on the map, then the navigation route through all customers, which the
+        /// A customer on the map, then the navigation route through all customers, which the
         /// server orders from the device's position (_OptimalRoute).
         /// </summary>
         [Fact]
@@ -153,7 +153,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J28: dial (the mobile number, which the app prefers when there is one) and navigate from
+        /// Dial (the mobile number, which the app prefers when there is one) and navigate from
         /// a customer's item menu; mail, SMS, WhatsApp and the web site from the fields of its page.
         /// </summary>
         [Fact]

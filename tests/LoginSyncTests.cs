@@ -33,7 +33,7 @@ namespace PriraLix.MobileErp.Tests
             var customers = await app.Run(() => Connection.ActiveConnection.ExecuteQuery("select count(*) from Customers").Single()[0]);
             Assert.Equal(set["Customers"].Count, System.Convert.ToInt32(customers));
 
-            // J01 by the enterprise configuration, as the README runs the start: with settings.json
+            // By the enterprise configuration, as the README runs the start: with settings.json
             // in a new data folder, it logs in by the e-mail alone and shows the start page.
             var data = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(app.AppData), "enterprise")).FullName;
             File.WriteAllText(Path.Combine(data, "settings.json"), JsonSerializer.Serialize(new Dictionary<string, string> { ["Server1\tServer1Url"] = app.ServerUrl + "/furniture/PriraLixService.svc", ["Server1\tServer1Name"] = "Local ERP", ["UserEmail"] = "dana@example.com" }));

@@ -90,7 +90,7 @@ namespace PriraLix.MobileErp.Tests
             app.WaitFor(() => log.Items.OfType<ChangeRecord>().SingleOrDefault(r => r.Items.Any(c => c.TableName == table && c.PrimaryKey == key)));
 
         /// <summary>
-        /// J06: a manual sync sends the user's change; the server applies it, works out the order's
+        /// A manual sync sends the user's change; the server applies it, works out the order's
         /// total, and its answer shows that total on the device.
         /// </summary>
         [Fact]
@@ -114,7 +114,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J07: the change log lists the pending change, shows what it changes, and undoes it.
+        /// The change log lists the pending change, shows what it changes, and undoes it.
         /// </summary>
         [Fact]
         public async Task ChangeLogShowsThePendingChangeAndUndoesIt()
@@ -140,7 +140,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J07, refused change: another user deleted the order the user edited; the sync ends with
+        /// Refused change: another user deleted the order the user edited; the sync ends with
         /// an error that leads to the change log, where it is explained, retried and undone.
         /// </summary>
         [Fact]
@@ -172,7 +172,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J35: auto sync is off until the user turns it on in the sync settings; then leaving an
+        /// Auto sync is off until the user turns it on in the sync settings; then leaving an
         /// edited record sends the change by itself.
         /// </summary>
         [Fact]
@@ -200,7 +200,7 @@ namespace PriraLix.MobileErp.Tests
         static List<Contact> contacts() => Start.Contacts.Book.Items.Select(e => e.Contact).ToList();
 
         /// <summary>
-        /// J29: turned on in the sync settings, the customers go to the phone's contacts and the
+        /// Turned on in the sync settings, the customers go to the phone's contacts and the
         /// orders to its calendar; a customer the ERP changes is changed on the phone at the next
         /// sync; turned off, both are taken off the phone.
         /// </summary>
@@ -247,7 +247,7 @@ namespace PriraLix.MobileErp.Tests
         }
 
         /// <summary>
-        /// J39, as the phone hands them to the start: a push about a customer shows a
+        /// As the phone hands them to the start: a push about a customer shows a
         /// notification, whose tap opens its page or runs its command; a link to an order by its
         /// number opens the order; a sync push syncs in the background; a wipe push deletes the connection of the
         /// customer and user it names.
