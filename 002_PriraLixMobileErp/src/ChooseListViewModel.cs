@@ -62,8 +62,7 @@ namespace PriraLix.MobileErp
                 MenuItemCommandParameter = r,
                 IsExpandable = true
             }).ToList();
-            var result = ItemsMenuItemCommand.Cast<object>().ToList();
-            return result;
+            return ItemsMenuItemCommand.Cast<object>().ToList();
         }
 
         public IEnumerable<ICommandMenuItem> ItemsMenuItemCommand { get; private set; }

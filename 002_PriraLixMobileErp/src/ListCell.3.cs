@@ -585,8 +585,7 @@ namespace PriraLix.MobileErp
             // Share of the slack in proportion to desired width, plus the cell's own minimum.
             // Example: maxWidth 300, line minimums 40+60=100, desired 100+300=400; for the first
             // cell 200*(100/400)+40 = 90, for the second 200*(300/400)+60 = 210, together 300.
-            var ret = remainingWidth * (cellDesiredSizes[currentEditLine] / aggregatedDesiredWidth) + cellMinSizes[currentEditLine];
-            return ret;
+            return remainingWidth * (cellDesiredSizes[currentEditLine] / aggregatedDesiredWidth) + cellMinSizes[currentEditLine];
         }
 
 

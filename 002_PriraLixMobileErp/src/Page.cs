@@ -1162,8 +1162,7 @@ namespace PriraLix.MobileErp
 
 			if (MyCmdType == CommandType.PageDesign || MyCmdType == CommandType.Clone || MyCmdType == CommandType.Trigger)
 			{
-				var retP = await new PageViewModel().AutoSkipPage(this);
-				return retP;
+				return await new PageViewModel().AutoSkipPage(this);
 			}
 
 			var shouldRun = ShowDynamicOptions();

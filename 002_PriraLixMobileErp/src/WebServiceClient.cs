@@ -721,8 +721,7 @@ namespace PriraLix.MobileErp
         {
             if (p1 != null && p2 != null)
             {
-                var dis = ShowMapViewModel.CalculateGeoDistance(p1.Latitude, p1.Longitude, p2.Latitude, p2.Longitude, false);
-                return dis;
+                return ShowMapViewModel.CalculateGeoDistance(p1.Latitude, p1.Longitude, p2.Latitude, p2.Longitude, false);
             }
             return 0;
         }
