@@ -1973,9 +1973,9 @@ typeof(int), typeof(bool), typeof(string), typeof(bool), typeof(bool))?.Select(r
 		{
 			if (isPartPrices)
 			{
-				var v3 = Connection.ActiveConnection.ExecuteQuery("select * from PartPrices limit 1");
+				var rows = Connection.ActiveConnection.ExecuteQuery("select * from PartPrices limit 1");
 				string command = new Command("ActGetPartPrices", false, null)?.Title;
-				if (v3 == null || v3.Count() == 0)
+				if (rows == null || rows.Count() == 0)
 				{
 					if (!string.IsNullOrEmpty(command))
 					{

@@ -123,8 +123,8 @@ namespace PriraLix.MobileErp
             PropertyInfo pp = typeof(T).GetRuntimeProperty("PrimaryKey");
             if (pp == null)
                 return list;
-            var sss = Connection.ActiveConnection.ExecuteQuery(exec, args.ToArray());
-            foreach (List<object> odata in sss)
+            var rows = Connection.ActiveConnection.ExecuteQuery(exec, args.ToArray());
+            foreach (List<object> odata in rows)
             {
                 T te = new T();
                 // Count - 1 leaves out the trailing primary key. Null values become empty strings,
