@@ -461,13 +461,13 @@ namespace PriraLix.MobileErp
 						// heights from the edge instead of one.
 						float qx = maxFontHeight * (signPosition == Models.SignaturePlacement.RightFloating ? 3 : 1), 
 							margin = qx + (width + displayFieldMargin * 2) / 2 * scale, 
-							margiy = qx + (height + displayFieldMargin * 2) / 2 * scale;
+							marginY = qx + (height + displayFieldMargin * 2) / 2 * scale;
 						PointF position;
                         
                         //Check if the user determine the location
                         if (customX >= 0 && customY >= 0) {
                             float calcCustomX=customX+margin> pageWidth ? pageWidth-margin : customX+ margin / 2;
-                            float calcCustomY = customY + margiy > pageHeight ? pageHeight - margiy : customY + margiy / 2;
+                            float calcCustomY = customY + marginY > pageHeight ? pageHeight - marginY : customY + marginY / 2;
                             position = new PointF(calcCustomX,calcCustomY);
                         }
 						// default place: on center
@@ -476,7 +476,7 @@ namespace PriraLix.MobileErp
 						else
 							// place in right-bottom corner
 							position = new PointF(IsRtl ? margin : pageWidth - margin, 
-								signPosition == Models.SignaturePlacement.VertCenter ? margiy : pageHeight - margiy);
+								signPosition == Models.SignaturePlacement.VertCenter ? marginY : pageHeight - marginY);
 
 						// Finally add signatures
 						Xamarin.Forms.Color color = Xamarin.Forms.Color.FromHex(fontColor);
