@@ -43,6 +43,6 @@ namespace PriraLix.MobileErp
 		/// Rows that can be drawn on the route: a valid position, and selected when multiple
 		/// selection is on.
 		/// </summary>
-		private bool hcs(ListRecord r) => r != null && r.GeoPositionIsValid() && (!MultipleSelection || r.MultiSelected);
+		private bool canDrawOnRoute(ListRecord r) => r != null && r.GeoPositionIsValid() && (!MultipleSelection || r.MultiSelected);
 	}
 }

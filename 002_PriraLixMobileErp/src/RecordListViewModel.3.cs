@@ -249,7 +249,7 @@ namespace PriraLix.MobileErp
 		private async Task showRouteByTime()
 		{
 			if (!canShowMap()) return;
-			List<ListRecord> all = Items.Where(hcs).ToList();
+			List<ListRecord> all = Items.Where(canDrawOnRoute).ToList();
 			if (all == null || all.Count == 0)
 			{
 				App.INSTANCE.ShowError(ShowMap.LocationsNotAvaliableError);
