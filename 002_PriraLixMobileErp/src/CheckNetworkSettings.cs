@@ -205,11 +205,11 @@ namespace PriraLix.MobileErp
 			// segment, "customer", is taken as the customer code. A URL with two or fewer segments
 			// is used as it stands.
 			string[] arr = c.URL.Split('/');
-			int arrLength = (int)arr.Length;
+			int arrLength = arr.Length;
 			string customerCode = c.URL;
 			if (arrLength > 2)
 			{
-				customerCode = arr[(int)arrLength - 2];
+				customerCode = arr[arrLength - 2];
 			}
 
 			PopupMenu.ShowLoading(Translate.getTranslation("server_check") + "...", false, true);

@@ -608,9 +608,9 @@ namespace PriraLix.MobileErp
             if (designLabelsScroll.WidthRequest != sw)
             {
                 designLabelsScroll.WidthRequest = sw;
-                (designLabelsScroll.Content as View).WidthRequest = sw;
+                designLabelsScroll.Content.WidthRequest = sw;
                 designCommandsScroll.WidthRequest = sw;
-                (designCommandsScroll.Content as View).WidthRequest = sw;
+                designCommandsScroll.Content.WidthRequest = sw;
             }
             // When the content is a CustomLayout, its child count is used, even when it is zero.
             // Otherwise the count of hidden fields is used.
@@ -621,7 +621,7 @@ namespace PriraLix.MobileErp
             if (designLabelsScroll.HeightRequest != sh)
             {
                 designLabelsScroll.HeightRequest = sh;
-                (designLabelsScroll.Content as View).HeightRequest = count > 0 ? (count - 1) * 15 + count * listCellViewLineHeightSize : sh * 3;
+                designLabelsScroll.Content.HeightRequest = count > 0 ? (count - 1) * 15 + count * listCellViewLineHeightSize : sh * 3;
                 designCommandsScroll.HeightRequest = sh;
             }
             designCellBorderLeft.WidthRequest = BorderWidth;
@@ -631,7 +631,7 @@ namespace PriraLix.MobileErp
             designCellBorderBottom.WidthRequest = CellWidth;
             designCellBorderBottom.HeightRequest = BorderWidth;
             designCellBorderLeft.BackgroundColor = designCellBorderRight.BackgroundColor = designCellBorderBottom.BackgroundColor = CellColor;
-            CustomLayout.SetLayoutBounds(designLabelsScroll.Content, new Rectangle(0, 0, (designLabelsScroll.Content as View).WidthRequest, (designLabelsScroll.Content as View).HeightRequest));
+            CustomLayout.SetLayoutBounds(designLabelsScroll.Content, new Rectangle(0, 0, designLabelsScroll.Content.WidthRequest, designLabelsScroll.Content.HeightRequest));
         }
 
         internal static void ResetDesignBackgrounds()

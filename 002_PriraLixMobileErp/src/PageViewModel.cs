@@ -192,7 +192,7 @@ namespace PriraLix.MobileErp
                 var entry = await new PopupEntryDialogModel(pf.Title,
                         pf.PendingValue != null ? pf.PendingValue.ToString() : pf.DisplayText, true, false, null)
                 {
-                    BindingContext = (PageField)pf
+                    BindingContext = pf
                 }
                     .Present();
                 App.INSTANCE.LastInputType = InputType.UserInput;

@@ -126,7 +126,7 @@ namespace PriraLix.MobileErp
         /// </summary>
         public static void SyncThemes()
         {
-            var themesResult = Database.ExecuteQuery($"select ThemeNo, ThemeName from Themes", typeof(string), typeof(string)) as IEnumerable<List<object>>;
+            var themesResult = Database.ExecuteQuery($"select ThemeNo, ThemeName from Themes", typeof(string), typeof(string));
             foreach (var row in themesResult)
                 if (row != null)
                 {
@@ -275,7 +275,7 @@ namespace PriraLix.MobileErp
                 return null;
 
             Dictionary<string, string> retVal = new Dictionary<string, string>();
-            var resultIcons = Database.ExecuteQuery($"select Name, Value from ThemeIcons where FatherKey = ?", themeName, typeof(string), typeof(string)) as IEnumerable<List<object>>;
+            var resultIcons = Database.ExecuteQuery($"select Name, Value from ThemeIcons where FatherKey = ?", themeName, typeof(string), typeof(string));
             foreach (var row in resultIcons)
             {
                 if (row != null)
