@@ -218,7 +218,7 @@ namespace PriraLix.MobileErp {
             string key = Connection.ActiveConnection?.Name + imageMaxFileSize;                         
             // Goes back to bytes. A value of 100 KB is stored as "102400" under the active
             // connection's name followed by "ImageMaxFileSize".
-            size = (int) (val * 1024);
+            size = (int) (val * KbConvertValue);
             Preference.UpdateValue(key, size.ToString());
         }
 
@@ -238,7 +238,7 @@ namespace PriraLix.MobileErp {
                 if (maxSize == null)
                     return -1;
                 Int32.TryParse(maxSize, out int val);
-                int minSize = MinimumAllowedImageSizeInKb * 1024;
+                int minSize = MinimumAllowedImageSizeInKb * KbConvertValue;
                 if (val <= 0 || val < minSize)
                     return -1;
                 return val;
