@@ -346,7 +346,7 @@ namespace PriraLix.MobileErp
                 }
                 else if (dstCmd.LinkType == CommandLinkType.Menu || dstCmd.LinkType == CommandLinkType.LinkedFragment || dstCmd.LinkType == CommandLinkType.Panel || dstCmd.LinkType == CommandLinkType.LinkedPanel)
                 {
-                    dstCmd.LinkOrder = 99;
+                    dstCmd.LinkOrder = MaxOrderNumber;
                     changeDesignVisibility(dstCmd, false);
                 }
             }
