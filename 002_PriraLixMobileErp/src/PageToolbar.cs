@@ -724,15 +724,15 @@ namespace PriraLix.MobileErp
                 return;
 
             var children = mainLayout.Children.Where(c => isCommandButton(c));
-            int atCoount = children != null ? children.Count() : 0;
-            int iitmsCount = items.Count;
+            int buttonCount = children != null ? children.Count() : 0;
+            int itemCount = items.Count;
             // Buttons are reused, and new ones are added only for the extra items. Surplus buttons
             // are taken from the front, so the remaining buttons are rebound to items by their
             // order.
-            for (int i = atCoount; i < iitmsCount; i++)
+            for (int i = buttonCount; i < itemCount; i++)
                 mainLayout.Children.Add(new PageToolbarButton(this, mainLayout == pageToolBar, canMove) { SingleLineText = parentPage is RecordListView });
 
-            removeExtraButtons(mainLayout, iitmsCount);
+            removeExtraButtons(mainLayout, itemCount);
 
             children = mainLayout.Children.Where(c => isCommandButton(c));
             int index = 0;
