@@ -212,7 +212,7 @@ namespace PriraLix.MobileErp.Models
                 // The row is removed first; its file is removed only when no remaining row still
                 // points to the same path.
                 Connection.ActiveConnection.ExecuteNonQuery($"delete from Templates where ChildId = '{sqlValue(td.Item1)}' and ChildTableName = '{sqlValue(td.Item2)}'");
-                if (!String.IsNullOrEmpty(td.Item3) && Connection.ActiveConnection.ExecuteQuery($"select Path from Templates where Path = '{sqlValue(td.Item3)}'", typeof(string))?.Any() != true)
+                if (!String.IsNullOrEmpty(td.Item3) && Connection.ActiveConnection.ExecuteQuery("select Path from Templates where Path = ?", td.Item3, typeof(string))?.Any() != true)
                     fm.DeleteFile(td.Item3);
             }
         }
