@@ -241,9 +241,6 @@ namespace PriraLix.MobileErp
                     setDefault();
                     retVal = true;
                 }
-
-                if (retVal && !firstTime)
-                    Preference.UpdateValue(themeKey, prevThemeName);
             }
 
             if (retVal && !firstTime)
