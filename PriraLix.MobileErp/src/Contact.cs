@@ -135,14 +135,13 @@ namespace PriraLix.MobileErp
 
             if (sdtable != null)
             {
-                var cons = new List<Contact>();
                 var tables = BaseTable.GetSyncTables(ContactsTableName);
                 if (tables.Count == 0)
                     tables.Add(BaseTable.GetTable(ContactsTableName));
 
                 foreach (var t in tables)
                 {
-                    cons = new List<Contact>();
+                    var cons = new List<Contact>();
                     SyncCommand cmd;
                     if (string.IsNullOrEmpty(t.SyncCommand))
                         cmd = new SyncCommand(true);
@@ -166,8 +165,7 @@ namespace PriraLix.MobileErp
                             }
                         }
                     }
-                    // cons holds only the current table's contacts, since it is renewed at the start
-                    // of each iteration.
+                    // cons holds only the current table's contacts.
                     copyContactsToBackupTable(cons);
                     // The result is false if any AddContacts call fails, and stays false for later
                     // tables.
