@@ -397,6 +397,7 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         // SetSchemaVersion always writes 29, so every branch has to bring the
                         // schema fully up to that version before calling it.
                         SetSchemaVersion();
@@ -413,6 +414,7 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 17) {
@@ -426,6 +428,7 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 18) {
@@ -438,6 +441,7 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 20) {
@@ -449,6 +453,7 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 21) {
@@ -460,6 +465,7 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 22) {
@@ -469,6 +475,7 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 23) {
@@ -477,39 +484,46 @@ namespace PriraLix.MobileErp {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 24) {
                         addServerType();
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
+                        createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 25) {
                         ReKeyDatabase(schemaVersion);
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 26) {
                         updateThemeTableStructure();
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 27) {
                         addOauthInfo();
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 28) {
                         createConnectionCompanies();
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                     else if (schemaVersion < 29) {
                         // A store at 28 only lacks CompanyCode, the column the fresh-install table
                         // below already declares.
-                        dbConnection.ExecuteNonQuery("alter table \"Connection\" add column \"CompanyCode\" varchar");
+                        addCompanyCode();
                         SetSchemaVersion();
                     }
                 }
@@ -652,6 +666,10 @@ namespace PriraLix.MobileErp {
         }
         private static void addServerType() {
             ExecuteNonQuery("alter table \"Connection\" add column \"ServerType\" varchar");
+        }
+
+        private static void addCompanyCode() {
+            ExecuteNonQuery("alter table \"Connection\" add column \"CompanyCode\" varchar");
         }
 
         private static void addOauthInfo() {
