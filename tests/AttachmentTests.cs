@@ -197,6 +197,46 @@ namespace PriraLix.MobileErp.Tests
             Assert.Equal((32, 64), size(File.ReadAllBytes(await openAttachment(await openAttachments("1002"), added))));
         }
 
+        /// <summary>
+        /// A picture over the image size limit the user set (100 KB) is compressed under it,
+        /// whatever the case of its extension; among pictures picked together, one that can't be
+        /// compressed loses its own record only.
+        /// </summary>
+        [Fact]
+        public async Task OversizePicturesAreCompressedAndOneThatCannotBeLosesOnlyItsRecord()
+        {
+            await app.LogIn();
+            var list = await openAttachments("1001");
+            var noise = new byte[800 * 800 * 3];
+            new System.Random(1).NextBytes(noise);
+            var big = Path.Combine(app.AppData, "BIG.PNG");
+            SixLabors.ImageSharp.ImageExtensions.SaveAsPng(SixLabors.ImageSharp.Image.LoadPixelData<SixLabors.ImageSharp.PixelFormats.Rgb24>(noise, 800, 800), big);
+            await app.Run(() => AdvancedSettings.SetImageMaxFileSizeValue(100));
+            // Shared from another app, with an upper-case extension.
+            Start.Program.Deliver("share " + big);
+            var shared = await confirmNewAttachment(list);
+            await app.WaitFor(() => !Peripherals.ProcessingAttachment);
+            Assert.InRange(new FileInfo(await openAttachment(list, shared)).Length, 1, 100 * 1024);
+
+            // Picked together from the gallery: an oversize file that is no picture, then a
+            // picture; the first fails to compress and is dropped with an error, the second stays.
+            picture("items/stool.png");
+            File.WriteAllBytes(Path.Combine(app.AppData, "pictures", "a-broken.png"), noise);
+            await app.Run(() => AdvancedSettings.SetImageMaxFileSizeValue(100));
+            await app.TapItem("Gallery");
+            var broken = await app.Next<PageViewModel>(null);
+            Assert.StartsWith("Can't copy", await app.Ok());
+            await app.Run(() => broken.EditOkCommand.Execute(null));
+            Assert.Equal("too_big_file", await app.Ok());
+            var stool = await app.Next<PageViewModel>(broken);
+            var kept = await app.Run(() => stool.Fields.First(f => f.ColumnName == "Description").DisplayText);
+            await app.Run(() => stool.EditOkCommand.Execute(null));
+            await app.WaitFor(() => App.INSTANCE.CurrentViewModel == list && !App.INSTANCE.NavigationInProgress);
+            await app.RunSync();
+            Assert.Equal(File.ReadAllBytes(dataSetFile("items/stool.png")), Assert.Single(serverAttachments("1001"), s => s.desc == kept).file);
+            picture(null);
+        }
+
         [Fact]
         public async Task OpeningAnAttachmentDownloadsItFromTheServerAndOpensIt()
         {

@@ -195,7 +195,7 @@ namespace PriraLix.MobileErp
 		/// <summary>
 		/// Runs the picker on the main thread and waits for the result through a
 		/// TaskCompletionSource. The Task is already complete when Result is read, so Result does
-		/// not block.
+		/// not block. A picker that throws, e.g. when cancelled, fails the task with its exception.
 		/// </summary>
 		static async Task<MediaFile> pickMediaFileIOS(Record r, bool isCamera = false)
 		{
@@ -206,16 +206,23 @@ namespace PriraLix.MobileErp
 
 			var returnTaskSource = new TaskCompletionSource<MediaFile>();
 			Device.BeginInvokeOnMainThread(async () => {
-				MediaFile photo;
-				if (isCamera)
+				try
 				{
-					photo = await App.INSTANCE.PhotoPicker.TakePhoto();
+					MediaFile photo;
+					if (isCamera)
+					{
+						photo = await App.INSTANCE.PhotoPicker.TakePhoto();
+					}
+					else
+					{
+						photo = await App.INSTANCE.PhotoPicker.PickPhoto();
+					}
+					returnTaskSource.TrySetResult(photo);
 				}
-				else
+				catch (Exception e)
 				{
-					photo = await App.INSTANCE.PhotoPicker.PickPhoto();
+					returnTaskSource.TrySetException(e);
 				}
-				returnTaskSource.TrySetResult(photo);
 			});
 			await returnTaskSource.Task;
 			return returnTaskSource?.Task?.Result;
@@ -721,7 +728,7 @@ namespace PriraLix.MobileErp
 				return string.Empty;
 			}
 			var fileExt = WebServiceClient.getUriExtension(url);
-			var isImage = ImageTypes.Contains(fileExt);
+			var isImage = ImageTypes.Contains(fileExt.ToLower());
 			var prefix = attachmentPrefix;
 
 			try
@@ -895,9 +902,9 @@ namespace PriraLix.MobileErp
 
 			fileName = System.IO.Path.GetFileName(fileName);
 			// Both sides are in kilobytes here, and the message is shown only if the file still
-			// exceeds the refreshed limit. Returns whether it was shown.
+			// exceeds the refreshed limit; a limit of 0 is none. Returns whether it was shown.
 			long maxSize = ToKbytes(getMaxFileSize(isImage));
-			if (size > maxSize)
+			if (maxSize > 0 && size > maxSize)
 			{
 				PopupMenu.HideLoading();
 				if (errorInMainThread)
@@ -1107,10 +1114,12 @@ namespace PriraLix.MobileErp
 					await page.Present();
 
 					// Reached after the entry page closes. If background compression failed by
-					// then, the just-saved record is deleted and the size error is shown. A
-					// compression that fails after this point is not caught here.
+					// then, the just-saved record is deleted and the size error is shown, and the
+					// flag is cleared for the next item. A compression that fails after this point
+					// is not caught here.
 					if (errorCompressingFile)
 					{
+						errorCompressingFile = false;
 						Logger.AddMessageToLog("File compression failed: " + originFile);
 						var maxSize = ToKbytes(getMaxFileSize(true));
 						var size = ToKbytes(manager.GetFileSize(originFile));
