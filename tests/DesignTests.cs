@@ -29,6 +29,9 @@ namespace PriraLix.MobileErp.Tests
             // Cancelled, the move is dropped.
             await moveTile(before[2], before[0], false);
             Assert.Equal(before, await tiles());
+            // Left, the designer leaves the start page listening once to record changes.
+            var home = await app.ViewModel();
+            Assert.Single(await app.Run(() => ((System.Collections.IEnumerable)typeof(App).GetField("delegates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Cast<System.Delegate>().Where(d => d.Target == home).ToList()));
             try
             {
                 // The third tile, dropped on the first, takes its place; the save syncs.
@@ -69,6 +72,20 @@ namespace PriraLix.MobileErp.Tests
             try
             {
                 await moveListMenuCommand(listMenu[^1], listMenu[0]);
+                Assert.Equal(listMenu.TakeLast(1).Concat(listMenu.SkipLast(1)), await listMenuCommands());
+            }
+            finally
+            {
+                await moveListMenuCommand(listMenu[^1], listMenu[^2]);
+            }
+
+            // Hidden there, it leaves the menu; the designer offers it again among the hidden
+            // commands, and dropped on the first it takes its place.
+            await designListMenu(listMenu[^1], menu => menu.DesignDeleteCommand(menu.Items.Single(c => c?.Name == listMenu[^1])));
+            Assert.Equal(listMenu.SkipLast(1), await listMenuCommands());
+            try
+            {
+                await designListMenu(listMenu[0], menu => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == listMenu[^1]), menu.Items.Single(c => c?.Name == listMenu[0])));
                 Assert.Equal(listMenu.TakeLast(1).Concat(listMenu.SkipLast(1)), await listMenuCommands());
             }
             finally
@@ -127,19 +144,22 @@ namespace PriraLix.MobileErp.Tests
             return await app.Run(() => list.ToolbarItems.OfType<CommandLink>().Where(c => c.LinkType == CommandLinkType.ListMenu).Select(c => c.Name).ToArray());
         }
 
+        Task moveListMenuCommand(string source, string destination) =>
+            designListMenu(source, menu => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == source), menu.Items.Single(c => c?.Name == destination)));
+
         /// <summary>
         /// A long press on a command of the orders list's menu opens the menu's designer; there the
-        /// drop, then OK, back to the list.
+        /// change, then OK, back to the list.
         /// </summary>
-        async Task moveListMenuCommand(string source, string destination)
+        async Task designListMenu(string pressed, System.Action<MenuViewModel> change)
         {
             var list = await app.Tile<RecordListViewModel>("Orders");
             await design(list, async () =>
             {
-                await app.Run(() => { _ = list.DesignShowMenuForCommand(list.ToolbarItems.OfType<CommandLink>().Single(c => c.Name == source)); });
+                await app.Run(() => { _ = list.DesignShowMenuForCommand(list.ToolbarItems.OfType<CommandLink>().Single(c => c.Name == pressed)); });
                 var menu = await app.Next<MenuViewModel>(list);
                 await app.WaitFor(() => menu.DesignModeEnabled);
-                await app.Run(() => menu.DesignExchangeItems(menu.Items.Single(c => c?.Name == source), menu.Items.Single(c => c?.Name == destination)));
+                await app.Run(() => change(menu));
                 await app.Run(() => menu.DesignOkCommand.Execute(null));
                 await app.Next<RecordListViewModel>(menu);
             });

@@ -40,6 +40,8 @@ namespace PriraLix.MobileErp
 		public override void Init(object args)
 		{
 			base.Init(args);
+            // Init runs again when design mode ends, so the handler is taken off before it is added.
+            App.RecordChanged -= OnSynchronized;
             App.RecordChanged += OnSynchronized;
             menu = args as Menu;
 			if (menu != null)
@@ -276,14 +278,16 @@ namespace PriraLix.MobileErp
         protected void addHiddenItems()
         {
             if (String.IsNullOrEmpty(menu?.Name) || Items == null) return;
-            // Hidden commands are loaded from the server only once per design session. The flag is
-            // switched on just for that query.
+            // Hidden commands are loaded from the server only once per design session, and appended
+            // to Items so they get design records and show as hidden. The flag is switched on just
+            // for that query.
             if (nonVisbleItems == null || nonVisbleItems.Count <= 0)
             {
                 Command.RetrieveNotVisibleCommandsDesignMode = true;
                 nonVisbleItems = CommandLink.RetrieveEntityCommands(menu.Name).ToList();
                 Command.RetrieveNotVisibleCommandsDesignMode = false;
                 addEmptyItems();
+                addNonVisibleToItems();
             }
         }
         protected void addDesignItemRecord(CommandLink cmd)
