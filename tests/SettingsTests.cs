@@ -65,6 +65,19 @@ namespace PriraLix.MobileErp.Tests
                 tiles = await app.WaitFor(() => Translate.Locale == "en-US" ? App.INSTANCE.CurrentViewModel as TilesMenuViewModel : null);
                 Assert.Equal("Customers", await app.Run(() => tiles.Items.First().Title));
 
+                // The screen orientation chosen is stored; the choice closed without one keeps it.
+                display = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Display");
+                await app.MenuItem(display, DisplaySettings.userDeviceScreenStateKey);
+                await app.PopupItem(i => i.MenuItemIcon == "landscape");
+                await app.WaitFor(() => App.INSTANCE.popupPage == null && Preference.GetValue(DisplaySettings.userDeviceScreenStateKey) == "2");
+                await app.MenuItem(display, DisplaySettings.userDeviceScreenStateKey);
+                await app.Popup<PopupMenuViewModel>();
+                await app.Run(() => App.INSTANCE.RemovePopup());
+                await app.WaitFor(() => App.INSTANCE.popupPage == null && !App.INSTANCE.NavigationInProgress);
+                Assert.Equal(ScreenState.LandscapeOnly, await app.Run(() => DisplaySettings.UserSettingDeviceScreenState));
+                Assert.Equal("2", await app.Run(() => Preference.GetValue(DisplaySettings.userDeviceScreenStateKey)));
+                await app.Home();
+
                 // The connection's theme colours the toolbar, the start page's too.
                 display = await app.MenuItem<MenuViewModel>(await app.OpenSettings(), "Display");
                 await app.MenuItem(await app.MenuItem<ThemeViewModel>(display, "ThemeKey"), "Demo");
@@ -77,6 +90,7 @@ namespace PriraLix.MobileErp.Tests
             {
                 await app.Run(() => Settings.ChangeLanguage("en-US"));
                 await app.Run(() => Theme.ChangeTheme(theme, false));
+                await app.Run(() => DisplaySettings.UserSettingDeviceScreenState = ScreenState.DefineByDevice);
             }
         }
 

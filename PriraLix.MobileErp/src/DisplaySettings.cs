@@ -223,13 +223,14 @@ namespace PriraLix.MobileErp
 
             changeScreenStatePopup = new PopupMenuModel(options, Translate.getTranslation("choose_device_screen_state_label"));
             var res = await changeScreenStatePopup.Present();
+            // A popup closed without a choice yields a non-int result and changes nothing.
+            if (!(res is int result))
+                return;
 
             // Cached states are cleared first, so DeviceScreenState re-reads the start parameter
             // and the stored choice on its next access.
             ResetScreenState();
-            // A popup closed without a choice yields a non-int result, which maps to 0, the first
-            // ScreenState value.
-            UserSettingDeviceScreenState = (ScreenState)(res is int result ? result : 0);
+            UserSettingDeviceScreenState = (ScreenState)result;
             CommandLink active = Commands?.FirstOrDefault(c => userDeviceScreenStateKey.Equals(c.Name));
 
             if (active != null)
