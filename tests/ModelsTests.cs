@@ -45,6 +45,12 @@ namespace PriraLix.MobileErp.Tests
         static readonly Dictionary<string, System.Func<string>> constants = new Dictionary<string, System.Func<string>> { ["language"] = () => "he" };
 
         [Fact]
+        public void ParsedShiftedIntIsWrittenBackAsItWasRead()
+        {
+            Assert.Equal("1234", ColType.PriShiftedInt.ToString(ColType.PriShiftedInt.Parse("1234"), 0));
+        }
+
+        [Fact]
         public void ReplaceVariablesTurnsVariablesIntoParametersInOrder()
         {
             string query = " select {Qty} * {local.factor} where {system.Language} = {returnvalue1} and {ParentRecord.Cust} = {previous.Qty} ";

@@ -260,9 +260,9 @@ namespace PriraLix.MobileErp.Models
                         if (p == null)
                             return "0";
 
-                        // Only double and float are accepted; any other boxed type throws on the
-                        // cast.
-                        double dbl = p is Double ? (double)p : (float)p;
+                        // Only double, float and long (a PriShiftedInt parsed as an integer) are
+                        // accepted; any other boxed type throws on the cast.
+                        double dbl = p is Double ? (double)p : p is Int64 ? (long)p : (float)p;
                         if (dbl == 0.0D)
                             return "0";
                         if (for_sort)
