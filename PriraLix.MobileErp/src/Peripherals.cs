@@ -727,8 +727,7 @@ namespace PriraLix.MobileErp
 				Logger.AddMessageToLog("Can not add attachment with empty url");
 				return string.Empty;
 			}
-			var fileExt = WebServiceClient.getUriExtension(url);
-			var isImage = ImageTypes.Contains(fileExt.ToLower());
+			var isImage = FileIsImage(url);
 			var prefix = attachmentPrefix;
 
 			try
